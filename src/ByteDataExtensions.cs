@@ -39,7 +39,7 @@ namespace Dravinor
             {
                 using (var algo = SHA256.Create())
                 {
-                    return System.Convert.ToBase64String(algo.ComputeHash(bufferedStream));
+                    return System.Convert.ToHexString(algo.ComputeHash(bufferedStream));
                 }
             }
         }
@@ -57,7 +57,7 @@ namespace Dravinor
             
             using (var algo = SHA256.Create())
             {
-                return System.Convert.ToBase64String(algo.ComputeHash(byteArray));
+                return System.Convert.ToHexString(algo.ComputeHash(byteArray));
             }
         }
         

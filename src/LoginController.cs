@@ -13,6 +13,7 @@ using Dravinor.Models;
 using Dravinor.Tasks;
 using Dravinor.UIComponent;
 using Misc;
+using loginSettings = Dravinor.AppPreferences.User.Login;
 
 public class LoginController : MonoBehaviour
 {
@@ -689,7 +690,6 @@ public class LoginController : MonoBehaviour
     }
     private void SaveLoginData(UserModel user, AuthenticationResult auth)
     {
-        var loginSettings = AppPreferences.User.Login;
         loginSettings.UserId.Set(user.Id);
         loginSettings.UserName.Set(user.Name);
         loginSettings.DisplayName.Set(user.DisplayName);
@@ -703,9 +703,9 @@ public class LoginController : MonoBehaviour
         // The access token is encrypted with the device identifier as the key. A copied
         // preferences store does not decrypt on another machine.
         loginSettings.AuthAccessToken.Set(EncryptionHelper.Encrypt(auth.GetAccessToken(), Dravinor.SystemInfo.DeviceUniqueIdentifier));
-        // The expiry is stored as int seconds because the preference holds an int. The long from
-        // the server is narrowed here.
-        loginSettings.AuthExpiry.Set((int)auth.GetExpiryTimeSecond());
+        // The expiry is stored as the time it falls due, in Unix seconds, since the preference
+        // holds an int.
+        loginSettings.AuthExpiry.Set((int)new System.DateTimeOffset(auth.GetExpiryTime()).ToUnixTimeSeconds());
     }
 
     private (AuthenticationResult, UserModel) LoadLoginData()
@@ -728,10 +728,11 @@ public class LoginController : MonoBehaviour
         
         // The refresh token is null here because it is never saved. Once the stored access token
         // expires, auto-login stops and the user must sign in manually.
-        var auth    = new AuthenticationResult(userName, accessToken, null, authExpiry);
+        long remainingSeconds = authExpiry - System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        var auth    = new AuthenticationResult(userName, accessToken, null, remainingSeconds);
         // An expired token yields (null, null) rather than a user, so the email field is not
         // prefilled either.
-        if (auth.IsExpired())
+        if (remainingSeconds <= 0 || auth.IsExpired())
         {
             return (null, null);
         }

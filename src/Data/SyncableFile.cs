@@ -176,6 +176,37 @@ namespace Dravinor.Data
         }
 
         /// <summary>
+        /// A file made here. With a local file path, copyData copies that file in under a new id;
+        /// without it the file is taken where it is, its name giving the id and the type.
+        /// </summary>
+        public SyncableFile(FileType fileType = FileType.Undefined, string id = null, string directory = null,
+            string localFilePath = null, bool copyData = true)
+            : this(id ?? (copyData || string.IsNullOrEmpty(localFilePath) ? null : System.IO.Path.GetFileNameWithoutExtension(localFilePath)),
+                string.IsNullOrEmpty(localFilePath) || copyData ? fileType : localFilePath.GetFileType(),
+                directory ?? (copyData || string.IsNullOrEmpty(localFilePath) ? null : System.IO.Path.GetDirectoryName(localFilePath)))
+        {
+            if (copyData && !string.IsNullOrEmpty(localFilePath))
+            {
+                CopyDataFrom(localFilePath);
+            }
+        }
+
+        /// <summary>
+        /// A file as the server describes it (files/{file_id}, or a file object inside a model).
+        /// </summary>
+        public SyncableFile(JObject file, string directory = null)
+            : this(file.SearchField<string>(new List<string> { "file_id", "id" }),
+                file.SearchField<string>(new List<string> { "file_type" }).GetFileType(), directory,
+                file.SearchField<string>(new List<string> { "checksum" }),
+                file.SearchField<long?>(new List<string> { "size" }),
+                file.SearchField<string>(new List<string> { "presigned_url" }),
+                file.SearchField<string>(new List<string> { "presigned_url_expiry_time" }),
+                file.SearchField<string>(new List<string> { "created_at" }),
+                file.SearchField<string>(new List<string> { "updated_at" }))
+        {
+        }
+
+        /// <summary>
         /// A file's local path is stored in a metadata file in JSON format.
         /// This way we do not need to include this property in every model that
         /// references the file.

@@ -16,6 +16,9 @@ namespace Dravinor.IO
          */
         public static string ToLongPath(this string path)
         {
+            // The prefix is a Windows namespace; other systems take the path as it is.
+            if (!OperatingSystem.IsWindows())
+                return path;
             // ReSharper disable once StringLiteralTypo
             path = path.Replace('/', '\\');
             

@@ -165,6 +165,14 @@ namespace Dravinor.Models
             return IsLocalData ? UploadToServerTask() : UpdateToServerTask();
         }
 
+        /// <summary>
+        /// The model as SaveToCache last wrote it, or null when there is no cache file.
+        /// </summary>
+        protected T ReadFromCache<T>() where T : Model
+        {
+            return File.Exists(LocalJsonFile) ? NewFromJson<T>(File.ReadAllText(LocalJsonFile)) : null;
+        }
+
         public abstract CoroutineTask LoadFromServer();
         public abstract void LoadFromCache();
 

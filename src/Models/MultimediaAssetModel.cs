@@ -82,7 +82,7 @@ namespace Dravinor.Models
         public MultimediaAssetModel(ProjectModel project, string name = null, string localMultimediaFile = null, List<string> ipccc = null, AssetSubType? subTypeOverride = null) 
             : base(project, name: name, ipccc: ipccc, loadStatus: LoadStatus.LoadedFromCache)
         {
-            MultimediaFile = new SyncableFile(localFile: localMultimediaFile);
+            MultimediaFile = new SyncableFile(localFilePath: localMultimediaFile);
 
             if (subTypeOverride.HasValue) 
             {

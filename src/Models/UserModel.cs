@@ -79,6 +79,27 @@ namespace Dravinor.Models
         }
         
         /// <summary>
+        /// A user as the server describes it (login data.user, workspace users); the e-mail is the
+        /// login name.
+        /// </summary>
+        public UserModel(JObject user, SyncableFile profilePicture = null) : this(
+            user.SearchField<string>(new List<string> { "user_id", "id" }),
+            user.SearchField<string>(new List<string> { "email" }),
+            user.SearchField<string>(new List<string> { "display_name" }),
+            user.SearchField<string>(new List<string> { "active_workspace_id" }),
+            user.SearchField<string>(new List<string> { "user_id", "id" }),
+            user.SearchField<string>(new List<string> { "email" }),
+            user.SearchField<string>(new List<string> { "last_login" }),
+            user.SearchField<string>(new List<string> { "first_name" }),
+            user.SearchField<string>(new List<string> { "last_name" }),
+            user.SearchField<string>(new List<string> { "institution" }),
+            user.SearchField<string>(new List<string> { "professional_title" }),
+            profilePicture ?? (user.SearchField<JObject>(new List<string> { "thumbnail" }) is JObject file
+                ? new SyncableFile(file, GetUserProfilePictureDir()) : null))
+        {
+        }
+
+        /// <summary>
         /// An offline user with a generated local id and fixed placeholder names.
         /// </summary>
         public UserModel() : 
@@ -141,8 +162,8 @@ namespace Dravinor.Models
 
         private IEnumerator LoadWorkspaceList()
         {
-            // Status changes are not pushed to listeners during this load.
-            UpdateLoadStatus(LoadStatus.Loading, pushUpdate: false);
+            // Listeners hear of a status only when it changes.
+            UpdateLoadStatus(LoadStatus.Loading, alwaysNotifyObservers: false);
             var workspaceSearchRequest = new WebRequest(CoreApi.Workspace.GetWorkspaces);
             yield return workspaceSearchRequest.Send();
             if (workspaceSearchRequest.Status == TaskStatus.Successful)
@@ -150,11 +171,11 @@ namespace Dravinor.Models
                 // A response whose data field is not an array passes null to the list loader.
                 LoadWorkspaceList(workspaceSearchRequest.GetResult<JObject>().GetValue("data") is JArray resultArray
                     ? resultArray.ToObject<List<JObject>>() : null);
-                UpdateLoadStatus(LoadStatus.LoadedFromServer, pushUpdate: false);
+                UpdateLoadStatus(LoadStatus.LoadedFromServer, alwaysNotifyObservers: false);
             }
             else
             {
-                UpdateLoadStatus(LoadStatus.Failed, pushUpdate: false);
+                UpdateLoadStatus(LoadStatus.Failed, alwaysNotifyObservers: false);
             }
         }
 
@@ -163,6 +184,38 @@ namespace Dravinor.Models
             return LoadWorkspaceList().AsSequentialTask("Loading workspace list");
         }
         
+        public override void LoadFromCache()
+        {
+            var cachedUser = ReadFromCache<UserModel>();
+            if (cachedUser == null)
+            {
+                UpdateLoadStatus(LoadStatus.Failed);
+                return;
+            }
+            WorkspaceList.Clear();
+            WorkspaceList.AddRange(cachedUser.WorkspaceList);
+            WorkspaceList.SelectItemById(cachedUser.ActiveWorkspaceId);
+            UpdateLoadStatus(LoadStatus.LoadedFromCache);
+        }
+
+        public override CoroutineTask UpdateToServerTask()
+        {
+            return new WebRequest(CoreApi.User.Update, new Dictionary<string, object>
+            {
+                {"display_name", DisplayName},
+                {"professional_title", ProfessionalTitle},
+                {"institution", Institution}
+            }).Send().AsSequentialTask("Updating user");
+        }
+
+        /// <summary>
+        /// Accounts are made by sign-up, not uploaded.
+        /// </summary>
+        public override CoroutineTask UploadToServerTask()
+        {
+            return new SuccessfulEmptyTask();
+        }
+
         public CoroutineTask SaveThumbnailToServer()
         {
             // The steps run in order. The server first gives a file id, then the file is uploaded

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Dravinor.Tasks;
 using Dravinor.Collections;
-using Misc.Utils;
 using Dravinor.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -108,6 +107,32 @@ namespace Dravinor.Models
             name: name ?? NAME_OF_NEW
             )
         {
+        }
+
+        /// <summary>
+        /// A workspace as the server lists it (GET workspaces).
+        /// </summary>
+        public WorkspaceModel(JObject workspace) : this(
+            workspace.SearchField<string>(new List<string> { "workspace_id", "id" }),
+            workspace.SearchField<string>(new List<string> { "name" }),
+            workspace.SearchField<string>(new List<string> { "created_at" }),
+            role: workspace.SearchField<string>(new List<string> { "role" }),
+            thumbnail: workspace.SearchField<JObject>(new List<string> { "thumbnail" }) is JObject file ? new SyncableFile(file) : null)
+        {
+        }
+
+        public override void LoadFromCache()
+        {
+            var cachedWorkspace = ReadFromCache<WorkspaceModel>();
+            if (cachedWorkspace == null)
+            {
+                UpdateLoadStatus(LoadStatus.Failed);
+                return;
+            }
+            ProjectList.Clear();
+            ProjectList.AddRange(cachedWorkspace.ProjectList);
+            ProjectList.SelectItemById(cachedWorkspace.ActiveProjectId);
+            UpdateLoadStatus(LoadStatus.LoadedFromCache);
         }
 
         public void SetActiveProjectByIndex(int projectIndex)
@@ -482,7 +507,7 @@ namespace Dravinor.Models
                 },
                 new Dictionary<string, object> { { "workspace_id", Id } },
                 postSuccessAction:postSuccessAction,
-                postExceptionAction:postErrorAction
+                postErrorAction:postErrorAction
                 );
 
             yield return request.Send(progressTracker);
@@ -512,10 +537,10 @@ namespace Dravinor.Models
 
             var request = new WebRequest(
                 CoreApi.Workspace.RemoveMember,
-                parameters: null,
+                data: null,
                 queryParameters: new Dictionary<string,object> { { "workspace_id", Id }, { "user_id", userId } },
                 postSuccessAction:postSuccessAction,
-                postExceptionAction:postErrorAction
+                postErrorAction:postErrorAction
                 );
 
             yield return request.Send(progressTracker);
@@ -563,7 +588,7 @@ namespace Dravinor.Models
                     { "user_id",  userId}
                 },
                 postSuccessAction:postSuccessAction,
-                postExceptionAction:postErrorAction
+                postErrorAction:postErrorAction
                 );
 
             yield return request.Send(progressTracker);
@@ -619,7 +644,7 @@ namespace Dravinor.Models
                 {
                     { "workspace_id", Id }
                 },
-                parameters:new Dictionary<string, object> {
+                data:new Dictionary<string, object> {
                 { "thumbnail_file", ThumbnailFile.Id }
                 }
             );

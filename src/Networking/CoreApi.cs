@@ -1,4 +1,3 @@
-using Dravinor.App;
 
 namespace Dravinor.Networking
 {
@@ -10,7 +9,7 @@ namespace Dravinor.Networking
     public class CoreApi : WebApi
     {
         // Constants
-        protected override string BaseUrl => "https://api.service.example/api/v5";
+        protected override string BaseUrl => System.Environment.GetEnvironmentVariable("OBVANEX_CORE_API_URL") ?? "https://api.service.example/api/v5";
 
         // Constructor
         // The 3rd argument is used to indicate whether the user has logged in or not.

@@ -1,4 +1,3 @@
-using Dravinor.App;
 
 namespace Dravinor.Networking
 {
@@ -9,7 +8,7 @@ namespace Dravinor.Networking
     public class QuizApi : WebApi
     {
         // Constants
-        protected override string BaseUrl => "https://quiz.service.example/api/v1";
+        protected override string BaseUrl => System.Environment.GetEnvironmentVariable("OBVANEX_QUIZ_API_URL") ?? "https://quiz.service.example/api/v1";
 
         // Constructor
         // The 3rd argument is used to indicate whether the user has logged in or not.

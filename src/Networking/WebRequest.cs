@@ -154,13 +154,13 @@ namespace Dravinor.Networking
             // request falls back to a plain Get and the body is kept in memory.
             if ( this.requestType == WebRequestType.GetFile )
             {
-                if ( !string.IsNullOrEmpty(this.localFilePath)  && File.PrepareFileForWriting(this.localFilePath) )
+                if ( !string.IsNullOrEmpty(this.localFilePath)  && File.PrepareFileForWriting(this.localFilePath, true) )
                 {
                     // The download goes to a temporary file first and is moved to the target only
                     // after success and the checksum check, so a failed trial never leaves a
                     // partial file at the target.
                     tempFilePath = AppResource.GenerateTempFilePath();
-                    File.PrepareFileForWriting( tempFilePath );
+                    File.PrepareFileForWriting( tempFilePath, true );
                 }
                 else
                 {

@@ -1,0 +1,7 @@
+namespace Dravinor.Base
+{
+    public interface IHasId
+    {
+        string Id { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using Dravinor.Data;
+
+namespace Dravinor.Base
+{
+    public interface IHasThumbnail
+    {
+        SyncableFile ThumbnailFile { get; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Dravinor.Networking
+{
+    public enum WebRequestType
+    {
+        Get,
+        GetFile,
+        Post,
+        Put,
+        Patch,
+        Delete
+    }
+}

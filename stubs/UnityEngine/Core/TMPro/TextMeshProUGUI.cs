@@ -1,0 +1,5 @@
+// Stand-in for TMPro.TextMeshProUGUI (TextMesh Pro package): UI text values.
+namespace TMPro
+{
+    public class TextMeshProUGUI : TMP_Text { }
+}

@@ -1,0 +1,340 @@
+// Stand-in driver (no Unity counterpart): lets the stand-in player and the tests find, read and operate UI Toolkit elements as a person would, through Unity's events and value setters.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine.UIElements.StandIn
+{
+    public static class UiDriver
+    {
+        /// <summary>Root elements of every live (enabled, attached) UIDocument, across all panels.</summary>
+        public static IEnumerable<VisualElement> Roots =>
+            Panel.all.SelectMany(p => p.documents.ToArray()).Where(d => d != null && d.isLive).Select(d => d.rootIfBuilt).ToList();
+
+        // Everything shown on the panels: the documents' roots and overlays such as an open dropdown menu.
+        static IEnumerable<VisualElement> Tops => Panel.all.SelectMany(p => p.visualTree.childrenInternal.ToArray()).ToList();
+
+        /// <summary>The first element with this name that is shown (see IsShown) and enabled in the hierarchy; null if none.</summary>
+        public static VisualElement Find(string name)
+        {
+            foreach (var top in Tops)
+            {
+                var hit = FindIn(top, name);
+                if (hit != null) return hit;
+            }
+            return null;
+        }
+
+        static VisualElement FindIn(VisualElement ve, string name)
+        {
+            if (!LayoutCalculator.IsDisplayed(ve) || ve.resolvedStyle.visibility == Visibility.Hidden) return null;
+            if (ve.name == name && ve.enabledInHierarchy) return ve;
+            foreach (var c in ve.childrenInternal.ToArray())
+            {
+                var hit = FindIn(c, name);
+                if (hit != null) return hit;
+            }
+            return null;
+        }
+
+        /// <summary>True when the element is attached to a panel and neither it nor an ancestor has display None or visibility Hidden.</summary>
+        public static bool IsShown(VisualElement e)
+        {
+            if (e == null || e.panel == null) return false;
+            for (var v = e; v != null; v = v.hierarchy.parent)
+                if (v.resolvedStyle.display == DisplayStyle.None || v.resolvedStyle.visibility == Visibility.Hidden) return false;
+            return true;
+        }
+
+        /// <summary>
+        /// A left click at the element's centre: focus moves to the nearest focusable element (or away), then PointerDown, MouseDown,
+        /// PointerUp, MouseUp (to the mouse-capturing element if any) and ClickEvent. Buttons fire through their Clickable,
+        /// toggles flip, ToggleButtonGroup buttons toggle their bit, a Tab's header selects it.
+        /// </summary>
+        public static void Click(VisualElement e)
+        {
+            if (e == null) throw new ArgumentNullException(nameof(e));
+            if (e is Tab tab && tab.tabHeader.panel != null) e = tab.tabHeader;
+            var target = e;
+            while (target != null && target.pickingMode == PickingMode.Ignore) target = target.hierarchy.parent;
+            if (target == null || target.panel == null) target = e;
+            if (target.panel == null) throw new InvalidOperationException($"{Describe(e)} is not attached to a panel");
+
+            var menu = DropdownField.openMenu;
+            if (menu != null && target != menu && !menu.Contains(target)) DropdownField.CloseOpenMenu();
+
+            var fc = target.panel.focusController;
+            VisualElement focusTarget = null;
+            for (var f = target; f != null; f = f.hierarchy.parent)
+                if (f.canGrabFocus) { focusTarget = f; break; }
+            if (focusTarget != null) focusTarget.Focus();
+            else (fc.focusedElement as Focusable)?.Blur();
+
+            var r = target.worldBound;
+            var pos = new Vector2(r.x + r.width / 2, r.y + r.height / 2);
+            Send(target, PointerDownEvent.GetPooled(pos, 0, 1));
+            Send(target, MouseDownEvent.GetPooled(pos, 0, 1));
+            var upTarget = MouseCaptureController.capturedElement as VisualElement ?? target;
+            Send(upTarget, PointerUpEvent.GetPooled(pos, 0, 1));
+            upTarget = MouseCaptureController.capturedElement as VisualElement ?? target;
+            Send(upTarget, MouseUpEvent.GetPooled(pos, 0, 1));
+            if (target.panel != null) Send(target, ClickEvent.GetPooled(pos, 0, 1));
+        }
+
+        static void Send(VisualElement target, EventBase evt)
+        {
+            using (evt)
+            {
+                evt.target = target;
+                target.SendEvent(evt);
+            }
+        }
+
+        /// <summary>
+        /// Focuses the text input at or inside e, sets the value of the first TextField (or other INotifyValueChanged&lt;string&gt;)
+        /// at or inside e through its value setter (so ChangeEvent&lt;string&gt; fires), then blurs it (FocusOutEvent).
+        /// </summary>
+        public static void Type(VisualElement e, string text)
+        {
+            if (e == null) throw new ArgumentNullException(nameof(e));
+            text ??= string.Empty;
+            var tf = e as TextField ?? e.Q<TextField>();
+            if (tf != null)
+            {
+                tf.textElement.Focus();
+                if (tf.isReadOnly)
+                {
+                    tf.panel?.focusController.focusedElement?.Blur();
+                    throw new InvalidOperationException($"{Describe(tf)} is read-only");
+                }
+                tf.value = text;
+                tf.SelectRange(tf.text.Length, tf.text.Length);
+                tf.panel?.focusController.focusedElement?.Blur();
+                return;
+            }
+            var field = e as INotifyValueChanged<string> ?? e.Query<VisualElement>().ToList().OfType<INotifyValueChanged<string>>().FirstOrDefault(x => x is not TextElement);
+            if (field == null) throw new InvalidOperationException($"{Describe(e)} holds no text field");
+            var fe = (VisualElement)field;
+            fe.Focus();
+            field.value = text;
+            fe.panel?.focusController.focusedElement?.Blur();
+        }
+
+        /// <summary>
+        /// KeyDownEvent then KeyUpEvent with this key code (and its character), at the focused element inside e (a text input inside e
+        /// is focused first), else at e. Return/KeypadEnter also send NavigationSubmitEvent and Escape NavigationCancelEvent, as the player's input does.
+        /// </summary>
+        public static void Key(VisualElement e, KeyCode key)
+        {
+            if (e == null) throw new ArgumentNullException(nameof(e));
+            var fc = e.panel?.focusController;
+            VisualElement target = null;
+            if (fc?.focusedElement is VisualElement f && (f == e || e.Contains(f))) target = f;
+            if (target == null)
+            {
+                var tf = e as TextField ?? e.Q<TextField>();
+                if (tf != null)
+                {
+                    tf.textElement.Focus();
+                    if (fc?.focusedElement is VisualElement f2 && (f2 == e || e.Contains(f2))) target = f2;
+                }
+            }
+            target ??= e;
+            bool shift = false;
+            char c = CharFor(key, shift);
+            Send(target, KeyDownEvent.GetPooled(c, key, shift));
+            if (target.panel != null)
+            {
+                if (key == KeyCode.Return || key == KeyCode.KeypadEnter) Send(target, new NavigationSubmitEvent());
+                else if (key == KeyCode.Escape) Send(target, new NavigationCancelEvent());
+            }
+            if (target.panel != null) Send(target, KeyUpEvent.GetPooled(c, key, shift));
+        }
+
+        static char CharFor(KeyCode key, bool shift)
+        {
+            if (key >= KeyCode.A && key <= KeyCode.Z) return (char)((shift ? 'A' : 'a') + (key - KeyCode.A));
+            if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return (char)('0' + (key - KeyCode.Alpha0));
+            if (key >= KeyCode.Keypad0 && key <= KeyCode.Keypad9) return (char)('0' + (key - KeyCode.Keypad0));
+            return key switch
+            {
+                KeyCode.Space => ' ',
+                KeyCode.Return or KeyCode.KeypadEnter => '\n',
+                KeyCode.Tab => '\t',
+                KeyCode.Minus or KeyCode.KeypadMinus => '-',
+                KeyCode.Period or KeyCode.KeypadPeriod => '.',
+                KeyCode.Comma => ',',
+                KeyCode.Slash or KeyCode.KeypadDivide => '/',
+                KeyCode.KeypadPlus => '+',
+                KeyCode.KeypadMultiply => '*',
+                _ => '\0',
+            };
+        }
+
+        /// <summary>
+        /// Picks a value: a DropdownField at or inside e by choice text or index number; "a:b" on a MinMaxSlider; a number on a slider;
+        /// otherwise the value of an INotifyValueChanged&lt;string&gt; at or inside e. Values are set with notification.
+        /// </summary>
+        public static void Select(VisualElement e, string value)
+        {
+            if (e == null) throw new ArgumentNullException(nameof(e));
+            DropdownField.CloseOpenMenu();
+            var dd = e as DropdownField ?? e.Q<DropdownField>();
+            if (dd != null)
+            {
+                if (dd.choices.Contains(value)) dd.value = value;
+                else if (int.TryParse(value, out var i) && i >= 0 && i < dd.choices.Count) dd.index = i;
+                else
+                {
+                    var ci = dd.choices.FindIndex(c => string.Equals(c?.Trim(), value?.Trim(), StringComparison.OrdinalIgnoreCase));
+                    if (ci < 0) throw new ArgumentException($"'{value}' is not a choice of {Describe(dd)}: {string.Join(" | ", dd.choices)}");
+                    dd.index = ci;
+                }
+                return;
+            }
+            var mm = e as MinMaxSlider ?? e.Q<MinMaxSlider>();
+            if (mm != null)
+            {
+                var parts = value.Split(':');
+                if (parts.Length == 2 && StyleParser.TryFloat(parts[0], out var a) && StyleParser.TryFloat(parts[1], out var b)) mm.value = new Vector2(a, b);
+                else if (StyleParser.TryFloat(value, out var lo)) mm.minValue = lo;
+                else throw new ArgumentException($"'{value}' is not \"min:max\" for {Describe(mm)}");
+                return;
+            }
+            if ((IsSlider(e) || e.Query<VisualElement>().ToList().Any(IsSlider)) && StyleParser.TryFloat(value, out var f))
+            {
+                Slide(e, f);
+                return;
+            }
+            var sField = e as INotifyValueChanged<string> ?? e.Query<VisualElement>().ToList().OfType<INotifyValueChanged<string>>().FirstOrDefault(x => x is not TextElement);
+            if (sField != null)
+            {
+                sField.value = value;
+                return;
+            }
+            if (bool.TryParse(value, out var bv))
+            {
+                var bField = FindBool(e);
+                if (bField != null)
+                {
+                    bField.value = bv;
+                    return;
+                }
+            }
+            throw new InvalidOperationException($"{Describe(e)} has nothing to select from");
+        }
+
+        static bool IsSlider(VisualElement v) => v is BaseSlider<float> || v is BaseSlider<int> || v is MinMaxSlider;
+
+        /// <summary>Sets a Slider / SliderInt / BaseSlider&lt;float&gt; at or inside e (MinMaxSlider: its low value), with notification.</summary>
+        public static void Slide(VisualElement e, float value)
+        {
+            if (e == null) throw new ArgumentNullException(nameof(e));
+            var s = IsSlider(e) ? e : e.Query<VisualElement>().ToList().FirstOrDefault(IsSlider);
+            switch (s)
+            {
+                case BaseSlider<float> f: f.value = value; break;
+                case BaseSlider<int> i: i.value = (int)Math.Round(value); break;
+                case MinMaxSlider mm: mm.minValue = value; break;
+                default: throw new InvalidOperationException($"{Describe(e)} holds no slider");
+            }
+        }
+
+        /// <summary>Flips a Toggle / BaseField&lt;bool&gt; / INotifyValueChanged&lt;bool&gt; (e.g. a Foldout) at or inside e, with notification.</summary>
+        public static void Toggle(VisualElement e)
+        {
+            if (e == null) throw new ArgumentNullException(nameof(e));
+            var b = FindBool(e) ?? throw new InvalidOperationException($"{Describe(e)} holds no toggle");
+            b.value = !b.value;
+        }
+
+        static INotifyValueChanged<bool> FindBool(VisualElement e) =>
+            e as INotifyValueChanged<bool> ?? e.Query<VisualElement>().ToList().OfType<INotifyValueChanged<bool>>().FirstOrDefault();
+
+        /// <summary>Runs each panel's update once: due schedule items, then layout and GeometryChangedEvent.</summary>
+        public static void Tick()
+        {
+            foreach (var p in Panel.all) p.Tick();
+        }
+
+        /// <summary>
+        /// The shown element tree of every panel, one line per element, indented by depth: TypeName #name "text" =value [disabled].
+        /// Hidden subtrees are skipped; unnamed plain VisualElements without text are left out (their children are kept).
+        /// </summary>
+        public static string Dump()
+        {
+            var sb = new StringBuilder();
+            foreach (var top in Tops) DumpIn(top, 0, sb);
+            return sb.ToString();
+        }
+
+        static void DumpIn(VisualElement ve, int depth, StringBuilder sb)
+        {
+            if (!LayoutCalculator.IsDisplayed(ve) || ve.resolvedStyle.visibility == Visibility.Hidden) return;
+            if (IsInnerPart(ve)) return;
+            bool plain = (ve.GetType() == typeof(VisualElement) || ve.GetType() == typeof(TemplateContainer))
+                && (string.IsNullOrEmpty(ve.name) || ve.name.StartsWith("unity-"));
+            if (!plain)
+            {
+                sb.Append(' ', depth * 2).Append(Describe(ve));
+                sb.Append('\n');
+                depth++;
+            }
+            foreach (var c in ve.childrenInternal.ToArray()) DumpIn(c, depth, sb);
+        }
+
+        // Inner parts of built-in controls that the control's own line already tells.
+        static bool IsInnerPart(VisualElement ve)
+        {
+            var p = ve.hierarchy.parent;
+            if (ve is TextElement te && string.IsNullOrEmpty(te.text) && ve.GetType().Assembly == typeof(VisualElement).Assembly
+                && string.IsNullOrEmpty(ve.name)) return true;
+            for (var a = p; a != null; a = a.hierarchy.parent)
+            {
+                if (a is TextInputBaseField<string> tf && ve == tf.textElement) return true;
+                if (a is DropdownField dd && ve == dd.textElement) return true;
+                if (a.GetType().Assembly != typeof(VisualElement).Assembly) break;
+            }
+            return false;
+        }
+
+        static string Describe(VisualElement ve)
+        {
+            var sb = new StringBuilder(ve.GetType().Name);
+            if (!string.IsNullOrEmpty(ve.name)) sb.Append(" #").Append(ve.name);
+            string text = ve switch
+            {
+                TextElement t => t.text,
+                Foldout f => f.text,
+                Tab t => t.label,
+                _ => null,
+            };
+            if (ve is BaseBoolField bb && !string.IsNullOrEmpty(bb.text)) text = bb.text;
+            if (!string.IsNullOrEmpty(text)) sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
+            var value = ValueOf(ve);
+            if (value != null) sb.Append(" =").Append(value);
+            if (!ve.enabledInHierarchy) sb.Append(" [disabled]");
+            return sb.ToString();
+        }
+
+        static string ValueOf(VisualElement ve)
+        {
+            if (ve is TextElement) return null;
+            if (ve is TextField tf) return tf.isPasswordField ? new string(tf.maskChar == '\0' ? '*' : tf.maskChar, tf.value.Length) : tf.value;
+            var iface = ve.GetType().GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(INotifyValueChanged<>));
+            if (iface == null) return null;
+            var v = iface.GetProperty("value").GetValue(ve);
+            return v switch
+            {
+                null => "",
+                float f => f.ToString("0.###", CultureInfo.InvariantCulture),
+                double d => d.ToString("0.###", CultureInfo.InvariantCulture),
+                Vector2 v2 => v2.x.ToString("0.###", CultureInfo.InvariantCulture) + ":" + v2.y.ToString("0.###", CultureInfo.InvariantCulture),
+                IFormattable fm => fm.ToString(null, CultureInfo.InvariantCulture),
+                _ => v.ToString(),
+            };
+        }
+    }
+}

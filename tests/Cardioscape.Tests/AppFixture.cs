@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using Dravinor.StandIn.Player;
+using Dravinor.StandIn.Server;
+using UnityEngine;
+using UnityEngine.UIElements;
+using UnityEngine.UIElements.StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Cardioscape.Tests
+{
+    /// <summary>
+    /// One server stand-in on a free loopback port and one player for all tests; the app's home,
+    /// working directory and settings point at a fresh folder.
+    /// </summary>
+    public sealed class AppFixture : IDisposable
+    {
+        public static readonly string WorkDir = Directory.CreateTempSubdirectory("cardioscape-tests-").FullName;
+        public ServerHost.Handle Server { get; }
+        public PlayerHost Player { get; } = new PlayerHost();
+
+        public AppFixture()
+        {
+            Environment.SetEnvironmentVariable("HOME", WorkDir);
+            Directory.SetCurrentDirectory(WorkDir);
+            Server = ServerHost.Start();
+            Environment.SetEnvironmentVariable("OBVANEX_CORE_API_URL", Server.CoreApiUrl);
+            Environment.SetEnvironmentVariable("OBVANEX_QUIZ_API_URL", Server.QuizApiUrl);
+        }
+
+        /// <summary>
+        /// Starts the app as a fresh launch would; prefs survive unless cleared.
+        /// </summary>
+        public void Start(bool clearPrefs = true)
+        {
+            if (clearPrefs)
+            {
+                PlayerPrefs.DeleteAll();
+                PlayerPrefs.Save();
+            }
+            Player.Boot();
+            Player.Wait(0.1);
+        }
+
+        public string SignUpAccount(string email, string password = "secret-pass-1")
+        {
+            using var client = new HttpClient();
+            var body = $"{{\"email\":\"{email}\",\"password\":\"{password}\",\"display_name\":\"Dr {email}\",\"first_name\":\"Ada\",\"last_name\":\"Lee\",\"institution\":\"Heart Lab\",\"professional_title\":\"Surgeon\"}}";
+            var response = client.PostAsync(Server.CoreApiUrl + "/users/sign-up", new StringContent(body, Encoding.UTF8, "application/json")).Result;
+            Assert.True(response.IsSuccessStatusCode, response.Content.ReadAsStringAsync().Result);
+            return password;
+        }
+
+        public void Do(params string[] commands)
+        {
+            foreach (var command in commands)
+            {
+                var output = Player.Execute(command);
+                Assert.False(output.StartsWith("error") || output.StartsWith("unknown"), command + ": " + output);
+            }
+        }
+
+        public T Find<T>(string name) where T : VisualElement
+        {
+            return Assert.IsAssignableFrom<T>(UiDriver.Find(name));
+        }
+
+        public string Text(string name) => Find<Label>(name).text;
+
+        public string Value(string name) => ((INotifyValueChanged<string>)UiDriver.Find(name)).value;
+
+        public bool WaitForText(string name, string fragment) =>
+            Player.WaitUntil(() => UiDriver.Find(name) is Label label && label.text != null && label.text.Contains(fragment));
+
+        public void Dispose()
+        {
+            Server.Dispose();
+        }
+    }
+
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<AppFixture>
+    {
+    }
+}
