@@ -72,6 +72,23 @@ namespace Dravinor
         }
 
         /// <summary>
+        /// SearchField over names given one by one or as a target-typed list (new() { ... }),
+        /// ignoring case, with default(T) when none matches.
+        /// </summary>
+        public static T SearchField<T>(this JObject jObject, params List<string> searchList)
+        {
+            return jObject.SearchField(searchList as IEnumerable<string>, true, default(T));
+        }
+
+        /// <summary>
+        /// SearchField over two names, so a default value can be named after them.
+        /// </summary>
+        public static T SearchField<T>(this JObject jObject, string fieldName, string alternativeFieldName, bool ignoreCase = true, T defaultValue = default)
+        {
+            return jObject.SearchField(new[] { fieldName, alternativeFieldName } as IEnumerable<string>, ignoreCase, defaultValue);
+        }
+
+        /// <summary>
         /// Wraps the object's text in brackets and quotes, so 5 becomes ["5"].
         /// </summary>
         public static string ToStringOfList(this object obj) {

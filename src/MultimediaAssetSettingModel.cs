@@ -1,8 +1,8 @@
 using Dravinor.Data;
 using Dravinor.Models;
-using Dravinor.Serializables;
 using Dravinor.Tasks;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 
 namespace Dravinor
@@ -41,6 +41,19 @@ namespace Dravinor
             ThumbnailFile.OnPropertyChanged += RegisterChange;
         }
 
+        /// <summary>
+        /// A setting as the server lists it with its project.
+        /// </summary>
+        public MultimediaAssetSettingModel(AssetModel asset, JObject jsonObject)
+            : this(asset,
+                jsonObject.SearchField<string>("id", "asset_setting_id"),
+                jsonObject.GetField<string>("name"),
+                jsonObject.SearchField<string>("creator_id", "CreatorId"),
+                jsonObject.SearchField<string>("thumbnail_file", "thumbnail"))
+        {
+            CreationTimeStamp = jsonObject.SearchField<string>("created_at", "creation_timestamp");
+        }
+
         public override Dictionary<string, object> GetData()
         {
             Dictionary<string, object> data = new Dictionary<string, object>();
@@ -59,6 +72,24 @@ namespace Dravinor
                       Name,
                       CreatorId,
                       ThumbnailFile.Id);
+        }
+
+        /// <summary>
+        /// Copies the transform and a copy of each label onto another multimedia setting; its id,
+        /// name, creator, asset and thumbnail stay its own. Any other setting type is left as it is.
+        /// </summary>
+        public override void ShallowCopy(AssetSettingModel targetAssetSetting)
+        {
+            if (targetAssetSetting is MultimediaAssetSettingModel assetSetting)
+            {
+                assetSetting.Transform = Transform;
+                assetSetting.LabelList = LabelList?.ConvertAll(label => label.ShallowCopy());
+            }
+        }
+
+        public override void LoadFromCache()
+        {
+            LoadFromCache<MultimediaAssetSettingModel>();
         }
 
         public override CoroutineTask UpdateToServerTask()

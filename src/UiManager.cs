@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Dravinor.Appdata;
 using Dravinor.Base;
 using Dravinor.Controllers;
 using Dravinor.UIComponent;

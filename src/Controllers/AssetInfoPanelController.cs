@@ -1,6 +1,5 @@
 using Dravinor.Networking;
 using Dravinor.Tasks;
-using Dravinor.Utility;
 using Dravinor.Views;
 using static Dravinor.Networking.PublicPortal;
 using Dravinor.Models;

@@ -50,7 +50,7 @@ namespace Dravinor.Controllers
 		{
 			// The workspace only goes to the server; it is not added to any local list here.
 			WorkspaceModel newWorkspace = new WorkspaceModel(name);
-			newWorkspace.UploadTask().StartAsCoroutine();
+			newWorkspace.UploadTask(makeWorkspaceActive: true).StartAsCoroutine();
 		}
 	}
 }

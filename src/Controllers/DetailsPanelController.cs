@@ -1,6 +1,5 @@
 using Dravinor.Base;
 using Dravinor.Data;
-using Dravinor.ExtensionMethods;
 using Dravinor.Models;
 using Dravinor.ViewModels;
 using Dravinor.Views;

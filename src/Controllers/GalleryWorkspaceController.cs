@@ -8,7 +8,6 @@ using Dravinor.Controllers;
 using Dravinor.Models;
 using Dravinor.Networking;
 using Dravinor.Tasks;
-using Dravinor.UI.View;
 using Dravinor.Views;
 using UnityEngine.Networking;
 using UnityEngine.UIElements;
@@ -155,8 +154,8 @@ namespace Dravinor.Controllers
         public void ReloadWorkspace()
         {
             var currentWorkspace = GetSubscribed<WorkspaceModel>();
-            // reload: true fetches again even when the workspace is already loaded.
-            currentWorkspace?.Load(reload: true);
+            // forceReload: true fetches again even when the workspace is already loaded.
+            currentWorkspace?.Load(forceReload: true);
         }
         
         // Method to send an HTML email through the SMTP server
@@ -208,17 +207,17 @@ namespace Dravinor.Controllers
         /// </summary>
         private void CreateSubControllers()
         {
-            Create <ShareProjectPanelController> (primaryUIDocument: primaryUIDocument);
-            Create <ProjectInfoController>       (primaryUIDocument: primaryUIDocument);
-            Create <CurriculaLessonInfoController>(primaryUIDocument: primaryUIDocument);
-            Create <WorkspaceInfoController>     (primaryUIDocument: primaryUIDocument);
-            Create <CreateProjectController>     (primaryUIDocument: primaryUIDocument);
-            Create <CurriculaController>         (primaryUIDocument: primaryUIDocument);
-            Create <CreateCurriculaController>   (primaryUIDocument: primaryUIDocument);
-            Create <AddAssetPanelController>     (primaryUIDocument: primaryUIDocument);
-            Create <EditWorkspacePanelController>(primaryUIDocument: primaryUIDocument);
-            Create <CreateWorkspacePanelController>(primaryUIDocument: primaryUIDocument);
-            Create <LicensePanelController>      (primaryUIDocument: primaryUIDocument);
+            Create <ShareProjectPanelController> (primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <ProjectInfoController>       (primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <CurriculaLessonInfoController>(primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <WorkspaceInfoController>     (primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <CreateProjectController>     (primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <CurriculaController>         (primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <CreateCurriculaController>   (primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <AddAssetPanelController>     (primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <EditWorkspacePanelController>(primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <CreateWorkspacePanelController>(primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <LicensePanelController>      (primaryUIDocument: primaryUIDocument, observableList: null);
         }
         public void SubmitStudioInquiry()
         {

@@ -152,9 +152,9 @@ namespace Dravinor.Controllers
 
             // If no splitscreen holds the asset or it is not loaded yet, the look-at target is
             // left unchanged.
-            if (splitscreenSetting is not null && splitscreenSetting.GetViewModel(activateView: false).IsLoaded)
+            if (splitscreenSetting is not null && splitscreenSetting.GetViewModel(isDefaultSelected: false).IsLoaded)
             {
-                var camera = splitscreenSetting.GetViewModel(activateView: false).CameraGameObject;
+                var camera = splitscreenSetting.GetViewModel(isDefaultSelected: false).CameraGameObject;
                 labelViewModel.LookAtComponent.LookAtTarget = camera.transform;
                 if (labelViewModel.GameObject)
                 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Dravinor.Controllers;
 using Dravinor.Models;
-using Dravinor.UI.View;
 using Dravinor.Views;
 
 namespace Dravinor.Controllers

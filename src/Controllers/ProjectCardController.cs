@@ -1,7 +1,6 @@
 using Dravinor.Controllers;
 using Dravinor.Models;
 using Dravinor.Tasks;
-using Dravinor.UI.View;
 using Dravinor.Views;
 using UnityEngine.UIElements;
 using UnityEngine.SceneManagement;
@@ -9,7 +8,6 @@ using UnityEngine;
 using Dravinor.Collections;
 using System.Collections.Generic;
 using Dravinor.Networking;
-using Newtonsoft.Json.Linq;
 using System;
 using Dravinor.Base;
 using System.Collections;

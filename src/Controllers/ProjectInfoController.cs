@@ -1,7 +1,6 @@
 using Dravinor.Networking;
 using Dravinor.Models;
 using UnityEngine;
-using Dravinor.Utility;
 using Dravinor.Views;
 using Dravinor.Collections;
 using Dravinor.Tasks;

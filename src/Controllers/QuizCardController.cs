@@ -1,7 +1,6 @@
 using Dravinor.Controllers;
 using Dravinor.Models;
 using Dravinor.Tasks;
-using Dravinor.UI.View;
 using Dravinor.Views;
 using UnityEngine.UIElements;
 using UnityEngine.SceneManagement;

@@ -1,6 +1,4 @@
 using UnityEngine.UIElements;
-using static Dravinor.Constants.Constants;
-using static Dravinor.Services.File;
 using Dravinor.Models;
 using Dravinor.Tasks;
 using System;

@@ -3,7 +3,7 @@ using Dravinor.Controllers;
 using Dravinor.Models;
 using Dravinor.Networking;
 using Dravinor.Tasks;
-using Dravinor.Unity.Controllers;
+using Dravinor.Collections;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TMPro;

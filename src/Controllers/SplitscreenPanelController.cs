@@ -10,7 +10,6 @@ using Dravinor.Models;
 using Dravinor.Data;
 using UnityEngine;
 using UnityEngine.UIElements;
-using static Dravinor.UiUtils;
 
 namespace Dravinor.Controllers
 {

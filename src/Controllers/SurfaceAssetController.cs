@@ -5,7 +5,6 @@ using Dravinor.Views;
 using UnityEngine;
 using System;
 using UnityEngine.UIElements;
-using static Dravinor.UiUtils;
 
 namespace Dravinor.Controllers
 {

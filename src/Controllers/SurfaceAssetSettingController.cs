@@ -1,12 +1,10 @@
 #nullable enable
-using Dravinor.UI;
 using Dravinor.Base;
 using Dravinor.Models;
 using Dravinor.ViewModels;
 using Dravinor.Views;
 using UnityEngine;
 using UnityEngine.UIElements;
-using static Dravinor.UiUtils;
 
 namespace Dravinor.Controllers
 {

@@ -1,10 +1,8 @@
 #nullable enable
-using Dravinor.UI;
 using Dravinor.Base;
 using Dravinor.ViewModels;
 using Dravinor.Views;
 using UnityEngine.UIElements;
-using static Dravinor.UiUtils;
 
 namespace Dravinor.Controllers
 {

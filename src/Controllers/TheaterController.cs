@@ -5,6 +5,7 @@ using Dravinor.ViewModels;
 using Dravinor.Base;
 using Dravinor.Data;
 using Dravinor.Models;
+using Dravinor.Tasks;
 using Dravinor.Views;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -308,16 +308,16 @@ namespace Dravinor.Controllers
             (
                 FileType.Mp4,
                 recording.Name,
-                filePathDirectory: UiManager.GetResolvedRecordingPath(),
-                filePathSource: recording.MultimediaFile.LocalPath
+                directory: UiManager.GetResolvedRecordingPath(),
+                localFilePath: recording.MultimediaFile.LocalPath
             );
 
-            Utils.ShowInExplorer(syncableFile.LocalPath);
+            Misc.Utils.ShowInExplorer(syncableFile.LocalPath);
         }
 
         private static void OpenProjectRecordingInDefaultApp(MultimediaAssetViewModel recording)
         {
-            Utils.OpenInDefaultApp(recording.MultimediaAssetModel.MultimediaFile.LocalPath);
+            Misc.Utils.OpenInDefaultApp(recording.MultimediaAssetModel.MultimediaFile.LocalPath);
         }
 
 
@@ -373,7 +373,7 @@ namespace Dravinor.Controllers
         {
             // A fresh model wraps the finished file; it stays temporary until the user saves it.
             PreviewingRecording = new MultimediaAssetModel(projectViewModel.ProjectModel, name: null,
-                filePath: handler.FinalPath).GetViewModel() as MultimediaAssetViewModel;
+                localMultimediaFile: handler.FinalPath).GetViewModel() as MultimediaAssetViewModel;
 
             if (PreviewingRecording == null)
             {

@@ -11,7 +11,11 @@ namespace Dravinor.Data
         None = 0,
         Volumetric = 1,
         Surface = 1 << 1,
-        Multimedia = 1 << 2
+        Multimedia = 1 << 2,
+        /// <summary>
+        /// Not a type of its own: a filter flag for projects whose asset settings carry labels.
+        /// </summary>
+        Labelled = 1 << 3
     }
 
     public static class AssetTypeExtensions

@@ -629,7 +629,7 @@ namespace Dravinor.Data
 
             Logger.LogDebug($"Download data from: {DownloadUrl?.Split('?')[0]}", this);
             // The stored SHA256Checksum is passed along for the download to check against.
-            var request = WebRequest.GetFile(DownloadUrl, LocalPath, checksum: SHA256Checksum);
+            var request = WebRequest.GetFile(DownloadUrl, LocalPath, sha256Checksum: SHA256Checksum);
             yield return request.Send(progressTracker);
             if (request.Status == Tasks.TaskStatus.Successful)
             {

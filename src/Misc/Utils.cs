@@ -8,6 +8,24 @@ namespace Misc {
     #region Single Utilities per Component
 
     public static class Utils {
+        /// <summary>
+        /// Opens the folder that holds <paramref name="path"/> in the system's file browser.
+        /// </summary>
+        public static void ShowInExplorer(string path) {
+            if (string.IsNullOrEmpty(path)) return;
+            string folder = System.IO.Directory.Exists(path) ? path : System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path));
+            Application.OpenURL(new Uri(folder).AbsoluteUri);
+        }
+
+        /// <summary>
+        /// Opens the file at <paramref name="path"/> with the application the system uses for its
+        /// type.
+        /// </summary>
+        public static void OpenInDefaultApp(string path) {
+            if (string.IsNullOrEmpty(path)) return;
+            Application.OpenURL(new Uri(System.IO.Path.GetFullPath(path)).AbsoluteUri);
+        }
+
         public static class Video {
             public static string FormatTimer(double time) {
                 int seconds = (int)time % 60;

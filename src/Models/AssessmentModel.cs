@@ -63,7 +63,7 @@ namespace Dravinor.Models
                 // of sending a duplicate request.
                 loadedQuizByWorkspaceID = AppSession.CurrentUser.ActiveWorkspace.Id;
                 WebRequest webRequest = new WebRequest(
-                    QuizApi.Workspace.ListQuizzes, urlArguments:
+                    QuizApi.Workspace.ListQuizzes, queryParameters:
                     new Dictionary<string, object>()
                     {
                         { "workspace_id", AppSession.CurrentUser.ActiveWorkspace.Id }
@@ -105,7 +105,7 @@ namespace Dravinor.Models
         {
             UpdateLoadStatus(LoadStatus.Loading);
             WebRequest webRequest = new WebRequest(
-                QuizApi.Question.GetChoices, urlArguments:
+                QuizApi.Question.GetChoices, queryParameters:
                 new Dictionary<string, object>()
                 {
                     { "quiz_id", activeQuiz.Id }

@@ -185,13 +185,13 @@ namespace Dravinor.Models
 
 
             WebRequest webRequest = new WebRequest(CoreApi.Asset.Update,
-                payload: new Dictionary<string, object>()
+                data: new Dictionary<string, object>()
                 {
                     {
                         "ipccc", newIpccc
                     }
                 },
-                urlArguments: new Dictionary<string, object>
+                queryParameters: new Dictionary<string, object>
                 {
                     {"asset_id", Id},
                     {"workspace_id", Project.Workspace.Id}
@@ -229,7 +229,7 @@ namespace Dravinor.Models
         public CoroutineTask Delete()
         {
             WebRequest webRequest = new WebRequest(CoreApi.Asset.Delete,
-                payload: new Dictionary<string, string>()
+                queryParameters: new Dictionary<string, object>()
                 {
                     { "workspace_id", AppSession.CurrentWorkspace.Id },
                     { "asset_id", Id }
@@ -255,7 +255,7 @@ namespace Dravinor.Models
         private IEnumerator UpdateThumbnailFileId()
         {
             WebRequest webRequest = new WebRequest(CoreApi.Asset.CreateThumbnail,
-                urlArguments: new Dictionary<string, object>
+                queryParameters: new Dictionary<string, object>
                 {
                     {"workspace_id", AppSession.CurrentWorkspace.Id},
                     {"asset_id", Id}
@@ -277,11 +277,11 @@ namespace Dravinor.Models
         private IEnumerator SignalThumbnailUploadCompleted()
         {
             WebRequest webRequest = new WebRequest(CoreApi.Asset.Update,
-                payload: new Dictionary<string, object>
+                data: new Dictionary<string, object>
                 {
                     {"thumbnail_file", ThumbnailFile.Id} 
                 },
-                urlArguments: new Dictionary<string, object>
+                queryParameters: new Dictionary<string, object>
                 {
                     {"workspace_id", AppSession.CurrentWorkspace.Id},
                     {"asset_id", Id}
@@ -306,8 +306,8 @@ namespace Dravinor.Models
         protected IEnumerator Update(bool doesUpdateThumbnailFile = true)
         {
             WebRequest webRequest = new WebRequest(CoreApi.Asset.Update,
-                payload: GetData(),
-                urlArguments: new Dictionary<string, object>
+                data: GetData(),
+                queryParameters: new Dictionary<string, object>
                 {
                     {"workspace_id", AppSession.CurrentWorkspace.Id},
                     {"asset_id", Id}

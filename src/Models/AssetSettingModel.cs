@@ -1,9 +1,9 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using Dravinor.Data;
 using Dravinor.Networking;
 using Dravinor.Tasks;
-using Dravinor.Utilities;
 using Dravinor.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -88,7 +88,7 @@ namespace Dravinor.Models
                 { "asset_id", Asset.Id }
             };
 
-            WebRequest deleteRequest = new WebRequest(api, urlParameters: parameters);
+            WebRequest deleteRequest = new WebRequest(api, queryParameters: parameters);
             return deleteRequest.Send().AsSequentialTask();
         }
 
@@ -161,7 +161,7 @@ namespace Dravinor.Models
                 { "asset_id", Asset.Id },
                 { "asset_setting_id", Id },
             };
-            WebRequest request = new WebRequest(api, urlParameters: parameters);
+            WebRequest request = new WebRequest(api, queryParameters: parameters);
             yield return request.Send();
             if (request.Status == TaskStatus.Successful)
             {
@@ -234,6 +234,61 @@ namespace Dravinor.Models
 
         protected AssetSettingModel() : base()
         {
+        }
+
+        /// <summary>
+        /// Asset settings come with their project; there is no request for one setting.
+        /// </summary>
+        public override CoroutineTask LoadFromServer()
+        {
+            return new SuccessfulEmptyTask();
+        }
+
+        /// <summary>
+        /// LoadFromCache of a setting of type T: takes the name and, through ShallowCopy, the
+        /// values of the cached copy, so id, asset and thumbnail stay as they are.
+        /// </summary>
+        protected void LoadFromCache<T>() where T : AssetSettingModel
+        {
+            var cachedSetting = ReadFromCache<T>();
+            if (cachedSetting == null)
+            {
+                UpdateLoadStatus(LoadStatus.Failed);
+                return;
+            }
+            Name = cachedSetting.Name;
+            cachedSetting.ShallowCopy(this);
+            UpdateLoadStatus(LoadStatus.LoadedFromCache);
+        }
+
+        /// <summary>
+        /// Reads a field that GetData sends as JSON text (labels, colour, filter, submeshes), whether
+        /// the server gives it back as text or as JSON. A missing or unreadable field gives
+        /// default(T).
+        /// </summary>
+        protected static T ReadJsonField<T>(JObject jsonObject, string fieldName)
+        {
+            var field = jsonObject?.GetValue(fieldName, StringComparison.OrdinalIgnoreCase);
+            if (field == null || field.Type == JTokenType.Null)
+            {
+                return default;
+            }
+
+            // A nullable value is read as its underlying type, so that type's converter (e.g. Color's)
+            // is used.
+            var valueType = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+            try
+            {
+                return (T)(field.Type == JTokenType.String
+                    ? JsonConvert.DeserializeObject((string)field, valueType)
+                    : field.ToObject(valueType));
+            }
+            catch (Exception e)
+            {
+                Logger.LogWarning($"Unable to read the field '{fieldName}' of an asset setting: {e.Message}",
+                    typeof(AssetSettingModel));
+                return default;
+            }
         }
     }
 }

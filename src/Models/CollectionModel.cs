@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using System.Linq;
-using Dravinor.Utilities;
 
 namespace Dravinor.Models
 {
@@ -83,6 +82,15 @@ namespace Dravinor.Models
         }
 
         /// <summary>
+        /// A new collection made in the app; it keeps a local id until CreateCollection stores it
+        /// on the server.
+        /// </summary>
+        public CollectionModel(WorkspaceModel workspace, string name, string note, string collectionType,
+            string[] projectIds) : this(workspace, null, name ?? OFFLINE_NAME, note, collectionType, projectIds)
+        {
+        }
+
+        /// <summary>
         /// Projects already downloaded or still loading are skipped, so the returned task is empty
         /// when nothing needs fetching.
         /// </summary>
@@ -155,7 +163,7 @@ namespace Dravinor.Models
                 { "workspace_id", Workspace.Id }
             };
 
-            WebRequest request = new WebRequest(api, urlParameters: parameters);
+            WebRequest request = new WebRequest(api, queryParameters: parameters);
             yield return request.Send();
             if (request.Status == TaskStatus.Successful)
             {
@@ -291,6 +299,66 @@ namespace Dravinor.Models
             var request = new WebRequest(api, postDict, parameters);
 
             yield return request.Send();
+        }
+
+        /// <summary>
+        /// Collections come with the workspace details (WorkspaceModel.Load); there is no request
+        /// for one collection.
+        /// </summary>
+        public override CoroutineTask LoadFromServer()
+        {
+            return new SuccessfulEmptyTask();
+        }
+
+        public override void LoadFromCache()
+        {
+            var cachedCollection = ReadFromCache<CollectionModel>();
+            if (cachedCollection == null)
+            {
+                UpdateLoadStatus(LoadStatus.Failed);
+                return;
+            }
+            Name = cachedCollection.Name;
+            Description = cachedCollection.Description;
+            ListType = cachedCollection.ListType;
+            CreatedAt = cachedCollection.CreatedAt;
+            ProjectIDs = cachedCollection.ProjectIDs;
+            // The projects are looked up again in this collection's own workspace.
+            ProjectList.Clear();
+            foreach (var projectId in ProjectIDs ?? new string[0])
+            {
+                var project = Workspace.ProjectList.Find(item => item.Id == projectId);
+                if (project != null)
+                {
+                    ProjectList.Add(project);
+                }
+            }
+            UpdateLoadStatus(LoadStatus.LoadedFromCache);
+        }
+
+        /// <summary>
+        /// Sends the name, the description and the ordered project ids in one update.
+        /// </summary>
+        public override CoroutineTask UpdateToServerTask()
+        {
+            var postDict = new Dictionary<string, object>()
+            {
+                { "name", Name },
+                { "description", Description },
+                { "project_ids", ProjectIDs },
+            };
+            var parameters = new Dictionary<string, object>()
+            {
+                { "workspace_id", Workspace.Id },
+                { "list_id", Id },
+            };
+            return new WebRequest(CoreApi.Collection.UpdateCollection, postDict, parameters).Send()
+                .AsSequentialTask($"Updating collection {Name}");
+        }
+
+        public override CoroutineTask UploadToServerTask()
+        {
+            return CreateCollection().AsSequentialTask($"Creating collection {Name}");
         }
     }
 }

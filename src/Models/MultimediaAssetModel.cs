@@ -80,7 +80,7 @@ namespace Dravinor.Models
         /// the one inferred from the file.
         /// </summary>
         public MultimediaAssetModel(ProjectModel project, string name = null, string localMultimediaFile = null, List<string> ipccc = null, AssetSubType? subTypeOverride = null) 
-            : base(project, name: name, ipccc: ipccc, loadStatus: LoadStatus.LoadedFromCache)
+            : base(project, null, name: name, ipccc: ipccc, loadStatus: LoadStatus.LoadedFromCache)
         {
             MultimediaFile = new SyncableFile(localFilePath: localMultimediaFile);
 
@@ -189,6 +189,27 @@ namespace Dravinor.Models
             return downloadTask;
         }
         
+        /// <summary>
+        /// Takes the name, subtype, codes and file of the cached copy; the asset counts as loaded
+        /// only when its file is on disk.
+        /// </summary>
+        public override void LoadFromCache()
+        {
+            var cachedAsset = ReadFromCache<MultimediaAssetModel>();
+            if (cachedAsset == null)
+            {
+                UpdateLoadStatus(LoadStatus.Failed);
+                return;
+            }
+            Name = cachedAsset.Name;
+            SubType = cachedAsset.SubType;
+            ipccc = cachedAsset.ipccc;
+            MultimediaFile.OnPropertyChanged -= RegisterChange;
+            MultimediaFile = cachedAsset.MultimediaFile;
+            MultimediaFile.OnPropertyChanged += RegisterChange;
+            UpdateLoadStatus(MultimediaFile.IsDownloaded ? LoadStatus.LoadedFromCache : LoadStatus.Failed);
+        }
+
         public override Tasks.CoroutineTask UpdateToServerTask()
         {
             return Update().AsSequentialTask();
@@ -216,17 +237,17 @@ namespace Dravinor.Models
             // server skip straight to the upload.
             if (!IsLocalData) yield break;
             var webRequest = new WebRequest(
-                CoreApi.Asset.Create, body: new Dictionary<string, object>
+                CoreApi.Asset.Create, data: new Dictionary<string, object>
                 {
                     { "asset_type", Type.StringId() },
                     { "asset_subtype", SubType.ToString() },
                     { "metadata", JsonConvert.SerializeObject(Metadata) },
                     { "name", Name },
                     { "files", new[] { MultimediaFile.Name } }
-                }, queryData: new Dictionary<string, object>
+                }, queryParameters: new Dictionary<string, object>
                 {
                     { "workspace_id", Project.Workspace.Id }
-                }, timeout: 180, maxRetries: 3);
+                }, timeoutSeconds: 180, maxTrials: 3);
             
             yield return webRequest.Send();
             
@@ -257,14 +278,14 @@ namespace Dravinor.Models
         private IEnumerator SignalUploadComplete()
         {
             var webRequest = new WebRequest(
-                CoreApi.Asset.Update, body: new Dictionary<string, object>
+                CoreApi.Asset.Update, data: new Dictionary<string, object>
                 {
                     { "upload_complete", true }
-                }, queryData: new Dictionary<string, object>
+                }, queryParameters: new Dictionary<string, object>
                 {
                     { "asset_id", Id },
                     { "workspace_id", Project.Workspace.Id }
-                }, timeout: 180, maxRetries: 3);
+                }, timeoutSeconds: 180, maxTrials: 3);
             
             yield return webRequest.Send();
             

@@ -8,7 +8,6 @@ using Dravinor.ViewModels;
 using Dravinor.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Dravinor.Utilities;
 using Dravinor.Networking;
 using Dravinor.Base;
 using Unity.Mathematics;
@@ -191,6 +190,68 @@ namespace Dravinor.Models
 
         }
 
+        /// <summary>
+        /// A project as the workspace details list it (GET workspaces/{workspace_id}), with its
+        /// "creator" and "originating_workspace" objects added by the workspace, and its project
+        /// settings. Assets and asset settings are loaded afterwards (LoadAssetList,
+        /// LoadAssetSettings).
+        /// </summary>
+        public ProjectModel(WorkspaceModel workspace, JObject project) : this(workspace,
+            project.SearchField<string>("id", "project_id"),
+            project.GetField<string>("name"),
+            GetUser(project.GetField<JObject>("owner")),
+            GetUser(project.GetField<JObject>("creator")),
+            project.SearchField<string>("created_at", "creation_timestamp"),
+            project.GetField<string>("notes"),
+            isPublic: project.GetField<bool?>("public"),
+            isFeatured: project.GetField<bool?>("featured"),
+            viewCount: project.GetField<int?>("view_count"),
+            thumbnail: project.GetField<JObject>("thumbnail") is JObject thumbnailFile ? new SyncableFile(thumbnailFile) : null,
+            assetTypesDict: project.GetField<Dictionary<string, bool>>("asset_types"),
+            defaultProjectSettingId: project.GetField<string>("default_project_setting_id"),
+            originalWorkspace: GetWorkspace(workspace, project.GetField<JObject>("originating_workspace")),
+            userViewed: project.GetField<bool?>("user_viewed"),
+            socialLinks: project.GetField<List<Dictionary<string, string>>>("social_links"))
+        {
+            foreach (var projectSetting in project.SearchField<List<JObject>>("project_settings", "ProjectSettings")
+                                           ?? new List<JObject>())
+            {
+                ProjectSettingList.Add(new ProjectSettingModel(projectSetting, this));
+            }
+        }
+
+        /// <summary>
+        /// The signed-in user is reused; anyone else is built from the server object, and a missing
+        /// object gives null.
+        /// </summary>
+        private static UserModel GetUser(JObject user)
+        {
+            if (user == null)
+            {
+                return null;
+            }
+            var userId = user.SearchField<string>("user_id", "id");
+            return userId != null && userId == AppSession.CurrentUser?.Id ? AppSession.CurrentUser : new UserModel(user);
+        }
+
+        /// <summary>
+        /// The workspace a shared project comes from: the listing workspace itself, one of the
+        /// user's workspaces, or else one built from the server object.
+        /// </summary>
+        private static WorkspaceModel GetWorkspace(WorkspaceModel workspace, JObject originatingWorkspace)
+        {
+            if (originatingWorkspace == null)
+            {
+                return null;
+            }
+            var workspaceId = originatingWorkspace.SearchField<string>("workspace_id", "id");
+            if (workspace != null && workspace.Id == workspaceId)
+            {
+                return workspace;
+            }
+            return AppSession.CurrentUser?.WorkspaceList.GetItemById(workspaceId) ?? new WorkspaceModel(originatingWorkspace);
+        }
+
         public void LoadAssetSettings(List<JObject> assetSettingJObjList)
         {
             // it's possine that assetSetting not loaded in model
@@ -212,7 +273,7 @@ namespace Dravinor.Models
 
                 // Only the three known asset types get a setting model; any other type yields null
                 // and falls through to the warning below.
-                var tmp = asset.Type switch
+                AssetSettingModel tmp = asset.Type switch
                 {
                     AssetType.Surface => new SurfaceAssetSettingModel(asset, assetSettingJObj),
                     AssetType.Volumetric => new VolumetricAssetSettingModel(asset, assetSettingJObj, assetSettingJObj.SearchField<JObject>(new []{"filter_"})),
@@ -362,7 +423,7 @@ namespace Dravinor.Models
         {
             var dataRequest = new WebRequest(CoreApi.Project.Update, data: new Dictionary<string, object> {
                 {"thumbnail_file", ThumbnailFile.Id},
-            }, urlParams: new Dictionary<string, object> {
+            }, queryParameters: new Dictionary<string, object> {
                 {"workspace_id", Workspace.Id},
                 {"project_id", Id}
             });
@@ -523,9 +584,38 @@ namespace Dravinor.Models
             return Update(false).AsSequentialTask();
         }
 
+        /// <summary>
+        /// The project's own fields come with its workspace; what is loaded per project is the
+        /// content of its assets.
+        /// </summary>
+        public override CoroutineTask LoadFromServer()
+        {
+            return DownloadAssetsTask();
+        }
+
+        public override void LoadFromCache()
+        {
+            var cachedProject = ReadFromCache<ProjectModel>();
+            if (cachedProject == null)
+            {
+                UpdateLoadStatus(LoadStatus.Failed);
+                return;
+            }
+            Name = cachedProject.Name;
+            Notes = cachedProject.Notes;
+            CreationTimeStamp = cachedProject.CreationTimeStamp;
+            IsPublic = cachedProject.IsPublic;
+            IsFeatured = cachedProject.IsFeatured;
+            UserViewed = cachedProject.UserViewed;
+            ViewCount = cachedProject.ViewCount;
+            DefaultProjectSettingId = cachedProject.DefaultProjectSettingId;
+            SocialLinks = cachedProject.SocialLinks;
+            UpdateLoadStatus(LoadStatus.LoadedFromCache);
+        }
+
         protected IEnumerator Update(bool doesUpdateThumbnailFile = true)
         {
-            var dataRequest = new WebRequest(CoreApi.Project.Update, data: GetData(), urlParams: new Dictionary<string, object> {
+            var dataRequest = new WebRequest(CoreApi.Project.Update, data: GetData(), queryParameters: new Dictionary<string, object> {
                 {"workspace_id", AppSession.CurrentWorkspace.Id},
                 {"project_id", Id}
             });
@@ -603,7 +693,7 @@ namespace Dravinor.Models
         {
             UpdateSaveStatus(SaveStatus.Saving);
 
-            var dataRequest = new WebRequest(CoreApi.Project.AddAsset, urlParams: new Dictionary<string, object> {
+            var dataRequest = new WebRequest(CoreApi.Project.AddAsset, queryParameters: new Dictionary<string, object> {
                 {"workspace_id", Workspace.Id},
                 {"project_id", Id},
                 {"asset_id", assetModel.Id}
@@ -635,7 +725,7 @@ namespace Dravinor.Models
         {
             UpdateSaveStatus(SaveStatus.Saving);
 
-            var dataRequest = new WebRequest(CoreApi.Project.RemoveAsset, urlParams: new Dictionary<string, object> {
+            var dataRequest = new WebRequest(CoreApi.Project.RemoveAsset, queryParameters: new Dictionary<string, object> {
                 {"workspace_id", Workspace.Id},
                 {"project_id", Id},
                 {"asset_id", assetModel.Id}
@@ -761,7 +851,7 @@ namespace Dravinor.Models
 
         IEnumerator DeleteFromServer()
         {
-            var dataRequest = new WebRequest(CoreApi.Project.Delete, urlParams: new Dictionary<string, object> {
+            var dataRequest = new WebRequest(CoreApi.Project.Delete, queryParameters: new Dictionary<string, object> {
                 {"project_id", Id},
                 {"workspace_id", Workspace.Id}
             });
@@ -781,10 +871,10 @@ namespace Dravinor.Models
         public IEnumerator GetSharedToken(Action<WebRequest> postSucessAction = null,
             Action<WebRequest> postErrorAction = null)
         {
-            var dataRequest = new WebRequest(CoreApi.Project.GetSharedToken, urlParams: new Dictionary<string, object> {
+            var dataRequest = new WebRequest(CoreApi.Project.GetSharedToken, queryParameters: new Dictionary<string, object> {
                 {"workspace_id", Workspace.Id},
                 {"project_id", Id}
-            }, postSucessAction: postSucessAction, postErrorAction: postErrorAction);
+            }, postSuccessAction: postSucessAction, postErrorAction: postErrorAction);
 
             yield return dataRequest.Send(new ProgressTracker());
         }
@@ -794,7 +884,7 @@ namespace Dravinor.Models
             var progressTracker = new ProgressTracker();
             // Yields the tracker once before the request is made.
             yield return progressTracker;
-            var dataRequest = new WebRequest(CoreApi.Project.Share, data: null, urlParams: new Dictionary<string, object> {
+            var dataRequest = new WebRequest(CoreApi.Project.Share, data: null, queryParameters: new Dictionary<string, object> {
                 {"workspace_id", Workspace.Id},
                 {"project_id", Id},
                 {"target_workspace_id", receivingWorkspaceId}
@@ -830,7 +920,7 @@ namespace Dravinor.Models
                 data: new Dictionary<string, object> {
                     { "default_project_setting_id", projectSettingId },
                 },
-                urlParams: new Dictionary<string, object> {
+                queryParameters: new Dictionary<string, object> {
                 { "workspace_id", Workspace.Id },
                 { "project_id", Id }
                 }
@@ -847,7 +937,7 @@ namespace Dravinor.Models
 
             var dataRequest = new WebRequest(CoreApi.Project.Update, data: new Dictionary<string, object> {
                 {"name", newName},
-            }, urlParams: new Dictionary<string, object> {
+            }, queryParameters: new Dictionary<string, object> {
                 {"workspace_id", Workspace.Id},
                 {"project_id", Id}
             });
@@ -876,7 +966,7 @@ namespace Dravinor.Models
 
             var dataRequest = new WebRequest(CoreApi.Project.Update, data: new Dictionary<string, object> {
                 {"notes", newNotes}
-            }, urlParams: new Dictionary<string, object> {
+            }, queryParameters: new Dictionary<string, object> {
                 {"workspace_id", Workspace.Id},
                 {"project_id", Id}
             });
@@ -897,7 +987,7 @@ namespace Dravinor.Models
             
             var dataRequest = new WebRequest(CoreApi.Project.IncrementViewCount, data: new Dictionary<string, object> {
                 {"timestamps", new [] {DateTime.Now.ToString("s")}}
-            }, urlParams: new Dictionary<string, object> {
+            }, queryParameters: new Dictionary<string, object> {
                 {"workspace_id", Workspace.Id},
                 {"project_id", Id}
             });

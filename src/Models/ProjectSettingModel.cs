@@ -13,7 +13,6 @@ using Dravinor.Tasks;
 using Dravinor.ViewModels;
 using Task = Dravinor.Tasks.CoroutineTask;
 using static Dravinor.Tasks.Extensions;
-using static Dravinor.Tasks.Status;
 
 namespace Dravinor.Models
 {
@@ -119,6 +118,14 @@ namespace Dravinor.Models
     }
 
     /// <summary>
+    /// The first, default setting of a project, with the default name and a local id until it is
+    /// saved.
+    /// </summary>
+    public ProjectSettingModel(ProjectModel project) : this(project, null, null)
+    {
+    }
+
+    /// <summary>
     /// Builds the model from a server payload and accepts several key spellings for each field.
     /// </summary>
     public ProjectSettingModel(JObject jsonObject, ProjectModel project)
@@ -210,7 +217,7 @@ namespace Dravinor.Models
       }
       else
       {
-        Logger.LogError("Failed to add asset setting '" + assetSetting.Name + "'. Response: " + webRequest.ResultString, showPopup: false);
+        Logger.LogError("Failed to add asset setting '" + assetSetting.Name + "'. Response: " + webRequest.ResultString);
       }
     }
 
@@ -235,8 +242,30 @@ namespace Dravinor.Models
       }
       else
       {
-        Logger.LogError("Failed to remove asset setting '" + assetSettingId + "'. Response: " + webRequest.ResultString, showPopup: false);
+        Logger.LogError("Failed to remove asset setting '" + assetSettingId + "'. Response: " + webRequest.ResultString);
       }
+    }
+
+    /// <summary>
+    /// Project settings come with their project; there is no request for one setting.
+    /// </summary>
+    public override CoroutineTask LoadFromServer() => new SuccessfulEmptyTask();
+
+    public override void LoadFromCache()
+    {
+      var cachedSetting = ReadFromCache<ProjectSettingModel>();
+      if ( cachedSetting == null )
+      {
+        UpdateLoadStatus(LoadStatus.Failed);
+        return;
+      }
+      Name = cachedSetting.Name;
+      CreatorId = cachedSetting.CreatorId;
+      CreationTimeStamp = cachedSetting.CreationTimeStamp;
+      SplitscreenSettings = cachedSetting.SplitscreenSettings;
+      ActiveAssetSettingIdList = cachedSetting.ActiveAssetSettingIdList;
+      InstantiateActiveAssetSettingsList();
+      UpdateLoadStatus(LoadStatus.LoadedFromCache);
     }
 
     public override CoroutineTask UpdateToServerTask() => Update().AsSequentialTask();
@@ -300,7 +329,7 @@ namespace Dravinor.Models
       else
       {
         UpdateSaveStatus(SaveStatus.Failed);
-        Logger.LogError("Failed to save project setting '" + this.Name + "'. Response: " + createProjectSettingWebRequest.ResultString, showPopup: false);
+        Logger.LogError("Failed to save project setting '" + this.Name + "'. Response: " + createProjectSettingWebRequest.ResultString);
       }
     }
 
@@ -367,7 +396,7 @@ namespace Dravinor.Models
       else
       {
         UpdateSaveStatus(SaveStatus.Failed);
-        Logger.LogError("Failed to save project setting '" + this.Name + "'. Response: " + projectSettingWebRequest.ResultString, showPopup: false);
+        Logger.LogError("Failed to save project setting '" + this.Name + "'. Response: " + projectSettingWebRequest.ResultString);
       }
     }
 

@@ -10,7 +10,6 @@ using Dravinor.Base;
 using Dravinor.Collections;
 using Dravinor.Data;
 using Dravinor.Networking;
-using Dravinor.Persistence;
 using Dravinor.Tasks;
 using Newtonsoft.Json.Linq;
 using UnityEngine.Networking;
@@ -84,6 +83,23 @@ namespace Dravinor.Models
         }
 
         /// <summary>
+        /// A quiz as the quiz service lists it (GET quiz).
+        /// </summary>
+        public QuizModel(JObject quiz) : base(quiz.SearchField<string>("id", "quiz_id"))
+        {
+            Title = quiz.GetField<string>("title");
+            Description = quiz.GetField<string>("description");
+            Thumbnail = quiz.GetField<string>("thumbnail");
+            Duration = quiz.GetField<int>("duration");
+            ProjectID = quiz.GetField<string>("project_id");
+            WorkspaceID = quiz.GetField<string>("workspace_id");
+            QuestionNum = quiz.GetField<string>("question_num");
+            CreatedAt = quiz.GetField<string>("created_at");
+            UpdatedAt = quiz.GetField<string>("updated_at");
+            durationTimeout = Duration;
+        }
+
+        /// <summary>
         /// Replaces userTakes with the server's attempt history. On failure the old list is kept
         /// and the error goes to the tracker.
         /// </summary>
@@ -94,7 +110,7 @@ namespace Dravinor.Models
 
             WebRequest webRequest
                 = new WebRequest(QuizApi.Quiz.GetTrialHistory
-                    , queryFields: new Dictionary<string, object>
+                    , queryParameters: new Dictionary<string, object>
                     {
                         { "quiz_id", Id }
                     });
@@ -147,6 +163,48 @@ namespace Dravinor.Models
                 Logger.LogDebug("timer runing: " + durationTimeout.ToString());
                 yield return new WaitForSeconds(1f);
             }
+        }
+
+        /// <summary>
+        /// The quiz itself comes with the quiz list; what is loaded per quiz is the user's history.
+        /// </summary>
+        public override CoroutineTask LoadFromServer()
+        {
+            return LoadTrialHistory().AsSequentialTask("Loading quiz history");
+        }
+
+        public override void LoadFromCache()
+        {
+            var cachedQuiz = ReadFromCache<QuizModel>();
+            if (cachedQuiz == null)
+            {
+                UpdateLoadStatus(LoadStatus.Failed);
+                return;
+            }
+            Title = cachedQuiz.Title;
+            Description = cachedQuiz.Description;
+            Thumbnail = cachedQuiz.Thumbnail;
+            Duration = cachedQuiz.Duration;
+            ProjectID = cachedQuiz.ProjectID;
+            WorkspaceID = cachedQuiz.WorkspaceID;
+            QuestionNum = cachedQuiz.QuestionNum;
+            CreatedAt = cachedQuiz.CreatedAt;
+            UpdatedAt = cachedQuiz.UpdatedAt;
+            durationTimeout = Duration;
+            UpdateLoadStatus(LoadStatus.LoadedFromCache);
+        }
+
+        /// <summary>
+        /// Quizzes are written outside the app, so there is nothing to send.
+        /// </summary>
+        public override CoroutineTask UpdateToServerTask()
+        {
+            return new SuccessfulEmptyTask();
+        }
+
+        public override CoroutineTask UploadToServerTask()
+        {
+            return new SuccessfulEmptyTask();
         }
     }
 }

@@ -1,7 +1,10 @@
 using Task = Dravinor.Tasks.CoroutineTask;
 using static Dravinor.Tasks.Extensions; 
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
+using System.Linq;
+using Dravinor.Tasks;
 namespace Dravinor.Models
 {
     /// <summary>
@@ -49,6 +52,61 @@ namespace Dravinor.Models
 
         public QuizQuestionModel() : base()
         {
+        }
+
+        /// <summary>
+        /// A question as the quiz service sends it, with its answer options; Answers is never
+        /// null, so callers may add to it.
+        /// </summary>
+        public QuizQuestionModel(JObject question) : base(question.SearchField<string>("id", "question_id"))
+        {
+            ID = Id;
+            Title = question.GetField<string>("title");
+            Description = question.GetField<string>("description");
+            Type = question.GetField<string>("type");
+            AssetId = question.GetField<string>("asset_id");
+            CreatedAt = question.GetField<string>("created_at");
+            UpdatedAt = question.GetField<string>("updated_at");
+            Answers = question.GetField<List<JObject>>("answers")?.Select(answer => new QuizAnswerModel(answer)).ToList()
+                      ?? new List<QuizAnswerModel>();
+        }
+
+        /// <summary>
+        /// Questions come with their quiz (AssessmentModel.LoadQuestion); there is no request of
+        /// their own.
+        /// </summary>
+        public override CoroutineTask LoadFromServer()
+        {
+            return new SuccessfulEmptyTask();
+        }
+
+        public override void LoadFromCache()
+        {
+            var cachedQuestion = ReadFromCache<QuizQuestionModel>();
+            if (cachedQuestion == null)
+            {
+                UpdateLoadStatus(LoadStatus.Failed);
+                return;
+            }
+            ID = cachedQuestion.ID;
+            Title = cachedQuestion.Title;
+            Description = cachedQuestion.Description;
+            Type = cachedQuestion.Type;
+            AssetId = cachedQuestion.AssetId;
+            CreatedAt = cachedQuestion.CreatedAt;
+            UpdatedAt = cachedQuestion.UpdatedAt;
+            Answers = cachedQuestion.Answers ?? new List<QuizAnswerModel>();
+            UpdateLoadStatus(LoadStatus.LoadedFromCache);
+        }
+
+        public override CoroutineTask UpdateToServerTask()
+        {
+            return new SuccessfulEmptyTask();
+        }
+
+        public override CoroutineTask UploadToServerTask()
+        {
+            return new SuccessfulEmptyTask();
         }
     }
 }

@@ -64,6 +64,25 @@ namespace Dravinor.Models
         }
 
         /// <summary>
+        /// A take as the quiz service sends it: an item of the history, or the reply to a submit,
+        /// which may carry the take under "data".
+        /// </summary>
+        public QuizTakeModel(JObject take) : base((take.GetField<JObject>("data") ?? take).SearchField<string>("id", "take_id"))
+        {
+            take = take.GetField<JObject>("data") ?? take;
+            ID = Id;
+            QuizID = take.GetField<string>("quiz_id");
+            DownloadPath = take.GetField<string>("download_path");
+            Score = take.GetField("score", true, Score);
+            CorrectQuestion = take.GetField<List<string>>("correct_question") ?? new List<string>();
+            FailQuestion = take.GetField<List<string>>("fail_question") ?? new List<string>();
+            FinishedAt = take.GetField<string>("finished_at");
+            StartAt = take.GetField<string>("start_at");
+            ReferenceID = take.GetField<string>("reference_id");
+            Status = take.GetField("status", true, Status);
+        }
+
+        /// <summary>
         /// Coroutine that fetches the report for this take and writes it into the Downloads folder
         /// under the user profile.
         /// </summary>

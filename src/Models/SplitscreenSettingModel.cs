@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UIElements;
-using static Dravinor.Models.JsonExtensions;
+using static Dravinor.JsonExtensions;
 
 namespace Dravinor.Models
 {

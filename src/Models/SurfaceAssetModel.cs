@@ -8,7 +8,7 @@ using Dravinor.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using static Dravinor.Models.JsonExtensions;
+using static Dravinor.JsonExtensions;
 using IO = Dravinor.IO;
 
 namespace Dravinor.Models
@@ -121,18 +121,18 @@ namespace Dravinor.Models
 
         public SurfaceAssetModel(ProjectModel project, JObject jsonObject) :
             this(project,
-                SearchField<string>(jsonObject, new [] {"Id", "AssetId", "asset_id"}),
-                SearchField<string>(jsonObject, new [] {"Name", "AssetName", "asset_name"}),
+                jsonObject.SearchField<string>(new [] {"Id", "AssetId", "asset_id"}),
+                jsonObject.SearchField<string>(new [] {"Name", "AssetName", "asset_name"}),
                 null,
                 null,
-                SearchField<List<string>>(jsonObject, new [] {"Ipccc", "ipccc"}, true, new List<string>()),
-                SearchField<Dictionary<string, string>>(jsonObject, new [] {"metadata"}),
-                SearchField<string>(jsonObject, new [] {"timeStamp", "CreationTimeStamp", "createdAt", "creation_timestamp"}),
+                jsonObject.SearchField<List<string>>(new [] {"Ipccc", "ipccc"}, true, new List<string>()),
+                jsonObject.SearchField<Dictionary<string, string>>(new [] {"metadata"}),
+                jsonObject.SearchField<string>(new [] {"timeStamp", "CreationTimeStamp", "createdAt", "creation_timestamp"}),
                 LoadStatus.NotLoaded)
         {
             // Each file is routed by its type: mesh formats go to ObjFile and images to
             // TextureFile. If several of one kind appear, the last one wins.
-            List<JObject> jFileArray = SearchField<List<JObject>>(jsonObject, new[] { "asset_files", "AssetFiles", "files" });
+            List<JObject> jFileArray = jsonObject.SearchField<List<JObject>>(new[] { "asset_files", "AssetFiles", "files" });
             
             if(jFileArray != null)
             {
@@ -165,7 +165,7 @@ namespace Dravinor.Models
                     }
                 }
 
-                string subTypeString = SearchField<string>(jsonObject, new[] { "asset_subtype", "subtype" });
+                string subTypeString = jsonObject.SearchField<string>(new[] { "asset_subtype", "subtype" });
                 if (!string.IsNullOrEmpty(subTypeString))
                 {
                     // The match ignores case; an unknown sub-type is logged and the enum's default
@@ -179,7 +179,7 @@ namespace Dravinor.Models
                 }
 
                 // If thumbnail is exist => update thumbnail
-                JObject thumbnailImageObject = GetField<JObject>(jsonObject, "thumbnail");
+                JObject thumbnailImageObject = jsonObject.GetField<JObject>("thumbnail");
                 if (thumbnailImageObject != null)
                 {
                     ThumbnailFile = new SyncableFile(thumbnailImageObject);
@@ -235,7 +235,7 @@ namespace Dravinor.Models
                 // The view model is given the new id as well, so it points at the server id.
                 this.GetViewModel().UpdateId(assetId);
 
-                List<JObject> assetInfoArray = GetField<List<JObject>>(GetField<JObject>(webRequestResult, "data"), "asset_files");
+                List<JObject> assetInfoArray = webRequestResult.GetField<JObject>("data").GetField<List<JObject>>("asset_files");
                 // A local file with no matching original_file_name in the response keeps its old
                 // id.
                 foreach (var (syncableFile, fileName) in assetFileDict)

@@ -56,6 +56,36 @@ namespace Dravinor.Models
             ThumbnailFile.OnPropertyChanged += RegisterChange;
         }
 
+        /// <summary>
+        /// A setting as the server lists it with its project (GetData's fields, labels and colour as
+        /// JSON text), with one child setting per entry of "submesh".
+        /// </summary>
+        public SurfaceAssetSettingModel(AssetModel asset, JObject jsonObject)
+            : this(asset,
+                jsonObject.SearchField<string>("id", "asset_setting_id"),
+                jsonObject.GetField<string>("name"),
+                jsonObject.SearchField<string>("creator_id", "CreatorId"),
+                jsonObject.SearchField<string>("created_at", "creation_timestamp"),
+                jsonObject.GetField<string>("transform"),
+                ReadJsonField<List<LabelModel>>(jsonObject, "labels"),
+                jsonObject.GetField<float?>("metallic"),
+                jsonObject.GetField<float?>("brightness"),
+                jsonObject.GetField<float?>("smoothness"),
+                ReadJsonField<Color?>(jsonObject, "color"),
+                jsonObject.SearchField<string>("thumbnail_file", "thumbnail"))
+        {
+            // Each submesh entry is the child's own GetData, as JSON text or as an object.
+            var submeshes = ReadJsonField<Dictionary<string, JToken>>(jsonObject, "submesh");
+            if (submeshes == null)
+                return;
+            foreach (var submesh in submeshes.Values)
+            {
+                var childJsonObject = submesh?.Type == JTokenType.String ? JObject.Parse((string)submesh) : submesh as JObject;
+                if (childJsonObject != null)
+                    ChildAssetSettingList.Add(new SurfaceAssetSettingModel(asset, childJsonObject));
+            }
+        }
+
         public override AssetSettingModel ShallowCopy()
         {
             // Every copy gets a new local id and no creation time stamp, so it counts as a new
@@ -145,6 +175,11 @@ namespace Dravinor.Models
                 serilizedChildAssetSetting.TryAdd(childAssetSetting.Name,
                     JsonConvert.SerializeObject(childAssetSetting.GetData()));
             return JsonConvert.SerializeObject(serilizedChildAssetSetting);
+        }
+
+        public override void LoadFromCache()
+        {
+            LoadFromCache<SurfaceAssetSettingModel>();
         }
 
         public override CoroutineTask UpdateToServerTask()

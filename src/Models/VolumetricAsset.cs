@@ -5,14 +5,9 @@ using System.Dynamic;
 using System.IO;
 using System.Linq;
 using Dravinor.Data;
-using Dravinor.DataModels;
-using Dravinor.DataModels.Notes;
-using Dravinor.Scenes;
 using Dravinor.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Zalsabex.FunctionalCS;
-using UIComponents;
 using Unity.Collections;
 using Dravinor.Networking;
 using UnityEngine;
@@ -337,7 +332,7 @@ namespace Dravinor.Models
             // texture rebuilds its smaller levels through Apply rather than from file data.
             var rawData = tex.GetPixelData<byte>(0).ToArray();
 
-            File.PrepareFileForWriting(Texture3DFile.LocalPath);
+            File.PrepareFileForWriting(Texture3DFile.LocalPath, true);
 
             // The file layout is width, height, depth, format as int, a mip-chain flag, the byte
             // count, then the raw bytes; both DeserializeTexture3D overloads read these fields in
@@ -449,6 +444,33 @@ namespace Dravinor.Models
         public override CoroutineTask LoadFromServer()
         {
             return DownloadTask();
+        }
+
+        /// <summary>
+        /// Takes the name, the image sizes and the texture file of the cached copy; the asset counts
+        /// as loaded only when its texture file is on disk.
+        /// </summary>
+        public override void LoadFromCache()
+        {
+            var cachedAsset = ReadFromCache<VolumetricAssetModel>();
+            if (cachedAsset == null)
+            {
+                UpdateLoadStatus(LoadStatus.Failed);
+                return;
+            }
+            Name = cachedAsset.Name;
+            voxelSizeX = cachedAsset.voxelSizeX;
+            voxelSizeY = cachedAsset.voxelSizeY;
+            voxelSizeZ = cachedAsset.voxelSizeZ;
+            imageWidth = cachedAsset.imageWidth;
+            imageHeight = cachedAsset.imageHeight;
+            numSlices = cachedAsset.numSlices;
+            if (cachedAsset.Texture3DFile != null)
+            {
+                Texture3DFile = cachedAsset.Texture3DFile;
+                Texture3DFile.OnPropertyChanged += RegisterChange;
+            }
+            UpdateLoadStatus(IsDownloaded ? LoadStatus.LoadedFromCache : LoadStatus.Failed);
         }
 
         public override CoroutineTask UpdateToServerTask()

@@ -4,6 +4,7 @@ using UnityEngine;
 
 using UnityVolumeRendering;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 using Dravinor.Data;
 using Dravinor.Tasks;
@@ -169,6 +170,45 @@ public class VolumetricAssetSettingModel : AssetSettingModel
     }
 
     /// <summary>
+    /// A setting as the server lists it with its project (GetData's fields, labels as JSON text).
+    /// The volumetric values come from the packed "filter_" entries; a value missing there keeps
+    /// its default.
+    /// </summary>
+    public VolumetricAssetSettingModel(AssetModel asset, JObject jsonObject, JObject filter)
+        : this(asset,
+            jsonObject.SearchField<string>("id", "asset_setting_id"),
+            jsonObject.GetField<string>("name"),
+            jsonObject.SearchField<string>("creator_id", "CreatorId"),
+            jsonObject.GetField<string>("transform"),
+            ReadJsonField<List<LabelModel>>(jsonObject, "labels"),
+            thumbnailFileId: jsonObject.SearchField<string>("thumbnail_file", "thumbnail"))
+    {
+        this.CreationTimeStamp = jsonObject.SearchField<string>("created_at", "creation_timestamp");
+
+        // The filter may still be JSON text when the caller could not read it as an object.
+        filter ??= ReadJsonField<JObject>(jsonObject, "filter_");
+        if (filter == null)
+        {
+            return;
+        }
+
+        this.Alpha = filter.GetField(ALPHA_PROPERTY, true, this.Alpha);
+        this.Gain = filter.GetField(GAIN_PROPERTY, true, this.Gain);
+        this.Contrast = filter.GetField(CONTRAST_PROPERTY, true, this.Contrast);
+        this.MinVal = filter.GetField(MINVAL_PROPERTY, true, this.MinVal);
+        this.MaxVal = filter.GetField(MAXVAL_PROPERTY, true, this.MaxVal);
+        this.RenderModeValue = filter.GetField(RENDERMODE_PROPERTY, true, this.RenderModeValue);
+        this.CutoutBoxMin = filter.GetField(CUTOUTBOX_MIN_PROPERTY, true, this.CutoutBoxMin);
+        this.CutoutBoxMax = filter.GetField(CUTOUTBOX_MAX_PROPERTY, true, this.CutoutBoxMax);
+        this.XYPlanePosition = filter.GetField(XY_PLANE_POSITION_PROPERTY, true, this.XYPlanePosition);
+        this.XZPlanePosition = filter.GetField(XZ_PLANE_POSITION_PROPERTY, true, this.XZPlanePosition);
+        this.YZPlanePosition = filter.GetField(YZ_PLANE_POSITION_PROPERTY, true, this.YZPlanePosition);
+        this.CameraClipping = filter.GetField(CAMERA_CLIPPING_PROPERTY, true, this.CameraClipping);
+        this.CameraClippingDistance = filter.GetField(CAMERA_CLIPPING_DISTANCE_PROPERTY, true, this.CameraClippingDistance);
+        this.Histogram = filter.GetField(HISTOGRAM_PROPERTY, true, this.Histogram);
+    }
+
+    /// <summary>
     /// Copies the setting model except that it generates a new id for the setting.
     /// </summary>
     public override AssetSettingModel ShallowCopy()
@@ -249,6 +289,11 @@ public class VolumetricAssetSettingModel : AssetSettingModel
         }));
 
         return data;
+    }
+
+    public override void LoadFromCache()
+    {
+        LoadFromCache<VolumetricAssetSettingModel>();
     }
 
     public override CoroutineTask UpdateToServerTask()

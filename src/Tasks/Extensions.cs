@@ -10,9 +10,10 @@ namespace Dravinor.Tasks
         /// Executes this IEnumerator action as a coroutine.
         /// </summary>
         /// <param name="iEnumerator"></param>
-        public static void StartAsCoroutine(this IEnumerator iEnumerator)
+        /// <returns>The coroutine, which a caller may yield on or stop.</returns>
+        public static UnityEngine.Coroutine StartAsCoroutine(this IEnumerator iEnumerator)
         {
-            TaskManager.Instance.StartCoroutine(iEnumerator);
+            return TaskManager.Instance.StartCoroutine(iEnumerator);
         }
 
         /// <summary>
@@ -22,6 +23,17 @@ namespace Dravinor.Tasks
         public static void StopAsCoroutine(this IEnumerator iEnumerator)
         {
             TaskManager.Instance.StopCoroutine(iEnumerator);
+        }
+
+        /// <summary>
+        /// The task of this owner's queue that is running with the given type, or null when none
+        /// is (see TaskManager.GetRunningTask).
+        /// </summary>
+        /// <param name="taskOwner"></param>
+        /// <param name="taskType"></param>
+        public static ITask GetRunningTask(this object taskOwner, TaskType taskType)
+        {
+            return TaskManager.GetRunningTask(taskOwner, taskType);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using Dravinor.Services;
 using System;
 using System.Text.RegularExpressions;
 using UnityEngine;

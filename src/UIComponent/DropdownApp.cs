@@ -7,7 +7,6 @@ using Dravinor.Tasks;
 using Dravinor.Controllers;
 using UnityEngine;
 using UnityEngine.UIElements;
-using DataStructures;
 
 namespace Dravinor.UIComponent
 {

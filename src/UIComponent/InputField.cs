@@ -555,7 +555,7 @@ namespace Dravinor.UIComponent {
             ButtonApp = new()
             {
                 Width = "150",
-                Variant = IsPasswordField ? CustomButton.ButtonVariants.GHOST : CustomButton.ButtonVariants.NORMAL
+                Variant = IsPasswordField ? CustomButton.ButtonVariants.GHOST : CustomButton.ButtonVariants.DEFAULT
             };
             // The prefix icon goes in front of the text and the button goes after it, both inside
             // the TextField.

@@ -1,5 +1,4 @@
 using System;
-using Dravinor.Utils;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UIElements;

@@ -337,19 +337,19 @@ namespace Dravinor.ViewModels
                 {
                     // The default setting is added to the model, so the next lookup by name finds
                     // it and no duplicate is made.
-                    var surfaceSetting = new SurfaceAssetSettingModel(AssetModel, name: DEFAULT_ASSET_SETTING_NAME);
+                    var surfaceSetting = new SurfaceAssetSettingModel(AssetModel, id: null, name: DEFAULT_ASSET_SETTING_NAME);
                     AssetModel.AddAssetSetting(surfaceSetting);
                     return surfaceSetting.GetViewModel();
                 }
                 case AssetType.Multimedia:
                 {
-                    var multimediaSetting = new MultimediaAssetSettingModel(AssetModel, name: DEFAULT_ASSET_SETTING_NAME);
+                    var multimediaSetting = new MultimediaAssetSettingModel(AssetModel, id: null, name: DEFAULT_ASSET_SETTING_NAME);
                     AssetModel.AddAssetSetting(multimediaSetting);
                     return multimediaSetting.GetViewModel();
                 }
                 case AssetType.Volumetric:
                 {
-                    var volumetricSetting = new VolumetricAssetSettingModel(AssetModel, name: DEFAULT_ASSET_SETTING_NAME);
+                    var volumetricSetting = new VolumetricAssetSettingModel(AssetModel, id: null, name: DEFAULT_ASSET_SETTING_NAME);
                     AssetModel.AddAssetSetting(volumetricSetting);
                     return volumetricSetting.GetViewModel();
                 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using Dravinor.Tasks;
 using Dravinor.Models;
+using Dravinor.Data;
 
 
 namespace Dravinor.ViewModels

@@ -7,7 +7,6 @@ using Dravinor.Data;
 using System.IO;
 using SimpleFileBrowser;
 using System.Linq;
-using Dravinor.UI;
 using Dravinor;
 using UnityEngine.UI;
 

@@ -4,13 +4,12 @@ using System.Collections.Generic;
 using System.IO;
 using Dravinor.Data;
 using Dravinor.Models;
-using ObjectActionFramework;
 using RTG;
 using Shapes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-using static Dravinor.DesktopUIActions;
+using static UnityEngine.Object;
 
 namespace Dravinor.ViewModels
 {

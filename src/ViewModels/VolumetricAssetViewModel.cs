@@ -9,8 +9,6 @@ using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityVolumeRendering;
-using Logger = Dravinor.Data.Logger;
-using LogLevel = Dravinor.Data.LogLevel;
 
 namespace Dravinor.ViewModels
 {
@@ -1106,7 +1104,7 @@ namespace Dravinor.ViewModels
             Texture2D histoTexture = null;
             // The GPU histogram is used when compute shaders are available, with the CPU path as
             // the fallback.
-            if (SystemInfo.supportsComputeShaders)
+            if (UnityEngine.SystemInfo.supportsComputeShaders)
                 histoTexture =
                     HistogramTextureGenerator.GenerateHistogramTextureOnGPU(VolObj.dataset);
             else

@@ -3,7 +3,6 @@ using Dravinor.UIComponent;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Dravinor.Collections;
-using Dravinor.Readers;
 using SimpleFileBrowser;
 namespace Dravinor.Views
 {

@@ -73,6 +73,18 @@ namespace Dravinor.Views
             EXISTING_ASSET
         }
 
+        /// <summary>
+        /// The kind of file picked; its value is the slot of FormAsset.selectedFiles that holds
+        /// the file's path.
+        /// </summary>
+        private enum FILE_TYPE
+        {
+            MODEL,
+            TEXTURE,
+            MULTIMEDIA,
+            VOLUMETRIC
+        }
+
         public AddAssetPanelController Controller;
 
         /// <summary>

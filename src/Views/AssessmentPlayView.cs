@@ -84,7 +84,7 @@ namespace Dravinor.Views
         public event Action EvtNextQuestion = () => { };
         public event Action EvtPrevQuestion = () => { };
         public event Action<List<AnswerRequest>> EvtSubmitQuestion = (a) => { };
-        AssetViewModel currentAssetViewModel = AssetViewModel.Create();
+        AssetViewModel currentAssetViewModel = AssetViewModel.Create(null);
 
         /// <summary>
         /// This list holds at most one entry per question ID. It is sent as-is when the learner

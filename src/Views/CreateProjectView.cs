@@ -818,7 +818,7 @@ namespace Dravinor.Views
                 return null;
             }
 
-            return new MultimediaAssetModel(newProject, selectedAsset.assetName, multimediaFile);
+            return new MultimediaAssetModel(newProject, name: selectedAsset.assetName, localMultimediaFile: multimediaFile);
         }
 
         public static AssetModel CreateNewSurfaceAsset(FormAsset selectedAsset, ProjectModel newProject)

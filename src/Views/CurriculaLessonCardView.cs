@@ -252,9 +252,9 @@ namespace Dravinor.Views
             if (progressTracker.IsEnded)
             {
                 isDownloading = false;
-                launchBtn.ShowAfterMiliseconds();
-                downloadBtn.HideAfterMiliseconds();
-                radialDownloadProgress.HideAfterMiliseconds();
+                launchBtn.ShowAfterMiliseconds(1000L);
+                downloadBtn.HideAfterMiliseconds(1000L);
+                radialDownloadProgress.HideAfterMiliseconds(1000L);
             }
             else
             {

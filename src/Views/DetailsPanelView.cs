@@ -1,5 +1,4 @@
 using System;
-using Dravinor.Adam;
 using Dravinor.UIComponent;
 using UnityEngine.Events;
 using UnityEngine.UIElements;

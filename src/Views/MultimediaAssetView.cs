@@ -1,7 +1,7 @@
 using System;
 using Dravinor.Models;
 using Dravinor.ViewModels;
-using Misc.Utils;
+using static Misc.Utils;
 using UnityEngine.UIElements;
 
 namespace Dravinor.Views

@@ -1,10 +1,9 @@
 using System;
 using Dravinor.Collections;
 using Dravinor.Models;
-using Dravinor.Services;
 using UnityEngine;
 using UnityEngine.UIElements;
-using Logger = Dravinor.Debugging.Logger;
+using Logger = Dravinor.Logger;
 
 namespace Dravinor.Views
 {

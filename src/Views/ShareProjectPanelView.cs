@@ -173,7 +173,7 @@ namespace Dravinor.Views
             //setting the choices
             foreach( var workspace in AppSession.CurrentUser.WorkspaceList )
             {
-                Dravinor.Debugging.Logger.LogDebug( workspace.Name, workspace.Role );
+                Dravinor.Logger.LogDebug( workspace.Name, workspace.Role );
 
                 // Names are appended to the existing list. A second call, without the flag check
                 // in ShowPanel, would list each workspace twice.

@@ -147,18 +147,20 @@ namespace Dravinor.Views
         }
 
         /// <summary>
-        /// Hides the controls that do not apply to the subtype. Color hides the colour field; PBR
-        /// and PBR_SG hide the three sliders. Any other subtype throws.
+        /// Hides the controls that do not apply to the subtype. Sculpted models carry their own
+        /// vertex colours, so the colour field goes; photogrammetry textures hold their own
+        /// brightness and shine, so the three sliders go; segmented models keep every control.
         /// </summary>
         private void DisplaySlidersOnSurfaceSubType(SurfaceAssetModel.AssetSubType subType)
         {
             switch (subType)
             {
-                case SurfaceAssetModel.AssetSubType.Color:
+                case SurfaceAssetModel.AssetSubType.Sculpted:
                     colorField.Hide();
                     break;
-                case SurfaceAssetModel.AssetSubType.PBR:
-                case SurfaceAssetModel.AssetSubType.PBR_SG:
+                case SurfaceAssetModel.AssetSubType.Segmented:
+                    break;
+                case SurfaceAssetModel.AssetSubType.Photogrammetry:
                     brightnessSlider.Hide();
                     metallicSlider.Hide();
                     smoothnessSlider.Hide();

@@ -1,5 +1,4 @@
 using UnityEngine.UIElements;
-using Utility.View.JSON;
 
 namespace Dravinor.Views
 {

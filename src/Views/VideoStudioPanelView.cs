@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Dravinor.Misc.Serialization;
-using Dravinor.Misc.Utils;
 using Dravinor.Models;
 using Dravinor.UIComponent;
 using Dravinor.ViewModels;
@@ -631,7 +629,7 @@ namespace Dravinor.Views
                 .ForEach((inputField) =>
                 {
                     GeneratedProjectRecordingName = GeneratedProjectRecordingName == inputField.value
-                        ? GeneratedProjectRecordingName.InsertOrIncrementTrailingNumber()
+                        ? Misc.Utils.String.InsertOrIncrementTrailingNumber(GeneratedProjectRecordingName)
                         : GeneratedProjectRecordingName;
                 });
         }
@@ -677,7 +675,7 @@ namespace Dravinor.Views
             videoPlayer.targetTexture = renderTexture;
             videoBackground.style.backgroundImage = new StyleBackground(Background.FromRenderTexture(renderTexture));
             MultimediaAssetView.DisplayPlayButton(false);
-            MultimediaAssetView.UpdateVideoPlayerProgress();
+            MultimediaAssetView.UpdateVideoPlayerProgress(0f, 0);
         }
 
         /// <summary>

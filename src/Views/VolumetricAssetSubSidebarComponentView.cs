@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UIElements;
-using Dravinor.Views.Helpers;
 
 namespace Dravinor.Views
 {
@@ -19,6 +18,18 @@ namespace Dravinor.Views
         }
 
         public VolumetricAssetSubSidebarComponentView(VisualTreeAsset visualTreeAsset, string viewId = null) : base(visualTreeAsset, viewId)
+        {
+        }
+
+        protected override void Init()
+        {
+        }
+
+        protected override void RegisterCallbacks()
+        {
+        }
+
+        public override void Display(in object obj)
         {
         }
     }

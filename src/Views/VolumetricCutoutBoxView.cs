@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UIElements;
 using Dravinor.Models;
-using Dravinor.Views.Helpers;
 using System;
 
 namespace Dravinor.Views

@@ -3,7 +3,6 @@ using Dravinor.Collections;
 using Dravinor.Models;
 using Dravinor.Tasks;
 using Dravinor.UIComponent;
-using Dravinor.Readers;
 using SimpleFileBrowser;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -385,7 +384,7 @@ namespace Dravinor.Views
         public void SaveThumbnailToServer(string filepath)
         {
             AppSession.CurrentWorkspace.ThumbnailFile.CopyDataFrom(filepath);
-            Logger.LogDebug(msg: "Thumbnail saved to " + AppSession.CurrentWorkspace.ThumbnailFile.LocalPath);
+            Logger.LogDebug("Thumbnail saved to " + AppSession.CurrentWorkspace.ThumbnailFile.LocalPath);
             AppSession.CurrentWorkspace.SaveThumbnailToServer().Start();
         }
         

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UIElements.StandIn;
@@ -91,15 +92,44 @@ namespace Cardioscape.Tests
             app.Start(clearPrefs: false);
             Assert.Equal("remember.user@heart.example", app.Value("login-email-input"));
             Assert.True(GalleryOpened());
+        }
+
+        [Fact]
+        public void WithoutRememberMeTheNextStartWaitsForALogIn()
+        {
+            var password = app.SignUpAccount("forget.user@heart.example");
+            app.Start();
+            LogIn("forget.user@heart.example", password);
+            Assert.True(GalleryOpened());
 
             app.Start(clearPrefs: false);
-            app.Do("toggle cache-toggle");
-            LogIn("remember.user@heart.example", password);
-            Assert.True(GalleryOpened());
-            app.Start(clearPrefs: false);
             app.Player.Wait(1);
-            Assert.Equal("DravinorLogin", SceneManager.GetActiveScene().name);
             Assert.Equal(string.Empty, app.Value("login-email-input"));
+            Assert.DoesNotContain(EngineLoop.Log, line => line.Contains("'DravinorGallery'"));
+        }
+
+        [Fact]
+        public void AnExpiredSavedTokenIsNotUsed()
+        {
+            var password = app.SignUpAccount("expiry.user@heart.example");
+            app.Server.TokenLifetime = TimeSpan.FromSeconds(1);
+            try
+            {
+                app.Start();
+                app.Do("toggle cache-toggle");
+                LogIn("expiry.user@heart.example", password);
+                Assert.True(GalleryOpened());
+            }
+            finally
+            {
+                app.Server.TokenLifetime = TimeSpan.FromHours(1);
+            }
+            Thread.Sleep(1500);
+
+            app.Start(clearPrefs: false);
+            app.Player.Wait(0.5);
+            Assert.Equal(string.Empty, app.Value("login-email-input"));
+            Assert.DoesNotContain(EngineLoop.Log, line => line.Contains("'DravinorGallery'"));
         }
 
         [Fact]

@@ -24,6 +24,7 @@ namespace UnityEngine
         public static bool anyKeyDown => InputState.Down.Count > 0;
         public static string inputString => InputState.Typed;
         public static int touchCount => 0;
+        public static Touch GetTouch(int index) => throw new System.ArgumentException("Index out of bounds.");
         public static bool touchSupported => false;
 
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);

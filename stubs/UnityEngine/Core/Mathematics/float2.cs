@@ -1,4 +1,5 @@
 // Stand-in for Unity.Mathematics.float2 (Unity Mathematics package): converts to and from UnityEngine.Vector2.
+#pragma warning disable CS8981 // Unity.Mathematics names its types in lower case
 namespace Unity.Mathematics
 {
     public struct float2 : System.IEquatable<float2>

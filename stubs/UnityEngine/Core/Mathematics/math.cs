@@ -1,4 +1,5 @@
 // Stand-in for Unity.Mathematics.math (Unity Mathematics package): the functions the app calls.
+#pragma warning disable CS8981 // Unity.Mathematics names its types in lower case
 using System;
 
 namespace Unity.Mathematics

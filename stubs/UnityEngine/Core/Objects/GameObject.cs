@@ -11,6 +11,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_ActiveSelf = true;
+        internal bool m_IsPrefab;
         internal int m_SceneHandle;
         Transform m_Transform;
         string m_Tag = "Untagged";
@@ -46,7 +47,7 @@ namespace UnityEngine
         public Transform transform => m_Transform;
         public GameObject gameObject => this;
         public bool activeSelf => m_ActiveSelf;
-        public bool activeInHierarchy => !m_Destroyed && m_ActiveSelf && (m_Transform.parent == null || m_Transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => !m_Destroyed && m_ActiveSelf && (m_Transform.parent == null ? !m_IsPrefab : m_Transform.parent.gameObject.activeInHierarchy);
         public bool isStatic { get; set; }
         public int layer { get; set; }
         public string tag { get => m_Tag; set => m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }

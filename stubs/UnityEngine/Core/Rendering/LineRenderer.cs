@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.LineRenderer (Unity engine): polyline points, widths and colours held as values.
+// Stand-in for UnityEngine.LineRenderer and LineAlignment (Unity engine): polyline points, widths and colours held as values.
 using System;
 using System.Collections.Generic;
 
@@ -16,6 +16,9 @@ namespace UnityEngine
         public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
+        public int numCornerVertices { get; set; }
+        public int numCapVertices { get; set; }
+        public LineAlignment alignment { get; set; }
 
         public void SetPosition(int index, Vector3 position)
         {
@@ -76,4 +79,6 @@ namespace UnityEngine
             mesh.RecalculateNormals();
         }
     }
+
+    public enum LineAlignment { View, TransformZ }
 }

@@ -23,6 +23,7 @@ namespace UnityEngine
         public int renderQueue { get => m_RenderQueue >= 0 ? m_RenderQueue : shader?.renderQueue ?? 2000; set => m_RenderQueue = value; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public string[] shaderKeywords { get => m_Keywords.ToArray(); set => m_Keywords = new HashSet<string>(value ?? new string[0]); }
 
         static string N(int id) => Shader.NameOf(id);
         T Get<T>(string n, T def) => m_Props.TryGetValue(n, out var v) && v is T t ? t : def;

@@ -159,7 +159,7 @@ namespace UnityEngine.StandIn
         // ---- find ----
         internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
         {
-            var gos = Objects.Where(g => !g.m_Destroyed && (includeInactive || g.activeInHierarchy)).ToList();
+            var gos = Objects.Where(g => !g.m_Destroyed && (includeInactive || g.activeInHierarchy) && !g.transform.root.gameObject.m_IsPrefab).ToList();
             if (type.IsAssignableFrom(typeof(GameObject)) && type != typeof(Object)) return gos;
             return gos.SelectMany(g => g.m_Components).Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).Cast<Object>().ToList();
         }

@@ -18,15 +18,15 @@ namespace UnityEngine.StandIn
         public static IReadOnlyList<string> OpenedUrls { get { lock (s_Urls) return s_Urls.ToList(); } }
         public static Action<string> LogSink;
 
-        /// <summary>Fired at the start of Boot, so other stand-in modules can drop their state.</summary>
+        /// <summary>Fired by Boot once the old objects are destroyed, so other stand-in modules can drop their state.</summary>
         public static event Action Resetting;
         /// <summary>Fired each Frame after Update and coroutines, before LateUpdate (UI Toolkit scheduling runs here).</summary>
         public static event Action AfterUpdate;
 
         public static void Boot(SceneTable table, params Assembly[] appAssemblies)
         {
-            Invoke(Resetting);
             Engine.Reset();
+            Invoke(Resetting);
             Tickers.Clear();
             Coroutines.Reset();
             SceneManager.Reset(table);

@@ -23,6 +23,8 @@ namespace UnityEngine
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
         public bool enableRandomWrite { get; set; }
+        public bool useDynamicScale { get; set; }
+        public Rendering.TextureDimension dimension { get; set; } = Rendering.TextureDimension.Tex2D;
 
         public bool Create() { m_Created = true; return true; }
         public void Release() { m_Created = false; m_Pixels = null; }

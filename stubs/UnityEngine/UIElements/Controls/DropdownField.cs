@@ -36,11 +36,14 @@ namespace UnityEngine.UIElements
             arrow.AddToClassList(arrowUssClassName);
             visualInput.hierarchy.Add(arrow);
 
-            visualInput.RegisterCallback<PointerDownEvent>(e =>
+            RegisterCallback<PointerDownEvent>(e =>
             {
                 if (e.button == 0) ShowMenu();
             });
-            RegisterCallback<NavigationSubmitEvent>(_ => ShowMenu());
+            RegisterCallback<NavigationSubmitEvent>(e =>
+            {
+                if (e.target == this) ShowMenu();
+            });
             SetValueWithoutNotify(null);
         }
 

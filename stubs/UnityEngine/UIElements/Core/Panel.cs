@@ -43,6 +43,37 @@ namespace UnityEngine.UIElements
             }
         }
 
+        // Called when the engine boots again (a new test run): panels of the previous run are dropped.
+        internal static void ResetAll()
+        {
+            Panel[] old;
+            lock (s_Panels)
+            {
+                old = s_Panels.ToArray();
+                s_Panels.Clear();
+            }
+            DropdownField.CloseOpenMenu();
+            MouseCaptureController.ReleaseMouse();
+            foreach (var p in old)
+            {
+                p.documents.Clear();
+                p.visualTree.ResetSilently();
+                p.visualTree.m_Panel = p;
+            }
+        }
+
+        // Ticks every panel not yet updated in this frame (after the engine's Update phase).
+        internal static void TickAllForFrame()
+        {
+            int frame = Time.frameCount;
+            foreach (var p in all)
+            {
+                if (p.lastTickFrame == frame) continue;
+                p.lastTickFrame = frame;
+                p.Tick();
+            }
+        }
+
         // Milliseconds on the engine's unscaled clock (simulated frames), which schedule items run against.
         internal static long NowMs() => (long)Math.Round(Time.unscaledTime * 1000.0);
 
@@ -50,7 +81,7 @@ namespace UnityEngine.UIElements
         public ContextType contextType => ContextType.Player;
         public FocusController focusController { get; }
 
-        internal void AddDocument(UIDocument doc, VisualElement root, float sortingOrder)
+        internal void AddDocument(UIDocument doc, VisualElement root)
         {
             if (!documents.Contains(doc)) documents.Add(doc);
             documents.Sort((a, b) => a.sortingOrder.CompareTo(b.sortingOrder));
@@ -79,6 +110,8 @@ namespace UnityEngine.UIElements
             long now = NowMs();
             foreach (var e in all)
                 if (e.m_Panel == this) e.RunScheduledItems(now);
+            foreach (var e in all)
+                if (e.m_Panel == this) e.RunTransitions(now);
 
             int version = LayoutCalculator.version;
             if (version == m_LastLayoutVersion) return;

@@ -94,7 +94,14 @@ namespace UnityEngine.UIElements
             m_LastRun = now;
             m_HasRun = true;
             if (m_Interval <= 0) Pause();
-            m_Action(new TimerState { start = last, now = now });
+            try
+            {
+                m_Action(new TimerState { start = last, now = now });
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
     }
 }

@@ -107,7 +107,7 @@ namespace UnityEngine.UIElements
             var scene = gameObject.scene;
             int handle = scene.IsValid() ? scene.GetHashCode() : SceneManagement.SceneManager.GetActiveScene().GetHashCode();
             m_Panel = Panel.ForScene(handle);
-            m_Panel.AddDocument(this, m_Root, m_SortingOrder);
+            m_Panel.AddDocument(this, m_Root);
         }
 
         void Detach()

@@ -1,4 +1,4 @@
-// Stand-in for Unity UI Toolkit's asset importers: registers the Resources loaders for .uxml (VisualTreeAsset) and .uss (StyleSheet) when this assembly loads.
+// Stand-in for Unity UI Toolkit's asset importers and player-loop hook: registers the Resources loaders for .uxml (VisualTreeAsset) and .uss (StyleSheet), and the panels' per-frame update, when this assembly loads.
 using System.IO;
 using System.Runtime.CompilerServices;
 
@@ -18,6 +18,8 @@ namespace UnityEngine.UIElements
             Resources.RegisterLoader(typeof(VisualTreeAsset), new[] { ".uxml" }, path => VisualTreeAsset.FromFile(path));
             Resources.RegisterLoader(typeof(StyleSheet), new[] { ".uss", ".tss" },
                 path => StyleSheet.Parse(File.ReadAllText(path), Path.GetFileNameWithoutExtension(path)));
+            UnityEngine.StandIn.EngineLoop.Resetting += Panel.ResetAll;
+            UnityEngine.StandIn.EngineLoop.AfterUpdate += Panel.TickAllForFrame;
         }
     }
 }

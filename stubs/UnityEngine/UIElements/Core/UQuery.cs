@@ -63,18 +63,18 @@ namespace UnityEngine.UIElements
         public UQueryBuilder<T2> OfType<T2>(string name = null, params string[] classes) where T2 : VisualElement
         {
             var q = With<T2>(e => e is T2);
-            if (name != null) q = q.Name(name);
+            if (!string.IsNullOrEmpty(name)) q = q.Name(name);
             if (classes != null)
                 foreach (var c in classes)
-                    if (c != null) q = q.Class(c);
+                    if (!string.IsNullOrEmpty(c)) q = q.Class(c);
             return q;
         }
 
         public UQueryBuilder<T2> OfType<T2>(string name = null, string className = null) where T2 : VisualElement
         {
             var q = With<T2>(e => e is T2);
-            if (name != null) q = q.Name(name);
-            if (className != null) q = q.Class(className);
+            if (!string.IsNullOrEmpty(name)) q = q.Name(name);
+            if (!string.IsNullOrEmpty(className)) q = q.Class(className);
             return q;
         }
 

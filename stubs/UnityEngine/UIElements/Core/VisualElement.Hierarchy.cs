@@ -272,6 +272,21 @@ namespace UnityEngine.UIElements
             }
         }
 
+        // Drops this subtree's children and panel without any event (used when the engine restarts).
+        internal void ResetSilently()
+        {
+            var all = new List<VisualElement>();
+            Collect(this, all);
+            foreach (var e in all) e.m_Panel = null;
+            foreach (var c in m_Children)
+            {
+                c.m_HierarchyParent = null;
+                c.m_LogicalParent = null;
+            }
+            m_Children.Clear();
+            LayoutCalculator.InvalidateSelectors();
+        }
+
         internal static void Collect(VisualElement root, List<VisualElement> into)
         {
             into.Add(root);

@@ -49,13 +49,19 @@ namespace UnityEngine.UIElements
         public void AddToClassList(string className)
         {
             if (string.IsNullOrEmpty(className) || m_ClassList.Contains(className)) return;
+            var before = StyleBeforeClassChange();
             m_ClassList.Add(className);
             LayoutCalculator.InvalidateSelectors();
+            StyleAfterClassChange(before);
         }
 
         public void RemoveFromClassList(string className)
         {
-            if (m_ClassList.Remove(className)) LayoutCalculator.InvalidateSelectors();
+            if (!m_ClassList.Contains(className)) return;
+            var before = StyleBeforeClassChange();
+            m_ClassList.Remove(className);
+            LayoutCalculator.InvalidateSelectors();
+            StyleAfterClassChange(before);
         }
 
         public void ToggleInClassList(string className)
@@ -75,8 +81,10 @@ namespace UnityEngine.UIElements
         public void ClearClassList()
         {
             if (m_ClassList.Count == 0) return;
+            var before = StyleBeforeClassChange();
             m_ClassList.Clear();
             LayoutCalculator.InvalidateSelectors();
+            StyleAfterClassChange(before);
         }
 
         // ---- enabling ----

@@ -71,6 +71,8 @@ namespace UnityEngine.UIElements
             where TEventType : EventBase<TEventType>, new()
             => Unregister(typeof(TEventType), callback, useTrickleDown);
 
+        internal bool HasCallbackFor(Type eventType) => m_Callbacks != null && m_Callbacks.Exists(r => !r.removed && r.eventType == eventType);
+
         public bool HasTrickleDownHandlers() => m_Callbacks != null && m_Callbacks.Exists(r => r.phase == TrickleDown.TrickleDown);
 
         public bool HasBubbleUpHandlers() => m_Callbacks != null && m_Callbacks.Exists(r => r.phase == TrickleDown.NoTrickleDown);
@@ -103,7 +105,15 @@ namespace UnityEngine.UIElements
                     r.removed = true;
                     m_Callbacks.Remove(r);
                 }
-                r.invoke(evt);
+                try
+                {
+                    r.invoke(evt);
+                }
+                catch (Exception e)
+                {
+                    // As in Unity, a failing callback is logged and the dispatch goes on.
+                    Debug.LogException(e);
+                }
                 if (evt.isImmediatePropagationStopped) break;
             }
         }

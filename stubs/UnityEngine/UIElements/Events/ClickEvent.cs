@@ -3,6 +3,5 @@ namespace UnityEngine.UIElements
 {
     public class ClickEvent : PointerEventBase<ClickEvent>
     {
-
     }
 }

@@ -62,9 +62,10 @@ namespace UnityEngine.UIElements
             Invoke(evt);
         }
 
+        // Submit acts on the focused element itself, not on its ancestors.
         void OnSubmit(NavigationSubmitEvent evt)
         {
-            if (!OwnsEvent(evt)) return;
+            if (evt.target != target) return;
             Invoke(evt);
             evt.StopPropagation();
         }

@@ -32,7 +32,7 @@ namespace UnityEngine.UIElements
 
         protected virtual void Init()
         {
-            timestamp = (long)(System.Diagnostics.Stopwatch.GetTimestamp() * 1000.0 / System.Diagnostics.Stopwatch.Frequency);
+            timestamp = Panel.NowMs();
             target = null;
             currentTarget = null;
             propagationPhase = PropagationPhase.None;

@@ -61,8 +61,15 @@ namespace UnityEngine.UIElements
             if (evt is IMouseEventInternal me) me.UpdateLocalPosition(element);
             element.InvokeCallbacks(evt, trickle);
             if (evt.isImmediatePropagationStopped) return;
-            if (trickle) element.CallHandleEventTrickleDown(evt);
-            else element.CallHandleEventBubbleUp(evt);
+            try
+            {
+                if (trickle) element.CallHandleEventTrickleDown(evt);
+                else element.CallHandleEventBubbleUp(evt);
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
     }
 }

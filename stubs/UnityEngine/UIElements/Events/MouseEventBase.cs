@@ -21,6 +21,8 @@ namespace UnityEngine.UIElements
         public bool ctrlKey { get; protected set; }
         public bool commandKey { get; protected set; }
         public bool altKey { get; protected set; }
+        public EventModifiers modifiers =>
+            (shiftKey ? EventModifiers.Shift : 0) | (ctrlKey ? EventModifiers.Control : 0) | (altKey ? EventModifiers.Alt : 0) | (commandKey ? EventModifiers.Command : 0);
         public bool actionKey => System.OperatingSystem.IsMacOS() ? commandKey : ctrlKey;
 
         void IMouseEventInternal.UpdateLocalPosition(VisualElement currentTarget)

@@ -61,6 +61,11 @@ namespace UnityEngine.UIElements.StandIn
             while (target != null && target.pickingMode == PickingMode.Ignore) target = target.hierarchy.parent;
             if (target == null || target.panel == null) target = e;
             if (target.panel == null) throw new InvalidOperationException($"{Describe(e)} is not attached to a panel");
+            var r = target.worldBound;
+            var pos = new Vector2(r.x + r.width / 2, r.y + r.height / 2);
+            // An element that does not react to clicks itself (e.g. a wrapper around a Button) is clicked where it is drawn:
+            // the event goes to the topmost pickable element at its centre, and bubbles back up through it.
+            if (!ReactsToClicks(target)) target = PickWithin(target, pos) ?? target;
 
             var menu = DropdownField.openMenu;
             if (menu != null && target != menu && !menu.Contains(target)) DropdownField.CloseOpenMenu();
@@ -72,8 +77,6 @@ namespace UnityEngine.UIElements.StandIn
             if (focusTarget != null) focusTarget.Focus();
             else (fc.focusedElement as Focusable)?.Blur();
 
-            var r = target.worldBound;
-            var pos = new Vector2(r.x + r.width / 2, r.y + r.height / 2);
             Send(target, PointerDownEvent.GetPooled(pos, 0, 1));
             Send(target, MouseDownEvent.GetPooled(pos, 0, 1));
             var upTarget = MouseCaptureController.capturedElement as VisualElement ?? target;
@@ -81,6 +84,24 @@ namespace UnityEngine.UIElements.StandIn
             upTarget = MouseCaptureController.capturedElement as VisualElement ?? target;
             Send(upTarget, MouseUpEvent.GetPooled(pos, 0, 1));
             if (target.panel != null) Send(target, ClickEvent.GetPooled(pos, 0, 1));
+        }
+
+        static readonly Type[] s_ClickEvents = { typeof(ClickEvent), typeof(PointerDownEvent), typeof(PointerUpEvent), typeof(MouseDownEvent), typeof(MouseUpEvent) };
+
+        static bool ReactsToClicks(VisualElement ve) =>
+            ve.HasClickable || ve is Focusable { focusable: true } || s_ClickEvents.Any(ve.HasCallbackFor);
+
+        static VisualElement PickWithin(VisualElement ve, Vector2 point)
+        {
+            var children = ve.childrenInternal;
+            for (int i = children.Count - 1; i >= 0; i--)
+            {
+                var c = children[i];
+                if (!LayoutCalculator.IsDisplayed(c) || c.resolvedStyle.visibility == Visibility.Hidden) continue;
+                var hit = PickWithin(c, point);
+                if (hit != null) return hit;
+            }
+            return ve.pickingMode == PickingMode.Position && ve.worldBound.Contains(point) ? ve : null;
         }
 
         static void Send(VisualElement target, EventBase evt)
@@ -174,7 +195,9 @@ namespace UnityEngine.UIElements.StandIn
         }
 
         /// <summary>
-        /// Picks a value: a DropdownField at or inside e by choice text or index number; "a:b" on a MinMaxSlider; a number on a slider;
+        /// Picks a value: a DropdownField at or inside e by choice text or index number; a ToggleButtonGroup's button by name, text or
+        /// index (clicked), or its whole state as a bit string; a TabView's tab by name, label or index (its header clicked);
+        /// "a:b" on a MinMaxSlider; a number on a slider;
         /// otherwise the value of an INotifyValueChanged&lt;string&gt; at or inside e. Values are set with notification.
         /// </summary>
         public static void Select(VisualElement e, string value)
@@ -192,6 +215,29 @@ namespace UnityEngine.UIElements.StandIn
                     if (ci < 0) throw new ArgumentException($"'{value}' is not a choice of {Describe(dd)}: {string.Join(" | ", dd.choices)}");
                     dd.index = ci;
                 }
+                return;
+            }
+            if ((e as ToggleButtonGroup ?? e.Q<ToggleButtonGroup>()) is ToggleButtonGroup group)
+            {
+                var v = value.Trim();
+                if (v.Length > 0 && v.Length <= 64 && v.All(ch => ch == '0' || ch == '1'))
+                {
+                    group.value = new ToggleButtonGroupState(Convert.ToUInt64(v, 2), v.Length);
+                    return;
+                }
+                var button = group.buttons.FirstOrDefault(b => b.name == v || b.text == v)
+                    ?? (int.TryParse(v, out var bi) && bi >= 0 && bi < group.buttons.Count ? group.buttons[bi] : null);
+                if (button == null) throw new ArgumentException($"'{value}' names no button of {Describe(group)}");
+                Click(button);
+                return;
+            }
+            if ((e as TabView ?? e.Q<TabView>()) is TabView tabView)
+            {
+                var list = tabView.tabs.ToList();
+                var t = list.FirstOrDefault(x => x.name == value || x.label == value)
+                    ?? (int.TryParse(value, out var ti) && ti >= 0 && ti < list.Count ? list[ti] : null);
+                if (t == null) throw new ArgumentException($"'{value}' names no tab of {Describe(tabView)}");
+                Click(t);
                 return;
             }
             var mm = e as MinMaxSlider ?? e.Q<MinMaxSlider>();
@@ -273,10 +319,12 @@ namespace UnityEngine.UIElements.StandIn
         static void DumpIn(VisualElement ve, int depth, StringBuilder sb)
         {
             if (!LayoutCalculator.IsDisplayed(ve) || ve.resolvedStyle.visibility == Visibility.Hidden) return;
-            if (IsInnerPart(ve)) return;
-            bool plain = (ve.GetType() == typeof(VisualElement) || ve.GetType() == typeof(TemplateContainer))
-                && (string.IsNullOrEmpty(ve.name) || ve.name.StartsWith("unity-"));
-            if (!plain)
+            if (ve is Toggle && ve.hierarchy.parent is Foldout) return;
+            bool builtin = ve.GetType().Assembly == typeof(VisualElement).Assembly;
+            bool elided = ((ve.GetType() == typeof(VisualElement) || ve.GetType() == typeof(TemplateContainer)) && string.IsNullOrEmpty(ve.name))
+                || (builtin && ve.name.StartsWith("unity-", StringComparison.Ordinal))
+                || IsInnerPart(ve);
+            if (!elided)
             {
                 sb.Append(' ', depth * 2).Append(Describe(ve));
                 sb.Append('\n');
@@ -285,16 +333,26 @@ namespace UnityEngine.UIElements.StandIn
             foreach (var c in ve.childrenInternal.ToArray()) DumpIn(c, depth, sb);
         }
 
-        // Inner parts of built-in controls that the control's own line already tells.
+        // Inner parts of built-in controls that the control's own line already tells (labels, inner text).
         static bool IsInnerPart(VisualElement ve)
         {
-            var p = ve.hierarchy.parent;
-            if (ve is TextElement te && string.IsNullOrEmpty(te.text) && ve.GetType().Assembly == typeof(VisualElement).Assembly
-                && string.IsNullOrEmpty(ve.name)) return true;
-            for (var a = p; a != null; a = a.hierarchy.parent)
+            if (ve is not TextElement te || ve.GetType().Assembly != typeof(VisualElement).Assembly) return false;
+            if (string.IsNullOrEmpty(te.text) && string.IsNullOrEmpty(ve.name)) return true;
+            for (var a = ve.hierarchy.parent; a != null; a = a.hierarchy.parent)
             {
-                if (a is TextInputBaseField<string> tf && ve == tf.textElement) return true;
-                if (a is DropdownField dd && ve == dd.textElement) return true;
+                switch (a)
+                {
+                    case BaseField<string> f when ve == f.labelElement: return true;
+                    case BaseField<bool> f when ve == f.labelElement: return true;
+                    case BaseField<float> f when ve == f.labelElement: return true;
+                    case BaseField<int> f when ve == f.labelElement: return true;
+                    case BaseField<Vector2> f when ve == f.labelElement: return true;
+                    case BaseField<Color> f when ve == f.labelElement: return true;
+                    case BaseField<ToggleButtonGroupState> f when ve == f.labelElement: return true;
+                    case BaseBoolField b when ve == b.textLabel: return true;
+                    case TextInputBaseField<string> tf when ve == tf.textElement: return true;
+                    case DropdownField dd when ve == dd.textElement: return true;
+                }
                 if (a.GetType().Assembly != typeof(VisualElement).Assembly) break;
             }
             return false;
@@ -311,12 +369,21 @@ namespace UnityEngine.UIElements.StandIn
                 Tab t => t.label,
                 _ => null,
             };
+            if (string.IsNullOrEmpty(text)) text = LabelOf(ve);
             if (ve is BaseBoolField bb && !string.IsNullOrEmpty(bb.text)) text = bb.text;
             if (!string.IsNullOrEmpty(text)) sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
             var value = ValueOf(ve);
             if (value != null) sb.Append(" =").Append(value);
             if (!ve.enabledInHierarchy) sb.Append(" [disabled]");
             return sb.ToString();
+        }
+
+        static string LabelOf(VisualElement ve)
+        {
+            for (var t = ve.GetType(); t != null; t = t.BaseType)
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(BaseField<>))
+                    return t.GetProperty("label")?.GetValue(ve) as string;
+            return null;
         }
 
         static string ValueOf(VisualElement ve)

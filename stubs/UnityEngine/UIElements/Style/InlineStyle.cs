@@ -13,125 +13,125 @@ namespace UnityEngine.UIElements
         }
 
         StyleEnum<Align> m_alignContent = StyleKeyword.Null;
-        public StyleEnum<Align> alignContent { get => m_alignContent; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_alignContent = value; } }
+        public StyleEnum<Align> alignContent { get => m_alignContent; set { var changed = !m_alignContent.Equals(value); m_alignContent = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("alignContent"); } } }
         StyleEnum<Align> m_alignItems = StyleKeyword.Null;
-        public StyleEnum<Align> alignItems { get => m_alignItems; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_alignItems = value; } }
+        public StyleEnum<Align> alignItems { get => m_alignItems; set { var changed = !m_alignItems.Equals(value); m_alignItems = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("alignItems"); } } }
         StyleEnum<Align> m_alignSelf = StyleKeyword.Null;
-        public StyleEnum<Align> alignSelf { get => m_alignSelf; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_alignSelf = value; } }
+        public StyleEnum<Align> alignSelf { get => m_alignSelf; set { var changed = !m_alignSelf.Equals(value); m_alignSelf = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("alignSelf"); } } }
         StyleColor m_backgroundColor = StyleKeyword.Null;
-        public StyleColor backgroundColor { get => m_backgroundColor; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_backgroundColor = value; } }
+        public StyleColor backgroundColor { get => m_backgroundColor; set { var changed = !m_backgroundColor.Equals(value); m_backgroundColor = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("backgroundColor"); } } }
         StyleBackground m_backgroundImage = StyleKeyword.Null;
-        public StyleBackground backgroundImage { get => m_backgroundImage; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_backgroundImage = value; } }
+        public StyleBackground backgroundImage { get => m_backgroundImage; set { var changed = !m_backgroundImage.Equals(value); m_backgroundImage = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("backgroundImage"); } } }
         StyleColor m_borderBottomColor = StyleKeyword.Null;
-        public StyleColor borderBottomColor { get => m_borderBottomColor; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_borderBottomColor = value; } }
+        public StyleColor borderBottomColor { get => m_borderBottomColor; set { var changed = !m_borderBottomColor.Equals(value); m_borderBottomColor = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("borderBottomColor"); } } }
         StyleColor m_borderLeftColor = StyleKeyword.Null;
-        public StyleColor borderLeftColor { get => m_borderLeftColor; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_borderLeftColor = value; } }
+        public StyleColor borderLeftColor { get => m_borderLeftColor; set { var changed = !m_borderLeftColor.Equals(value); m_borderLeftColor = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("borderLeftColor"); } } }
         StyleColor m_borderRightColor = StyleKeyword.Null;
-        public StyleColor borderRightColor { get => m_borderRightColor; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_borderRightColor = value; } }
+        public StyleColor borderRightColor { get => m_borderRightColor; set { var changed = !m_borderRightColor.Equals(value); m_borderRightColor = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("borderRightColor"); } } }
         StyleColor m_borderTopColor = StyleKeyword.Null;
-        public StyleColor borderTopColor { get => m_borderTopColor; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_borderTopColor = value; } }
+        public StyleColor borderTopColor { get => m_borderTopColor; set { var changed = !m_borderTopColor.Equals(value); m_borderTopColor = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("borderTopColor"); } } }
         StyleLength m_borderBottomLeftRadius = StyleKeyword.Null;
-        public StyleLength borderBottomLeftRadius { get => m_borderBottomLeftRadius; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_borderBottomLeftRadius = value; } }
+        public StyleLength borderBottomLeftRadius { get => m_borderBottomLeftRadius; set { var changed = !m_borderBottomLeftRadius.Equals(value); m_borderBottomLeftRadius = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("borderBottomLeftRadius"); } } }
         StyleLength m_borderBottomRightRadius = StyleKeyword.Null;
-        public StyleLength borderBottomRightRadius { get => m_borderBottomRightRadius; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_borderBottomRightRadius = value; } }
+        public StyleLength borderBottomRightRadius { get => m_borderBottomRightRadius; set { var changed = !m_borderBottomRightRadius.Equals(value); m_borderBottomRightRadius = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("borderBottomRightRadius"); } } }
         StyleLength m_borderTopLeftRadius = StyleKeyword.Null;
-        public StyleLength borderTopLeftRadius { get => m_borderTopLeftRadius; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_borderTopLeftRadius = value; } }
+        public StyleLength borderTopLeftRadius { get => m_borderTopLeftRadius; set { var changed = !m_borderTopLeftRadius.Equals(value); m_borderTopLeftRadius = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("borderTopLeftRadius"); } } }
         StyleLength m_borderTopRightRadius = StyleKeyword.Null;
-        public StyleLength borderTopRightRadius { get => m_borderTopRightRadius; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_borderTopRightRadius = value; } }
+        public StyleLength borderTopRightRadius { get => m_borderTopRightRadius; set { var changed = !m_borderTopRightRadius.Equals(value); m_borderTopRightRadius = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("borderTopRightRadius"); } } }
         StyleFloat m_borderBottomWidth = StyleKeyword.Null;
-        public StyleFloat borderBottomWidth { get => m_borderBottomWidth; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_borderBottomWidth = value; } }
+        public StyleFloat borderBottomWidth { get => m_borderBottomWidth; set { var changed = !m_borderBottomWidth.Equals(value); m_borderBottomWidth = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("borderBottomWidth"); } } }
         StyleFloat m_borderLeftWidth = StyleKeyword.Null;
-        public StyleFloat borderLeftWidth { get => m_borderLeftWidth; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_borderLeftWidth = value; } }
+        public StyleFloat borderLeftWidth { get => m_borderLeftWidth; set { var changed = !m_borderLeftWidth.Equals(value); m_borderLeftWidth = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("borderLeftWidth"); } } }
         StyleFloat m_borderRightWidth = StyleKeyword.Null;
-        public StyleFloat borderRightWidth { get => m_borderRightWidth; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_borderRightWidth = value; } }
+        public StyleFloat borderRightWidth { get => m_borderRightWidth; set { var changed = !m_borderRightWidth.Equals(value); m_borderRightWidth = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("borderRightWidth"); } } }
         StyleFloat m_borderTopWidth = StyleKeyword.Null;
-        public StyleFloat borderTopWidth { get => m_borderTopWidth; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_borderTopWidth = value; } }
+        public StyleFloat borderTopWidth { get => m_borderTopWidth; set { var changed = !m_borderTopWidth.Equals(value); m_borderTopWidth = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("borderTopWidth"); } } }
         StyleLength m_bottom = StyleKeyword.Null;
-        public StyleLength bottom { get => m_bottom; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_bottom = value; } }
+        public StyleLength bottom { get => m_bottom; set { var changed = !m_bottom.Equals(value); m_bottom = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("bottom"); } } }
         StyleLength m_left = StyleKeyword.Null;
-        public StyleLength left { get => m_left; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_left = value; } }
+        public StyleLength left { get => m_left; set { var changed = !m_left.Equals(value); m_left = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("left"); } } }
         StyleLength m_right = StyleKeyword.Null;
-        public StyleLength right { get => m_right; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_right = value; } }
+        public StyleLength right { get => m_right; set { var changed = !m_right.Equals(value); m_right = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("right"); } } }
         StyleLength m_top = StyleKeyword.Null;
-        public StyleLength top { get => m_top; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_top = value; } }
+        public StyleLength top { get => m_top; set { var changed = !m_top.Equals(value); m_top = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("top"); } } }
         StyleColor m_color = StyleKeyword.Null;
-        public StyleColor color { get => m_color; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_color = value; } }
+        public StyleColor color { get => m_color; set { var changed = !m_color.Equals(value); m_color = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("color"); } } }
         StyleEnum<DisplayStyle> m_display = StyleKeyword.Null;
-        public StyleEnum<DisplayStyle> display { get => m_display; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_display = value; } }
+        public StyleEnum<DisplayStyle> display { get => m_display; set { var changed = !m_display.Equals(value); m_display = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("display"); } } }
         StyleLength m_flexBasis = StyleKeyword.Null;
-        public StyleLength flexBasis { get => m_flexBasis; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_flexBasis = value; } }
+        public StyleLength flexBasis { get => m_flexBasis; set { var changed = !m_flexBasis.Equals(value); m_flexBasis = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("flexBasis"); } } }
         StyleEnum<FlexDirection> m_flexDirection = StyleKeyword.Null;
-        public StyleEnum<FlexDirection> flexDirection { get => m_flexDirection; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_flexDirection = value; } }
+        public StyleEnum<FlexDirection> flexDirection { get => m_flexDirection; set { var changed = !m_flexDirection.Equals(value); m_flexDirection = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("flexDirection"); } } }
         StyleFloat m_flexGrow = StyleKeyword.Null;
-        public StyleFloat flexGrow { get => m_flexGrow; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_flexGrow = value; } }
+        public StyleFloat flexGrow { get => m_flexGrow; set { var changed = !m_flexGrow.Equals(value); m_flexGrow = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("flexGrow"); } } }
         StyleFloat m_flexShrink = StyleKeyword.Null;
-        public StyleFloat flexShrink { get => m_flexShrink; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_flexShrink = value; } }
+        public StyleFloat flexShrink { get => m_flexShrink; set { var changed = !m_flexShrink.Equals(value); m_flexShrink = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("flexShrink"); } } }
         StyleEnum<Wrap> m_flexWrap = StyleKeyword.Null;
-        public StyleEnum<Wrap> flexWrap { get => m_flexWrap; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_flexWrap = value; } }
+        public StyleEnum<Wrap> flexWrap { get => m_flexWrap; set { var changed = !m_flexWrap.Equals(value); m_flexWrap = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("flexWrap"); } } }
         StyleLength m_fontSize = StyleKeyword.Null;
-        public StyleLength fontSize { get => m_fontSize; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_fontSize = value; } }
+        public StyleLength fontSize { get => m_fontSize; set { var changed = !m_fontSize.Equals(value); m_fontSize = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("fontSize"); } } }
         StyleLength m_height = StyleKeyword.Null;
-        public StyleLength height { get => m_height; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_height = value; } }
+        public StyleLength height { get => m_height; set { var changed = !m_height.Equals(value); m_height = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("height"); } } }
         StyleLength m_width = StyleKeyword.Null;
-        public StyleLength width { get => m_width; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_width = value; } }
+        public StyleLength width { get => m_width; set { var changed = !m_width.Equals(value); m_width = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("width"); } } }
         StyleEnum<Justify> m_justifyContent = StyleKeyword.Null;
-        public StyleEnum<Justify> justifyContent { get => m_justifyContent; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_justifyContent = value; } }
+        public StyleEnum<Justify> justifyContent { get => m_justifyContent; set { var changed = !m_justifyContent.Equals(value); m_justifyContent = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("justifyContent"); } } }
         StyleLength m_marginBottom = StyleKeyword.Null;
-        public StyleLength marginBottom { get => m_marginBottom; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_marginBottom = value; } }
+        public StyleLength marginBottom { get => m_marginBottom; set { var changed = !m_marginBottom.Equals(value); m_marginBottom = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("marginBottom"); } } }
         StyleLength m_marginLeft = StyleKeyword.Null;
-        public StyleLength marginLeft { get => m_marginLeft; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_marginLeft = value; } }
+        public StyleLength marginLeft { get => m_marginLeft; set { var changed = !m_marginLeft.Equals(value); m_marginLeft = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("marginLeft"); } } }
         StyleLength m_marginRight = StyleKeyword.Null;
-        public StyleLength marginRight { get => m_marginRight; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_marginRight = value; } }
+        public StyleLength marginRight { get => m_marginRight; set { var changed = !m_marginRight.Equals(value); m_marginRight = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("marginRight"); } } }
         StyleLength m_marginTop = StyleKeyword.Null;
-        public StyleLength marginTop { get => m_marginTop; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_marginTop = value; } }
+        public StyleLength marginTop { get => m_marginTop; set { var changed = !m_marginTop.Equals(value); m_marginTop = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("marginTop"); } } }
         StyleLength m_maxHeight = StyleKeyword.Null;
-        public StyleLength maxHeight { get => m_maxHeight; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_maxHeight = value; } }
+        public StyleLength maxHeight { get => m_maxHeight; set { var changed = !m_maxHeight.Equals(value); m_maxHeight = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("maxHeight"); } } }
         StyleLength m_maxWidth = StyleKeyword.Null;
-        public StyleLength maxWidth { get => m_maxWidth; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_maxWidth = value; } }
+        public StyleLength maxWidth { get => m_maxWidth; set { var changed = !m_maxWidth.Equals(value); m_maxWidth = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("maxWidth"); } } }
         StyleLength m_minHeight = StyleKeyword.Null;
-        public StyleLength minHeight { get => m_minHeight; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_minHeight = value; } }
+        public StyleLength minHeight { get => m_minHeight; set { var changed = !m_minHeight.Equals(value); m_minHeight = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("minHeight"); } } }
         StyleLength m_minWidth = StyleKeyword.Null;
-        public StyleLength minWidth { get => m_minWidth; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_minWidth = value; } }
+        public StyleLength minWidth { get => m_minWidth; set { var changed = !m_minWidth.Equals(value); m_minWidth = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("minWidth"); } } }
         StyleFloat m_opacity = StyleKeyword.Null;
-        public StyleFloat opacity { get => m_opacity; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_opacity = value; } }
+        public StyleFloat opacity { get => m_opacity; set { var changed = !m_opacity.Equals(value); m_opacity = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("opacity"); } } }
         StyleEnum<Overflow> m_overflow = StyleKeyword.Null;
-        public StyleEnum<Overflow> overflow { get => m_overflow; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_overflow = value; } }
+        public StyleEnum<Overflow> overflow { get => m_overflow; set { var changed = !m_overflow.Equals(value); m_overflow = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("overflow"); } } }
         StyleLength m_paddingBottom = StyleKeyword.Null;
-        public StyleLength paddingBottom { get => m_paddingBottom; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_paddingBottom = value; } }
+        public StyleLength paddingBottom { get => m_paddingBottom; set { var changed = !m_paddingBottom.Equals(value); m_paddingBottom = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("paddingBottom"); } } }
         StyleLength m_paddingLeft = StyleKeyword.Null;
-        public StyleLength paddingLeft { get => m_paddingLeft; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_paddingLeft = value; } }
+        public StyleLength paddingLeft { get => m_paddingLeft; set { var changed = !m_paddingLeft.Equals(value); m_paddingLeft = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("paddingLeft"); } } }
         StyleLength m_paddingRight = StyleKeyword.Null;
-        public StyleLength paddingRight { get => m_paddingRight; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_paddingRight = value; } }
+        public StyleLength paddingRight { get => m_paddingRight; set { var changed = !m_paddingRight.Equals(value); m_paddingRight = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("paddingRight"); } } }
         StyleLength m_paddingTop = StyleKeyword.Null;
-        public StyleLength paddingTop { get => m_paddingTop; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_paddingTop = value; } }
+        public StyleLength paddingTop { get => m_paddingTop; set { var changed = !m_paddingTop.Equals(value); m_paddingTop = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("paddingTop"); } } }
         StyleEnum<Position> m_position = StyleKeyword.Null;
-        public StyleEnum<Position> position { get => m_position; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_position = value; } }
+        public StyleEnum<Position> position { get => m_position; set { var changed = !m_position.Equals(value); m_position = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("position"); } } }
         StyleRotate m_rotate = StyleKeyword.Null;
-        public StyleRotate rotate { get => m_rotate; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_rotate = value; } }
+        public StyleRotate rotate { get => m_rotate; set { var changed = !m_rotate.Equals(value); m_rotate = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("rotate"); } } }
         StyleScale m_scale = StyleKeyword.Null;
-        public StyleScale scale { get => m_scale; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_scale = value; } }
+        public StyleScale scale { get => m_scale; set { var changed = !m_scale.Equals(value); m_scale = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("scale"); } } }
         StyleTranslate m_translate = StyleKeyword.Null;
-        public StyleTranslate translate { get => m_translate; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_translate = value; } }
+        public StyleTranslate translate { get => m_translate; set { var changed = !m_translate.Equals(value); m_translate = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("translate"); } } }
         StyleEnum<TextOverflow> m_textOverflow = StyleKeyword.Null;
-        public StyleEnum<TextOverflow> textOverflow { get => m_textOverflow; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_textOverflow = value; } }
+        public StyleEnum<TextOverflow> textOverflow { get => m_textOverflow; set { var changed = !m_textOverflow.Equals(value); m_textOverflow = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("textOverflow"); } } }
         StyleList<TimeValue> m_transitionDelay = StyleKeyword.Null;
-        public StyleList<TimeValue> transitionDelay { get => m_transitionDelay; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_transitionDelay = value; } }
+        public StyleList<TimeValue> transitionDelay { get => m_transitionDelay; set { var changed = !m_transitionDelay.Equals(value); m_transitionDelay = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("transitionDelay"); } } }
         StyleList<TimeValue> m_transitionDuration = StyleKeyword.Null;
-        public StyleList<TimeValue> transitionDuration { get => m_transitionDuration; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_transitionDuration = value; } }
+        public StyleList<TimeValue> transitionDuration { get => m_transitionDuration; set { var changed = !m_transitionDuration.Equals(value); m_transitionDuration = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("transitionDuration"); } } }
         StyleList<StylePropertyName> m_transitionProperty = StyleKeyword.Null;
-        public StyleList<StylePropertyName> transitionProperty { get => m_transitionProperty; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_transitionProperty = value; } }
+        public StyleList<StylePropertyName> transitionProperty { get => m_transitionProperty; set { var changed = !m_transitionProperty.Equals(value); m_transitionProperty = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("transitionProperty"); } } }
         StyleColor m_unityBackgroundImageTintColor = StyleKeyword.Null;
-        public StyleColor unityBackgroundImageTintColor { get => m_unityBackgroundImageTintColor; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_unityBackgroundImageTintColor = value; } }
+        public StyleColor unityBackgroundImageTintColor { get => m_unityBackgroundImageTintColor; set { var changed = !m_unityBackgroundImageTintColor.Equals(value); m_unityBackgroundImageTintColor = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("unityBackgroundImageTintColor"); } } }
         StyleEnum<ScaleMode> m_unityBackgroundScaleMode = StyleKeyword.Null;
-        public StyleEnum<ScaleMode> unityBackgroundScaleMode { get => m_unityBackgroundScaleMode; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_unityBackgroundScaleMode = value; } }
+        public StyleEnum<ScaleMode> unityBackgroundScaleMode { get => m_unityBackgroundScaleMode; set { var changed = !m_unityBackgroundScaleMode.Equals(value); m_unityBackgroundScaleMode = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("unityBackgroundScaleMode"); } } }
         StyleEnum<FontStyle> m_unityFontStyleAndWeight = StyleKeyword.Null;
-        public StyleEnum<FontStyle> unityFontStyleAndWeight { get => m_unityFontStyleAndWeight; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_unityFontStyleAndWeight = value; } }
+        public StyleEnum<FontStyle> unityFontStyleAndWeight { get => m_unityFontStyleAndWeight; set { var changed = !m_unityFontStyleAndWeight.Equals(value); m_unityFontStyleAndWeight = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("unityFontStyleAndWeight"); } } }
         StyleEnum<TextAnchor> m_unityTextAlign = StyleKeyword.Null;
-        public StyleEnum<TextAnchor> unityTextAlign { get => m_unityTextAlign; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_unityTextAlign = value; } }
+        public StyleEnum<TextAnchor> unityTextAlign { get => m_unityTextAlign; set { var changed = !m_unityTextAlign.Equals(value); m_unityTextAlign = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("unityTextAlign"); } } }
         StyleEnum<Visibility> m_visibility = StyleKeyword.Null;
-        public StyleEnum<Visibility> visibility { get => m_visibility; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_visibility = value; } }
+        public StyleEnum<Visibility> visibility { get => m_visibility; set { var changed = !m_visibility.Equals(value); m_visibility = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("visibility"); } } }
         StyleEnum<WhiteSpace> m_whiteSpace = StyleKeyword.Null;
-        public StyleEnum<WhiteSpace> whiteSpace { get => m_whiteSpace; set { if (m_Owner != null) LayoutCalculator.Invalidate(); m_whiteSpace = value; } }
+        public StyleEnum<WhiteSpace> whiteSpace { get => m_whiteSpace; set { var changed = !m_whiteSpace.Equals(value); m_whiteSpace = value; if (m_Owner != null) { LayoutCalculator.Invalidate(); if (changed) m_Owner.OnInlineStyleChanged("whiteSpace"); } } }
 
         // Sets a property from its USS name and text value (UXML inline style); false if the name or value is not understood.
         internal bool SetFromUss(string ussName, string text) => StyleParser.Apply(this, ussName, text);

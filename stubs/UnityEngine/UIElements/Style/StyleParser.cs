@@ -50,6 +50,8 @@ namespace UnityEngine.UIElements
                     return ok;
                 }
             }
+            // USS names that differ from the C# property.
+            if (ussName == "-unity-font-style") return Set(style, "unityFontStyleAndWeight", text);
             return Set(style, ToCamel(ussName), text);
         }
 
