@@ -85,6 +85,8 @@ namespace Dravinor.StandIn.Player
                     case "select": UiDriver.Select(Element(Arg(1)), Rest(2)); break;
                     case "toggle": UiDriver.Toggle(Element(Arg(1))); break;
                     case "slide": UiDriver.Slide(Element(Arg(1)), float.Parse(Arg(2), CultureInfo.InvariantCulture)); break;
+                    case "pick": return SimpleFileBrowser.StandIn.FileBrowserDriver.Pick(words.Skip(1).ToArray()) ?? PickDone();
+                    case "cancel": SimpleFileBrowser.StandIn.FileBrowserDriver.Cancel(); break;
                     case "wait": Wait(double.Parse(Arg(1), CultureInfo.InvariantCulture)); return string.Empty;
                     case "screen": return UiDriver.Dump();
                     case "scene": return SceneManager.GetActiveScene().name;
@@ -99,6 +101,12 @@ namespace Dravinor.StandIn.Player
             {
                 return "error: " + e.Message;
             }
+        }
+
+        private string PickDone()
+        {
+            Frame();
+            return string.Empty;
         }
 
         private static VisualElement Element(string name)

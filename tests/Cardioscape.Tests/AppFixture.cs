@@ -55,6 +55,39 @@ namespace Cardioscape.Tests
             return password;
         }
 
+        /// <summary>
+        /// Signs up a new account and logs in through the login screen, up to the gallery.
+        /// </summary>
+        public void LogInToGallery(string email, string password = "secret-pass-1")
+        {
+            SignUpAccount(email, password);
+            Start();
+            Do($"type login-email-input {email}", $"type login-password-input {password}", "click login-button");
+            Assert.True(Player.WaitUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "DravinorGallery"), "the gallery did not open");
+            Player.Wait(0.5);
+        }
+
+        /// <summary>
+        /// Calls the server stand-in directly (setup and checks), as the given account when a token
+        /// is given; returns the reply's JSON object.
+        /// </summary>
+        public Newtonsoft.Json.Linq.JObject Api(string method, string path, object body = null, string token = null)
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(new HttpMethod(method), Server.CoreApiUrl + "/" + path);
+            if (token != null)
+                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            if (body != null)
+                request.Content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            var response = client.Send(request);
+            var text = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.IsSuccessStatusCode, $"{method} {path}: {text}");
+            return Newtonsoft.Json.Linq.JToken.Parse(text) as Newtonsoft.Json.Linq.JObject;
+        }
+
+        public string ApiToken(string email, string password = "secret-pass-1") =>
+            (string)Api("POST", "users/login", new { email, password })["data"]["access_token"];
+
         public void Do(params string[] commands)
         {
             foreach (var command in commands)
