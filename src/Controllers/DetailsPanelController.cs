@@ -131,8 +131,20 @@ namespace Dravinor.Controllers
                         videoStudioPanelController = Controller.Create<VideoStudioPanelController>(this, videoStudioPanelUIDocument, projectViewModel, false);
                         break;
                     default:
-                        // Any tab name not listed, including a null one, closes the side panel.
-                        HideContainer();
+                        // An asset tab is named after its asset: the asset's panels are built for
+                        // the active asset. Any other tab name, including a null one, closes the
+                        // side panel.
+                        AssetViewModel selectedAssetViewModel = projectViewModel.ActiveAssetViewModel?.AssetModel.Name == currentMainTab
+                            ? projectViewModel.ActiveAssetViewModel
+                            : projectViewModel.ProjectModel.AssetList.Find(assetModel => assetModel.Name == currentMainTab)?.GetViewModel();
+                        if (currentMainTab != null && selectedAssetViewModel != null)
+                        {
+                            ConstructAssetDetails(selectedAssetViewModel);
+                        }
+                        else
+                        {
+                            HideContainer();
+                        }
                         break;
                 }
             }
@@ -146,7 +158,6 @@ namespace Dravinor.Controllers
 
         private void DestroyAllSubControllers()
         {
-            DestroySubcontrollers<TheaterSettingsPanelController>();
             DestroySubcontrollers<ProjectSettingsManagerController>();
             DestroySubcontrollers<TheaterProjectInfoController>();
             DestroySubcontrollers<TheaterSettingsPanelController>();
@@ -160,14 +171,17 @@ namespace Dravinor.Controllers
         {
             if (assetViewModel != null)
             {
+                // The light panel acts on the pane that shows the asset.
+                currentSplitscreenViewModel = projectViewModel.VisibleSplitscreenViewModels?.Find(splitscreenViewModel => splitscreenViewModel.FindFirstAssetViewModel() == assetViewModel)
+                    ?? projectViewModel.ActiveSplitscreenViewModel;
                 Controller.Create<AssetInfoPanelController>(this, assetInfoUIDocument, assetViewModel, true);
                 CreateAssetSettingsSubControllers(assetViewModel);
                 // Labels exist only for surface and volumetric models; the reference is kept for
                 // ClearAllLabelComponents and for the reset handler.
                 if (assetViewModel is SurfaceAssetViewModel || assetViewModel is VolumetricAssetViewModel) LabelSettingController = Controller.Create<LabelSettingController>(this, labelSettingUIDocument, assetViewModel, true);
                 // The environment panel receives the splitscreen view model, not the model itself,
-                // and only for surface models.
-                if (assetViewModel is SurfaceAssetViewModel) Controller.Create<EnvironmentSettingController>(this, environmentSettingUIDocument, currentSplitscreenViewModel, true);
+                // and only for surface models shown in a pane.
+                if (assetViewModel is SurfaceAssetViewModel && currentSplitscreenViewModel != null) Controller.Create<EnvironmentSettingController>(this, environmentSettingUIDocument, currentSplitscreenViewModel, true);
             }
         }
 

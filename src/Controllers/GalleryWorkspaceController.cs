@@ -130,7 +130,7 @@ namespace Dravinor.Controllers
                 {
                     View.ClearProjectCards();
                     foreach (var project in currentWorkspace.ProjectList)
-                        Create<ProjectCardController>(primaryUIDocument: projectButtonUIDocument, observable: project);
+                        Create<ProjectCardController>(parentController: this, primaryUIDocument: projectButtonUIDocument, observable: project);
                 }
                 else
                 {
@@ -141,6 +141,8 @@ namespace Dravinor.Controllers
 
         void EditWorkspace()
         {
+            foreach (var editWorkspacePanel in GetSubcontrollersOfType<EditWorkspacePanelController>())
+                editWorkspacePanel.View.ShowPanel();
         }
 
         // Method to refresh incrementally project card order
@@ -207,17 +209,17 @@ namespace Dravinor.Controllers
         /// </summary>
         private void CreateSubControllers()
         {
-            Create <ShareProjectPanelController> (primaryUIDocument: primaryUIDocument, observableList: null);
-            Create <ProjectInfoController>       (primaryUIDocument: primaryUIDocument, observableList: null);
-            Create <CurriculaLessonInfoController>(primaryUIDocument: primaryUIDocument, observableList: null);
-            Create <WorkspaceInfoController>     (primaryUIDocument: primaryUIDocument, observableList: null);
-            Create <CreateProjectController>     (primaryUIDocument: primaryUIDocument, observableList: null);
-            Create <CurriculaController>         (primaryUIDocument: primaryUIDocument, observableList: null);
-            Create <CreateCurriculaController>   (primaryUIDocument: primaryUIDocument, observableList: null);
-            Create <AddAssetPanelController>     (primaryUIDocument: primaryUIDocument, observableList: null);
-            Create <EditWorkspacePanelController>(primaryUIDocument: primaryUIDocument, observableList: null);
-            Create <CreateWorkspacePanelController>(primaryUIDocument: primaryUIDocument, observableList: null);
-            Create <LicensePanelController>      (primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <ShareProjectPanelController> (parentController: this, primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <ProjectInfoController>       (parentController: this, primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <CurriculaLessonInfoController>(parentController: this, primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <WorkspaceInfoController>     (parentController: this, primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <CreateProjectController>     (parentController: this, primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <CurriculaController>         (parentController: this, primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <CreateCurriculaController>   (parentController: this, primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <AddAssetPanelController>     (parentController: this, primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <EditWorkspacePanelController>(parentController: this, primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <CreateWorkspacePanelController>(parentController: this, primaryUIDocument: primaryUIDocument, observableList: null);
+            Create <LicensePanelController>      (parentController: this, primaryUIDocument: primaryUIDocument, observableList: null);
         }
         public void SubmitStudioInquiry()
         {

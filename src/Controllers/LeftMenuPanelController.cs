@@ -30,5 +30,13 @@ namespace Dravinor.Controllers
         protected override void RegisterViewEvents()
         {
         }
+
+        /// <summary>
+        /// Subscribes again on each change, so the menu follows a newly selected workspace.
+        /// </summary>
+        protected override void UpdateOnChange()
+        {
+            RegisterModels();
+        }
     }
 }

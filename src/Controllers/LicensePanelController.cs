@@ -15,8 +15,8 @@ namespace Dravinor.Controllers
         private Models.UserModel userModel;
         private GalleryWorkspaceController galleryWorkspaceParentController;
 
-        // A public variable to store the license URL
-        public string licenseS3Url = "https://downloads.example/licenses/EULA+v0.1.pdf";
+        // The licence URL: the OBVANEX_EULA_URL setting (as the API URLs are read), else the published file
+        public string licenseS3Url = System.Environment.GetEnvironmentVariable("OBVANEX_EULA_URL") ?? "https://downloads.example/licenses/EULA+v0.1.pdf";
 
         // PlayerPrefs key used to track license agreement
         private const string LicenseAgreedKey = "LicenseAgreed";
@@ -124,7 +124,8 @@ namespace Dravinor.Controllers
                 }
                 else
                 {
-                    // Save the downloaded file to the specified path
+                    // Save the downloaded file to the specified path, making the folder if needed
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(savePath));
                     System.IO.File.WriteAllBytes(savePath, webRequest.downloadHandler.data);
                     Debug.Log("PDF downloaded and saved to: " + savePath);
                 }

@@ -88,6 +88,9 @@ namespace Dravinor.Controllers
                 SubscribeTo(this.project);
                 View.DisplayShareSection(false);
                 View.Show();
+                // Show hides the role-gated controls until the project is displayed; the project
+                // is displayed at once, since opening the project already shown raises no change.
+                View.Display(this.project);
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Dravinor.Models;
+using Dravinor.Tasks;
 using Dravinor.Views;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -20,9 +21,29 @@ namespace Dravinor.Controllers
 		{
 		}
 
+		/// <summary>
+		/// The quiz list belongs to the active workspace, so the user (whose change tells of a
+		/// workspace switch) and that workspace are followed too.
+		/// </summary>
 		protected override void RegisterModels()
 		{
 			this.SubscribeTo(AppSession.Assessment);
+			this.SubscribeTo(AppSession.CurrentUser);
+			this.SubscribeTo(AppSession.CurrentWorkspace);
+		}
+
+		/// <summary>
+		/// Once the gallery has loaded the active workspace, its quizzes are loaded. LoadQuizzesAPI
+		/// sends no request for the workspace whose quizzes are already loaded, so this runs on
+		/// every change.
+		/// </summary>
+		private void LoadQuizzes()
+		{
+			var workspace = AppSession.CurrentWorkspace;
+			if (workspace != null && workspace.IsLoaded)
+			{
+				this.StartCoroutine(AppSession.Assessment.LoadQuizzesAPI(new ProgressTracker()));
+			}
 		}
 
 		private void SetUpAssessmentCards()
@@ -61,6 +82,8 @@ namespace Dravinor.Controllers
 		}
 		protected override void UpdateOnChange()
 		{
+			this.RegisterModels();
+			this.LoadQuizzes();
 			if (AppSession.Assessment.LoadStatus == LoadStatus.Loading)
 			{
 				this.View.ShowSpinner();
@@ -70,6 +93,8 @@ namespace Dravinor.Controllers
 				this.View.HideSpinner();
 			}
 			this.SetUpAssessmentCards();
+			// The gallery offers its Assessment menu item only when the workspace has quizzes.
+			FindObjectOfType<GalleryWorkspaceController>()?.View.DisplayAssessmentMenu();
 		}
 	}
 }

@@ -132,8 +132,8 @@ private List<ThesaurusKey> ParseCSV(string csvText)
     for (int i = 1; i < rows.Length; i++)
     {
         string[] columns = SplitCSVRow(rows[i]);
-        // Rows whose field count differs from the header are skipped. A trailing empty field is
-        // dropped by SplitCSVRow, so "a,b," yields two fields.
+        // Rows whose field count differs from the header are skipped. A trailing empty field
+        // counts, so "a,b," yields three fields.
         if (columns.Length != header.Length)
         {
             Debug.LogWarning($"Row {i + 1} has an unexpected number of columns.");
@@ -195,10 +195,8 @@ private string[] SplitCSVRow(string row)
         }
     }
 
-    if (!string.IsNullOrEmpty(currentField))
-    {
-        fields.Add(currentField.Trim());
-    }
+    // The last field is kept even when empty, as a root key's empty parentId is.
+    fields.Add(currentField.Trim());
 
     return fields.ToArray();
 }

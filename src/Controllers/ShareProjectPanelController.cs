@@ -84,7 +84,7 @@ namespace Dravinor.Controllers
                 var data = webRequest.GetResultField<JObject>("data");
 
                 var token = data.SearchField<string>(new List<string> { "token" });
-                systemCopyBuffer = token;
+                systemCopyBuffer = PublicPortal.GetEmbeddedUrl(token);
 
                 View.SetCopyEmbedButtonLoading(false);
             }).StartAsCoroutine();

@@ -333,9 +333,9 @@ namespace Dravinor.Controllers
 
         protected override void UpdateOnChange()
         {
-            // The change event is skipped while isFirstTimeUpdated is false, and the else branch
-            // sets it on the first call, so no call here ever raises the event.
-            if (!isFirstTimeUpdated)
+            // The first update is the pane's own start, so only the changes after it raise the
+            // event.
+            if (isFirstTimeUpdated)
             {
                 EvtSplitscreenViewModelChanged.Invoke();
             }

@@ -15,6 +15,7 @@ namespace Dravinor.Controllers
     {
         SurfaceAssetViewModel surfaceAssetViewModel;
         AssetSettingViewModel activeAssetSettingViewModel;
+        bool hasOnAssetLoadedEventFired;
 
         protected override void Init()
         {
@@ -32,10 +33,10 @@ namespace Dravinor.Controllers
 
         protected override void UpdateOnChange()
         {
-            if (surfaceAssetViewModel.IsLoaded)
+            if (surfaceAssetViewModel.IsLoaded && !hasOnAssetLoadedEventFired)
             {
-                // Fires on every update while the asset is loaded, not only once, so handlers must
-                // tolerate repeats.
+                // Fires once, on the first update that finds the asset loaded.
+                hasOnAssetLoadedEventFired = true;
                 EvtOnAssetLoaded(surfaceAssetViewModel);
             }
             if (surfaceAssetViewModel.IsLoading)

@@ -189,7 +189,7 @@ namespace Dravinor.Controllers
                     subSidebarController.HideContainer();
                     detailsPanelController.HideContainer();
                 }
-                else if (projectViewModel.ActiveSplitscreenViewModel == null & isVisible)
+                else if (projectViewModel.ActiveSplitscreenViewModel == null && isVisible)
                 {
                     // Showing an asset while nothing is active makes the first splitscreen setting
                     // that defaults to this asset the active one; with no match the handler ends
@@ -371,6 +371,19 @@ namespace Dravinor.Controllers
 
                     splitscreenPanelController.EvtOnAllSplitscreensLoaded += () => 
                         sidebarController.ShowGoToGalleryButton();
+
+                    // A right-drag in a volumetric pane moves the visibility window of the active
+                    // asset: the window is recorded on its setting and applied to the volume, as
+                    // the window slider of the volumetric settings does.
+                    splitscreenPanelController.EvtVisibilityWindowDragged += window =>
+                    {
+                        if (projectViewModel.ActiveAssetViewModel is VolumetricAssetViewModel volumetricAssetViewModel &&
+                            volumetricAssetViewModel.ActiveAssetSettingViewModel is VolumetricAssetSettingViewModel volumetricAssetSettingViewModel)
+                        {
+                            volumetricAssetSettingViewModel.OverrideSetVisibilityWindow(window.x, window.y);
+                            volumetricAssetViewModel.SetVisibilityWindow(window.x, window.y);
+                        }
+                    };
 
                     break;
 

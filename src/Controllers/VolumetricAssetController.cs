@@ -14,6 +14,7 @@ namespace Dravinor.Controllers
     {
         private VolumetricAssetViewModel volumetricAssetViewModel;
         private AssetSettingViewModel activeAssetSettingViewModel;
+        private bool hasOnAssetLoadedEventFired;
 
         public event Action<AssetViewModel> EvtOnAssetLoaded = delegate { };
 
@@ -41,9 +42,10 @@ namespace Dravinor.Controllers
 
         protected override void UpdateOnChange()
         {
-            // Fires on every change while loaded, so listeners may get it more than once.
-            if (volumetricAssetViewModel.IsLoaded)
+            // Fires once, on the first change that finds the asset loaded.
+            if (volumetricAssetViewModel.IsLoaded && !hasOnAssetLoadedEventFired)
             {
+                hasOnAssetLoadedEventFired = true;
                 EvtOnAssetLoaded.Invoke(volumetricAssetViewModel);
             }
 

@@ -66,6 +66,8 @@ namespace Dravinor.Controllers
             View.EvtYZSliderUpdated += OnYZSliderChange;
             View.EvtPlaneClicked += OnPlaneClicked;
             View.EvtHideAllSlicingPlanes += HideAllSlicingPlanes;
+            View.EvtHideButtonClicked += HideAllSlicingPlanes;
+            View.EvtSliderFocusOut += OnSliderFocusOut;
             View.EvtFullButtonClicked += OnFullButtonClicked;
             View.EvtDotButtonClicked += OnDotButtonClicked;
             View.EvtPlaneButtonClicked += OnPlaneButtonClicked;

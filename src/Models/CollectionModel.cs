@@ -110,7 +110,7 @@ namespace Dravinor.Models
         }
 
         /// <summary>
-        /// The list type is always sent as "curriculum", whatever ListType holds. The status is set
+        /// The list type is sent as ListType, "curriculum" when none was given. The status is set
         /// to Saving but is not changed afterwards, and on failure the local id stays as it was.
         /// </summary>
         public IEnumerator CreateCollection()
@@ -123,7 +123,7 @@ namespace Dravinor.Models
             {
                 { "name", Name },
                 { "description", Description },
-                { "list_type", "curriculum" },
+                { "list_type", ListType ?? "curriculum" },
                 { "project_ids", ProjectIDs }
             };
 

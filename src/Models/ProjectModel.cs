@@ -31,6 +31,12 @@ namespace Dravinor.Models
         [JsonProperty] public string Name { get; private set; }
         [JsonProperty] public string Notes { get; private set; }
 
+        /// <summary>
+        /// The codes given to the project itself (chosen in Create Project, or stored on the
+        /// server); used when none of its assets carries a code.
+        /// </summary>
+        private readonly string[] ipccc;
+
         [JsonProperty]
         public string[] Ipccc_temp
         {
@@ -53,8 +59,13 @@ namespace Dravinor.Models
                     }
                 }
 
-                // Never returns an empty array: with no codes the result is a single empty string,
-                // so callers may index [0] without a length check.
+                // Without asset codes the project's own codes are used. Never returns an empty
+                // array: with no codes the result is a single empty string, so callers may index
+                // [0] without a length check.
+                if (localList.Count == 0 && ipccc != null)
+                {
+                    localList.AddRange(ipccc.Where(code => !string.IsNullOrEmpty(code)));
+                }
                 if (localList.Count == 0)
                 {
                     localList.Add("");
@@ -177,6 +188,7 @@ namespace Dravinor.Models
             CreationTimeStamp = creationTimeStamp;
             Creator = creator;
             Notes = notes;
+            ipccc = ipccc_temp;
             IsPublic = isPublic ?? false;
             IsFeatured = isFeatured ?? false;
             UserViewed = userViewed ?? false;
@@ -203,6 +215,7 @@ namespace Dravinor.Models
             GetUser(project.GetField<JObject>("creator")),
             project.SearchField<string>("created_at", "creation_timestamp"),
             project.GetField<string>("notes"),
+            ipccc_temp: project.GetField<JToken>("ipccc") is JValue { Value: string ipcccCode } ? new[] { ipcccCode } : null,
             isPublic: project.GetField<bool?>("public"),
             isFeatured: project.GetField<bool?>("featured"),
             viewCount: project.GetField<int?>("view_count"),
@@ -398,7 +411,7 @@ namespace Dravinor.Models
         /// </summary>
         IEnumerator UpdateThumbnailFileId()
         {
-            var dataRequest = new WebRequest(CoreApi.Project.CreateThumbnail, data: new Dictionary<string, object> {
+            var dataRequest = new WebRequest(CoreApi.Project.CreateThumbnail, queryParameters: new Dictionary<string, object> {
                 {"workspace_id", Workspace.Id},
                 {"project_id", Id}
             });

@@ -35,6 +35,14 @@ namespace Dravinor.Models
         [JsonProperty("status")] public int Status { get; private set; } = -1;
 
         /// <summary>
+        /// The lowest score that passes. The result of a submitted attempt and the pass/fail of
+        /// the history and the answers panel all use this one rule: 80 passes, 79 fails.
+        /// </summary>
+        public const int PASS_SCORE = 80;
+
+        public static bool IsPassingScore(int score) => score >= PASS_SCORE;
+
+        /// <summary>
         /// Filled only by GetTakeDetail and not read from the take payload itself.
         /// </summary>
         public List<QuizQuestionModel> userAnswers = new List<QuizQuestionModel>();
@@ -105,9 +113,14 @@ namespace Dravinor.Models
                 // to build a local path.
                 var reportName = jObject["file_name"];
 
+                // The report is written under the take's download_path name, the one
+                // GetReportPath looks for, so the open and view buttons find it, also once the
+                // history is reloaded. A take without one keeps the server's file name.
+                if (string.IsNullOrEmpty(this.DownloadPath))
+                    this.DownloadPath = (string)reportName;
                 // GetFileName drops any directory part, so a name such as "a/b.pdf" becomes
                 // "b.pdf" and the file cannot be written outside Downloads.
-                string fileName = global::System.IO.Path.GetFileName((string)reportName);
+                string fileName = global::System.IO.Path.GetFileName(this.DownloadPath);
                 // Empty, "." and ".." would resolve to the folder itself or to its parent rather
                 // than to a file, so the download is failed instead.
                 if (string.IsNullOrEmpty(fileName) || fileName == "." || fileName == "..")
@@ -120,7 +133,7 @@ namespace Dravinor.Models
                 // The "data" token is converted to a byte array; with Newtonsoft.Json a string
                 // token here is read as base64.
                 byte[] fileData = reportData.ToObject<byte[]>();
-                IO.File.Write(IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads", fileName), fileData);
+                IO.File.Write(GetReportPath(), fileData);
                 this.UpdateLoadStatus(LoadStatus.LoadedFromServer);
                 this.RegisterChange();
             }
@@ -132,13 +145,13 @@ namespace Dravinor.Models
         }
 
         /// <summary>
-        /// Builds the path from the stored DownloadPath, which can differ from the name
-        /// DownloadReport actually wrote.
+        /// Where DownloadReport writes this take's report: Downloads/ and the file name of its
+        /// download_path.
         /// </summary>
         public string GetReportPath()
         {
             return IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads",
-                this.DownloadPath);
+                global::System.IO.Path.GetFileName(this.DownloadPath ?? ""));
         }
 
         /// <summary>

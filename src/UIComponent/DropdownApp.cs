@@ -618,6 +618,14 @@ namespace Dravinor.UIComponent
 
             utilButton.RegisterCallback<MouseEnterEvent>(_ => { isUtilButtonPreviouslyHovered = true; });
             utilButton.RegisterCallback<MouseLeaveEvent>(_ => { isUtilButtonPreviouslyHovered = false; });
+            // A click that reaches the button without a hover before it (touch, or a list left
+            // open) counts too: it closes the list, and the close reports the util button.
+            utilButton.name = utilButtonClassName;
+            utilButton.Button.clicked += () =>
+            {
+                isUtilButtonPreviouslyHovered = true;
+                rootDropdownPopup.RemoveFromHierarchy();
+            };
 
             rootDropdownPopup.Q(className: dropdownContainerOuterClassName)?.Add(utilButton);
         }

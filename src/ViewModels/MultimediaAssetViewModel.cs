@@ -206,8 +206,9 @@ namespace Dravinor.ViewModels
                         base.Load();
 
                         // gameObject does not have mesh. mesh will be added from AssetSettingViewModel
+                        // A renderer added here holds no material yet, so the image gets its own.
                         MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
-                        meshRenderer.material.mainTexture = ImageTexture;
+                        meshRenderer.material = new Material(Shader.Find("Unlit/Texture")) { mainTexture = ImageTexture };
 
                         Debug.Log("Image loaded and applied to MeshRenderer.");
                     }
@@ -227,13 +228,7 @@ namespace Dravinor.ViewModels
             catch (Exception ex)
             {
                 Debug.LogError($"Exception occurred while loading image: {ex.Message}");
-            }
-            finally
-            {
-                // This finally block runs on every path, including the failure and early-return
-                // paths above, so the status always ends as LoadedFromCache and any earlier Failed
-                // value is overwritten.
-                AssetLoadStatus = LoadStatus.LoadedFromCache;
+                AssetLoadStatus = LoadStatus.Failed;
             }
         }
         private void PrepareVideo()

@@ -104,8 +104,9 @@ namespace Dravinor.Views
 
         private System.Collections.IEnumerator ShowLoadDialogCoroutine()
         {
-            // Waits until the dialog closes, with single-file pick mode and no initial path or
-            // filter.
+            // The filter is set each time: the asset dialogs leave their own filter behind.
+            SimpleFileBrowser.FileBrowser.SetFilters(false, new SimpleFileBrowser.FileBrowser.Filter("Images", ".jpg", ".jpeg", ".png"));
+            // Waits until the dialog closes, with single-file pick mode and no initial path.
             yield return SimpleFileBrowser.FileBrowser.WaitForLoadDialog(
                 SimpleFileBrowser.FileBrowser.PickMode.Files,
                 false, null, null, "Select JPG File", "Select");
@@ -128,6 +129,9 @@ namespace Dravinor.Views
             {
                 case "display_name":
                     AppSession.CurrentUser.SetName(value).StartAsCoroutine();
+                    break;
+                case "email":
+                    AppSession.CurrentUser.SetEmail(value).StartAsCoroutine();
                     break;
                 case "professional":
                     AppSession.CurrentUser.SetProfessionalTitle(value).StartAsCoroutine();

@@ -174,9 +174,10 @@ namespace Dravinor.Views
 
         void ShowUserAnswerStatus(int score, Label element)
         {
-            // The pass threshold is strictly above 80, so a score of exactly 80 shows "Fail". The
-            // history table and the answers panel both use this method, so they always agree.
-            if (score > 80)
+            // The pass rule is the one of the attempt's result (QuizTakeModel.IsPassingScore), so
+            // a score of exactly 80 shows "Pass" here too. The history table and the answers panel
+            // both use this method, so they always agree.
+            if (QuizTakeModel.IsPassingScore(score))
             {
                 element.text = "Pass";
                 element.style.color = Color.green;

@@ -118,12 +118,6 @@ namespace Dravinor.Views
                     resetButton.Hide();
                     deleteButton.Hide();
                 }
-                
-                // Runs for every role after the checks above, so all three buttons end up hidden
-                // whatever those checks decided.
-                saveButton.Hide();
-                resetButton.Hide();
-                deleteButton.Hide();
             }
         }
     }

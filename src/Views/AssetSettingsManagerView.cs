@@ -68,9 +68,6 @@ namespace Dravinor.Views
             // Runs once during Init, when the name list is still empty, so only the empty-name
             // rule can apply.
             saveAssetButtonValidation(nameTextField.value);
-            
-            nameTextField.Hide();
-            saveAsset.Hide();
         }
 
         /// <summary>
@@ -123,8 +120,7 @@ namespace Dravinor.Views
                     existingAssetSettingNames.Add(setting.Name.ToLower());
                 }
 
-                // This branch only hides. The field and button are hidden in Init, and Display
-                // never shows them, for any role.
+                // Only admins and owners see the field and button that create a preset.
                 if (AppSession.CurrentWorkspace.Role != "admin" && AppSession.CurrentWorkspace.Role != "owner")
                 {
                     nameTextField.Hide();

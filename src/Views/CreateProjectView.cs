@@ -777,10 +777,15 @@ namespace Dravinor.Views
                 null,
                 workspace);
             var assets = FormatSelectedAssetToAssetModel(newProject);
-            // Every returned asset, null entries included, is added to the project along with its
-            // type.
+            // Every asset made is added to the project along with its type; an entry whose files
+            // gave no asset (null) is left out.
             assets.ForEach(asset =>
             {
+                if (asset == null)
+                {
+                    Logger.LogError("An asset of the new project could not be made from its files.");
+                    return;
+                }
                 newProject.AssetList.Add(asset);
                 newProject.AssetTypes.Add(asset.Type);
             });
@@ -818,7 +823,9 @@ namespace Dravinor.Views
                 return null;
             }
 
-            return new MultimediaAssetModel(newProject, name: selectedAsset.assetName, localMultimediaFile: multimediaFile);
+            // The subtype chosen in the form is kept; from the file alone (.png, .mp4...) it would
+            // stay Unknown.
+            return new MultimediaAssetModel(newProject, name: selectedAsset.assetName, localMultimediaFile: multimediaFile, subTypeOverride: subtypeAsEnum);
         }
 
         public static AssetModel CreateNewSurfaceAsset(FormAsset selectedAsset, ProjectModel newProject)
@@ -880,9 +887,9 @@ namespace Dravinor.Views
             }
 
             var model = new VolumetricAssetModel(newProject, null, asset.assetName, volFile, asset.voxelSizeX, asset.voxelSizeY, asset.voxelSizeZ, (int)asset.imageWidth, (int)asset.imageHeight, (int)asset.numSlices);
-            // A NIfTI or NRRD file is loaded directly; otherwise the selected files are treated as
-            // a DICOM series.
-            if (!string.IsNullOrEmpty(volFile))
+            // A NIfTI or NRRD file is loaded directly; otherwise the selected files (.dcm, or
+            // without extension) are treated as a DICOM series.
+            if (!string.IsNullOrEmpty(volFile) && Path.GetExtension(volFile) != ".dcm")
             {
                 // Is nii or nhdr file
                 UnityVolumeRendering.ImageFileFormat format = Dravinor.Data.FileTypeExtensions.GetFileType(volFile) switch

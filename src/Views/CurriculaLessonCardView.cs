@@ -62,6 +62,7 @@ namespace Dravinor.Views
         private CustomButton downloadBtn;
         private CustomButton launchBtn;
         private CustomButton openCurriculaInfoBtn;
+        private CustomButton deleteBtn;
         private CustomLabel assetNameList;
         private LinearProgress completedProjectProgress;
         private CustomLabel completedProjectProgressLabel;
@@ -108,6 +109,7 @@ namespace Dravinor.Views
             downloadBtn = RootVisualElement.Q<CustomButton>(CURRICULA_DOWNLOAD_BTN);
             launchBtn = RootVisualElement.Q<CustomButton>(CURRICULA_LAUNCH_BTN);
             openCurriculaInfoBtn = RootVisualElement.Q<CustomButton>(CURRICULA_OPEN_CURRICULA_INFO_BTN);
+            deleteBtn = RootVisualElement.Q<CustomButton>(CURRICULA_DELETE_BTN);
             assetNameList = RootVisualElement.Q<CustomLabel>(CURRICULA_ASSET_NAME_ELEMENT_NAME);
             completedProjectProgress = RootVisualElement.Q<LinearProgress>(CURRICULA_COMPLETED_PROJECT_ELEMENT_NAME);
             // Shows only the bar; the count is written to the separate label.
@@ -131,6 +133,7 @@ namespace Dravinor.Views
             launchBtn.Button.AddToClassList(DrawerContainerView.NO_EFFECT_CLICK_OUTSIDE_CLASS);
             openCurriculaInfoBtn.Button.AddToClassList(DrawerContainerView.NO_EFFECT_CLICK_OUTSIDE_CLASS);
             downloadBtn.Button.AddToClassList(DrawerContainerView.NO_EFFECT_CLICK_OUTSIDE_CLASS);
+            deleteBtn.Button.AddToClassList(DrawerContainerView.NO_EFFECT_CLICK_OUTSIDE_CLASS);
         }
 
         /// <summary>
@@ -185,6 +188,9 @@ namespace Dravinor.Views
                     downloadBtn.Hide();
                 }
             }
+
+            // As in the curriculum's details, only the admin and owner roles may delete it.
+            deleteBtn.SetVisible(AppSession.CurrentWorkspace?.Role is "admin" or "owner");
 
             DisplayAssetTypeIcons(collection);
             DisplayAssetNames(collection);
@@ -345,6 +351,12 @@ namespace Dravinor.Views
             {
                 evt.StopPropagation();
                 EvtLaunchLesson();
+            });
+
+            deleteBtn.Button.RegisterCallback<ClickEvent>(evt =>
+            {
+                evt.StopPropagation();
+                EvtDeleteLesson();
             });
 
             openCurriculaInfoBtn.Button.RegisterCallback<ClickEvent>(evt =>

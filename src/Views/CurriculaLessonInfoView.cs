@@ -578,16 +578,7 @@ namespace Dravinor.Views
                 curriculaProjectAndAssetsSection.Disable = true;
             }
             
-            // The project list is built after the role checks. The hides that follow it then
-            // override both branches, so these controls end up hidden for every role.
             DisplayProjectList(collection);
-
-            //Temporarily disable Curricula features they have no role still defined at this moment.
-            curriculaInfoDelete.Hide();
-            curriculaNameEditButton.Hide();
-            curriculaNotesEditButton.Hide();
-            curriculaInfoAddProjectToLesson.Hide();
-            curriculaProjectAndAssetsSection.Disable = true;
         }
         
         private void DisplayProjectList(CollectionModel collection)
@@ -671,16 +662,10 @@ namespace Dravinor.Views
 
                 DragDropItem item = new DragDropItem();
 
+                // Only the admin and owner roles may drag a project to another place.
                 item.Disable = AppSession.CurrentWorkspace.Role != "admin" && AppSession.CurrentWorkspace.Role != "owner";
                 
                 item.Add(projectListViewRoot);
-                
-                deleteProjectButton.Hide();
-                editProjectButton.Hide();
-                editProjectButton.Hide();
-                // This line runs after the role check above, so drag reordering stays off for
-                // every item.
-                item.Disable = true;
                 curriculaProjectAndAssetsSection.AddItem(item);
                 
             }

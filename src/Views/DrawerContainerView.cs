@@ -128,27 +128,22 @@ namespace Dravinor.Views
                 clickOutsideDrawerCoroutine.StopAsCoroutine();
             }
 
-            if (HasDrawerOpen(activeDrawer))
+            if (openStatus && HasDrawerOpen(activeDrawer))
             {
-                if (openStatus)
+                // Opening a drawer beside another open one on the same side is instant, with 0 s
+                // transitions. A first open and every close animate over 0.7 s; the fade-out's
+                // end is what hides a closed drawer. (The drawer being closed is already being
+                // dismissed, so it is not dismissed again here.)
+                activeDrawer.style.transitionDuration = new List<TimeValue>
                 {
-                    // Swapping between drawers on the same side is instant, with 0 s transitions.
-                    // Only the first open or the last close animates, over 0.7 s.
-                    activeDrawer.style.transitionDuration = new List<TimeValue>
+                    new (0, TimeUnit.Second)
+                };
+                if (activeDrawer.Relative)
+                {
+                    activeDrawer.parent.style.transitionDuration = new List<TimeValue>
                     {
                         new (0, TimeUnit.Second)
                     };
-                    if (activeDrawer.Relative)
-                    {
-                        activeDrawer.parent.style.transitionDuration = new List<TimeValue>
-                        {
-                            new (0, TimeUnit.Second)
-                        };
-                    }
-                }
-                else
-                {
-                    CloseDrawer(activeDrawer);
                 }
             }
             else

@@ -82,10 +82,9 @@ namespace Dravinor.Views
             // raised, leaving the permission decision to the AddMember handler.
             if (AppSession.CurrentUser.ActiveWorkspace.Role == "admin" || AppSession.CurrentUser.ActiveWorkspace.Role == "owner")
             {
-                // Self-demotion is detected by comparing the typed email field with the current
-                // user's Id, so it only fires when that Id is the value the user types; any role
-                // other than "member" passes through.
-                if (roleDropdownField.value == "member" && memberEmailField.value == AppSession.CurrentUser.Id)
+                // Self-demotion: the typed email is the current user's own; any role other than
+                // "member" passes through.
+                if (roleDropdownField.value == "member" && memberEmailField.value == AppSession.CurrentUser.Email)
                 {
                     SetResultString("Operation Blocked: Admin or owner cannot degrade their own privileges.");
                     return;
@@ -166,6 +165,8 @@ namespace Dravinor.Views
         
         private IEnumerator ShowLoadDialogCoroutine()
         {
+            // The filter is set each time: the asset dialogs leave their own filter behind.
+            FileBrowser.SetFilters(false, new FileBrowser.Filter("Images", ".jpg", ".jpeg", ".png"));
             // Show a load file dialog and wait for a response from user
             // Load file/folder: file, Initial path: default, Title: "Select JPG File", submit button text: "Select"
             yield return FileBrowser.WaitForLoadDialog(FileBrowser.PickMode.Files, false, null, null, "Select JPG File", "Select");

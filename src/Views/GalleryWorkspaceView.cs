@@ -31,6 +31,7 @@ namespace Dravinor.Views
         private const string SEARCH_FIELD = "search-field";
 
         private const string REFRESH_WORKSPACE = "workspace-refresh";
+        private const string EDIT_WORKSPACE = "workspace-edit-button";
 
         private const string WORKSPACE_BUTTON_CONTAINER = "workspace-button-container";
         private const string WORKSPACE_FILTER_BUTTON = "workspace-filter-button";
@@ -162,6 +163,11 @@ namespace Dravinor.Views
         private Button refreshWorkspaceButton;
 
         /// <summary>
+        /// Opens the edit workspace panel
+        /// </summary>
+        private CustomButton editWorkspaceButton;
+
+        /// <summary>
         /// A spinner while the project cards are being loaded
         /// </summary>
         private SpinningWheel spinner;
@@ -265,6 +271,7 @@ namespace Dravinor.Views
             workspaceDropdown = RootVisualElement.Q<DropdownField>(WORKSPACE_DROPDOWN);
             workspaceDropdownApp = RootVisualElement.Q<DropdownApp>(WORKSPACE_DROPDOWN_APP);
             refreshWorkspaceButton = RootVisualElement.Q<Button>(REFRESH_WORKSPACE);
+            editWorkspaceButton = RootVisualElement.Q<CustomButton>(EDIT_WORKSPACE);
             searchFieldDropdownApp = (DropdownApp)RootVisualElement.Q<DropdownField>(SEARCH_FIELD).parent;
             projectCardGridContainer = RootVisualElement.Q<ScrollView>(PROJECT_GRIDVIEW_CONTAINER);
             projectCardGrid = RootVisualElement.Q<VisualElement>(PROJECT_GRIDVIEW);
@@ -397,6 +404,10 @@ namespace Dravinor.Views
             refreshWorkspaceButton.clicked += () =>
             {
                 EvtReloadWorkspace();
+            };
+            editWorkspaceButton.Button.clicked += () =>
+            {
+                EvtWorkspaceEditingRequested();
             };
             workspaceDropdown.RegisterValueChangedCallback(evt =>
             {
@@ -1215,6 +1226,8 @@ namespace Dravinor.Views
             else if (obj is WorkspaceModel model1)
             {
                 displayedWorkspace = model1;
+                // Members do not manage the workspace, as in the workspace info panel.
+                editWorkspaceButton.SetVisible(model1.Role != "member");
                 
                 // An empty workspace has no cards to report loading, so it is shown at once. This
                 // check must come before the counter and flag are reset below.

@@ -40,7 +40,7 @@ namespace Dravinor.Views
         private const string COLLAPSED_CLASS_NAME = "left-menu-panel--collapsed";
         private const string SELECTED_ITEM_CLASS_NAME = "left-menu-panel__item--selected";
 
-        private const string LOGIN_SCENE_NAME = "DravinorLogin";
+        private const int LOGIN_SCENE_BUILD_INDEX = 0;
 
         private VisualElement leftMenuPanel;
         private CustomButton collapseButton;
@@ -188,7 +188,16 @@ namespace Dravinor.Views
         {
             AppSession.IsLoggedOutFromGallery = true;
             AppPreferences.User.Login.Clear();
-            SceneManager.LoadScene(LOGIN_SCENE_NAME);
+            // The gallery reads the session until the scene change destroys it, so the session is
+            // cleared once the login scene is active.
+            SceneManager.activeSceneChanged += ClearSession;
+            SceneManager.LoadScene(LOGIN_SCENE_BUILD_INDEX);
+        }
+
+        private static void ClearSession(Scene previousScene, Scene loginScene)
+        {
+            SceneManager.activeSceneChanged -= ClearSession;
+            AppSession.Instance.Clear();
         }
     }
 }

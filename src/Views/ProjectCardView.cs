@@ -478,12 +478,12 @@ namespace Dravinor.Views
         }
 
         /// <summary>
-        /// Detaches the tooltip only when its parent is this card's root. In every case it ends up
-        /// hidden.
+        /// Detaches the tooltip from the parent view that ShowProjectNameTooltip moved it into; a
+        /// tooltip still inside the card stays where it is. In every case it ends up hidden.
         /// </summary>
         public void HideProjectNameTooltip()
         {
-            if (projectNameTooltip.parent != null && projectNameTooltip.parent == RootVisualElement)
+            if (ParentView != null && projectNameTooltip.parent == ParentView.RootVisualElement)
             {
                 ParentView.RemoveVisualElement(projectNameTooltip);
             }

@@ -507,6 +507,7 @@ namespace Dravinor.Views
             {
                 DisplayShareSection(true);
                 DisplayCopyEmbedLink(false);
+                ShowShareProjectPanel();
             };
             
             // Each field returns to read-only before its value is saved, so the save reads the
@@ -537,6 +538,16 @@ namespace Dravinor.Views
                 // changes only when accept is pressed.
                 CreateSocialLinkItem(socialLinkContainer, "", ProjectModel.SocialWebsite.Facebook, false);
             };
+        }
+
+        /// <summary>
+        /// Opens the share dialog (read or write access, embed and portal links) of the view that
+        /// holds this panel, for the project shown here.
+        /// </summary>
+        private void ShowShareProjectPanel()
+        {
+            var shareProjectPanelView = ParentView?.SubviewList.Find(view => view is ShareProjectPanelView) as ShareProjectPanelView;
+            shareProjectPanelView?.ShowPanel(ProjectId);
         }
 
         /// <summary>
@@ -816,12 +827,6 @@ namespace Dravinor.Views
             }
 
             projectInfoThumbnail.style.backgroundImage = project.ThumbnailFile?.Load<Texture2D>(AppResource.DefaultProjectThumbnail);
-            projectInfoDelete.Hide();
-            projectNameEditButton.Hide();
-            projectIPCCCEditButton.Hide();
-            projectNotesEditButton.Hide();
-            projectInfoAddAsset.Hide();
-            shareProjectButton.Hide();
 
             // The assetLists passed here is the one reset in Show, so expansion is kept while the
             // panel stays open and reset when it opens again.
@@ -1224,7 +1229,7 @@ namespace Dravinor.Views
                
 
                 // Collapsing hides both the description and, for asset types that have settings,
-                // the settings section. Expanding shows only the description.
+                // the settings section; expanding shows them again.
                 projectAssetItemCollapseButton.Button.clicked += () =>
                 {
                     if (projectAssetItemDescriptionSection.IsVisible())
@@ -1245,6 +1250,11 @@ namespace Dravinor.Views
                         // Show
                         projectAssetItemDescriptionSection.Show();
 
+                        if (hasSettings)
+                        {
+                            projectAssetItemSettingsSection.Show();
+                        }
+
                         projectAssetItemCollapseButton.IconPath = ARROW_UP_PATH;
                         assetLists[asset.Id] = true;
                     }
@@ -1261,12 +1271,10 @@ namespace Dravinor.Views
                 }
                 else
                 {
-                    // Close
+                    // Close; the settings section stays hidden while collapsed, with or without
+                    // settings.
                     projectAssetItemDescriptionSection.Hide();
-                    if (hasSettings)
-                    {
-                        projectAssetItemSettingsSection.Hide();
-                    }
+                    projectAssetItemSettingsSection.Hide();
 
                     projectAssetItemCollapseButton.IconPath = ARROW_DOWN_PATH;
                 }
@@ -1290,10 +1298,6 @@ namespace Dravinor.Views
                 projectAssetItemLabel.SetDefaultStringWithoutNotify(asset.Name);
                 // A missing description is shown as "-".
                 projectAssetItemDescription.SetDefaultStringWithoutNotify(asset.GetMetadataValue("description") ?? "-");
-                projectAssetItemSettingsSection.Hide();
-                projectAssetItemDeleteButton.Hide();
-                projectAssetItemEditButton.Hide();
-                projectAssetItemEditDescription.Hide();
                 container.Add(item);
             }
         }

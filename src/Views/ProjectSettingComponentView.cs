@@ -89,11 +89,6 @@ namespace Dravinor.Views
       // Counts come from the current session project at init, not from the view model, so they are
       // not refreshed by Display.
       DisplayAssetCount(AppSession.CurrentProject);
-
-      saveButton.Hide();
-      deleteButton.Hide();
-      defaultButton.Hide();
-      resetButton.Hide();
     }
 
     protected override void RegisterCallbacks()
@@ -130,11 +125,6 @@ namespace Dravinor.Views
         resetButton.Enable = viewModel.IsEdited;
         saveButton.Enable = viewModel.IsEdited;
       }
-
-      // These run for every call, after the view model branch, so delete and default always end up
-      // hidden.
-      deleteButton.Hide();
-      defaultButton.Hide();
     }
     
     void DisplayAssetCount(ProjectModel project)

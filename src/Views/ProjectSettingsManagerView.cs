@@ -53,9 +53,6 @@ namespace Dravinor.Views
       saveButton = RootVisualElement.Q<CustomButton>(SAVE_BUTTON);
       // Validate once at init so the save button starts in the right state for the initial text.
       SaveProjectSettingValidation(nameTextField.value);
-
-      nameTextField.Hide();
-      saveButton.Hide();
     }
 
     void SaveProjectSettingValidation(string value)

@@ -130,9 +130,6 @@ namespace Dravinor.Views
             {
                 accountInfoButton.IconButton.style.backgroundImage = texture;
             }
-            // These two tabs start hidden; nothing in this class shows them again.
-            videoStudioTab.Hide();
-            projectSettingTab.Hide();
         }
 
         private void InitProjectSelection()
@@ -212,23 +209,23 @@ namespace Dravinor.Views
                 }
                 Collapse();
             };
-            projectSettingTab.selected += (tab) =>
+            OnTabChosen(projectSettingTab, (tab) =>
             {
                 // Panel tabs pass their own ExtraInfos, so listeners identify them by those
                 // values.
-                EvtTabSelected(((CustomTab)tab).ExtraInfos, true);
-            };
-            videoStudioTab.selected += (tab) =>
+                EvtTabSelected(tab.ExtraInfos, true);
+            });
+            OnTabChosen(videoStudioTab, (tab) =>
             {
-                EvtTabSelected(((CustomTab)tab).ExtraInfos, true);
+                EvtTabSelected(tab.ExtraInfos, true);
                 // Opening the video studio tab resets the recording look to blue and the camera
                 // icon.
                 EnableVideoStudioTabRecordingEffect(false);
-            };
-            projectInfoTab.selected += (tab) =>
+            });
+            OnTabChosen(projectInfoTab, (tab) =>
             {
-                EvtTabSelected(((CustomTab)tab).ExtraInfos, true);
-            };
+                EvtTabSelected(tab.ExtraInfos, true);
+            });
             theaterSettingsButton.Button.clicked += () =>
             {
                 // These buttons are not tabs, so a dictionary is built whose "Name" entry holds
@@ -239,6 +236,28 @@ namespace Dravinor.Views
             {
                 EvtTabSelected(new Dictionary<string, string>() { { "Name", ACCOUNT_INFO_BUTTON } }, true);
             };
+        }
+
+        /// <summary>
+        /// Runs the handler each time the user clicks the tab's header. A tab's selected event
+        /// fires only when its TabView changes the active tab, and a TabView makes its first tab
+        /// active as it is added, so that event never reports the first tab, a tab chosen again
+        /// or a tab that is still active after a tab of the other view was chosen. Clicks on the
+        /// header's own button (the asset tab's eye) are left to that button.
+        /// </summary>
+        private static void OnTabChosen(CustomTab customTab, Action<CustomTab> handler)
+        {
+            customTab.tabHeader.RegisterCallback<ClickEvent>(evt =>
+            {
+                for (var element = evt.target as VisualElement; element != null && element != customTab.tabHeader; element = element.hierarchy.parent)
+                {
+                    if (element is CustomButton)
+                    {
+                        return;
+                    }
+                }
+                handler(customTab);
+            });
         }
 
         /// <summary>
@@ -382,6 +401,8 @@ namespace Dravinor.Views
             // The handler reads the id from ExtraInfos rather than capturing the view model, so it
             // works for any tab built here.
             templateAssetTab.EvtButtonClicked += AssetTabButtonClickEventHandler;
+            // Choosing the tab in the sidebar is a user selection of the asset.
+            OnTabChosen(templateAssetTab, (tab) => EvtTabSelected(tab.ExtraInfos, true));
             return templateAssetTab;
         }
 

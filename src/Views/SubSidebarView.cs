@@ -63,6 +63,7 @@ namespace Dravinor.Views
         /// The backing field for Mode. Write through the property so that the tabs are rebound.
         /// </summary>
         private SubSidebarMode subSidebarMode;
+        private bool isInitiallyHidden;
 
         // --- Common Elements ---
         VisualElement subSidebarContainer;
@@ -351,7 +352,10 @@ namespace Dravinor.Views
         /// <param name="obj"></param>
         public override void Display(in object obj)
         {
-            // The sub-sidebar stays hidden until something shows it explicitly.
+            // The sub-sidebar stays hidden until something shows it explicitly; only the first
+            // display hides it, so a later refresh leaves a shown sub-sidebar open.
+            if (isInitiallyHidden) return;
+            isInitiallyHidden = true;
             subSidebarContainer.Hide(); // Initially hide the subSidebar
         }
 
@@ -415,6 +419,10 @@ namespace Dravinor.Views
         }
         public void ShowContainer()
         {
+            subSidebarContainer.Show();
+
+            // The details panel sits beside the sub-sidebar while it is shown.
+            UpdateDetailPanelContainerPadding(true);
         }
 
         public void HideContainer()

@@ -396,8 +396,6 @@ namespace Dravinor.Views
                 var userRole = viewModel.ProjectModel.Workspace.Role;
                 captureProjectThumbnailButton.SetVisible(userRole == "admin" ||
                                                          userRole == "owner");
-                
-                captureProjectThumbnailButton.Hide();
             }
         }
     }

@@ -61,10 +61,6 @@ namespace Dravinor.Views
             zoomSensitivitySlider.SetValueWithoutNotify(DEFAULT_SLIDER_VALUE);
             panSensitivitySlider.SetValueWithoutNotify(DEFAULT_SLIDER_VALUE);
 
-            // The alignment switch and its divider start hidden. Their click handler is still
-            // registered, so showing them elsewhere is enough to make the event fire.
-            verticalAlignmentToggle.Hide();
-            alignSwitchDivider.Hide();
             // The labels toggle takes its default from a constant, not from a stored preference,
             // so it starts on every time the panel is built.
             labelsToggle.SetValueWithoutNotify(DEFAULT_LABELS_TOGGLE_VALUE);

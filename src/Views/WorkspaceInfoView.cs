@@ -120,7 +120,6 @@ namespace Dravinor.Views
             addMemberResult         = RootVisualElement.Q<CustomLabel>(WORKSPACE_ADD_MEMBER_RESULT);
 
             DismissWorkspaceInfoPanel();
-            workspaceSetting.Hide();
         }
 
         /// <summary>
@@ -230,7 +229,7 @@ namespace Dravinor.Views
         /// </summary>
         void ShowEditIconThumbnail()
         {
-            if (AppSession.CurrentUser.ActiveWorkspace != null && AppSession.CurrentUser.ActiveWorkspace.Role != "admin" && AppSession.CurrentUser.ActiveWorkspace.Role != "owner" && !editWorkspaceThumbnail.ClassListContains(HIDE_EDIT_WORKSPACE_THUMBNAIL_USS_CLASSNAME))
+            if (AppSession.CurrentUser.ActiveWorkspace != null && AppSession.CurrentUser.ActiveWorkspace.Role != "admin" && AppSession.CurrentUser.ActiveWorkspace.Role != "owner")
             {
                 editMembersSection.Hide();
                 addMemberSection.Hide();
@@ -259,6 +258,8 @@ namespace Dravinor.Views
             if(workspace.ThumbnailFile != null)
                 workspaceThumbnail.style.backgroundImage = workspace.ThumbnailFile.Load<Texture2D>(AppResource.DefaultWorkspaceThumbnail);
             ShowEditIconThumbnail();
+            // Only the owner may delete a workspace.
+            deletionButton.Enable = workspace.Role == "owner";
         }
 
         string UppercaseFirstWord(string value)
@@ -394,6 +395,8 @@ namespace Dravinor.Views
         /// <returns>IEnumerator</returns>
         IEnumerator ShowLoadDialogCoroutine()
         {
+            // The filter is set each time: the asset dialogs leave their own filter behind.
+            FileBrowser.SetFilters(false, new FileBrowser.Filter("Images", ".jpg", ".jpeg", ".png"));
             // Show a load file dialog and wait for a response from user
             yield return FileBrowser.WaitForLoadDialog(FileBrowser.PickMode.Files, false, null, null, "Select JPG File", "Select" );
             
@@ -420,10 +423,15 @@ namespace Dravinor.Views
                     break;
             }
 
+            // Members do not manage the workspace: its info panel is for owners and admins.
             if (AppSession.CurrentWorkspace.Role == "member")
             {
                 workspaceSetting.Hide();
                 DismissWorkspaceInfoPanel();
+            }
+            else
+            {
+                workspaceSetting.Show();
             }
         }
     }

@@ -80,6 +80,7 @@ namespace Dravinor.StandIn.Player
                 switch (command)
                 {
                     case "click": UiDriver.Click(Element(Arg(1))); break;
+                    case "drag": UiDriver.Drag(Element(Arg(1)), Element(Arg(2))); break;
                     case "type": UiDriver.Type(Element(Arg(1)), Rest(2)); break;
                     case "key": UiDriver.Key(Element(Arg(1)), Enum.Parse<KeyCode>(Arg(2), true)); break;
                     case "select": UiDriver.Select(Element(Arg(1)), Rest(2)); break;

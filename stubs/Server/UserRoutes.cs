@@ -22,11 +22,8 @@ namespace Dravinor.StandIn.Server
 
         private static JToken SignUp(Call c)
         {
-            var email = c.Str("email")?.Trim();
+            var email = FreeEmail(c);
             var password = c.Str("password");
-            if (string.IsNullOrEmpty(email) || !email.Contains('@') || email.StartsWith("@") || email.EndsWith("@"))
-                throw new ApiError(400, "Invalid email address format.");
-            if (c.Store.AccountByEmail(email) != null) throw new ApiError(409, "An account with the given email already exists.");
             if (string.IsNullOrEmpty(password) || password.Length < 8) throw new ApiError(400, ShortPassword);
             var first = c.Str("first_name") ?? "";
             var last = c.Str("last_name") ?? "";
@@ -85,9 +82,20 @@ namespace Dravinor.StandIn.Server
             return Call.Ok(null, null, "Password has been reset.");
         }
 
+        /// <summary>The request's e-mail, checked for its form and that no account has it yet.</summary>
+        private static string FreeEmail(Call c)
+        {
+            var email = c.Str("email")?.Trim();
+            if (string.IsNullOrEmpty(email) || !email.Contains('@') || email.StartsWith("@") || email.EndsWith("@"))
+                throw new ApiError(400, "Invalid email address format.");
+            if (c.Store.AccountByEmail(email) != null) throw new ApiError(409, "An account with the given email already exists.");
+            return email;
+        }
+
         private static JToken Update(Call c)
         {
             var a = c.User;
+            if (c.Has("email") && !string.Equals(c.Str("email")?.Trim(), a.Email, StringComparison.OrdinalIgnoreCase)) a.Email = FreeEmail(c);
             if (c.Has("display_name")) a.DisplayName = c.Str("display_name") ?? "";
             if (c.Has("first_name")) a.FirstName = c.Str("first_name") ?? "";
             if (c.Has("last_name")) a.LastName = c.Str("last_name") ?? "";

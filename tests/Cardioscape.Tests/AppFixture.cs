@@ -27,9 +27,10 @@ namespace Cardioscape.Tests
         {
             Environment.SetEnvironmentVariable("HOME", WorkDir);
             Directory.SetCurrentDirectory(WorkDir);
-            Server = ServerHost.Start();
+            Server = ServerHost.Start(QuizTests.QuizzesFile);
             Environment.SetEnvironmentVariable("OBVANEX_CORE_API_URL", Server.CoreApiUrl);
             Environment.SetEnvironmentVariable("OBVANEX_QUIZ_API_URL", Server.QuizApiUrl);
+            Environment.SetEnvironmentVariable("OBVANEX_EULA_URL", Server.EulaUrl);
         }
 
         /// <summary>

@@ -58,9 +58,12 @@ namespace Cardioscape.Tests
             LogIn("login.user@heart.example", "wrong-password");
             Assert.True(app.WaitForText("login-error-message", "Incorrect"));
 
+            // The gallery replaces the login screen in the frame that shows the message, so the
+            // message is read from its label afterwards.
+            var message = app.Find<UnityEngine.UIElements.Label>("login-error-message");
             LogIn("login.user@heart.example", password);
-            Assert.True(app.WaitForText("login-error-message", "Logged in successfully!"));
             Assert.True(GalleryOpened());
+            Assert.Contains("Logged in successfully!", message.text);
         }
 
         [Fact]

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.LayerMask (Unity engine): layer bit masks over this project's layer table (Unity's built-in layers,
-// Asset10..Asset19 for per-asset layers, and the slicing-plane layers).
+// Asset10..Asset19 for per-asset layers, the slicing-plane layers, and "Nothing", a layer no object is put on).
 using System;
 
 namespace UnityEngine
@@ -12,6 +12,7 @@ namespace UnityEngine
             s_Names[0] = "Default"; s_Names[1] = "TransparentFX"; s_Names[2] = "Ignore Raycast"; s_Names[4] = "Water"; s_Names[5] = "UI";
             for (int i = 10; i <= 19; i++) s_Names[i] = "Asset" + i;
             s_Names[20] = "SlicingPlaneXY"; s_Names[21] = "SlicingPlaneXZ"; s_Names[22] = "SlicingPlaneYZ"; s_Names[23] = "CustomSlicingPlane";
+            s_Names[31] = "Nothing";
         }
 
         int m_Mask;

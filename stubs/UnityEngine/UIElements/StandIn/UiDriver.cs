@@ -66,6 +66,9 @@ namespace UnityEngine.UIElements.StandIn
             // An element that does not react to clicks itself (e.g. a wrapper around a Button) is clicked where it is drawn:
             // the event goes to the topmost pickable element at its centre, and bubbles back up through it.
             if (!ReactsToClicks(target)) target = PickWithin(target, pos) ?? target;
+            // One that only listens to presses itself (e.g. to mark its section chosen) still lets a Button drawn there take the click.
+            else if (!target.HasClickable && target is not Focusable { focusable: true } && PickWithin(target, pos) is VisualElement inner
+                     && HasClickableBelow(inner, target)) target = inner;
 
             var menu = DropdownField.openMenu;
             if (menu != null && target != menu && !menu.Contains(target)) DropdownField.CloseOpenMenu();
@@ -86,10 +89,40 @@ namespace UnityEngine.UIElements.StandIn
             if (target.panel != null) Send(target, ClickEvent.GetPooled(pos, 0, 1));
         }
 
+        /// <summary>
+        /// A left-button drag from the centre of one element to the centre of another: PointerDown and MouseDown on the first,
+        /// then PointerMove, MouseMove, PointerUp and MouseUp at the second's centre (to the mouse-capturing element if any).
+        /// </summary>
+        public static void Drag(VisualElement from, VisualElement to)
+        {
+            if (from == null) throw new ArgumentNullException(nameof(from));
+            if (to == null) throw new ArgumentNullException(nameof(to));
+            if (from.panel == null || to.panel == null) throw new InvalidOperationException($"{Describe(from.panel == null ? from : to)} is not attached to a panel");
+            Vector2 Centre(VisualElement ve) => new Vector2(ve.worldBound.x + ve.worldBound.width / 2, ve.worldBound.y + ve.worldBound.height / 2);
+            Vector2 start = Centre(from), end = Centre(to);
+            var down = PickWithin(from, start) ?? from;
+            Send(down, PointerDownEvent.GetPooled(start, 0, 1));
+            Send(down, MouseDownEvent.GetPooled(start, 0, 1));
+            var over = MouseCaptureController.capturedElement as VisualElement ?? PickWithin(to, end) ?? to;
+            Send(over, PointerMoveEvent.GetPooled(end, 0, 0));
+            Send(over, MouseMoveEvent.GetPooled(end, 0, 0));
+            over = MouseCaptureController.capturedElement as VisualElement ?? PickWithin(to, end) ?? to;
+            Send(over, PointerUpEvent.GetPooled(end, 0, 1));
+            over = MouseCaptureController.capturedElement as VisualElement ?? PickWithin(to, end) ?? to;
+            Send(over, MouseUpEvent.GetPooled(end, 0, 1));
+        }
+
         static readonly Type[] s_ClickEvents = { typeof(ClickEvent), typeof(PointerDownEvent), typeof(PointerUpEvent), typeof(MouseDownEvent), typeof(MouseUpEvent) };
 
         static bool ReactsToClicks(VisualElement ve) =>
             ve.HasClickable || ve is Focusable { focusable: true } || s_ClickEvents.Any(ve.HasCallbackFor);
+
+        static bool HasClickableBelow(VisualElement inner, VisualElement outer)
+        {
+            for (var v = inner; v != null && v != outer; v = v.hierarchy.parent)
+                if (v.HasClickable) return true;
+            return false;
+        }
 
         static VisualElement PickWithin(VisualElement ve, Vector2 point)
         {

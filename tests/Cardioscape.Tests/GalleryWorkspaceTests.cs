@@ -1,0 +1,400 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using Dravinor;
+using Newtonsoft.Json.Linq;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using UnityEngine.UIElements;
+using UnityEngine.UIElements.StandIn;
+using Xunit;
+
+namespace Cardioscape.Tests
+{
+    /// <summary>
+    /// The gallery's workspace side, from the player: workspaces and members, account settings, the
+    /// left menu, the licence panel and the studio inquiry panel.
+    /// </summary>
+    [Collection("app")]
+    public class GalleryWorkspaceTests
+    {
+        private const string PNG_BASE64 = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==";
+
+        private readonly AppFixture app;
+
+        public GalleryWorkspaceTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>
+        /// Signs up an account; returns its token for setup and checks through the server.
+        /// </summary>
+        private string SignUp(string email)
+        {
+            app.SignUpAccount(email);
+            return app.ApiToken(email);
+        }
+
+        /// <summary>
+        /// Starts the app and logs in up to the gallery, where the licence panel shows.
+        /// </summary>
+        private void LogIn(string email, bool rememberMe = false, bool clearPrefs = true)
+        {
+            app.Start(clearPrefs);
+            if (rememberMe)
+                app.Do("toggle cache-toggle");
+            app.Do($"type login-email-input {email}", "type login-password-input secret-pass-1", "click login-button");
+            Assert.True(app.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorGallery"), "the gallery did not open");
+            app.Player.Wait(0.1);
+        }
+
+        /// <summary>
+        /// Logs in up to the gallery and agrees to the licence in its panel, as a user does.
+        /// </summary>
+        private void OpenGallery(string email, bool rememberMe = false)
+        {
+            LogIn(email, rememberMe);
+            app.Do("toggle license-agreement-toggle", "click YesButton");
+            Assert.True(WorkspaceLoaded());
+        }
+
+        private bool WorkspaceLoaded(string name = null) => app.Player.WaitUntil(() =>
+            AppSession.CurrentWorkspace is { IsLoaded: true } workspace && (name == null || workspace.Name == name));
+
+        private static string WorkspaceId => AppSession.CurrentWorkspace.Id;
+
+        private JObject Workspace(string id, string token) => (JObject)app.Api("GET", "workspaces/" + id, token: token)["data"];
+
+        private JObject WorkspaceNamed(string name, string token) =>
+            app.Api("GET", "workspaces", token: token)["data"].OfType<JObject>().SingleOrDefault(w => (string)w["name"] == name);
+
+        private string RoleOf(string workspaceId, string email, string ownerToken)
+        {
+            var details = Workspace(workspaceId, ownerToken);
+            var userId = (string)details["users"].SingleOrDefault(u => (string)u["email"] == email)?["user_id"];
+            return (string)details["memberships"].SingleOrDefault(m => (string)m["user_id"] == userId)?["role"];
+        }
+
+        /// <summary>
+        /// Waits until the workspace panel's result line (a CustomLabel) starts with the text.
+        /// </summary>
+        private bool ResultShows(string text) =>
+            app.Player.WaitUntil(() => UiDriver.Find("workspace-add-member-result")?.Q<Label>()?.text?.StartsWith(text) == true);
+
+        private string ImageFile(string name)
+        {
+            var path = Path.Combine(AppFixture.WorkDir, name);
+            File.WriteAllBytes(path, Convert.FromBase64String(PNG_BASE64));
+            return path;
+        }
+
+        private static string Checksum(string path) => Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(path))).ToLowerInvariant();
+
+        private void OpenWorkspaceInfo()
+        {
+            app.Do("click workspace-info-item");
+            Assert.NotNull(UiDriver.Find("workspace-info-panel-close"));
+        }
+
+        [Fact]
+        public void WorkspacesAreListedAndSwitched()
+        {
+            var token = SignUp("switch.user@heart.example");
+            app.Api("POST", "workspaces", new { name = "Second Lab" }, token);
+            OpenGallery("switch.user@heart.example");
+
+            var dropdown = app.Find<DropdownField>("gallery-workspace-dropdown");
+            Assert.Contains("Second Lab", dropdown.choices);
+            Assert.Contains(dropdown.choices, name => name.EndsWith("'s workspace"));
+
+            app.Do("select gallery-workspace-dropdown Second Lab");
+            Assert.True(WorkspaceLoaded("Second Lab"));
+        }
+
+        [Fact]
+        public void CreateWorkspaceFromTheWorkspaceMenu()
+        {
+            var token = SignUp("create.user@heart.example");
+            OpenGallery("create.user@heart.example");
+
+            app.Do("click gallery-workspace-dropdown", "wait 0.1", "click dropdown-app__util-button",
+                "type workspace-name-input-field Echo Lab", "click create-workspace-save");
+
+            Assert.True(WorkspaceLoaded("Echo Lab"));
+            Assert.Equal("owner", (string)WorkspaceNamed("Echo Lab", token)["role"]);
+            Assert.Equal("Echo Lab", app.Value("gallery-workspace-dropdown"));
+        }
+
+        [Fact]
+        public void RefreshShowsMembersAddedElsewhere()
+        {
+            var token = SignUp("refresh.owner@heart.example");
+            SignUp("refresh.member@heart.example");
+            OpenGallery("refresh.owner@heart.example");
+            app.Api("POST", $"workspaces/{WorkspaceId}/members", new { email = "refresh.member@heart.example", role = "member" }, token);
+
+            app.Do("click workspace-refresh");
+            Assert.True(app.Player.WaitUntil(() => AppSession.CurrentWorkspace.Members.Count == 2));
+            OpenWorkspaceInfo();
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("workspace-member-list").Query<Label>().ToList().Any(l => l.text == "refresh.member@heart.example")));
+        }
+
+        [Fact]
+        public void RenameWorkspaceInItsInfoPanel()
+        {
+            var token = SignUp("rename.user@heart.example");
+            OpenGallery("rename.user@heart.example");
+            OpenWorkspaceInfo();
+
+            app.Do("click edit-workspace-name-icon", "type workspace-name Fetal Echo Lab");
+
+            Assert.True(app.Player.WaitUntil(() => (string)Workspace(WorkspaceId, token)["name"] == "Fetal Echo Lab"));
+        }
+
+        [Fact]
+        public void WorkspaceThumbnailIsUploaded()
+        {
+            var token = SignUp("thumb.user@heart.example");
+            OpenGallery("thumb.user@heart.example");
+            OpenWorkspaceInfo();
+            var image = ImageFile("workspace.png");
+            // The filter the last asset dialog (a video) left behind.
+            SimpleFileBrowser.FileBrowser.SetFilters(false, new SimpleFileBrowser.FileBrowser.Filter("Files", ".mp4", ".webm"));
+
+            app.Do("click avatar-edit-icon");
+            Assert.Equal("", app.Player.Execute($"pick \"{image}\""));
+
+            Assert.True(app.Player.WaitUntil(() => (string)Workspace(WorkspaceId, token)["thumbnail_file"] is { Length: > 0 } id &&
+                (string)app.Api("GET", "files/" + id, token: token)["file"]["checksum"] == Checksum(image)));
+        }
+
+        [Fact]
+        public void AddMemberByEmail()
+        {
+            var token = SignUp("add.owner@heart.example");
+            SignUp("add.member@heart.example");
+            OpenGallery("add.owner@heart.example");
+            OpenWorkspaceInfo();
+
+            app.Do("type workspace-add-user-email add.member@heart.example", "click workspace-add-user");
+
+            Assert.True(ResultShows("User added successfully."));
+            Assert.Equal("member", RoleOf(WorkspaceId, "add.member@heart.example", token));
+        }
+
+        [Fact]
+        public void ChangeAMembersRole()
+        {
+            var token = SignUp("role.owner@heart.example");
+            SignUp("role.member@heart.example");
+            var workspaceId = (string)app.Api("GET", "users", token: token)["data"]["active_workspace_id"];
+            app.Api("POST", $"workspaces/{workspaceId}/members", new { email = "role.member@heart.example", role = "member" }, token);
+            OpenGallery("role.owner@heart.example");
+            OpenWorkspaceInfo();
+
+            app.Do("select workspace-member-role-dropdown Admin");
+
+            Assert.True(ResultShows("User role edited successfully."));
+            Assert.Equal("admin", RoleOf(workspaceId, "role.member@heart.example", token));
+        }
+
+        [Fact]
+        public void RemoveAMember()
+        {
+            var token = SignUp("remove.owner@heart.example");
+            SignUp("remove.member@heart.example");
+            var workspaceId = (string)app.Api("GET", "users", token: token)["data"]["active_workspace_id"];
+            app.Api("POST", $"workspaces/{workspaceId}/members", new { email = "remove.member@heart.example", role = "member" }, token);
+            OpenGallery("remove.owner@heart.example");
+            OpenWorkspaceInfo();
+
+            app.Do("click workspace-member__remove-member-button");
+
+            Assert.True(app.Player.WaitUntil(() => RoleOf(workspaceId, "remove.member@heart.example", token) == null));
+        }
+
+        [Fact]
+        public void AnAdminLeavesAWorkspace()
+        {
+            var ownerToken = SignUp("leave.owner@heart.example");
+            SignUp("leave.admin@heart.example");
+            var shared = (string)app.Api("POST", "workspaces", new { name = "Shared Lab" }, ownerToken)["data"]["workspace_id"];
+            app.Api("POST", $"workspaces/{shared}/members", new { email = "leave.admin@heart.example", role = "admin" }, ownerToken);
+            OpenGallery("leave.admin@heart.example");
+            app.Do("select gallery-workspace-dropdown Shared Lab");
+            Assert.True(WorkspaceLoaded("Shared Lab"));
+            OpenWorkspaceInfo();
+
+            app.Do("click workspace-leave");
+
+            Assert.True(ResultShows("Removed self from workspace successfully."));
+            Assert.Null(WorkspaceNamed("Shared Lab", app.ApiToken("leave.admin@heart.example")));
+        }
+
+        [Fact]
+        public void TheOwnerDeletesAWorkspace()
+        {
+            var token = SignUp("delete.owner@heart.example");
+            app.Api("POST", "workspaces", new { name = "Doomed Lab" }, token);
+            OpenGallery("delete.owner@heart.example");
+            app.Do("select gallery-workspace-dropdown Doomed Lab");
+            Assert.True(WorkspaceLoaded("Doomed Lab"));
+            OpenWorkspaceInfo();
+
+            app.Do("click workspace-delete");
+
+            Assert.True(app.Player.WaitUntil(() => !app.Find<DropdownField>("gallery-workspace-dropdown").choices.Contains("Doomed Lab")));
+            Assert.True(WorkspaceLoaded());
+            Assert.Null(WorkspaceNamed("Doomed Lab", token));
+        }
+
+        [Fact]
+        public void OnlyOwnersAndAdminsSeeTheWorkspaceControls()
+        {
+            var ownerToken = SignUp("rules.owner@heart.example");
+            SignUp("rules.member@heart.example");
+            var shared = (string)app.Api("POST", "workspaces", new { name = "Members Lab" }, ownerToken)["data"]["workspace_id"];
+            app.Api("POST", $"workspaces/{shared}/members", new { email = "rules.member@heart.example", role = "member" }, ownerToken);
+            OpenGallery("rules.member@heart.example");
+
+            app.Do("select gallery-workspace-dropdown Members Lab");
+            Assert.True(WorkspaceLoaded("Members Lab"));
+            app.Player.Wait(0.2);
+            Assert.Null(UiDriver.Find("workspace-info-item"));
+            Assert.Null(UiDriver.Find("workspace-setting"));
+            Assert.Null(UiDriver.Find("workspace-edit-button"));
+
+            app.Do("select gallery-workspace-dropdown " + app.Find<DropdownField>("gallery-workspace-dropdown").choices.First(c => c != "Members Lab"));
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("workspace-setting") != null));
+            app.Do("click workspace-setting");
+            Assert.NotNull(UiDriver.Find("workspace-delete"));
+            Assert.NotNull(UiDriver.Find("workspace-add-user"));
+        }
+
+        [Fact]
+        public void EditWorkspacePanelAddsAMemberWithARole()
+        {
+            var token = SignUp("edit.owner@heart.example");
+            SignUp("edit.admin@heart.example");
+            OpenGallery("edit.owner@heart.example");
+
+            app.Do("click workspace-edit-button", "type member-email-field edit.admin@heart.example",
+                "select role-dropdown admin", "click add-member-button");
+
+            Assert.True(app.Player.WaitUntil(() => RoleOf(WorkspaceId, "edit.admin@heart.example", token) == "admin"));
+        }
+
+        [Fact]
+        public void AccountSettingsChangeTheProfileAndPicture()
+        {
+            var token = SignUp("account.user@heart.example");
+            OpenGallery("account.user@heart.example");
+            var image = ImageFile("avatar.png");
+
+            app.Do("click edit-display-name-icon", "type display-name-value Dr Ada Lee",
+                "click edit-professional-icon", "type professional-value Cardiologist",
+                "click edit-institution-icon", "type institution-value Heart Centre",
+                "click edit-email-icon", "type email-value ada.lee@heart.example",
+                "click account-thumbnail-edit-icon");
+            Assert.Equal("", app.Player.Execute($"pick \"{image}\""));
+
+            Assert.True(app.Player.WaitUntil(() => app.Api("GET", "users", token: token)["data"] is var user &&
+                (string)user["display_name"] == "Dr Ada Lee" && (string)user["professional_title"] == "Cardiologist" &&
+                (string)user["institution"] == "Heart Centre" && (string)user["email"] == "ada.lee@heart.example" &&
+                (string)user["thumbnail_file"] is { Length: > 0 } fileId &&
+                (string)app.Api("GET", "files/" + fileId, token: token)["file"]["checksum"] == Checksum(image)));
+        }
+
+        [Fact]
+        public void LeftMenuSwitchesSectionsAndLogsOut()
+        {
+            SignUp("menu.user@heart.example");
+            OpenGallery("menu.user@heart.example", rememberMe: true);
+            try
+            {
+                app.Do("click curricula-item");
+                Assert.NotNull(UiDriver.Find("gallery-curricula-section"));
+                Assert.Null(UiDriver.Find("gallery-projects-section"));
+                app.Do("click projects-item");
+                Assert.NotNull(UiDriver.Find("gallery-projects-section"));
+                Assert.Null(UiDriver.Find("gallery-curricula-section"));
+                app.Do("click left-menu-collapse-button");
+                Assert.True(AppSession.GallerySceneData.isCollapsed);
+
+                app.Do("click logout-item");
+
+                Assert.True(app.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorLogin"), string.Join("\n", EngineLoop.Log));
+                Assert.Null(AppSession.CurrentUser);
+                Assert.Equal("", AppPreferences.User.Login.AuthAccessToken.Get());
+                app.Player.Wait(1);
+                Assert.Equal("DravinorLogin", SceneManager.GetActiveScene().name);
+            }
+            finally
+            {
+                // A new launch starts with the flag down; this process lives on for the next tests.
+                AppSession.IsLoggedOutFromGallery = false;
+            }
+        }
+
+        [Fact]
+        public void TheLicenceStaysUntilTheUserAgrees()
+        {
+            SignUp("licence.user@heart.example");
+            LogIn("licence.user@heart.example");
+            Assert.Null(UiDriver.Find("YesButton"));
+
+            app.Do("toggle license-agreement-toggle", "click YesButton");
+            Assert.Null(UiDriver.Find("LicensePanel"));
+
+            LogIn("licence.user@heart.example", clearPrefs: false);
+            Assert.True(WorkspaceLoaded());
+            Assert.Null(UiDriver.Find("LicensePanel"));
+        }
+
+        [Fact]
+        public void DecliningTheLicenceQuitsTheApp()
+        {
+            SignUp("decline.user@heart.example");
+            LogIn("decline.user@heart.example");
+
+            app.Do("click NoButton");
+
+            Assert.True(app.Player.WaitUntil(() => app.Player.QuitRequested));
+            Assert.NotNull(UiDriver.Find("LicensePanel"));
+        }
+
+        [Fact]
+        public void TheLicenceIsDownloadedToTheDownloadsFolder()
+        {
+            SignUp("download.user@heart.example");
+            LogIn("download.user@heart.example");
+            var pdf = Path.Combine(AppFixture.WorkDir, "Downloads", "Obvanex-EULA-v0.1.pdf");
+            if (File.Exists(pdf))
+                File.Delete(pdf);
+
+            app.Do("click license-download-button");
+
+            Assert.True(app.Player.WaitUntil(() => File.Exists(pdf)));
+            Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+            Assert.NotNull(UiDriver.Find("LicensePanel"));
+        }
+
+        [Fact]
+        public void AWorkspaceNamedWithAnAtShowsTheStudioInquiry()
+        {
+            var token = SignUp("studio.user@heart.example");
+            app.Api("POST", "workspaces", new { name = "studio@obvanex" }, token);
+            OpenGallery("studio.user@heart.example");
+            Assert.Null(UiDriver.Find("submit-studio-inquiry"));
+
+            app.Do("select gallery-workspace-dropdown studio@obvanex");
+            Assert.True(WorkspaceLoaded("studio@obvanex"));
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("submit-studio-inquiry") != null));
+
+            app.Do("click submit-studio-inquiry");
+            Assert.Contains("https://www.product.example/", EngineLoop.OpenedUrls);
+        }
+    }
+}

@@ -1,0 +1,296 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Dravinor;
+using Dravinor.Collections;
+using Dravinor.Controllers;
+using Dravinor.Models;
+using Dravinor.Tasks;
+using Dravinor.ViewModels;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using UnityEngine.UIElements;
+using UnityEngine.UIElements.StandIn;
+using Xunit;
+
+namespace Cardioscape.Tests
+{
+    /// <summary>
+    /// Helpers for the theater tests: a project with assets of each kind built on the server stand-in through its file
+    /// flow (A1 allocates, files/{id} gives the PUT URL, PATCH completes), a log-in through the login screen, and the way
+    /// into the theater the gallery takes (download the project, make it active, load "DravinorTheater").
+    /// </summary>
+    public sealed class TheaterKit
+    {
+        public readonly AppFixture App;
+        public string Email { get; private set; }
+        public string Token { get; private set; }
+        public string WorkspaceId { get; private set; }
+        public string ProjectId { get; private set; }
+        public string DefaultSettingId { get; private set; }
+        public readonly Dictionary<string, string> AssetIds = new Dictionary<string, string>();
+
+        public TheaterKit(AppFixture app)
+        {
+            App = app;
+        }
+
+        public static readonly string CubeObj = string.Join("\n",
+            "o heart", "v -0.5 -0.5 -0.5", "v 0.5 -0.5 -0.5", "v 0.5 0.5 -0.5", "v -0.5 0.5 -0.5",
+            "v -0.5 -0.5 0.5", "v 0.5 -0.5 0.5", "v 0.5 0.5 0.5", "v -0.5 0.5 0.5",
+            "f 1 2 3", "f 1 3 4", "f 5 7 6", "f 5 8 7", "f 1 5 6", "f 1 6 2", "f 2 6 7", "f 2 7 3", "f 3 7 8", "f 3 8 4", "f 4 8 5", "f 4 5 1", "");
+
+        /// <summary>A heart of two parts (OBJ objects "Aorta", a cube, and "Valves"), so the surface has submeshes.</summary>
+        public static readonly string PartsObj = CubeObj.Replace("o heart", "o Aorta") + string.Join("\n",
+            "o Valves", "v 0.6 0.6 0.6", "v 0.9 0.6 0.6", "v 0.6 0.9 0.6", "f 9 10 11", "");
+
+        /// <summary>The app's own volume file (VolumetricAssetModel.SerializeTexture3D): an 8x8x8 R8 gradient.</summary>
+        public static byte[] VolumeFile()
+        {
+            const int n = 8;
+            var data = new byte[n * n * n];
+            for (int i = 0; i < data.Length; i++) data[i] = (byte)(i * 255 / (data.Length - 1));
+            using var stream = new MemoryStream();
+            using (var writer = new BinaryWriter(stream))
+            {
+                writer.Write(n); writer.Write(n); writer.Write(n);
+                writer.Write((int)TextureFormat.R8);
+                writer.Write(false);
+                writer.Write(data.Length);
+                writer.Write(data);
+            }
+            return stream.ToArray();
+        }
+
+        public static byte[] PngFile()
+        {
+            var texture = new Texture2D(4, 4);
+            for (int x = 0; x < 4; x++) for (int y = 0; y < 4; y++) texture.SetPixel(x, y, new Color(x / 3f, y / 3f, 0.5f));
+            texture.Apply();
+            return texture.EncodeToPNG();
+        }
+
+        public static byte[] Mp4File() => Encoding.ASCII.GetBytes("\0\0\0\u0018ftypmp42\0\0\0\0mp42isom");
+
+        /// <summary>
+        /// Signs up, creates a project holding one asset of each named kind ("surface", "volumetric", "image", "video")
+        /// and uploads their files, all on the server.
+        /// </summary>
+        public TheaterKit Project(string email, string projectName, params string[] kinds)
+        {
+            Email = email;
+            App.SignUpAccount(email);
+            Token = App.ApiToken(email);
+            WorkspaceId = (string)App.Api("GET", "workspaces", token: Token)["data"][0]["workspace_id"];
+            ProjectId = (string)App.Api("POST", $"workspace/{WorkspaceId}/projects", new { name = projectName, notes = "Theater notes" }, Token)["project"]["id"];
+            // As the app's project creation does: one default project setting, made the project's default.
+            DefaultSettingId = (string)App.Api("POST", $"workspace/{WorkspaceId}/projects/{ProjectId}/settings", new { name = "Default Project Setting", eye = "{}" }, Token)["data"]["id"];
+            App.Api("PATCH", $"workspace/{WorkspaceId}/projects/{ProjectId}", new { default_project_setting_id = DefaultSettingId }, Token);
+            foreach (var kind in kinds)
+            {
+                string id = kind switch
+                {
+                    "surface" => Asset("surface", "Segmented", "Heart surface", "heart.obj", Encoding.ASCII.GetBytes(CubeObj), null),
+                    "parts" => Asset("surface", "Segmented", "Heart parts", "parts.obj", Encoding.ASCII.GetBytes(PartsObj), null),
+                    "volumetric" => Asset("image", "CT", "Heart CT", "bintex.dat", VolumeFile(),
+                        new { voxel_size_x = 1f, voxel_size_y = 1f, voxel_size_z = 1f, image_width = 8, image_height = 8, num_slices = 8 }),
+                    "image" => Asset("multimedia", "Image", "Heart image", "heart.png", PngFile(), null),
+                    "video" => Asset("multimedia", "Video", "Heart video", "heart.mp4", Mp4File(), null),
+                    _ => throw new ArgumentException(kind),
+                };
+                AssetIds[kind] = id;
+                App.Api("POST", $"workspace/{WorkspaceId}/projects/{ProjectId}/asset/{id}", null, Token);
+            }
+            return this;
+        }
+
+        /// <summary>
+        /// An asset setting (preset) of the asset, saved on the server with the given fields (as the app sends them);
+        /// linked to the default project setting when active.
+        /// </summary>
+        public string Preset(string kind, string name, object fields = null, bool active = true)
+        {
+            var body = fields != null ? JObject.FromObject(fields) : new JObject();
+            body["name"] = name;
+            var id = (string)App.Api("POST", $"workspace/{WorkspaceId}/assets/{AssetIds[kind]}/projects/{ProjectId}/asset-settings", body, Token)["data"]["id"];
+            if (active)
+                App.Api("POST", $"workspace/{WorkspaceId}/projects/{ProjectId}/settings/{DefaultSettingId}/asset-setting/{id}", null, Token);
+            return id;
+        }
+
+        /// <summary>A label as the app writes it in a setting's "labels" JSON text.</summary>
+        public static string LabelsJson(params (string name, bool visible)[] labels) => new JArray(labels.Select(label => new JObject
+        {
+            ["Name"] = label.name, ["Visibility"] = label.visible,
+            ["StartPos"] = new JObject { ["X"] = 0f, ["Y"] = 0f, ["Z"] = -0.5f },
+            ["EndPos"] = new JObject { ["X"] = 0f, ["Y"] = 0.2f, ["Z"] = -0.6f },
+        })).ToString(Newtonsoft.Json.Formatting.None);
+
+        public JObject ServerProject() => (JObject)((JArray)App.Api("GET", $"workspaces/{WorkspaceId}?include=details", token: Token)["data"]["projects"])
+            .Single(p => (string)p["id"] == ProjectId);
+
+        public JObject ServerAssetSetting(string id) => (JObject)((JArray)ServerProject()["asset_settings"]).Single(s => (string)s["id"] == id);
+
+        public JObject ServerProjectSetting(string id) => (JObject)((JArray)ServerProject()["project_settings"]).Single(s => (string)s["id"] == id);
+
+        private string Asset(string type, string subtype, string name, string fileName, byte[] bytes, object extra)
+        {
+            var body = extra != null ? JObject.FromObject(extra) : new JObject();
+            body["asset_type"] = type;
+            body["asset_subtype"] = subtype;
+            body["name"] = name;
+            body["metadata"] = "{}";
+            body["files"] = new JArray(fileName);
+            var asset = (JObject)App.Api("POST", $"workspace/{WorkspaceId}/assets", body, Token)["data"];
+            var fileId = (string)asset["asset_files"][0]["file_id"];
+            Upload(fileId, bytes);
+            App.Api("PATCH", $"workspace/{WorkspaceId}/assets/{asset["id"]}", new { upload_complete = true }, Token);
+            return (string)asset["id"];
+        }
+
+        public void Upload(string fileId, byte[] bytes)
+        {
+            var url = (string)App.Api("GET", $"files/{fileId}", token: Token)["file"]["put_presigned_url"];
+            using var client = new HttpClient();
+            var response = client.PutAsync(url, new ByteArrayContent(bytes)).Result;
+            Assert.True(response.IsSuccessStatusCode, "PUT " + url);
+            App.Api("PATCH", $"files/{fileId}", new { checksum = "", size = bytes.Length.ToString() }, Token);
+        }
+
+        /// <summary>Logs in through the login screen and waits for the gallery and its project list.</summary>
+        public TheaterKit LogIn()
+        {
+            App.Start();
+            App.Do($"type login-email-input {Email}", "type login-password-input secret-pass-1", "click login-button");
+            Assert.True(App.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorGallery"), "the gallery did not open");
+            Assert.True(App.Player.WaitUntil(() => AppSession.CurrentWorkspace?.ProjectList.GetItemById(ProjectId) != null), "the project did not load");
+            return this;
+        }
+
+        public ProjectModel ProjectModel => AppSession.CurrentWorkspace.ProjectList.GetItemById(ProjectId);
+
+        /// <summary>
+        /// Opens the project in the theater by the calls a project card makes: download its assets, make it the active
+        /// project, load the theater scene; then waits until every pane reports loaded.
+        /// </summary>
+        public TheaterKit OpenTheater()
+        {
+            var project = ProjectModel;
+            project.DownloadAssetsTask().Queue(project, TaskType.FileDownload, "Download project " + project.Name);
+            Assert.True(App.Player.WaitUntil(() => project.IsDownloaded), "the project did not download");
+            AppSession.CurrentWorkspace.SetActiveProjectById(ProjectId);
+            SceneManager.LoadScene("DravinorTheater");
+            Assert.True(App.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorTheater"), "the theater did not open");
+            Assert.True(App.Player.WaitUntil(() => Controller<SidebarController>() != null && UiDriver.Find("go-back-to-gallery-button") != null), "the panes did not load:\n" + Log());
+            App.Player.Wait(0.2);
+            return this;
+        }
+
+        public ProjectViewModel ViewModel => ProjectModel.GetViewModel();
+
+        public AssetModel Asset(string kind) => ProjectModel.AssetList.GetItemById(AssetIds[kind]);
+
+        /// <summary>The pane (splitscreen component) that shows the asset first.</summary>
+        public static SplitscreenComponentController Pane(AssetModel asset) =>
+            UnityEngine.Object.FindObjectsOfType<SplitscreenComponentController>().Single(pane => pane.SplitscreenViewModel.FindFirstAssetViewModel()?.Id == asset.Id);
+
+        /// <summary>A left click in the pane's picture, as on the screen.</summary>
+        public void ClickPane(AssetModel asset)
+        {
+            UiDriver.Click(Pane(asset).View.RootVisualElement.Q<Dravinor.UIComponent.AspectRatioPanel>());
+            App.Player.Frame();
+        }
+
+        /// <summary>
+        /// Presses a mouse button in the pane's picture, moves the mouse by the given axis amounts for a few frames
+        /// (what the pane camera's CameraMovement reads), and releases it over the theater.
+        /// </summary>
+        public void DragInPane(AssetModel asset, int button, float axisX, float axisY, int frames = 5)
+        {
+            var panel = Pane(asset).View.RootVisualElement.Q<Dravinor.UIComponent.AspectRatioPanel>();
+            var centre = panel.worldBound.center;
+            using (var down = MouseDownEvent.GetPooled(centre, button, 1)) { down.target = panel; panel.SendEvent(down); }
+            InputState.PressMouse(button);
+            for (int i = 0; i < frames; i++)
+            {
+                InputState.SetAxis("Mouse X", axisX);
+                InputState.SetAxis("Mouse Y", axisY);
+                App.Player.Frame();
+            }
+            InputState.ReleaseMouse(button);
+            using (var up = MouseUpEvent.GetPooled(centre, button, 1)) { up.target = panel; panel.SendEvent(up); }
+            App.Player.Frame();
+        }
+
+        /// <summary>Chooses the asset's tab in the sidebar (its header, as a click on it).</summary>
+        public void ClickAssetTab(AssetModel asset)
+        {
+            App.Do("click " + Quote(asset.Name));
+            App.Player.Wait(0.1);
+        }
+
+        public static string Quote(string name) => "\"" + name + "\"";
+
+        public static T Controller<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+
+        public static string Log() => string.Join("\n", EngineLoop.Log.Where(l => !l.StartsWith("[Info]")).TakeLast(60));
+
+        public static IEnumerable<string> Errors() => EngineLoop.Log.Where(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]"));
+    }
+
+    [Collection("app")]
+    public class TheaterKitTests
+    {
+        private readonly AppFixture app;
+        private readonly Xunit.Abstractions.ITestOutputHelper output;
+
+        public TheaterKitTests(AppFixture app, Xunit.Abstractions.ITestOutputHelper output)
+        {
+            this.app = app;
+            this.output = output;
+        }
+
+        [Fact]
+        public void Explore()
+        {
+            var kit = new TheaterKit(app).Project("explore.theater@heart.example", "Theater A", "surface", "parts").LogIn();
+            kit.OpenTheater();
+            var parts = kit.Asset("parts");
+            kit.ClickAssetTab(parts);
+            var vm = (SurfaceAssetViewModel)parts.GetViewModel();
+            output.WriteLine("renderers " + string.Join(",", vm.MeshRenderers.Keys));
+            output.WriteLine("foldouts " + string.Join(",", app.Find<VisualElement>("surface-asset-setting").Query<Foldout>().ToList().Select(f => f.text)));
+            var surface = kit.Asset("surface");
+            kit.ClickAssetTab(surface);
+            app.Do("slide surface-asset-setting__metallic-slider 0.25");
+            kit.ClickPane(parts);
+            app.Player.Wait(1);
+            output.WriteLine("active " + surface.GetViewModel().ActiveAssetSettingViewModel.Id + " / " + surface.GetViewModel().ActiveAssetSettingViewModel.OriginalAssetSetting.Id + " name " + surface.GetViewModel().ActiveAssetSettingViewModel.OriginalAssetSetting.Name);
+            output.WriteLine(kit.ServerProject()["asset_settings"].ToString());
+            int mark = EngineLoop.Log.Count;
+            kit.ClickAssetTab(surface);
+            app.Do("type asset-settings-manager__name-textfield Matte");
+            output.WriteLine("save enabled " + UiDriver.Find("asset-settings-manager__name-save")?.Q<Button>()?.enabledInHierarchy);
+            var btn = UiDriver.Find("asset-settings-manager__name-save").Q<Button>();
+            btn.clicked += () => output.WriteLine("save clicked");
+            var mgr = UnityEngine.Object.FindObjectsOfType<AssetSettingsManagerController>();
+            output.WriteLine("managers " + mgr.Length);
+            foreach (var m in mgr) m.EvtCreateNewAssetSetting += (a, b) => output.WriteLine("create " + a.Name);
+            output.WriteLine("btn bound " + btn.worldBound);
+            btn.RegisterCallback<PointerDownEvent>(e => output.WriteLine("pd target " + (e.target as VisualElement)?.name + " panel " + (btn.panel != null)), TrickleDown.TrickleDown);
+            btn.RegisterCallback<ClickEvent>(e => output.WriteLine("click evt " + (e.target as VisualElement)?.name), TrickleDown.TrickleDown);
+            btn.RegisterCallback<PointerUpEvent>(e => output.WriteLine("pu panel " + (btn.panel != null) + " enabled " + btn.enabledInHierarchy), TrickleDown.TrickleDown);
+            output.WriteLine("same " + (UiDriver.Find("asset-settings-manager__name-save") == btn.parent) + " cb " + btn.parent.worldBound + " btn " + btn.worldBound + " children " + string.Join(",", btn.Children().Select(c => c.GetType().Name + c.worldBound + c.pickingMode)));
+            app.Do("click asset-settings-manager__name-save");
+            output.WriteLine("after panel " + (btn.panel != null) + " enabled " + btn.enabledInHierarchy);
+            app.Player.Wait(1);
+            output.WriteLine(string.Join("\n", EngineLoop.Log.Skip(mark).Where(l => !l.Contains("Info"))));
+            output.WriteLine(kit.ServerProject()["asset_settings"].ToString());
+        }
+    }
+}

@@ -1,0 +1,121 @@
+using System.Linq;
+using Dravinor;
+using Dravinor.Controllers;
+using Dravinor.Models;
+using Dravinor.ViewModels;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UIElements;
+using UnityEngine.UIElements.StandIn;
+using Xunit;
+
+namespace Cardioscape.Tests
+{
+    /// <summary>
+    /// Opening the theater, going back, choosing and hiding assets, and the sidebar.
+    /// </summary>
+    [Collection("app")]
+    public class TheaterTests
+    {
+        private readonly AppFixture app;
+
+        public TheaterTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        [Fact]
+        public void AProjectOfEachAssetKindOpensInItsPanes()
+        {
+            var kit = new TheaterKit(app).Project("panes@heart.example", "Four kinds", "surface", "volumetric", "image", "video").LogIn().OpenTheater();
+            var project = kit.ProjectModel;
+
+            Assert.Equal(4, Object.FindObjectsOfType<SplitscreenComponentController>().Length);
+            Assert.All(project.AssetList, asset => Assert.True(asset.GetViewModel().IsLoaded, asset.Name));
+            Assert.Equal(new[] { "Heart surface", "Heart CT", "Heart image", "Heart video" },
+                app.Find<TabView>("side-bar__asset-list-tab-view").Query<Tab>().ToList().Select(tab => tab.name).ToArray());
+            Assert.Equal("Four kinds", app.Find<VisualElement>("project-title-label").Q<Label>().text);
+
+            var surface = (SurfaceAssetViewModel)project.AssetList.Find(a => a.Name == "Heart surface").GetViewModel();
+            Assert.Equal(8, surface.GameObject.GetComponentInChildren<MeshFilter>().sharedMesh.vertexCount);
+            var volume = (VolumetricAssetViewModel)project.AssetList.Find(a => a.Name == "Heart CT").GetViewModel();
+            Assert.Equal(new[] { 8, 8, 8 }, new[] { volume.VolObj.dataset.dimX, volume.VolObj.dataset.dimY, volume.VolObj.dataset.dimZ });
+            var image = (MultimediaAssetViewModel)project.AssetList.Find(a => a.Name == "Heart image").GetViewModel();
+            Assert.Equal(4, image.ImageTexture.width);
+            var video = (MultimediaAssetViewModel)project.AssetList.Find(a => a.Name == "Heart video").GetViewModel();
+            Assert.Equal(((MultimediaAssetModel)video.AssetModel).MultimediaFile.LocalPath, video.VideoPlayer.url);
+            Assert.Empty(TheaterKit.Errors());
+        }
+    
+        [Fact]
+        public void GoingBackToTheGalleryUnloadsTheAssets()
+        {
+            var kit = new TheaterKit(app).Project("back@heart.example", "Back", "surface", "image").LogIn().OpenTheater();
+            var surface = kit.Asset("surface");
+
+            app.Do("click go-back-to-gallery-button");
+            Assert.True(app.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorGallery"));
+            Assert.False(surface.GetViewModel().IsLoaded);
+            Assert.Null(kit.ViewModel.ActiveAssetViewModel);
+            Assert.Empty(Object.FindObjectsOfType<SplitscreenComponentController>());
+        }
+
+        [Fact]
+        public void ChoosingAnAssetInTheSidebarOrItsPaneOpensItsPanels()
+        {
+            var kit = new TheaterKit(app).Project("choose@heart.example", "Choose", "surface", "volumetric").LogIn().OpenTheater();
+            var surface = kit.Asset("surface");
+            var volume = kit.Asset("volumetric");
+
+            kit.ClickAssetTab(surface);
+            Assert.Same(surface.GetViewModel(), kit.ViewModel.ActiveAssetViewModel);
+            Assert.Equal("Heart surface", app.Find<VisualElement>("asset-info-panel__asset-name-label").Q<Label>().text);
+            Assert.NotNull(UiDriver.Find("surface-asset-setting__brightness-slider"));
+            Assert.NotNull(UiDriver.Find("surface-ssb__sliders-tab"));
+            Assert.NotNull(UiDriver.Find("splitscreen-setting-panel__light-intensity-slider"));
+
+            kit.ClickPane(volume);
+            Assert.Same(volume.GetViewModel(), kit.ViewModel.ActiveAssetViewModel);
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("volumetric-asset-setting__alpha-slider") != null));
+            Assert.Null(UiDriver.Find("surface-asset-setting__brightness-slider"));
+            Assert.NotNull(UiDriver.Find("volumetric-ssb__cutout-box-tab"));
+            Assert.Equal(1, app.Find<TabView>("side-bar__asset-list-tab-view").selectedTabIndex);
+
+            // Choosing the open asset again closes its panels.
+            kit.ClickAssetTab(volume);
+            Assert.Null(UiDriver.Find("volumetric-asset-setting__alpha-slider"));
+            Assert.Empty(TheaterKit.Errors());
+        }
+
+        [Fact]
+        public void TheEyeOfAnAssetTabHidesAndShowsItsPane()
+        {
+            var kit = new TheaterKit(app).Project("eye@heart.example", "Eye", "surface", "image").LogIn().OpenTheater();
+            var image = kit.Asset("image");
+            Button Eye() => app.Find<Tab>(image.Name).tabHeader.Q<Button>();
+
+            UiDriver.Click(Eye());
+            Assert.True(app.Player.WaitUntil(() => Object.FindObjectsOfType<SplitscreenComponentController>().Length == 1));
+            Assert.False(image.Visibility);
+            Assert.False(kit.ViewModel.ActiveProjectSettingViewModel.EditedProjectSetting.SplitscreenSettings.Single(s => s.ContainsAssetAsDefault(image.Id)).GetViewModel().Visibility);
+            Assert.Null(kit.ViewModel.ActiveAssetViewModel);
+
+            // The asset tabs are built again when the number of panes changes.
+            UiDriver.Click(Eye());
+            Assert.True(app.Player.WaitUntil(() => Object.FindObjectsOfType<SplitscreenComponentController>().Length == 2));
+            Assert.True(image.Visibility);
+            Assert.Empty(TheaterKit.Errors());
+        }
+
+        [Fact]
+        public void TheSidebarCollapsesAndExpands()
+        {
+            new TheaterKit(app).Project("collapse@heart.example", "Collapse", "surface").LogIn().OpenTheater();
+
+            app.Do("click theater__side-bar-collapse-button");
+            Assert.Contains("side-bar-container--collapsed", app.Find<VisualElement>("side-bar-container").GetClasses());
+            app.Do("click theater__side-bar-collapse-button");
+            Assert.DoesNotContain("side-bar-container--collapsed", app.Find<VisualElement>("side-bar-container").GetClasses());
+        }
+}
+}
