@@ -302,10 +302,10 @@ namespace Dravinor
             get
             {
                 if (Instance.colorPopup != null)
-                    return Instance.colorPopup;
+                    return AttachToScene(Instance.colorPopup);
                 Instance.colorPopup = new ColorPopup();
-                // If no scene view is found yet, the popup is created but never attached, and
-                // later calls return it still detached.
+                // If no scene view is found yet, the popup is created detached; a later call
+                // attaches it once a scene view is found.
                 SceneVisualElement?.Add(Instance.colorPopup);
                 // An anonymous handler cannot be removed, so it stays subscribed for the life of
                 // the app; it only hides, and the popup is kept for reuse.
@@ -325,7 +325,7 @@ namespace Dravinor
             get
             {
                 if (Instance.transferFunctionEditor != null)
-                    return Instance.transferFunctionEditor;
+                    return AttachToScene(Instance.transferFunctionEditor);
                 Instance.transferFunctionEditor = new TransferFunctionEditor();
                 SceneVisualElement?.Add(Instance.transferFunctionEditor);
                 // Same lifetime rule as the colour popup: hidden on every scene change, subscribed
@@ -352,7 +352,7 @@ namespace Dravinor
                 if (Instance == null) return null;
 
                 if (Instance.tooltip != null)
-                    return Instance.tooltip;
+                    return AttachToScene(Instance.tooltip);
 
                 Instance.tooltip = new Tooltip();
                 SceneVisualElement?.Add(Instance.tooltip);
@@ -370,8 +370,9 @@ namespace Dravinor
 
         private VisualElement sceneVisualElement;
         /// <summary>
-        /// Resolved from the object tagged SceneController and cached; while that object is
-        /// missing, every access searches again and returns null.
+        /// Resolved from the object tagged SceneController on each access, so it is the tree of
+        /// the scene now open; while that object is missing, the last tree found is kept (null
+        /// before any was found).
         /// </summary>
         private static VisualElement SceneVisualElement
         {
@@ -380,10 +381,23 @@ namespace Dravinor
                 if (!(Instance != null))
                     return null;
                 UiManager ui = Instance;
-                // The cached tree belongs to whatever scene was active at first access; it is not
-                // refreshed on a scene change.
-                return ui.sceneVisualElement ??= GameObject.FindWithTag("SceneController")?.GetComponent<Controller>().GetView().RootVisualElement.panel.visualTree;
+                var currentTree = GameObject.FindWithTag("SceneController")?.GetComponent<Controller>()?.GetView()?.RootVisualElement?.panel?.visualTree;
+                if (currentTree != null)
+                    ui.sceneVisualElement = currentTree;
+                return ui.sceneVisualElement;
             }
+        }
+
+        /// <summary>
+        /// The manager outlives scenes: a popup made in an earlier scene is moved into the tree
+        /// of the scene now open before it is handed out.
+        /// </summary>
+        private static T AttachToScene<T>(T popup) where T : VisualElement
+        {
+            var sceneTree = SceneVisualElement;
+            if (sceneTree != null && popup.parent != sceneTree)
+                sceneTree.Add(popup);
+            return popup;
         }
 
         /// <summary>

@@ -965,7 +965,7 @@ namespace Dravinor.Models
             foreach (var assetModel in AssetList)
             {
                 // Each asset gets exactly this one code, replacing its earlier list; the project
-                // keeps none of its own and reads them back from its assets.
+                // reads them back from its assets (its own codes count only while no asset has one).
                 assetModel.ChangeIpccc(newIpccc).StartAsCoroutine();
             }
 

@@ -1271,10 +1271,12 @@ namespace Dravinor.Views
                 }
                 else
                 {
-                    // Close; the settings section stays hidden while collapsed, with or without
-                    // settings.
+                    // Close
                     projectAssetItemDescriptionSection.Hide();
-                    projectAssetItemSettingsSection.Hide();
+                    if (hasSettings)
+                    {
+                        projectAssetItemSettingsSection.Hide();
+                    }
 
                     projectAssetItemCollapseButton.IconPath = ARROW_DOWN_PATH;
                 }

@@ -199,7 +199,7 @@ namespace Dravinor.StandIn.Server
             ["correct_question"] = new JArray(t.CorrectQuestionIds), ["fail_question"] = new JArray(t.FailQuestionIds),
             ["reference_id"] = t.ReferenceId, ["start_at"] = t.StartAt, ["finished_at"] = t.FinishedAt,
             ["duration"] = t.Duration, ["times"] = t.Times, ["status"] = 1, ["comment"] = t.Comment,
-            ["download_path"] = $"report_{t.Id}.pdf", ["created_at"] = t.CreatedAt,
+            ["download_path"] = $"reports/{t.QuizId}/report_{t.Id}.pdf", ["created_at"] = t.CreatedAt,
         };
     }
 }

@@ -58,7 +58,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void LessonCardsShowTheLessonAndOpenItsProjects()
         {
-            var (lab, _, _) = Lesson("lesson.cards@heart.example");
+            var (lab, _, _) = Lesson("lesson.cards@gallery-curricula.example");
 
             Assert.Equal("The four chambers", GalleryLab.Text("curricula-description"));
             Assert.Equal(new[] { "Atrium", "Ventricle" }, lab.Shown("curricula-project-name").Select(n => n.Q<Label>().text));
@@ -75,7 +75,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void CreateCurriculumSendsItsTypeAndProjectOrder()
         {
-            var (lab, _, projects) = Lesson("lesson.create@heart.example");
+            var (lab, _, projects) = Lesson("lesson.create@gallery-curricula.example");
 
             app.Do("click create-curricula-item", "type curricula-name-input-field Valves", "type curricula-notes-input-field Inflow and outflow",
                 "click create-curricula-next",
@@ -94,7 +94,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void LessonDetailsRenameAndDescribeTheLesson()
         {
-            var (lab, lesson, _) = Lesson("lesson.rename@heart.example");
+            var (lab, lesson, _) = Lesson("lesson.rename@gallery-curricula.example");
 
             app.Do("click lesson-open-btn",
                 "click curricula-edit-project-name", "type curricula-edit-name-field Heart chambers",
@@ -109,7 +109,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void LessonDetailsAddRemoveAndReorderProjects()
         {
-            var (lab, lesson, projects) = Lesson("lesson.projects@heart.example");
+            var (lab, lesson, projects) = Lesson("lesson.projects@gallery-curricula.example");
 
             app.Do("click lesson-open-btn", "click add-project-to-curricula-lesson",
                 "type curricula-info-search-project Valve", "toggle project-item", "click curricula-info-done");
@@ -127,7 +127,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void DownloadFetchesEveryProjectOfTheLesson()
         {
-            var (_, _, _) = Lesson("lesson.download@heart.example");
+            Lesson("lesson.download@gallery-curricula.example");
 
             app.Do("click lesson-download-btn");
             Assert.True(app.Player.WaitUntil(() => UiDriver.Find("lesson-launch-btn") != null));
@@ -139,7 +139,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void LaunchOpensTheFirstProjectOfTheLessonInTheTheater()
         {
-            var (lab, lesson, projects) = Lesson("lesson.launch@heart.example");
+            var (lab, lesson, projects) = Lesson("lesson.launch@gallery-curricula.example");
             app.Do("click lesson-download-btn");
             Assert.True(app.Player.WaitUntil(() => UiDriver.Find("lesson-launch-btn") != null));
 
@@ -153,7 +153,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void DeleteOnTheCardRemovesTheLesson()
         {
-            var (lab, lesson, _) = Lesson("lesson.delete@heart.example");
+            var (lab, lesson, _) = Lesson("lesson.delete@gallery-curricula.example");
 
             app.Do("click lesson-delete-btn");
             Assert.True(app.Player.WaitUntil(() => lab.CollectionOnServer(lesson) == null));

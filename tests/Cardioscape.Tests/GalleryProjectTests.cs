@@ -32,7 +32,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void CardsShowTheProjectsAndOpenTheirDetails()
         {
-            var lab = GalleryLab.SignUp(app, "cards.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "cards.user@gallery-projects.example");
             var mesh = lab.Asset("surface", "Segmented", "Left ventricle", GalleryFiles.Obj);
             var image = lab.Asset("multimedia", "Image", "Photo", GalleryFiles.Png);
             lab.Project("Aortic arch", "Specimen ach12 from the arch", mesh, image);
@@ -40,7 +40,7 @@ namespace Cardioscape.Tests
             lab.OpenGallery(2);
 
             var arch = lab.Card("Aortic arch");
-            Assert.Equal("ACH12", arch.Q<Label>("project-name").parent.Q("capture-id-label").Q<Label>().text);
+            Assert.Equal("ACH12", arch.Q("capture-id-label").Q<Label>().text);
             Assert.True(UiDriver.IsShown(arch.Q("surface-asset-icon")));
             Assert.True(UiDriver.IsShown(arch.Q("multimedia-asset-icon")));
             Assert.False(UiDriver.IsShown(arch.Q("volumetric-asset-icon")));
@@ -56,7 +56,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void ListViewShowsTheProjectsAndExportsThemAsCsv()
         {
-            var lab = GalleryLab.SignUp(app, "list.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "list.user@gallery-projects.example");
             lab.Project("Heart one", "Specimen BCH7", lab.Asset("surface", "Sculpted", "Heart", GalleryFiles.Ply));
             lab.Project("Heart two", "");
             lab.OpenGallery(2);
@@ -79,7 +79,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void FilterShowsOnlyProjectsWithTheChosenAssetType()
         {
-            var lab = GalleryLab.SignUp(app, "filter.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "filter.user@gallery-projects.example");
             lab.Project("Mesh project", "", lab.Asset("surface", "Segmented", "Mesh", GalleryFiles.Stl));
             lab.Project("Video project", "", lab.Asset("multimedia", "Video", "Clip", GalleryFiles.Mp4));
             lab.OpenGallery(2);
@@ -94,7 +94,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void SortOrdersTheCardsByName()
         {
-            var lab = GalleryLab.SignUp(app, "sort.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "sort.user@gallery-projects.example");
             lab.Project("Beta heart", "");
             lab.Project("Alpha heart", "");
             lab.Project("Gamma heart", "");
@@ -109,9 +109,9 @@ namespace Cardioscape.Tests
         [Fact]
         public void SearchFindsProjectsByIpcccCode()
         {
-            var lab = GalleryLab.SignUp(app, "search.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "search.user@gallery-projects.example");
             lab.Project("Fallot specimen", "", lab.Asset("surface", "Segmented", "Fallot", GalleryFiles.Obj, "01.01.01"));
-            lab.Project("Septal defect", "perimembranous", lab.Asset("surface", "Segmented", "VSD", GalleryFiles.Obj, "07.10.01"));
+            lab.Project("Septal defect", "", lab.Asset("surface", "Segmented", "VSD", GalleryFiles.Obj, "07.10.01"));
             lab.OpenGallery(2);
 
             // A code finds the projects filed under it or under its sub-codes.
@@ -124,7 +124,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void DetailsEditTheNameNotesAndIpccc()
         {
-            var lab = GalleryLab.SignUp(app, "edit.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "edit.user@gallery-projects.example");
             var asset = lab.Asset("surface", "Segmented", "Ventricle", GalleryFiles.Obj);
             var project = lab.Project("Old name", "Old notes", asset);
             lab.OpenGallery(1);
@@ -144,7 +144,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void DeleteRemovesTheProjectAfterConfirmation()
         {
-            var lab = GalleryLab.SignUp(app, "delete.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "delete.user@gallery-projects.example");
             var project = lab.Project("Doomed heart", "");
             lab.Project("Kept heart", "");
             lab.OpenGallery(2);
@@ -158,7 +158,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void ShareCopiesTheProjectIntoAnotherWorkspace()
         {
-            var lab = GalleryLab.SignUp(app, "share.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "share.user@gallery-projects.example");
             var teaching = (string)app.Api("POST", "workspaces", new { name = "Teaching" }, lab.Token)["data"]["workspace_id"];
             var project = lab.Project("Shared heart", "");
             lab.OpenGallery(1);
@@ -172,7 +172,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void ShareCopiesTheEmbedAndPortalLinks()
         {
-            var lab = GalleryLab.SignUp(app, "links.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "links.user@gallery-projects.example");
             var project = lab.Project("Linked heart", "");
             lab.OpenGallery(1);
             lab.Click(lab.Card("Linked heart"));
@@ -192,7 +192,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void SocialLinksAreSavedAndOpenFromTheCard()
         {
-            var lab = GalleryLab.SignUp(app, "social.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "social.user@gallery-projects.example");
             var project = lab.Project("Social heart", "");
             lab.OpenGallery(1);
             lab.Click(lab.Card("Social heart"));
@@ -209,7 +209,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void AssetRowsRenameDescribeAndRemoveAssets()
         {
-            var lab = GalleryLab.SignUp(app, "rows.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "rows.user@gallery-projects.example");
             var kept = lab.Asset("surface", "Segmented", "Ventricle", GalleryFiles.Obj);
             var removed = lab.Asset("multimedia", "Image", "Sketch", GalleryFiles.Png);
             var project = lab.Project("Rows heart", "", kept, removed);
@@ -223,6 +223,7 @@ namespace Cardioscape.Tests
             app.Player.Wait(1);
 
             lab.Click(lab.Row("Left ventricle").Q("project-asset-collapse"));
+            Assert.True(UiDriver.IsShown(lab.Row("Left ventricle").Q("asset-setting__optimize-mesh")));
             lab.Click(lab.Row("Left ventricle").Q("project-asset-edit-description"));
             lab.Type(lab.Row("Left ventricle").Q("project-asset-item-description"), "Cut along the septum");
             Assert.True(app.Player.WaitUntil(() => (string)lab.AssetOnServer(kept)["metadata"]["description"] == "Cut along the septum"));
@@ -234,7 +235,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void DownloadShowsItsProgressAndFetchesTheFiles()
         {
-            var lab = GalleryLab.SignUp(app, "download.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "download.user@gallery-projects.example");
             var mesh = GalleryFiles.Obj;
             lab.Project("Download heart", "", lab.Asset("surface", "Segmented", "Mesh", mesh));
             lab.OpenGallery(1);
@@ -249,7 +250,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void LaunchCountsTheViewAndOpensTheTheater()
         {
-            var lab = GalleryLab.SignUp(app, "launch.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "launch.user@gallery-projects.example");
             var project = lab.Project("Theater heart", "", lab.Asset("surface", "Segmented", "Mesh", GalleryFiles.Obj));
             lab.OpenGallery(1);
             app.Do("click download-button");
@@ -264,7 +265,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void CreateProjectUploadsImageVideoAndSurfaceAssets()
         {
-            var lab = GalleryLab.SignUp(app, "create.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "create.user@gallery-projects.example");
             lab.OpenGallery(0);
             var image = GalleryFiles.Png;
             var video = GalleryFiles.Mp4;
@@ -300,7 +301,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void CreateProjectImportsADicomSeriesFromAFolder()
         {
-            var lab = GalleryLab.SignUp(app, "dicom.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "dicom.user@gallery-projects.example");
             lab.OpenGallery(0);
             var study = GalleryFiles.DicomStudy(("Axial heart", 3), ("Scout", 1));
 
@@ -323,7 +324,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void CreateProjectWithAnExistingAssetLinksIt()
         {
-            var lab = GalleryLab.SignUp(app, "existing.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "existing.user@gallery-projects.example");
             var asset = lab.Asset("surface", "Segmented", "Library mesh", GalleryFiles.Obj);
             lab.Project("Library", "", asset);
             lab.OpenGallery(1);
@@ -338,7 +339,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void AddAssetUploadsNiftiAndNrrdVolumesToAProject()
         {
-            var lab = GalleryLab.SignUp(app, "volumes.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "volumes.user@gallery-projects.example");
             var project = lab.Project("Volume heart", "");
             lab.OpenGallery(1);
 
@@ -359,8 +360,8 @@ namespace Cardioscape.Tests
         [Fact]
         public void ProjectControlsFollowTheRoleOfTheViewer()
         {
-            var owner = GalleryLab.SignUp(app, "role.owner@heart.example");
-            var member = GalleryLab.SignUp(app, "role.member@heart.example", "Member home");
+            var owner = GalleryLab.SignUp(app, "role.owner@gallery-projects.example");
+            var member = GalleryLab.SignUp(app, "role.member@gallery-projects.example", "Member home");
             app.Api("POST", $"workspaces/{owner.Workspace}/members", new { email = member.Email, role = "member" }, owner.Token);
             owner.Project("Owner heart", "", owner.Asset("surface", "Segmented", "Owner mesh", GalleryFiles.Obj));
             var own = member.Asset("surface", "Segmented", "Member mesh", GalleryFiles.Obj, workspace: owner.Workspace);
@@ -382,7 +383,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void UploadedFilesKeepTheirSizeAndChecksum()
         {
-            var lab = GalleryLab.SignUp(app, "checksum.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "checksum.user@gallery-projects.example");
             var project = lab.Project("Checked heart", "");
             lab.OpenGallery(1);
             lab.Click(lab.Card("Checked heart"));
@@ -401,7 +402,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void CreateProjectSendsTheChosenIpcccCode()
         {
-            var lab = GalleryLab.SignUp(app, "ipccc.user@heart.example");
+            var lab = GalleryLab.SignUp(app, "ipccc.user@gallery-projects.example");
             lab.OpenGallery(0);
             var clip = GalleryFiles.Mp4;
 

@@ -101,9 +101,9 @@ namespace Cardioscape.Tests
         [Fact]
         public void WorkspacesAreListedAndSwitched()
         {
-            var token = SignUp("switch.user@heart.example");
+            var token = SignUp("ws.switch.user@heart.example");
             app.Api("POST", "workspaces", new { name = "Second Lab" }, token);
-            OpenGallery("switch.user@heart.example");
+            OpenGallery("ws.switch.user@heart.example");
 
             var dropdown = app.Find<DropdownField>("gallery-workspace-dropdown");
             Assert.Contains("Second Lab", dropdown.choices);
@@ -116,8 +116,8 @@ namespace Cardioscape.Tests
         [Fact]
         public void CreateWorkspaceFromTheWorkspaceMenu()
         {
-            var token = SignUp("create.user@heart.example");
-            OpenGallery("create.user@heart.example");
+            var token = SignUp("ws.create.user@heart.example");
+            OpenGallery("ws.create.user@heart.example");
 
             app.Do("click gallery-workspace-dropdown", "wait 0.1", "click dropdown-app__util-button",
                 "type workspace-name-input-field Echo Lab", "click create-workspace-save");
@@ -130,22 +130,22 @@ namespace Cardioscape.Tests
         [Fact]
         public void RefreshShowsMembersAddedElsewhere()
         {
-            var token = SignUp("refresh.owner@heart.example");
-            SignUp("refresh.member@heart.example");
-            OpenGallery("refresh.owner@heart.example");
-            app.Api("POST", $"workspaces/{WorkspaceId}/members", new { email = "refresh.member@heart.example", role = "member" }, token);
+            var token = SignUp("ws.refresh.owner@heart.example");
+            SignUp("ws.refresh.member@heart.example");
+            OpenGallery("ws.refresh.owner@heart.example");
+            app.Api("POST", $"workspaces/{WorkspaceId}/members", new { email = "ws.refresh.member@heart.example", role = "member" }, token);
 
             app.Do("click workspace-refresh");
             Assert.True(app.Player.WaitUntil(() => AppSession.CurrentWorkspace.Members.Count == 2));
             OpenWorkspaceInfo();
-            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("workspace-member-list").Query<Label>().ToList().Any(l => l.text == "refresh.member@heart.example")));
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("workspace-member-list").Query<Label>().ToList().Any(l => l.text == "ws.refresh.member@heart.example")));
         }
 
         [Fact]
         public void RenameWorkspaceInItsInfoPanel()
         {
-            var token = SignUp("rename.user@heart.example");
-            OpenGallery("rename.user@heart.example");
+            var token = SignUp("ws.rename.user@heart.example");
+            OpenGallery("ws.rename.user@heart.example");
             OpenWorkspaceInfo();
 
             app.Do("click edit-workspace-name-icon", "type workspace-name Fetal Echo Lab");
@@ -156,8 +156,8 @@ namespace Cardioscape.Tests
         [Fact]
         public void WorkspaceThumbnailIsUploaded()
         {
-            var token = SignUp("thumb.user@heart.example");
-            OpenGallery("thumb.user@heart.example");
+            var token = SignUp("ws.thumb.user@heart.example");
+            OpenGallery("ws.thumb.user@heart.example");
             OpenWorkspaceInfo();
             var image = ImageFile("workspace.png");
             // The filter the last asset dialog (a video) left behind.
@@ -173,56 +173,56 @@ namespace Cardioscape.Tests
         [Fact]
         public void AddMemberByEmail()
         {
-            var token = SignUp("add.owner@heart.example");
-            SignUp("add.member@heart.example");
-            OpenGallery("add.owner@heart.example");
+            var token = SignUp("ws.add.owner@heart.example");
+            SignUp("ws.add.member@heart.example");
+            OpenGallery("ws.add.owner@heart.example");
             OpenWorkspaceInfo();
 
-            app.Do("type workspace-add-user-email add.member@heart.example", "click workspace-add-user");
+            app.Do("type workspace-add-user-email ws.add.member@heart.example", "click workspace-add-user");
 
             Assert.True(ResultShows("User added successfully."));
-            Assert.Equal("member", RoleOf(WorkspaceId, "add.member@heart.example", token));
+            Assert.Equal("member", RoleOf(WorkspaceId, "ws.add.member@heart.example", token));
         }
 
         [Fact]
         public void ChangeAMembersRole()
         {
-            var token = SignUp("role.owner@heart.example");
-            SignUp("role.member@heart.example");
+            var token = SignUp("ws.role.owner@heart.example");
+            SignUp("ws.role.member@heart.example");
             var workspaceId = (string)app.Api("GET", "users", token: token)["data"]["active_workspace_id"];
-            app.Api("POST", $"workspaces/{workspaceId}/members", new { email = "role.member@heart.example", role = "member" }, token);
-            OpenGallery("role.owner@heart.example");
+            app.Api("POST", $"workspaces/{workspaceId}/members", new { email = "ws.role.member@heart.example", role = "member" }, token);
+            OpenGallery("ws.role.owner@heart.example");
             OpenWorkspaceInfo();
 
             app.Do("select workspace-member-role-dropdown Admin");
 
             Assert.True(ResultShows("User role edited successfully."));
-            Assert.Equal("admin", RoleOf(workspaceId, "role.member@heart.example", token));
+            Assert.Equal("admin", RoleOf(workspaceId, "ws.role.member@heart.example", token));
         }
 
         [Fact]
         public void RemoveAMember()
         {
-            var token = SignUp("remove.owner@heart.example");
-            SignUp("remove.member@heart.example");
+            var token = SignUp("ws.remove.owner@heart.example");
+            SignUp("ws.remove.member@heart.example");
             var workspaceId = (string)app.Api("GET", "users", token: token)["data"]["active_workspace_id"];
-            app.Api("POST", $"workspaces/{workspaceId}/members", new { email = "remove.member@heart.example", role = "member" }, token);
-            OpenGallery("remove.owner@heart.example");
+            app.Api("POST", $"workspaces/{workspaceId}/members", new { email = "ws.remove.member@heart.example", role = "member" }, token);
+            OpenGallery("ws.remove.owner@heart.example");
             OpenWorkspaceInfo();
 
             app.Do("click workspace-member__remove-member-button");
 
-            Assert.True(app.Player.WaitUntil(() => RoleOf(workspaceId, "remove.member@heart.example", token) == null));
+            Assert.True(app.Player.WaitUntil(() => RoleOf(workspaceId, "ws.remove.member@heart.example", token) == null));
         }
 
         [Fact]
         public void AnAdminLeavesAWorkspace()
         {
-            var ownerToken = SignUp("leave.owner@heart.example");
-            SignUp("leave.admin@heart.example");
+            var ownerToken = SignUp("ws.leave.owner@heart.example");
+            SignUp("ws.leave.admin@heart.example");
             var shared = (string)app.Api("POST", "workspaces", new { name = "Shared Lab" }, ownerToken)["data"]["workspace_id"];
-            app.Api("POST", $"workspaces/{shared}/members", new { email = "leave.admin@heart.example", role = "admin" }, ownerToken);
-            OpenGallery("leave.admin@heart.example");
+            app.Api("POST", $"workspaces/{shared}/members", new { email = "ws.leave.admin@heart.example", role = "admin" }, ownerToken);
+            OpenGallery("ws.leave.admin@heart.example");
             app.Do("select gallery-workspace-dropdown Shared Lab");
             Assert.True(WorkspaceLoaded("Shared Lab"));
             OpenWorkspaceInfo();
@@ -230,15 +230,15 @@ namespace Cardioscape.Tests
             app.Do("click workspace-leave");
 
             Assert.True(ResultShows("Removed self from workspace successfully."));
-            Assert.Null(WorkspaceNamed("Shared Lab", app.ApiToken("leave.admin@heart.example")));
+            Assert.Null(WorkspaceNamed("Shared Lab", app.ApiToken("ws.leave.admin@heart.example")));
         }
 
         [Fact]
         public void TheOwnerDeletesAWorkspace()
         {
-            var token = SignUp("delete.owner@heart.example");
+            var token = SignUp("ws.delete.owner@heart.example");
             app.Api("POST", "workspaces", new { name = "Doomed Lab" }, token);
-            OpenGallery("delete.owner@heart.example");
+            OpenGallery("ws.delete.owner@heart.example");
             app.Do("select gallery-workspace-dropdown Doomed Lab");
             Assert.True(WorkspaceLoaded("Doomed Lab"));
             OpenWorkspaceInfo();
@@ -253,11 +253,11 @@ namespace Cardioscape.Tests
         [Fact]
         public void OnlyOwnersAndAdminsSeeTheWorkspaceControls()
         {
-            var ownerToken = SignUp("rules.owner@heart.example");
-            SignUp("rules.member@heart.example");
+            var ownerToken = SignUp("ws.rules.owner@heart.example");
+            SignUp("ws.rules.member@heart.example");
             var shared = (string)app.Api("POST", "workspaces", new { name = "Members Lab" }, ownerToken)["data"]["workspace_id"];
-            app.Api("POST", $"workspaces/{shared}/members", new { email = "rules.member@heart.example", role = "member" }, ownerToken);
-            OpenGallery("rules.member@heart.example");
+            app.Api("POST", $"workspaces/{shared}/members", new { email = "ws.rules.member@heart.example", role = "member" }, ownerToken);
+            OpenGallery("ws.rules.member@heart.example");
 
             app.Do("select gallery-workspace-dropdown Members Lab");
             Assert.True(WorkspaceLoaded("Members Lab"));
@@ -276,33 +276,33 @@ namespace Cardioscape.Tests
         [Fact]
         public void EditWorkspacePanelAddsAMemberWithARole()
         {
-            var token = SignUp("edit.owner@heart.example");
-            SignUp("edit.admin@heart.example");
-            OpenGallery("edit.owner@heart.example");
+            var token = SignUp("ws.edit.owner@heart.example");
+            SignUp("ws.edit.admin@heart.example");
+            OpenGallery("ws.edit.owner@heart.example");
 
-            app.Do("click workspace-edit-button", "type member-email-field edit.admin@heart.example",
+            app.Do("click workspace-edit-button", "type member-email-field ws.edit.admin@heart.example",
                 "select role-dropdown admin", "click add-member-button");
 
-            Assert.True(app.Player.WaitUntil(() => RoleOf(WorkspaceId, "edit.admin@heart.example", token) == "admin"));
+            Assert.True(app.Player.WaitUntil(() => RoleOf(WorkspaceId, "ws.edit.admin@heart.example", token) == "admin"));
         }
 
         [Fact]
         public void AccountSettingsChangeTheProfileAndPicture()
         {
-            var token = SignUp("account.user@heart.example");
-            OpenGallery("account.user@heart.example");
+            var token = SignUp("ws.account.user@heart.example");
+            OpenGallery("ws.account.user@heart.example");
             var image = ImageFile("avatar.png");
 
             app.Do("click edit-display-name-icon", "type display-name-value Dr Ada Lee",
                 "click edit-professional-icon", "type professional-value Cardiologist",
                 "click edit-institution-icon", "type institution-value Heart Centre",
-                "click edit-email-icon", "type email-value ada.lee@heart.example",
+                "click edit-email-icon", "type email-value ws.ada.lee@heart.example",
                 "click account-thumbnail-edit-icon");
             Assert.Equal("", app.Player.Execute($"pick \"{image}\""));
 
             Assert.True(app.Player.WaitUntil(() => app.Api("GET", "users", token: token)["data"] is var user &&
                 (string)user["display_name"] == "Dr Ada Lee" && (string)user["professional_title"] == "Cardiologist" &&
-                (string)user["institution"] == "Heart Centre" && (string)user["email"] == "ada.lee@heart.example" &&
+                (string)user["institution"] == "Heart Centre" && (string)user["email"] == "ws.ada.lee@heart.example" &&
                 (string)user["thumbnail_file"] is { Length: > 0 } fileId &&
                 (string)app.Api("GET", "files/" + fileId, token: token)["file"]["checksum"] == Checksum(image)));
         }
@@ -310,8 +310,8 @@ namespace Cardioscape.Tests
         [Fact]
         public void LeftMenuSwitchesSectionsAndLogsOut()
         {
-            SignUp("menu.user@heart.example");
-            OpenGallery("menu.user@heart.example", rememberMe: true);
+            SignUp("ws.menu.user@heart.example");
+            OpenGallery("ws.menu.user@heart.example", rememberMe: true);
             try
             {
                 app.Do("click curricula-item");
@@ -341,14 +341,14 @@ namespace Cardioscape.Tests
         [Fact]
         public void TheLicenceStaysUntilTheUserAgrees()
         {
-            SignUp("licence.user@heart.example");
-            LogIn("licence.user@heart.example");
+            SignUp("ws.licence.user@heart.example");
+            LogIn("ws.licence.user@heart.example");
             Assert.Null(UiDriver.Find("YesButton"));
 
             app.Do("toggle license-agreement-toggle", "click YesButton");
             Assert.Null(UiDriver.Find("LicensePanel"));
 
-            LogIn("licence.user@heart.example", clearPrefs: false);
+            LogIn("ws.licence.user@heart.example", clearPrefs: false);
             Assert.True(WorkspaceLoaded());
             Assert.Null(UiDriver.Find("LicensePanel"));
         }
@@ -356,8 +356,8 @@ namespace Cardioscape.Tests
         [Fact]
         public void DecliningTheLicenceQuitsTheApp()
         {
-            SignUp("decline.user@heart.example");
-            LogIn("decline.user@heart.example");
+            SignUp("ws.decline.user@heart.example");
+            LogIn("ws.decline.user@heart.example");
 
             app.Do("click NoButton");
 
@@ -368,8 +368,8 @@ namespace Cardioscape.Tests
         [Fact]
         public void TheLicenceIsDownloadedToTheDownloadsFolder()
         {
-            SignUp("download.user@heart.example");
-            LogIn("download.user@heart.example");
+            SignUp("ws.download.user@heart.example");
+            LogIn("ws.download.user@heart.example");
             var pdf = Path.Combine(AppFixture.WorkDir, "Downloads", "Obvanex-EULA-v0.1.pdf");
             if (File.Exists(pdf))
                 File.Delete(pdf);
@@ -384,9 +384,9 @@ namespace Cardioscape.Tests
         [Fact]
         public void AWorkspaceNamedWithAnAtShowsTheStudioInquiry()
         {
-            var token = SignUp("studio.user@heart.example");
+            var token = SignUp("ws.studio.user@heart.example");
             app.Api("POST", "workspaces", new { name = "studio@obvanex" }, token);
-            OpenGallery("studio.user@heart.example");
+            OpenGallery("ws.studio.user@heart.example");
             Assert.Null(UiDriver.Find("submit-studio-inquiry"));
 
             app.Do("select gallery-workspace-dropdown studio@obvanex");

@@ -216,16 +216,22 @@ namespace Cardioscape.Tests
             var centre = panel.worldBound.center;
             using (var down = MouseDownEvent.GetPooled(centre, button, 1)) { down.target = panel; panel.SendEvent(down); }
             InputState.PressMouse(button);
+            var position = centre;
             for (int i = 0; i < frames; i++)
             {
                 InputState.SetAxis("Mouse X", axisX);
                 InputState.SetAxis("Mouse Y", axisY);
+                position += new Vector2(axisX * 10f, -axisY * 10f);
+                using (var move = MouseMoveEvent.GetPooled(position, button, 0)) { move.target = panel; panel.SendEvent(move); }
                 App.Player.Frame();
             }
             InputState.ReleaseMouse(button);
-            using (var up = MouseUpEvent.GetPooled(centre, button, 1)) { up.target = panel; panel.SendEvent(up); }
+            using (var up = MouseUpEvent.GetPooled(position, button, 1)) { up.target = panel; panel.SendEvent(up); }
             App.Player.Frame();
         }
+
+        /// <summary>A right click at the pane's centre (a press and a release that does not move).</summary>
+        public void RightClickPane(AssetModel asset) => DragInPane(asset, 1, 0f, 0f, 1);
 
         /// <summary>Chooses the asset's tab in the sidebar (its header, as a click on it).</summary>
         public void ClickAssetTab(AssetModel asset)
@@ -258,39 +264,39 @@ namespace Cardioscape.Tests
         [Fact]
         public void Explore()
         {
-            var kit = new TheaterKit(app).Project("explore.theater@heart.example", "Theater A", "surface", "parts").LogIn();
-            kit.OpenTheater();
-            var parts = kit.Asset("parts");
-            kit.ClickAssetTab(parts);
-            var vm = (SurfaceAssetViewModel)parts.GetViewModel();
-            output.WriteLine("renderers " + string.Join(",", vm.MeshRenderers.Keys));
-            output.WriteLine("foldouts " + string.Join(",", app.Find<VisualElement>("surface-asset-setting").Query<Foldout>().ToList().Select(f => f.text)));
-            var surface = kit.Asset("surface");
-            kit.ClickAssetTab(surface);
-            app.Do("slide surface-asset-setting__metallic-slider 0.25");
-            kit.ClickPane(parts);
-            app.Player.Wait(1);
-            output.WriteLine("active " + surface.GetViewModel().ActiveAssetSettingViewModel.Id + " / " + surface.GetViewModel().ActiveAssetSettingViewModel.OriginalAssetSetting.Id + " name " + surface.GetViewModel().ActiveAssetSettingViewModel.OriginalAssetSetting.Name);
-            output.WriteLine(kit.ServerProject()["asset_settings"].ToString());
+            var kit = new TheaterKit(app).Project("explore.theater@heart.example", "Theater A", "surface").LogIn().OpenTheater();
+            app.Do("click side-bar__video-studio-tab", "click video-studio-panel__setting-button",
+                "select video-studio-settings__capture-source-dropdown Pane", "click video-studio-panel__go-back-button");
+            app.Do("click video-studio-panel__record-button");
+            app.Player.Wait(0.5);
+            app.Do("click side-bar__video-studio-tab", "click video-studio-panel__stop-button");
+            app.Player.Wait(0.5);
+            app.Do("click preview-recording-buttons__save-button");
+            app.Player.Wait(0.5);
+            var kit2 = new TheaterKit(app).Project("explore2.theater@heart.example", "Theater B", "surface").LogIn().OpenTheater();
             int mark = EngineLoop.Log.Count;
-            kit.ClickAssetTab(surface);
-            app.Do("type asset-settings-manager__name-textfield Matte");
-            output.WriteLine("save enabled " + UiDriver.Find("asset-settings-manager__name-save")?.Q<Button>()?.enabledInHierarchy);
-            var btn = UiDriver.Find("asset-settings-manager__name-save").Q<Button>();
-            btn.clicked += () => output.WriteLine("save clicked");
-            var mgr = UnityEngine.Object.FindObjectsOfType<AssetSettingsManagerController>();
-            output.WriteLine("managers " + mgr.Length);
-            foreach (var m in mgr) m.EvtCreateNewAssetSetting += (a, b) => output.WriteLine("create " + a.Name);
-            output.WriteLine("btn bound " + btn.worldBound);
-            btn.RegisterCallback<PointerDownEvent>(e => output.WriteLine("pd target " + (e.target as VisualElement)?.name + " panel " + (btn.panel != null)), TrickleDown.TrickleDown);
-            btn.RegisterCallback<ClickEvent>(e => output.WriteLine("click evt " + (e.target as VisualElement)?.name), TrickleDown.TrickleDown);
-            btn.RegisterCallback<PointerUpEvent>(e => output.WriteLine("pu panel " + (btn.panel != null) + " enabled " + btn.enabledInHierarchy), TrickleDown.TrickleDown);
-            output.WriteLine("same " + (UiDriver.Find("asset-settings-manager__name-save") == btn.parent) + " cb " + btn.parent.worldBound + " btn " + btn.worldBound + " children " + string.Join(",", btn.Children().Select(c => c.GetType().Name + c.worldBound + c.pickingMode)));
-            app.Do("click asset-settings-manager__name-save");
-            output.WriteLine("after panel " + (btn.panel != null) + " enabled " + btn.enabledInHierarchy);
-            app.Player.Wait(1);
-            output.WriteLine(string.Join("\n", EngineLoop.Log.Skip(mark).Where(l => !l.Contains("Info"))));
-            output.WriteLine(kit.ServerProject()["asset_settings"].ToString());
+            app.Do("click side-bar__video-studio-tab", "click video-studio-panel__setting-button");
+            output.WriteLine("mode before " + AppPreferences.UI.Capture.Settings.CaptureMode.Get() + " dd " + ((INotifyValueChanged<string>)UiDriver.Find("video-studio-settings__capture-source-dropdown").Q<DropdownField>()).value);
+            app.Do("select video-studio-settings__capture-source-dropdown Screen", "click video-studio-panel__go-back-button");
+            output.WriteLine("mode after " + AppPreferences.UI.Capture.Settings.CaptureMode.Get());
+            var cb = UiManager.CaptureBase;
+            output.WriteLine("cb " + cb.GetType().Name + " go " + cb.gameObject.name + " alive " + (cb != null) + " handlers " + string.Join(",", cb.CompletedFileWritingAction?.GetInvocationList().Select(d => d.Target?.GetType().Name + ":" + ((d.Target as UnityEngine.Object) != null)) ?? new string[0]));
+            app.Do("click video-studio-panel__record-button");
+            output.WriteLine("capturing " + UiManager.IsCapturing());
+            app.Player.Wait(0.5);
+            app.Do("click side-bar__video-studio-tab");
+            output.WriteLine("paused " + UiManager.IsPaused() + " stop visible " + (UiDriver.Find("video-studio-panel__stop-button") != null));
+            var cb2 = UiManager.CaptureBase;
+            output.WriteLine("same cb " + ReferenceEquals(cb, cb2) + " " + cb2.GetType().Name + " activeH " + cb.gameObject.activeInHierarchy + " self " + cb.gameObject.activeSelf + " scene " + cb.gameObject.scene.name + " managers " + UnityEngine.Object.FindObjectsOfType<UiManager>().Length + " onEnabled " + typeof(MonoBehaviour).GetField("m_OnEnabledCalled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(cb) + " behaviours has " + typeof(GameObject).Assembly.GetType("UnityEngine.StandIn.Engine").GetField("Behaviours", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null).GetType());
+            app.Do("click video-studio-panel__stop-button");
+            var f = typeof(RenderHeads.Media.AVProMovieCapture.CaptureBase).GetField("m_Completed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            output.WriteLine("completed pending " + (f.GetValue(cb) != null) + " / " + (f.GetValue(cb2) != null) + " enabled " + cb.enabled + " started " + typeof(MonoBehaviour).GetField("m_Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(cb));
+            app.Player.Wait(0.5);
+            output.WriteLine("capturing " + UiManager.IsCapturing());
+            var pv = (MultimediaAssetViewModel)typeof(VideoStudioPanelController).GetField("previewingRecording", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            output.WriteLine("preview " + pv?.Name + " sub " + pv?.SubType + " file " + pv?.MultimediaAssetModel.MultimediaFile.LocalPath + " temp " + pv?.IsTemporary + " handlers " + UnityEngine.Object.FindObjectsOfType<RenderHeads.Media.AVProMovieCapture.CaptureBase>().Length);
+            output.WriteLine("log " + EngineLoop.Log.Count + " mark " + mark);
+            output.WriteLine(string.Join("\n", EngineLoop.Log.Where(l => l.Contains("Exception") || l.Contains("Error") || l.Contains("capture") || l.Contains("Capture")).TakeLast(30)));
         }
     }
 }

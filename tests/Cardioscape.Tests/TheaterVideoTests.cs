@@ -1,0 +1,100 @@
+using System.IO;
+using System.Linq;
+using Dravinor;
+using Dravinor.Controllers;
+using Dravinor.Models;
+using Dravinor.ViewModels;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UIElements;
+using UnityEngine.UIElements.StandIn;
+using Xunit;
+
+namespace Cardioscape.Tests
+{
+    /// <summary>
+    /// The video studio (record, pause, stop, preview, save, promote, delete) and the multimedia panes.
+    /// </summary>
+    [Collection("app")]
+    public class TheaterVideoTests
+    {
+        private readonly AppFixture app;
+
+        public TheaterVideoTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>The recording shown in the preview (the studio keeps it in a static field, across scenes).</summary>
+        private static MultimediaAssetViewModel Preview() => (MultimediaAssetViewModel)typeof(VideoStudioPanelController)
+            .GetField("previewingRecording", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+
+        [Fact]
+        public void ARecordingIsMadePreviewedSavedToTheProjectPromotedAndDeleted()
+        {
+            var kit = new TheaterKit(app).Project("studio@heart.example", "Studio", "surface").LogIn().OpenTheater();
+
+            app.Do("click side-bar__video-studio-tab", "click video-studio-panel__setting-button",
+                "select video-studio-settings__capture-source-dropdown Screen", "click video-studio-panel__go-back-button");
+            app.Do("click video-studio-panel__record-button");
+            Assert.True(app.Player.WaitUntil(() => UiManager.IsCapturing()), "the capture did not start:\n" + TheaterKit.Log());
+            Assert.Null(UiDriver.Find("details-panel-container"));
+            app.Player.Wait(0.5);
+
+            // Choosing the studio again pauses the capture and shows its buttons.
+            app.Do("click side-bar__video-studio-tab");
+            Assert.True(UiManager.IsPaused());
+            app.Do("click video-studio-panel__stop-button");
+            Assert.True(app.Player.WaitUntil(() => Preview() is { IsTemporary: true } && UiDriver.Find("preview-recording-buttons__save-button") != null),
+                "no preview:\n" + TheaterKit.Log());
+            var preview = Preview();
+            Assert.True(File.Exists(preview.MultimediaAssetModel.MultimediaFile.LocalPath));
+
+            app.Do("click preview-recording-buttons__save-button");
+            Assert.True(app.Player.WaitUntil(() => ((JArray)kit.ServerProject()["assets"]).Count == 2), "the recording is not on the server:\n" + TheaterKit.Log());
+            var recordingId = ((JArray)kit.ServerProject()["assets"]).Select(id => (string)id).Single(id => id != kit.AssetIds["surface"]);
+            Assert.Equal(recordingId, preview.Id);
+            Assert.True(app.Player.WaitUntil(() => ((JArray)app.Api("GET", $"workspaces/{kit.WorkspaceId}?include=details", token: kit.Token)["data"]["assets"])
+                .Single(a => (string)a["id"] == recordingId)["asset_files"].Any(f => (bool)f["upload_complete"])), "the recording file was not uploaded:\n" + TheaterKit.Log());
+            var row = Assert.Single(Object.FindObjectsOfType<RecordingComponentController>());
+            Assert.Contains(preview.MultimediaAssetModel, kit.ProjectModel.RecordingList);
+
+            UiDriver.Click(row.View.RootVisualElement.Q("project-recording__delete-button").Q<Button>());
+            app.Player.Wait(0.5);
+            Assert.DoesNotContain(preview.MultimediaAssetModel, kit.ProjectModel.RecordingList);
+            Assert.Empty(Object.FindObjectsOfType<RecordingComponentController>());
+            Assert.Empty(TheaterKit.Errors());
+        }
+
+        [Fact]
+        public void APaneRecordingIsPromotedToAnAssetOfTheProject()
+        {
+            var kit = new TheaterKit(app).Project("promote@heart.example", "Promote", "surface").LogIn().OpenTheater();
+            var surface = kit.Asset("surface");
+
+            app.Do("click side-bar__video-studio-tab", "click video-studio-panel__setting-button",
+                "select video-studio-settings__capture-source-dropdown Pane", "click video-studio-panel__go-back-button");
+            Assert.Equal(1, AppPreferences.UI.Capture.Settings.CaptureMode.Get());
+            app.Do("click video-studio-panel__record-button");
+            Assert.True(app.Player.WaitUntil(() => UiManager.IsCapturing()), "the capture did not start:\n" + TheaterKit.Log());
+            Assert.True(TheaterKit.Pane(surface).SplitscreenViewModel.IsRecording);
+            app.Player.Wait(0.5);
+            app.Do("click side-bar__video-studio-tab", "click video-studio-panel__stop-button");
+            Assert.True(app.Player.WaitUntil(() => Preview() is { IsTemporary: true } && UiDriver.Find("preview-recording-buttons__save-button") != null),
+                "no preview:\n" + TheaterKit.Log());
+            Assert.False(TheaterKit.Pane(surface).SplitscreenViewModel.IsRecording);
+
+            app.Do("click preview-recording-buttons__save-button");
+            Assert.True(app.Player.WaitUntil(() => ((JArray)kit.ServerProject()["assets"]).Count == 2), "the recording is not on the server:\n" + TheaterKit.Log());
+            var recording = kit.ProjectModel.RecordingList.Single();
+            Assert.Equal(MultimediaAssetModel.AssetSubType.AssetRecording, recording.SubType);
+
+            // Saving the saved pane recording again promotes it to a video asset of the project.
+            app.Do("click preview-recording-buttons__save-button");
+            Assert.True(((MultimediaAssetViewModel)recording.GetViewModel()).IsPromoted);
+            Assert.Contains(recording, kit.ProjectModel.AssetList);
+            Assert.True(app.Player.WaitUntil(() => app.Find<TabView>("side-bar__asset-list-tab-view").Query<Tab>().ToList().Count == 2));
+            Assert.Empty(TheaterKit.Errors());
+        }
+    }
+}
