@@ -374,16 +374,10 @@ namespace Dravinor.Views
         public void DisplayAssessmentMenu()
         {
             bool assessmentAvailable = AppSession.Assessment.quizzes.Count > 0;
-        
-            // temporarily hide assessment programs: students may not add programs outside of classrooms
-            assessmentAvailable = false;
             
             Logger.LogDebug("DisplayAssessmentMenu: " + assessmentAvailable);
 
-            if (!assessmentAvailable)
-            {
-                assessmentMenuItem.Hide();
-            }
+            assessmentMenuItem.SetVisible(assessmentAvailable);
         }
 
         /// <summary>

@@ -37,6 +37,22 @@ namespace Cardioscape.Tests
             return app.ApiToken(email);
         }
 
+        private string NewWorkspace(string name, string token) =>
+            (string)app.Api("POST", "workspaces", new { name }, token)["data"]["workspace_id"];
+
+        private string PersonalWorkspace(string token) => (string)app.Api("GET", "users", token: token)["data"]["active_workspace_id"];
+
+        /// <summary>
+        /// Signs up the account and makes it a member of the workspace through the server; returns
+        /// the workspace's id.
+        /// </summary>
+        private string AddMember(string workspaceId, string email, string role, string ownerToken)
+        {
+            SignUp(email);
+            app.Api("POST", $"workspaces/{workspaceId}/members", new { email, role }, ownerToken);
+            return workspaceId;
+        }
+
         /// <summary>
         /// Starts the app and logs in up to the gallery, where the licence panel shows.
         /// </summary>
@@ -102,7 +118,7 @@ namespace Cardioscape.Tests
         public void WorkspacesAreListedAndSwitched()
         {
             var token = SignUp("ws.switch.user@heart.example");
-            app.Api("POST", "workspaces", new { name = "Second Lab" }, token);
+            NewWorkspace("Second Lab", token);
             OpenGallery("ws.switch.user@heart.example");
 
             var dropdown = app.Find<DropdownField>("gallery-workspace-dropdown");
@@ -131,9 +147,8 @@ namespace Cardioscape.Tests
         public void RefreshShowsMembersAddedElsewhere()
         {
             var token = SignUp("ws.refresh.owner@heart.example");
-            SignUp("ws.refresh.member@heart.example");
             OpenGallery("ws.refresh.owner@heart.example");
-            app.Api("POST", $"workspaces/{WorkspaceId}/members", new { email = "ws.refresh.member@heart.example", role = "member" }, token);
+            AddMember(WorkspaceId, "ws.refresh.member@heart.example", "member", token);
 
             app.Do("click workspace-refresh");
             Assert.True(app.Player.WaitUntil(() => AppSession.CurrentWorkspace.Members.Count == 2));
@@ -188,9 +203,7 @@ namespace Cardioscape.Tests
         public void ChangeAMembersRole()
         {
             var token = SignUp("ws.role.owner@heart.example");
-            SignUp("ws.role.member@heart.example");
-            var workspaceId = (string)app.Api("GET", "users", token: token)["data"]["active_workspace_id"];
-            app.Api("POST", $"workspaces/{workspaceId}/members", new { email = "ws.role.member@heart.example", role = "member" }, token);
+            var workspaceId = AddMember(PersonalWorkspace(token), "ws.role.member@heart.example", "member", token);
             OpenGallery("ws.role.owner@heart.example");
             OpenWorkspaceInfo();
 
@@ -204,9 +217,7 @@ namespace Cardioscape.Tests
         public void RemoveAMember()
         {
             var token = SignUp("ws.remove.owner@heart.example");
-            SignUp("ws.remove.member@heart.example");
-            var workspaceId = (string)app.Api("GET", "users", token: token)["data"]["active_workspace_id"];
-            app.Api("POST", $"workspaces/{workspaceId}/members", new { email = "ws.remove.member@heart.example", role = "member" }, token);
+            var workspaceId = AddMember(PersonalWorkspace(token), "ws.remove.member@heart.example", "member", token);
             OpenGallery("ws.remove.owner@heart.example");
             OpenWorkspaceInfo();
 
@@ -219,9 +230,7 @@ namespace Cardioscape.Tests
         public void AnAdminLeavesAWorkspace()
         {
             var ownerToken = SignUp("ws.leave.owner@heart.example");
-            SignUp("ws.leave.admin@heart.example");
-            var shared = (string)app.Api("POST", "workspaces", new { name = "Shared Lab" }, ownerToken)["data"]["workspace_id"];
-            app.Api("POST", $"workspaces/{shared}/members", new { email = "ws.leave.admin@heart.example", role = "admin" }, ownerToken);
+            AddMember(NewWorkspace("Shared Lab", ownerToken), "ws.leave.admin@heart.example", "admin", ownerToken);
             OpenGallery("ws.leave.admin@heart.example");
             app.Do("select gallery-workspace-dropdown Shared Lab");
             Assert.True(WorkspaceLoaded("Shared Lab"));
@@ -237,7 +246,7 @@ namespace Cardioscape.Tests
         public void TheOwnerDeletesAWorkspace()
         {
             var token = SignUp("ws.delete.owner@heart.example");
-            app.Api("POST", "workspaces", new { name = "Doomed Lab" }, token);
+            NewWorkspace("Doomed Lab", token);
             OpenGallery("ws.delete.owner@heart.example");
             app.Do("select gallery-workspace-dropdown Doomed Lab");
             Assert.True(WorkspaceLoaded("Doomed Lab"));
@@ -254,9 +263,7 @@ namespace Cardioscape.Tests
         public void OnlyOwnersAndAdminsSeeTheWorkspaceControls()
         {
             var ownerToken = SignUp("ws.rules.owner@heart.example");
-            SignUp("ws.rules.member@heart.example");
-            var shared = (string)app.Api("POST", "workspaces", new { name = "Members Lab" }, ownerToken)["data"]["workspace_id"];
-            app.Api("POST", $"workspaces/{shared}/members", new { email = "ws.rules.member@heart.example", role = "member" }, ownerToken);
+            AddMember(NewWorkspace("Members Lab", ownerToken), "ws.rules.member@heart.example", "member", ownerToken);
             OpenGallery("ws.rules.member@heart.example");
 
             app.Do("select gallery-workspace-dropdown Members Lab");
@@ -385,7 +392,7 @@ namespace Cardioscape.Tests
         public void AWorkspaceNamedWithAnAtShowsTheStudioInquiry()
         {
             var token = SignUp("ws.studio.user@heart.example");
-            app.Api("POST", "workspaces", new { name = "studio@obvanex" }, token);
+            NewWorkspace("studio@obvanex", token);
             OpenGallery("ws.studio.user@heart.example");
             Assert.Null(UiDriver.Find("submit-studio-inquiry"));
 

@@ -22,8 +22,8 @@ namespace Cardioscape.Tests
 {
     /// <summary>
     /// Helpers for the theater tests: a project with assets of each kind built on the server stand-in through its file
-    /// flow (A1 allocates, files/{id} gives the PUT URL, PATCH completes), a log-in through the login screen, and the way
-    /// into the theater the gallery takes (download the project, make it active, load "DravinorTheater").
+    /// flow (A1 allocates, files/{id} gives the PUT URL, PATCH completes), a log-in through the login screen, the way
+    /// into the theater through the gallery's project card, and the panes, tabs and mouse in the theater.
     /// </summary>
     public sealed class TheaterKit
     {
@@ -87,10 +87,31 @@ namespace Cardioscape.Tests
             App.SignUpAccount(email);
             Token = App.ApiToken(email);
             WorkspaceId = (string)App.Api("GET", "workspaces", token: Token)["data"][0]["workspace_id"];
-            ProjectId = (string)App.Api("POST", $"workspace/{WorkspaceId}/projects", new { name = projectName, notes = "Theater notes" }, Token)["project"]["id"];
+            App.Api("PATCH", $"workspaces/{WorkspaceId}", new { name = "Heart Lab" }, Token);
+            (ProjectId, DefaultSettingId) = NewProject(projectName);
+            AddAssets(ProjectId, kinds);
+            return this;
+        }
+
+        /// <summary>Another project of the same account, with its own assets of the named kinds; returns its id.</summary>
+        public string AnotherProject(string projectName, params string[] kinds)
+        {
+            var (id, _) = NewProject(projectName);
+            AddAssets(id, kinds);
+            return id;
+        }
+
+        private (string project, string setting) NewProject(string projectName)
+        {
+            var project = (string)App.Api("POST", $"workspace/{WorkspaceId}/projects", new { name = projectName, notes = "Theater notes" }, Token)["project"]["id"];
             // As the app's project creation does: one default project setting, made the project's default.
-            DefaultSettingId = (string)App.Api("POST", $"workspace/{WorkspaceId}/projects/{ProjectId}/settings", new { name = "Default Project Setting", eye = "{}" }, Token)["data"]["id"];
-            App.Api("PATCH", $"workspace/{WorkspaceId}/projects/{ProjectId}", new { default_project_setting_id = DefaultSettingId }, Token);
+            var setting = (string)App.Api("POST", $"workspace/{WorkspaceId}/projects/{project}/settings", new { name = "Default Project Setting", eye = "{}" }, Token)["data"]["id"];
+            App.Api("PATCH", $"workspace/{WorkspaceId}/projects/{project}", new { default_project_setting_id = setting }, Token);
+            return (project, setting);
+        }
+
+        private void AddAssets(string projectId, string[] kinds)
+        {
             foreach (var kind in kinds)
             {
                 string id = kind switch
@@ -103,10 +124,9 @@ namespace Cardioscape.Tests
                     "video" => Asset("multimedia", "Video", "Heart video", "heart.mp4", Mp4File(), null),
                     _ => throw new ArgumentException(kind),
                 };
-                AssetIds[kind] = id;
-                App.Api("POST", $"workspace/{WorkspaceId}/projects/{ProjectId}/asset/{id}", null, Token);
+                if (projectId == ProjectId) AssetIds[kind] = id;
+                App.Api("POST", $"workspace/{WorkspaceId}/projects/{projectId}/asset/{id}", null, Token);
             }
-            return this;
         }
 
         /// <summary>
@@ -175,17 +195,30 @@ namespace Cardioscape.Tests
         public ProjectModel ProjectModel => AppSession.CurrentWorkspace.ProjectList.GetItemById(ProjectId);
 
         /// <summary>
-        /// Opens the project in the theater by the calls a project card makes: download its assets, make it the active
-        /// project, load the theater scene; then waits until every pane reports loaded.
+        /// Opens the project in the theater from its card in the gallery (download, then launch), as a user does; with
+        /// viaGallery false, by the calls a curriculum lesson makes instead (download each project, make this one
+        /// active, load the theater scene). Then waits until every pane reports loaded.
         /// </summary>
-        public TheaterKit OpenTheater()
+        public TheaterKit OpenTheater(bool viaGallery = true)
         {
             var project = ProjectModel;
-            project.DownloadAssetsTask().Queue(project, TaskType.FileDownload, "Download project " + project.Name);
-            Assert.True(App.Player.WaitUntil(() => project.IsDownloaded), "the project did not download");
-            AppSession.CurrentWorkspace.SetActiveProjectById(ProjectId);
-            SceneManager.LoadScene("DravinorTheater");
+            if (viaGallery)
+            {
+                Assert.True(App.Player.WaitUntil(() => UiDriver.Find("launch-button") != null || UiDriver.Find("download-button") != null), "no project card:\n" + App.Player.Execute("screen"));
+                if (UiDriver.Find("launch-button") == null)
+                    App.Do("click download-button");
+                Assert.True(App.Player.WaitUntil(() => UiDriver.Find("launch-button") != null), "the project did not download");
+                App.Do("click launch-button");
+            }
+            else
+            {
+                project.DownloadAssetsTask().Queue(project, TaskType.FileDownload, "Download project " + project.Name);
+                Assert.True(App.Player.WaitUntil(() => project.IsDownloaded), "the project did not download");
+                AppSession.CurrentWorkspace.SetActiveProjectById(ProjectId);
+                SceneManager.LoadScene("DravinorTheater");
+            }
             Assert.True(App.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorTheater"), "the theater did not open");
+            Assert.Equal(ProjectId, AppSession.CurrentProject.Id);
             Assert.True(App.Player.WaitUntil(() => Controller<SidebarController>() != null && UiDriver.Find("go-back-to-gallery-button") != null), "the panes did not load:\n" + Log());
             App.Player.Wait(0.2);
             return this;
@@ -247,56 +280,5 @@ namespace Cardioscape.Tests
         public static string Log() => string.Join("\n", EngineLoop.Log.Where(l => !l.StartsWith("[Info]")).TakeLast(60));
 
         public static IEnumerable<string> Errors() => EngineLoop.Log.Where(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]"));
-    }
-
-    [Collection("app")]
-    public class TheaterKitTests
-    {
-        private readonly AppFixture app;
-        private readonly Xunit.Abstractions.ITestOutputHelper output;
-
-        public TheaterKitTests(AppFixture app, Xunit.Abstractions.ITestOutputHelper output)
-        {
-            this.app = app;
-            this.output = output;
-        }
-
-        [Fact]
-        public void Explore()
-        {
-            var kit = new TheaterKit(app).Project("explore.theater@heart.example", "Theater A", "surface").LogIn().OpenTheater();
-            app.Do("click side-bar__video-studio-tab", "click video-studio-panel__setting-button",
-                "select video-studio-settings__capture-source-dropdown Pane", "click video-studio-panel__go-back-button");
-            app.Do("click video-studio-panel__record-button");
-            app.Player.Wait(0.5);
-            app.Do("click side-bar__video-studio-tab", "click video-studio-panel__stop-button");
-            app.Player.Wait(0.5);
-            app.Do("click preview-recording-buttons__save-button");
-            app.Player.Wait(0.5);
-            var kit2 = new TheaterKit(app).Project("explore2.theater@heart.example", "Theater B", "surface").LogIn().OpenTheater();
-            int mark = EngineLoop.Log.Count;
-            app.Do("click side-bar__video-studio-tab", "click video-studio-panel__setting-button");
-            output.WriteLine("mode before " + AppPreferences.UI.Capture.Settings.CaptureMode.Get() + " dd " + ((INotifyValueChanged<string>)UiDriver.Find("video-studio-settings__capture-source-dropdown").Q<DropdownField>()).value);
-            app.Do("select video-studio-settings__capture-source-dropdown Screen", "click video-studio-panel__go-back-button");
-            output.WriteLine("mode after " + AppPreferences.UI.Capture.Settings.CaptureMode.Get());
-            var cb = UiManager.CaptureBase;
-            output.WriteLine("cb " + cb.GetType().Name + " go " + cb.gameObject.name + " alive " + (cb != null) + " handlers " + string.Join(",", cb.CompletedFileWritingAction?.GetInvocationList().Select(d => d.Target?.GetType().Name + ":" + ((d.Target as UnityEngine.Object) != null)) ?? new string[0]));
-            app.Do("click video-studio-panel__record-button");
-            output.WriteLine("capturing " + UiManager.IsCapturing());
-            app.Player.Wait(0.5);
-            app.Do("click side-bar__video-studio-tab");
-            output.WriteLine("paused " + UiManager.IsPaused() + " stop visible " + (UiDriver.Find("video-studio-panel__stop-button") != null));
-            var cb2 = UiManager.CaptureBase;
-            output.WriteLine("same cb " + ReferenceEquals(cb, cb2) + " " + cb2.GetType().Name + " activeH " + cb.gameObject.activeInHierarchy + " self " + cb.gameObject.activeSelf + " scene " + cb.gameObject.scene.name + " managers " + UnityEngine.Object.FindObjectsOfType<UiManager>().Length + " onEnabled " + typeof(MonoBehaviour).GetField("m_OnEnabledCalled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(cb) + " behaviours has " + typeof(GameObject).Assembly.GetType("UnityEngine.StandIn.Engine").GetField("Behaviours", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null).GetType());
-            app.Do("click video-studio-panel__stop-button");
-            var f = typeof(RenderHeads.Media.AVProMovieCapture.CaptureBase).GetField("m_Completed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            output.WriteLine("completed pending " + (f.GetValue(cb) != null) + " / " + (f.GetValue(cb2) != null) + " enabled " + cb.enabled + " started " + typeof(MonoBehaviour).GetField("m_Started", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(cb));
-            app.Player.Wait(0.5);
-            output.WriteLine("capturing " + UiManager.IsCapturing());
-            var pv = (MultimediaAssetViewModel)typeof(VideoStudioPanelController).GetField("previewingRecording", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-            output.WriteLine("preview " + pv?.Name + " sub " + pv?.SubType + " file " + pv?.MultimediaAssetModel.MultimediaFile.LocalPath + " temp " + pv?.IsTemporary + " handlers " + UnityEngine.Object.FindObjectsOfType<RenderHeads.Media.AVProMovieCapture.CaptureBase>().Length);
-            output.WriteLine("log " + EngineLoop.Log.Count + " mark " + mark);
-            output.WriteLine(string.Join("\n", EngineLoop.Log.Where(l => l.Contains("Exception") || l.Contains("Error") || l.Contains("capture") || l.Contains("Capture")).TakeLast(30)));
-        }
     }
 }

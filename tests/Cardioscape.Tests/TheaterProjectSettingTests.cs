@@ -60,6 +60,15 @@ namespace Cardioscape.Tests
             Assert.True(app.Player.WaitUntil(() => kit.ServerProjectSetting(kit.DefaultSettingId)["thumbnail_file"].Type == JTokenType.String),
                 "no thumbnail for the view:\n" + TheaterKit.Log());
 
+            // Reset puts an edited view back as saved (the views stay open: the pane's asset is already the chosen one).
+            var pane = TheaterKit.Pane(surface).SplitscreenViewModel;
+            kit.DragInPane(surface, 0, -5f, 0f);
+            Assert.NotEqual(eye, pane.EditedSplitscreen.CameraEye);
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("project-setting-tab__reset-button")?.Q<Button>()?.enabledInHierarchy == true));
+            app.Do("click project-setting-tab__reset-button");
+            Assert.True(app.Player.WaitUntil(() => TheaterKit.Pane(surface).SplitscreenViewModel.EditedSplitscreen.CameraEye == eye),
+                "the view was not reset: " + TheaterKit.Pane(surface).SplitscreenViewModel.EditedSplitscreen.CameraEye);
+
             app.Do("type project-settings-manager__name-textfield Close-up", "click project-settings-manager__name-save");
             Assert.True(app.Player.WaitUntil(() => ((JArray)kit.ServerProject()["project_settings"]).Count == 2), "no new view on the server:\n" + TheaterKit.Log());
             var closeUp = ((JArray)kit.ServerProject()["project_settings"]).Single(setting => (string)setting["name"] == "Close-up");

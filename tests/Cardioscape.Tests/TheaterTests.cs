@@ -1,5 +1,6 @@
 using System.Linq;
 using Dravinor;
+using Newtonsoft.Json.Linq;
 using Dravinor.Controllers;
 using Dravinor.Models;
 using Dravinor.ViewModels;
@@ -116,6 +117,20 @@ namespace Cardioscape.Tests
             Assert.Contains("side-bar-container--collapsed", app.Find<VisualElement>("side-bar-container").GetClasses());
             app.Do("click theater__side-bar-collapse-button");
             Assert.DoesNotContain("side-bar-container--collapsed", app.Find<VisualElement>("side-bar-container").GetClasses());
+        }
+
+        [Fact]
+        public void TheAssetInformationNamesTheAssetAndCapturesItsThumbnail()
+        {
+            var kit = new TheaterKit(app).Project("asset.info@heart.example", "Asset info", "surface").LogIn().OpenTheater();
+            var surface = kit.Asset("surface");
+            kit.ClickAssetTab(surface);
+
+            Assert.Equal("Heart surface", app.Find<VisualElement>("asset-info-panel__asset-name-label").Q<Label>().text);
+            app.Do("click asset-info-panel__capture-btn");
+            Assert.True(app.Player.WaitUntil(() => ((JArray)app.Api("GET", $"workspaces/{kit.WorkspaceId}?include=details", token: kit.Token)["data"]["assets"])
+                .Single(a => (string)a["id"] == surface.Id)["thumbnail"] is JObject thumbnail && (long)thumbnail["size"] > 0), "no asset thumbnail on the server:\n" + TheaterKit.Log());
+            Assert.Empty(TheaterKit.Errors());
         }
 }
 }

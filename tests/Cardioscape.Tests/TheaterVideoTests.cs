@@ -96,5 +96,40 @@ namespace Cardioscape.Tests
             Assert.True(app.Player.WaitUntil(() => app.Find<TabView>("side-bar__asset-list-tab-view").Query<Tab>().ToList().Count == 2));
             Assert.Empty(TheaterKit.Errors());
         }
-    }
+    
+        [Fact]
+        public void AVideoPanePlaysPausesMutesLoopsAndScrubsAndAnImagePaneShowsItsPicture()
+        {
+            var kit = new TheaterKit(app).Project("media@heart.example", "Media", "video", "image").LogIn().OpenTheater();
+            var video = (MultimediaAssetViewModel)kit.Asset("video").GetViewModel();
+            var image = (MultimediaAssetViewModel)kit.Asset("image").GetViewModel();
+            var videoPane = TheaterKit.Pane(kit.Asset("video")).View.RootVisualElement;
+
+            UiDriver.Click(videoPane.Q<Button>("Button_Play"));
+            app.Player.Wait(0.5);
+            Assert.True(video.VideoPlayer.isPlaying);
+            Assert.True(video.VideoPlayer.time > 0);
+            UiDriver.Click(videoPane.Q<Button>("Button_Pause"));
+            Assert.False(video.VideoPlayer.isPlaying);
+            UiDriver.Click(videoPane.Q<Button>("Button_Mute"));
+            Assert.True(video.VideoPlayer.GetTargetAudioSource(0).mute);
+            // The loop control shows the button for the other state: "no loop" turns looping on.
+            UiDriver.Click(videoPane.Q<Button>("Button_NoLoop"));
+            Assert.True(video.VideoPlayer.isLooping);
+            UiDriver.Click(videoPane.Q<Button>("Button_Loop"));
+            Assert.False(video.VideoPlayer.isLooping);
+
+            // Dragging the progress slider to its middle seeks to the middle of the video.
+            var sliderArea = videoPane.Q("SliderArea");
+            using (var press = PointerDownEvent.GetPooled(sliderArea.worldBound.center)) { press.target = sliderArea; sliderArea.SendEvent(press); }
+            videoPane.Q<Slider>("Slider_Progress").value = 0.5f;
+            Assert.Equal(video.VideoPlayer.length / 2, video.VideoPlayer.time, 1);
+
+            // The image pane shows the decoded picture and no video controls.
+            var imagePane = TheaterKit.Pane(kit.Asset("image")).View.RootVisualElement;
+            Assert.Null(UiDriver.IsShown(imagePane.Q<Button>("Button_Play")) ? imagePane : null);
+            Assert.Equal((4, 4), (image.ImageTexture.width, image.ImageTexture.height));
+            Assert.Empty(TheaterKit.Errors());
+        }
+}
 }
