@@ -74,6 +74,9 @@ namespace Cardioscape.Tests
             var lines = File.ReadAllLines(csv);
             Assert.Contains(lines, line => line.Contains("Heart one") && line.Contains("BCH7"));
             Assert.Contains(lines, line => line.Contains("Heart two"));
+
+            app.Do("click workspace-card-view-button");
+            Assert.True(app.Player.WaitUntil(() => UiDriver.IsShown(lab.Card("Heart one"))));
         }
 
         [Fact]
