@@ -226,6 +226,13 @@ namespace Cardioscape.Tests
 
         public ProjectViewModel ViewModel => ProjectModel.GetViewModel();
 
+        /// <summary>
+        /// Waits until no upload the app queued is still running (the task queues outlive a restart of the player, so
+        /// an upload cut off by the next test's start would be taken for one still going).
+        /// </summary>
+        public void WaitForUploads() =>
+            Assert.True(App.Player.WaitUntil(() => !TaskManager.HasIncompletedTask(TaskType.Upload)), "an upload did not finish:\n" + Log());
+
         public AssetModel Asset(string kind) => ProjectModel.AssetList.GetItemById(AssetIds[kind]);
 
         /// <summary>The pane (splitscreen component) that shows the asset first.</summary>

@@ -63,6 +63,7 @@ namespace Cardioscape.Tests
             app.Player.Wait(0.5);
             Assert.DoesNotContain(preview.MultimediaAssetModel, kit.ProjectModel.RecordingList);
             Assert.Empty(Object.FindObjectsOfType<RecordingComponentController>());
+            kit.WaitForUploads();
             Assert.Empty(TheaterKit.Errors());
         }
 
@@ -94,6 +95,7 @@ namespace Cardioscape.Tests
             Assert.True(((MultimediaAssetViewModel)recording.GetViewModel()).IsPromoted);
             Assert.Contains(recording, kit.ProjectModel.AssetList);
             Assert.True(app.Player.WaitUntil(() => app.Find<TabView>("side-bar__asset-list-tab-view").Query<Tab>().ToList().Count == 2));
+            kit.WaitForUploads();
             Assert.Empty(TheaterKit.Errors());
         }
     

@@ -19,7 +19,9 @@ namespace UnityEngine.StandIn
 
         internal static void Reset()
         {
-            foreach (var go in Objects.ToArray()) if (Object.IsAlive(go) && go.transform.parent == null) DestroyNow(go);
+            // Objects made while the old ones are torn down (an OnDestroy reaching a singleton that creates itself) go as well.
+            for (int pass = 0; pass < 8 && Objects.Any(g => Object.IsAlive(g) && g.transform.parent == null); pass++)
+                foreach (var go in Objects.ToArray()) if (Object.IsAlive(go) && go.transform.parent == null) DestroyNow(go);
             Objects.Clear(); Behaviours.Clear(); s_PendingDestroy.Clear();
             while (MainThread.TryDequeue(out _)) { }
         }
