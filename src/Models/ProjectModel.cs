@@ -772,7 +772,7 @@ namespace Dravinor.Models
 
             // Deletes the recording itself; it is removed from AssetList as well only when its
             // view model marks it as promoted.
-            recording.Delete();
+            recording.Delete().Start();
             RecordingList.Remove(recording);
             if (recording.GetViewModel() is MultimediaAssetViewModel multimediaAssetViewModel && multimediaAssetViewModel.IsPromoted)
             {
