@@ -171,7 +171,7 @@ namespace Dravinor.Controllers
 
 
             // Create SMTP client
-            System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient("smtp.gmail.com")
+            System.Net.Mail.SmtpClient smtp = new System.Net.Mail.SmtpClient(System.Environment.GetEnvironmentVariable("OBVANEX_SMTP_HOST") ?? "smtp.gmail.com")
             {
                 Port = 587,
                 Credentials = new System.Net.NetworkCredential(fromEmail, appPassword),

@@ -144,7 +144,7 @@ namespace Dravinor.Controllers
             string appPassword = "<APP_PASSWORD>";
               
             // Create SMTP client
-            SmtpClient smtp = new SmtpClient("smtp.gmail.com")
+            SmtpClient smtp = new SmtpClient(System.Environment.GetEnvironmentVariable("OBVANEX_SMTP_HOST") ?? "smtp.gmail.com")
             {
                 Port = 587,
                 Credentials = new NetworkCredential(fromEmail, appPassword),

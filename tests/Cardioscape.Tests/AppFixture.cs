@@ -31,6 +31,7 @@ namespace Cardioscape.Tests
             Environment.SetEnvironmentVariable("OBVANEX_CORE_API_URL", Server.CoreApiUrl);
             Environment.SetEnvironmentVariable("OBVANEX_QUIZ_API_URL", Server.QuizApiUrl);
             Environment.SetEnvironmentVariable("OBVANEX_EULA_URL", Server.EulaUrl);
+            Environment.SetEnvironmentVariable("OBVANEX_SMTP_HOST", "127.0.0.1");
         }
 
         /// <summary>
