@@ -1815,7 +1815,7 @@ namespace Dravinor.Views
                     var projectModel = projectList.GetItemById(projectView.Id);
                     if (projectModel?.Ipccc_temp != null && projectModel.Ipccc_temp.Length > 0 &&
                         !string.IsNullOrEmpty(projectModel.Ipccc_temp[0]) &&
-                        searchFieldController.CheckIPCCCMatch(projectModel.Ipccc_temp[0].ToLower(), searchValue))
+                        searchFieldController.CheckIPCCCMatch(projectModel.Ipccc_temp[0].ToLower(), searchValue.ToLower()))
                     {
                         matchesSearch = true;
                     }
