@@ -87,6 +87,18 @@ namespace Cardioscape.Tests
             return Newtonsoft.Json.Linq.JToken.Parse(text) as Newtonsoft.Json.Linq.JObject;
         }
 
+        /// <summary>
+        /// Uploads a file's bytes through the server's file flow, as the app does: its PUT URL, the
+        /// bytes, then the completion with checksum and size.
+        /// </summary>
+        public void UploadFile(string fileId, byte[] bytes, string token)
+        {
+            var putUrl = (string)Api("GET", $"files/{fileId}", token: token)["file"]["put_presigned_url"];
+            using (var client = new HttpClient())
+                Assert.True(client.PutAsync(putUrl, new ByteArrayContent(bytes)).Result.IsSuccessStatusCode, "PUT " + putUrl);
+            Api("PATCH", $"files/{fileId}", new { checksum = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(bytes)), size = bytes.Length.ToString() }, token);
+        }
+
         public string ApiToken(string email, string password = "secret-pass-1") =>
             (string)Api("POST", "users/login", new { email, password })["data"]["access_token"];
 

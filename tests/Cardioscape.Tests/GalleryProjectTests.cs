@@ -608,13 +608,8 @@ namespace Cardioscape.Tests
                 asset_type = type, asset_subtype = subtype, name, files = files.Select(f => f.Name).ToArray(),
                 ipccc = ipccc == null ? new string[0] : new[] { ipccc },
             }, Token)["data"];
-            using var client = new HttpClient();
             foreach (var stored in data["asset_files"])
-            {
-                var bytes = files.First(f => f.Name == (string)stored["original_file_name"]).Bytes;
-                Assert.True(client.PutAsync((string)stored["put_presigned_url"], new ByteArrayContent(bytes)).Result.IsSuccessStatusCode);
-                app.Api("PATCH", $"files/{stored["file_id"]}", new { size = bytes.Length }, Token);
-            }
+                app.UploadFile((string)stored["file_id"], files.First(f => f.Name == (string)stored["original_file_name"]).Bytes, Token);
             return (string)data["id"];
         }
 

@@ -173,14 +173,7 @@ namespace Cardioscape.Tests
             return (string)asset["id"];
         }
 
-        public void Upload(string fileId, byte[] bytes)
-        {
-            var url = (string)App.Api("GET", $"files/{fileId}", token: Token)["file"]["put_presigned_url"];
-            using var client = new HttpClient();
-            var response = client.PutAsync(url, new ByteArrayContent(bytes)).Result;
-            Assert.True(response.IsSuccessStatusCode, "PUT " + url);
-            App.Api("PATCH", $"files/{fileId}", new { checksum = "", size = bytes.Length.ToString() }, Token);
-        }
+        public void Upload(string fileId, byte[] bytes) => App.UploadFile(fileId, bytes, Token);
 
         /// <summary>Logs in through the login screen and waits for the gallery and its project list.</summary>
         public TheaterKit LogIn()
