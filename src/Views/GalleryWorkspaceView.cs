@@ -1136,12 +1136,14 @@ namespace Dravinor.Views
                 bool isFeaturedX = AppSession.CurrentUser.ActiveWorkspace.GetProjectById(x.Id).IsFeatured;
                 bool isFeaturedY = AppSession.CurrentUser.ActiveWorkspace.GetProjectById(y.Id).IsFeatured;
 
-                return isFeaturedX.CompareTo(isFeaturedY);
+                int cmpFeatured = isFeaturedX.CompareTo(isFeaturedY);
+                // Ties keep the order the cards were added in, once SendToBack reverses the list.
+                return cmpFeatured != 0 ? cmpFeatured : projectCardViews.IndexOf(y).CompareTo(projectCardViews.IndexOf(x));
             });
             
             foreach (var project in sortedProjects)
             {
-                var projectModel =  AppSession.CurrentUser.ActiveWorkspace.GetProjectById(project.Id);
+                project.RootVisualElement.SendToBack();
             }
             
             // Re-filtering here also re-runs the search, so visibility matches the current inputs
@@ -2099,6 +2101,7 @@ namespace Dravinor.Views
             {
                 var sortButton = new Button(onClick)
                 {
+                    name = column.ToString(),
                     tooltip = $"Sort by {column}",
                     style = {
                         width = 22,
@@ -2405,13 +2408,13 @@ namespace Dravinor.Views
                     }
                 };
 
-                var nameLabel = new Label(projectCardView.Name) { style = {  fontSize = 16, color = Color.white, whiteSpace = WhiteSpace.Normal } };
+                var nameLabel = new Label(projectCardView.Name) { name = "list-row-name", style = {  fontSize = 16, color = Color.white, whiteSpace = WhiteSpace.Normal } };
                 SetupCellStyle(nameLabel.style);
                 
-                var createdLabel = new Label(createdDate) { style = {  fontSize = 15, color = Color.white } };
+                var createdLabel = new Label(createdDate) { name = "list-row-created", style = {  fontSize = 15, color = Color.white } };
                 SetupFixedCellStyle(createdLabel.style);
                 
-                var ipcccLabel = new Label(ipccc) { style = {  fontSize = 15, color = Color.white } };
+                var ipcccLabel = new Label(ipccc) { name = "list-row-ipccc", style = {  fontSize = 15, color = Color.white } };
                 SetupFixedCellCenterAlignedStyle(ipcccLabel.style);
                 
                 var assetTypeIcons = new VisualElement
@@ -2445,6 +2448,10 @@ namespace Dravinor.Views
                 }
                 
                 // Assets column shows only asset type icons (no capture ID icon here).
+                if (projectCardView.AssetTypeBitmask.HasFlag(AssetType.Surface)) AddIcon("surface-asset-icon", "UI/Icons/Actions/surface");
+                if (projectCardView.AssetTypeBitmask.HasFlag(AssetType.Volumetric)) AddIcon("volumetric-asset-icon", "UI/Icons/Actions/volumetric");
+                if (projectCardView.AssetTypeBitmask.HasFlag(AssetType.Multimedia)) AddIcon("multimedia-asset-icon", "UI/Icons/Actions/multimedia");
+                if (projectCardView.AssetTypeBitmask.HasFlag(AssetType.Labelled)) AddIcon("label-asset-icon", "UI/Icons/Actions/label");
                 
                 // Capture ID column: show the value from project.Notes like "CaptureID: <id>"
                 string captureIdValue = GetCaptureID(project);

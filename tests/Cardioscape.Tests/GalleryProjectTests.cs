@@ -46,7 +46,7 @@ namespace Cardioscape.Tests
             Assert.False(UiDriver.IsShown(arch.Q("volumetric-asset-icon")));
             Assert.False(UiDriver.IsShown(lab.Card("Valve").Q("surface-asset-icon")));
 
-            lab.Click(arch);
+            lab.Click(arch.Q("project-name"));
             Assert.True(app.Player.WaitUntil(() => UiDriver.Find("project-info-drawer") != null));
             Assert.Equal("Aortic arch", app.Value("edit-name-field"));
             Assert.Equal("Specimen ach12 from the arch", app.Value("edit-notes-field"));
@@ -64,6 +64,9 @@ namespace Cardioscape.Tests
             app.Do("click workspace-list-view-button");
             Assert.True(app.Player.WaitUntil(() => UiDriver.Find("gallery-project-listview") != null));
             Assert.False(UiDriver.IsShown(lab.Card("Heart one")));
+            // The header's Name button sorts the rows, and a second click reverses them.
+            app.Do("click Name");
+            Assert.True(app.Player.WaitUntil(() => lab.Shown("list-row-name").Select(row => ((Label)row).text).SequenceEqual(new[] { "Heart two", "Heart one" })));
 
             var csv = Path.Combine(AppFixture.WorkDir, "Downloads", "gallery-list.csv");
             // A home folder has its Downloads folder, where the export goes.
@@ -72,7 +75,7 @@ namespace Cardioscape.Tests
             app.Do("click workspace-export-csv-button");
             Assert.True(app.Player.WaitUntil(() => File.Exists(csv)));
             var lines = File.ReadAllLines(csv);
-            Assert.Contains(lines, line => line.Contains("Heart one") && line.Contains("BCH7"));
+            Assert.Contains(lines, line => line.Contains("Heart one") && line.Contains("BCH7") && line.Contains("Surface"));
             Assert.Contains(lines, line => line.Contains("Heart two"));
 
             app.Do("click workspace-card-view-button");
@@ -107,10 +110,13 @@ namespace Cardioscape.Tests
             Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().SequenceEqual(new[] { "Gamma heart", "Beta heart", "Alpha heart" })));
             app.Do("click name-sort__button--ascending");
             Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().SequenceEqual(new[] { "Alpha heart", "Beta heart", "Gamma heart" })));
+            // With no sort on, the cards stand in the order the projects were made.
+            app.Do("select name-sort__toggle false");
+            Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().SequenceEqual(new[] { "Beta heart", "Alpha heart", "Gamma heart" })));
         }
 
         [Fact]
-        public void SearchFindsProjectsByIpcccCode()
+        public void SearchFindsProjectsByTextAndIpcccCode()
         {
             var lab = GalleryLab.SignUp(app, "search.user@gallery-projects.example");
             lab.Project("Fallot specimen", "", lab.Asset("surface", "Segmented", "Fallot", GalleryFiles.Obj, "01.01.01"));
@@ -122,6 +128,10 @@ namespace Cardioscape.Tests
             Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().SequenceEqual(new[] { "Septal defect" })));
             app.Do("select search-field Show All");
             Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().Count() == 2));
+
+            // Keys typed into the open list search the names, notes and codes.
+            app.Do("click search-field", "wait 0.1", "key unity-base-dropdown F", "wait 0.05", "key unity-base-dropdown A");
+            Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().SequenceEqual(new[] { "Fallot specimen" })));
         }
 
         [Fact]
@@ -131,8 +141,7 @@ namespace Cardioscape.Tests
             var asset = lab.Asset("surface", "Segmented", "Ventricle", GalleryFiles.Obj);
             var project = lab.Project("Old name", "Old notes", asset);
             lab.OpenGallery(1);
-            lab.Click(lab.Card("Old name"));
-
+            lab.Click(lab.Card("Old name").Q("project-name"));
             app.Do("click edit-project-name", "type edit-name-field New name",
                 "click edit-project-notes", "type edit-notes-field New notes",
                 "click edit-project-ipccc", "type edit-ipccc-field 09.29.11");
@@ -151,7 +160,7 @@ namespace Cardioscape.Tests
             var project = lab.Project("Doomed heart", "");
             lab.Project("Kept heart", "");
             lab.OpenGallery(2);
-            lab.Click(lab.Card("Doomed heart"));
+            lab.Click(lab.Card("Doomed heart").Q("project-name"));
 
             app.Do("click project-info-delete", "click YesButton");
             Assert.True(app.Player.WaitUntil(() => lab.Details()["projects"].All(p => (string)p["id"] != project)));
@@ -165,7 +174,7 @@ namespace Cardioscape.Tests
             var teaching = (string)app.Api("POST", "workspaces", new { name = "Teaching" }, lab.Token)["data"]["workspace_id"];
             var project = lab.Project("Shared heart", "");
             lab.OpenGallery(1);
-            lab.Click(lab.Card("Shared heart"));
+            lab.Click(lab.Card("Shared heart").Q("project-name"));
 
             app.Do("click project-info-share", "select share-workspace-dropdown Teaching", "click share-workspace-btn");
             Assert.True(app.Player.WaitUntil(() => GalleryLab.Text("share-status") == "Project shared successfully"));
@@ -178,7 +187,7 @@ namespace Cardioscape.Tests
             var lab = GalleryLab.SignUp(app, "links.user@gallery-projects.example");
             var project = lab.Project("Linked heart", "");
             lab.OpenGallery(1);
-            lab.Click(lab.Card("Linked heart"));
+            lab.Click(lab.Card("Linked heart").Q("project-name"));
 
             app.Do("click project-info-share", "click generate-embed-btn");
             var token = (string)app.Api("GET", $"workspace/{lab.Workspace}/projects/{project}/shared-token", token: lab.Token)["data"]["token"];
@@ -198,7 +207,7 @@ namespace Cardioscape.Tests
             var lab = GalleryLab.SignUp(app, "social.user@gallery-projects.example");
             var project = lab.Project("Social heart", "");
             lab.OpenGallery(1);
-            lab.Click(lab.Card("Social heart"));
+            lab.Click(lab.Card("Social heart").Q("project-name"));
 
             app.Do("click add-social-link", "select edit-mode__website-dropdown-field Github",
                 "type edit-mode__input-field https://github.example/heart", "click edit-mode__accept-button");
@@ -217,7 +226,7 @@ namespace Cardioscape.Tests
             var removed = lab.Asset("multimedia", "Image", "Sketch", GalleryFiles.Png);
             var project = lab.Project("Rows heart", "", kept, removed);
             lab.OpenGallery(1);
-            lab.Click(lab.Card("Rows heart"));
+            lab.Click(lab.Card("Rows heart").Q("project-name"));
 
             lab.Click(lab.Row("Ventricle").Q("project-asset-edit"));
             lab.Type(lab.Row("Ventricle").Q("project-asset-item-label"), "Left ventricle");
@@ -349,7 +358,7 @@ namespace Cardioscape.Tests
             foreach (var (name, file) in new[] { ("NIfTI volume", GalleryFiles.Nifti), ("NRRD volume", GalleryFiles.Nrrd) })
             {
                 // The add-asset drawer takes the place of the details, so they are opened each time.
-                lab.Click(lab.Card("Volume heart"));
+                lab.Click(lab.Card("Volume heart").Q("project-name"));
                 app.Do("click add-asset-to-project", "select project-asset-type Volumetric", "click upload-volumetric-file", $"pick {file.Path}",
                     $"type project-default-file-name {name}", "click submit-add-asset-to-project");
                 Assert.True(app.Player.WaitUntil(() => lab.ProjectOnServer(project)["assets"].Select(id => lab.AssetOnServer((string)id))
@@ -374,11 +383,11 @@ namespace Cardioscape.Tests
             Assert.True(app.Player.WaitUntil(() => member.VisibleCards().Count() == 2));
 
             string[] gated = { "project-info-delete", "edit-project-name", "edit-project-notes", "edit-project-ipccc", "project-info-share", "add-asset-to-project", "project-asset-edit", "project-asset-delete" };
-            member.Click(member.Card("Owner heart"));
+            member.Click(member.Card("Owner heart").Q("project-name"));
             Assert.True(app.Player.WaitUntil(() => UiDriver.Find("project-info-drawer") != null));
             Assert.All(gated, name => Assert.Null(UiDriver.Find(name)));
 
-            member.Click(member.Card("Member heart"));
+            member.Click(member.Card("Member heart").Q("project-name"));
             Assert.True(app.Player.WaitUntil(() => member.Shown("project-asset-item-label").Any(row => GalleryLab.FieldText(row) == "Member mesh")));
             Assert.All(gated, name => Assert.NotNull(UiDriver.Find(name)));
         }
@@ -389,7 +398,7 @@ namespace Cardioscape.Tests
             var lab = GalleryLab.SignUp(app, "checksum.user@gallery-projects.example");
             var project = lab.Project("Checked heart", "");
             lab.OpenGallery(1);
-            lab.Click(lab.Card("Checked heart"));
+            lab.Click(lab.Card("Checked heart").Q("project-name"));
             var image = GalleryFiles.Png;
 
             app.Do("click add-asset-to-project", "select project-asset-type Multimedia", "select project-asset-subtype Image",
@@ -588,6 +597,8 @@ namespace Cardioscape.Tests
             app.Start();
             app.Do($"type login-email-input {Email}", "type login-password-input secret-pass-1", "click login-button");
             Assert.True(app.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorGallery"), "the gallery did not open");
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("license-agreement-toggle") != null), "the licence did not show");
+            app.Do("toggle license-agreement-toggle", "click YesButton");
             Assert.True(app.Player.WaitUntil(() => Dravinor.AppSession.CurrentWorkspace?.IsLoaded == true && VisibleCards().Count() == cards), "the cards did not show");
         }
 

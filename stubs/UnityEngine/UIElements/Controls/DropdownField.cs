@@ -174,6 +174,12 @@ namespace UnityEngine.UIElements
             });
             panel.visualTree.Add(root);
             s_OpenMenu = root;
+            // The field is laid out again under its open menu, so the parts of its input row get a
+            // GeometryChangedEvent on the next update (the app takes its search input's size as the
+            // sign that the list has opened).
+            var parts = new List<VisualElement>();
+            VisualElement.Collect(visualInput, parts);
+            foreach (var part in parts) part.m_LastSentLayout = null;
             // Unity's menu focuses its scroll content, named "unity-content-container".
             scroll.contentContainer.focusable = true;
             scroll.contentContainer.Focus();

@@ -34,8 +34,9 @@ namespace UnityEngine.UIElements
         public bool isSelectable { get; set; } = true;
         public Color cursorColor { get; set; } = new Color(0.7f, 0.7f, 0.7f, 1);
         public Color selectionColor { get; set; } = new Color(0.24f, 0.49f, 0.91f, 0.5f);
-        public int cursorIndex { get => Clamp(m_Cursor); set => m_Cursor = Clamp(value); }
-        public int selectIndex { get => Clamp(m_Select); set => m_Select = Clamp(value); }
+        // An index set past the end is kept, and read within the text: code that moves the cursor before it sets the new text finds it there.
+        public int cursorIndex { get => Clamp(m_Cursor); set => m_Cursor = Math.Max(0, value); }
+        public int selectIndex { get => Clamp(m_Select); set => m_Select = Math.Max(0, value); }
         public bool doubleClickSelectsWord { get; set; } = true;
         public bool tripleClickSelectsLine { get; set; } = true;
         public Vector2 cursorPosition => new Vector2(0, 0);

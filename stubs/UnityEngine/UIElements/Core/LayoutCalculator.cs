@@ -241,9 +241,10 @@ namespace UnityEngine.UIElements
                     float ch = Height(c) + MarginV(c, w);
                     h = row ? Math.Max(h, ch) : h + ch;
                 }
-                if (ve is TextElement te && !string.IsNullOrEmpty(te.text))
+                // An editable text (a text field's input) keeps one line's height when empty, as Unity measures it.
+                if (ve is TextElement te && (!string.IsNullOrEmpty(te.text) || te.focusable))
                 {
-                    float th = te.text.Split('\n').Length * FontSize(ve) * 1.3f;
+                    float th = (te.text ?? string.Empty).Split('\n').Length * FontSize(ve) * 1.3f;
                     h = row ? Math.Max(h, th) : h + th;
                 }
                 h += PadV(ve, w);

@@ -177,7 +177,7 @@ namespace UnityEngine.UIElements.StandIn
         }
 
         /// <summary>
-        /// KeyDownEvent then KeyUpEvent with this key code (and its character), at the focused element inside e (a text input inside e
+        /// KeyDownEvents (the key code, then its character) and a KeyUpEvent, at the focused element inside e (a text input inside e
         /// is focused first), else at e. Return/KeypadEnter also send NavigationSubmitEvent and Escape NavigationCancelEvent, as the player's input does.
         /// </summary>
         public static void Key(VisualElement e, KeyCode key)
@@ -198,7 +198,9 @@ namespace UnityEngine.UIElements.StandIn
             target ??= e;
             bool shift = false;
             char c = CharFor(key, shift);
-            Send(target, KeyDownEvent.GetPooled(c, key, shift));
+            // As in Unity, a key press comes as two key downs: the key code, then the character it types.
+            Send(target, KeyDownEvent.GetPooled('\0', key, shift));
+            if (c != 0 && target.panel != null) Send(target, KeyDownEvent.GetPooled(c, KeyCode.None, shift));
             if (target.panel != null)
             {
                 if (key == KeyCode.Return || key == KeyCode.KeypadEnter) Send(target, new NavigationSubmitEvent());
