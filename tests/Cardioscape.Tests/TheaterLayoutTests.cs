@@ -52,6 +52,35 @@ namespace Cardioscape.Tests
         }
 
         [Fact]
+        public void DraggingTheSplitterResizesThePanesAndTheSavedViewKeepsTheirSizes()
+        {
+            var kit = new TheaterKit(app).Project("splitter@heart.example", "Splitter", "surface", "volumetric").LogIn().OpenTheater();
+            app.Do("click theater__setting-button", "click global-setting-panel__vertical-alignment-switch");
+            var left = kit.ViewModel.VisibleSplitscreenViewModels.Single(pane => pane.EditedSplitscreen.PanelId == "2");
+            var right = kit.ViewModel.VisibleSplitscreenViewModels.Single(pane => pane.EditedSplitscreen.PanelId == "3");
+            Assert.Equal(650f, left.EditedSplitscreen.Dimension.x);
+
+            // The line between the panes (beside the open details panel) is dragged to the middle of the left pane.
+            app.Do("drag unity-dragline-anchor split-screen__content");
+            app.Player.Frame();
+            Assert.Equal((325f, 975f), (left.EditedSplitscreen.Dimension.x, right.EditedSplitscreen.Dimension.x));
+            Assert.Equal((325, 975), (left.TargetRenderTexture.width, right.TargetRenderTexture.width));
+            Assert.Equal(325f / left.TargetHeight, left.ViewCameraComponent.aspect, 3);
+
+            app.Do("click side-bar__project-setting-tab", "click project-setting-tab__save-button");
+            Assert.True(app.Player.WaitUntil(() => kit.ServerProjectSetting(kit.DefaultSettingId)["eye"] is JObject saved && saved.Count == 2
+                && (float)saved["2"]["dimension"][0] == 325f && (float)saved["3"]["dimension"][0] == 975f), "the sizes were not saved:\n" + kit.ServerProjectSetting(kit.DefaultSettingId));
+
+            // Opened again (without the details panel), the left pane keeps its width and the right one takes the rest.
+            kit.WaitForUploads();
+            kit.LogIn().OpenTheater();
+            var splitter = UiDriver.Roots.SelectMany(root => root.Query<TwoPaneSplitView>().ToList()).Single();
+            Assert.Equal((TwoPaneSplitViewOrientation.Horizontal, 325f), (splitter.orientation, splitter.fixedPane.layout.width));
+            Assert.Equal(splitter.layout.width - 325f, kit.ViewModel.VisibleSplitscreenViewModels.Single(pane => pane.EditedSplitscreen.PanelId == "3").EditedSplitscreen.Dimension.x);
+            Assert.Empty(TheaterKit.Errors());
+        }
+
+        [Fact]
         public void ADoubleClickOnTheMeshSetsTheRotationCentre()
         {
             var kit = new TheaterKit(app).Project("centre@heart.example", "Centre", "surface").LogIn().OpenTheater();
