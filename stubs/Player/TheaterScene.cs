@@ -104,7 +104,8 @@ namespace Dravinor.StandIn.Player
                 var background = Child(prefab, name);
                 background.AddComponent<MeshFilter>().sharedMesh = quad;
                 background.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Color"));
-                background.AddComponent<MeshCollider>().sharedMesh = quad;
+                // A box fitted to the quad, as Unity fits one: not a mesh, so a click on a pin is not taken for the model's surface.
+                background.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 0f);
             }
             var line = Child(prefab, "LineRenderer").AddComponent<LineRenderer>();
             line.positionCount = 2;

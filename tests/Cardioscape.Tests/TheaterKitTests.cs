@@ -23,7 +23,7 @@ namespace Cardioscape.Tests
     /// <summary>
     /// Helpers for the theater tests: a project with assets of each kind built on the server stand-in through its file
     /// flow (A1 allocates, files/{id} gives the PUT URL, PATCH completes), a log-in through the login screen, the way
-    /// into the theater through the gallery's project card, and the panes, tabs and mouse in the theater.
+    /// into the theater through the gallery's project or curriculum card, and the panes, tabs and mouse in the theater.
     /// </summary>
     public sealed class TheaterKit
     {
@@ -189,27 +189,19 @@ namespace Cardioscape.Tests
 
         /// <summary>
         /// Opens the project in the theater from its card in the gallery (download, then launch), as a user does; with
-        /// viaGallery false, by the calls a curriculum lesson makes instead (download each project, make this one
-        /// active, load the theater scene). Then waits until every pane reports loaded.
+        /// fromCurriculum, from the card of the curriculum that starts with it in the gallery's Curricula menu (the
+        /// lesson downloaded, then launched). Then waits until every pane reports loaded.
         /// </summary>
-        public TheaterKit OpenTheater(bool viaGallery = true)
+        public TheaterKit OpenTheater(bool fromCurriculum = false)
         {
-            var project = ProjectModel;
-            if (viaGallery)
-            {
-                Assert.True(App.Player.WaitUntil(() => UiDriver.Find("launch-button") != null || UiDriver.Find("download-button") != null), "no project card:\n" + App.Player.Execute("screen"));
-                if (UiDriver.Find("launch-button") == null)
-                    App.Do("click download-button");
-                Assert.True(App.Player.WaitUntil(() => UiDriver.Find("launch-button") != null), "the project did not download");
-                App.Do("click launch-button");
-            }
-            else
-            {
-                project.DownloadAssetsTask().Queue(project, TaskType.FileDownload, "Download project " + project.Name);
-                Assert.True(App.Player.WaitUntil(() => project.IsDownloaded), "the project did not download");
-                AppSession.CurrentWorkspace.SetActiveProjectById(ProjectId);
-                SceneManager.LoadScene("DravinorTheater");
-            }
+            string download = fromCurriculum ? "lesson-download-btn" : "download-button", launch = fromCurriculum ? "lesson-launch-btn" : "launch-button";
+            if (fromCurriculum)
+                App.Do("click curricula-item");
+            Assert.True(App.Player.WaitUntil(() => UiDriver.Find(launch) != null || UiDriver.Find(download) != null), "no card:\n" + App.Player.Execute("screen"));
+            if (UiDriver.Find(launch) == null)
+                App.Do("click " + download);
+            Assert.True(App.Player.WaitUntil(() => UiDriver.Find(launch) != null), "the project did not download");
+            App.Do("click " + launch);
             Assert.True(App.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorTheater"), "the theater did not open");
             Assert.Equal(ProjectId, AppSession.CurrentProject.Id);
             Assert.True(App.Player.WaitUntil(() => Controller<SidebarController>() != null && UiDriver.Find("go-back-to-gallery-button") != null), "the panes did not load:\n" + Log());
@@ -260,6 +252,28 @@ namespace Cardioscape.Tests
             }
             InputState.ReleaseMouse(button);
             using (var up = MouseUpEvent.GetPooled(position, button, 1)) { up.target = panel; panel.SendEvent(up); }
+            App.Player.Frame();
+        }
+
+        /// <summary>Where a point of the scene shows in the asset's pane picture (panel coordinates), through the pane's camera.</summary>
+        public static Vector2 PanePoint(AssetModel asset, Vector3 world)
+        {
+            var pane = Pane(asset);
+            var picture = pane.View.RootVisualElement.Q<Dravinor.UIComponent.AspectRatioPanel>().contentContainer;
+            var viewport = pane.SplitscreenViewModel.ViewCameraComponent.WorldToViewportPoint(world);
+            var rect = picture.contentRect;
+            return picture.LocalToWorld(new Vector2(rect.x + viewport.x * rect.width, rect.y + (1f - viewport.y) * rect.height));
+        }
+
+        /// <summary>A left click at a point of the pane's picture.</summary>
+        public static void ClickPaneAt(AssetModel asset, Vector2 point) =>
+            UiDriver.Click(Pane(asset).View.RootVisualElement.Q<Dravinor.UIComponent.AspectRatioPanel>(), point);
+
+        /// <summary>The mouse, no button pressed, moved to a point of the pane's picture.</summary>
+        public void MoveInPane(AssetModel asset, Vector2 point)
+        {
+            var panel = Pane(asset).View.RootVisualElement.Q<Dravinor.UIComponent.AspectRatioPanel>();
+            using (var move = MouseMoveEvent.GetPooled(point, -1, 0)) { move.target = panel; panel.SendEvent(move); }
             App.Player.Frame();
         }
 

@@ -11,7 +11,8 @@ using Xunit;
 namespace Cardioscape.Tests
 {
     /// <summary>
-    /// Labels: added by a right click on the mesh, renamed, hidden, saved with the preset, deleted; the pane light.
+    /// Labels: added by a right click on the mesh, renamed, hidden, saved with the preset, deleted; their pins hovered,
+    /// clicked and double-clicked in the pane; the pane light.
     /// </summary>
     [Collection("app")]
     public class TheaterLabelTests
@@ -72,6 +73,40 @@ namespace Cardioscape.Tests
             app.Player.Frame();
             Assert.True(labelObject == null, "the deleted label is still in the scene");
             Assert.Null(UiDriver.Find("label__name-textfield"));
+            Assert.Empty(TheaterKit.Errors());
+        }
+
+        [Fact]
+        public void HoverHighlightsALabelPinAClickTogglesItsTextAndADoubleClickFocusesItsName()
+        {
+            var kit = new TheaterKit(app).Project("pins@heart.example", "Pins", "surface").LogIn().OpenTheater();
+            var surface = kit.Asset("surface");
+            kit.ClickAssetTab(surface);
+            app.Do("toggle label-setting-panel__active-labeling-toggle");
+            kit.RightClickPane(surface);
+            var label = surface.GetViewModel().ActiveAssetSettingViewModel.EditedAssetSetting.LabelList.Single().GetViewModel().GameObject;
+            var pin = label.transform.Find("pinQuad");
+            var text = label.transform.Find("textMesh").gameObject;
+            var point = TheaterKit.PanePoint(surface, pin.position);
+
+            // The mouse over the pin, then off the model and its label.
+            kit.MoveInPane(surface, point);
+            Assert.Equal("LabelPinBackgroundActive", pin.GetComponent<MeshRenderer>().sharedMaterial.name);
+            kit.MoveInPane(surface, TheaterKit.PanePoint(surface, new Vector3(3f, 3f, 0f)));
+            Assert.Equal("LabelPinBackground", pin.GetComponent<MeshRenderer>().sharedMaterial.name);
+
+            TheaterKit.ClickPaneAt(surface, point);
+            Assert.False(text.activeSelf);
+            app.Player.Wait(0.5);
+
+            // Two quick clicks: the first shows the text again, the second puts the cursor in the label's name field.
+            var nameField = UiDriver.Find("label__name-textfield");
+            Assert.False(nameField.Contains(nameField.panel.focusController.focusedElement as VisualElement), "the name field has the focus already");
+            TheaterKit.ClickPaneAt(surface, point);
+            TheaterKit.ClickPaneAt(surface, point);
+            app.Player.Frame();
+            Assert.True(text.activeSelf);
+            Assert.True(nameField.Contains(nameField.panel.focusController.focusedElement as VisualElement), "the name field has no focus");
             Assert.Empty(TheaterKit.Errors());
         }
 

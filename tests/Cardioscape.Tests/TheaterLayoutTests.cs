@@ -1,8 +1,6 @@
 using System.Linq;
 using Dravinor;
-using Dravinor.Collections;
 using Dravinor.Controllers;
-using Dravinor.Tasks;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,7 +11,8 @@ using Xunit;
 namespace Cardioscape.Tests
 {
     /// <summary>
-    /// Panes: another asset shown in a pane, the rotation centre, and switching project within a curriculum.
+    /// Panes: resized by the line between them, another asset shown in a pane, the rotation centre, and switching
+    /// project within a curriculum opened from the gallery.
     /// </summary>
     [Collection("app")]
     public class TheaterLayoutTests
@@ -106,19 +105,8 @@ namespace Cardioscape.Tests
             var secondId = kit.AnotherProject("Lesson two", "image");
             var listId = (string)kit.App.Api("POST", $"workspace/{kit.WorkspaceId}/projects/list",
                 new { name = "Anatomy", description = "Two lessons", list_type = "curriculum", project_ids = new[] { kit.ProjectId, secondId } }, kit.Token)["data"]["id"];
-            kit.LogIn();
-            Assert.True(app.Player.WaitUntil(() => AppSession.CurrentWorkspace.CollectionList.GetItemById(listId)?.ProjectList.Count == 2), "the curriculum did not load");
-
-            // As a curriculum card launches its lesson: its projects downloaded and marked, the first made active.
-            var collection = AppSession.CurrentWorkspace.CollectionList.GetItemById(listId);
-            foreach (var project in collection.ProjectList)
-            {
-                project.DownloadAssetsTask().Queue(project, TaskType.FileDownload, "Download project " + project.Name);
-                Assert.True(app.Player.WaitUntil(() => project.IsDownloaded), "a lesson did not download");
-                project.InCollection = true;
-            }
-            AppSession.CurrentWorkspace.SetActiveCollectionById(listId);
-            kit.OpenTheater(viaGallery: false);
+            kit.LogIn().OpenTheater(fromCurriculum: true);
+            Assert.Equal(listId, AppSession.CurrentCollection.Id);
 
             app.Do("select project-selection Lesson two");
             Assert.True(app.Player.WaitUntil(() => AppSession.CurrentProject.Id == secondId && Object.FindObjectsOfType<SplitscreenComponentController>().Length == 1
