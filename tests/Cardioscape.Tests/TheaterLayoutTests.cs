@@ -1,8 +1,6 @@
 using System.Linq;
 using Dravinor;
-using Dravinor.Collections;
 using Dravinor.Controllers;
-using Dravinor.Tasks;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,7 +11,8 @@ using Xunit;
 namespace Cardioscape.Tests
 {
     /// <summary>
-    /// Panes: another asset shown in a pane, the rotation centre, and switching project within a curriculum.
+    /// Panes: resized by the line between them, another asset shown in a pane, the rotation centre, and switching
+    /// project within a curriculum opened from the gallery.
     /// </summary>
     [Collection("app")]
     public class TheaterLayoutTests
@@ -52,6 +51,35 @@ namespace Cardioscape.Tests
         }
 
         [Fact]
+        public void DraggingTheSplitterResizesThePanesAndTheSavedViewKeepsTheirSizes()
+        {
+            var kit = new TheaterKit(app).Project("splitter@heart.example", "Splitter", "surface", "volumetric").LogIn().OpenTheater();
+            app.Do("click theater__setting-button", "click global-setting-panel__vertical-alignment-switch");
+            var left = kit.ViewModel.VisibleSplitscreenViewModels.Single(pane => pane.EditedSplitscreen.PanelId == "2");
+            var right = kit.ViewModel.VisibleSplitscreenViewModels.Single(pane => pane.EditedSplitscreen.PanelId == "3");
+            Assert.Equal(650f, left.EditedSplitscreen.Dimension.x);
+
+            // The line between the panes (beside the open details panel) is dragged to the middle of the left pane.
+            app.Do("drag unity-dragline-anchor split-screen__content");
+            app.Player.Frame();
+            Assert.Equal((325f, 975f), (left.EditedSplitscreen.Dimension.x, right.EditedSplitscreen.Dimension.x));
+            Assert.Equal((325, 975), (left.TargetRenderTexture.width, right.TargetRenderTexture.width));
+            Assert.Equal(325f / left.TargetHeight, left.ViewCameraComponent.aspect, 3);
+
+            app.Do("click side-bar__project-setting-tab", "click project-setting-tab__save-button");
+            Assert.True(app.Player.WaitUntil(() => kit.ServerProjectSetting(kit.DefaultSettingId)["eye"] is JObject saved && saved.Count == 2
+                && (float)saved["2"]["dimension"][0] == 325f && (float)saved["3"]["dimension"][0] == 975f), "the sizes were not saved:\n" + kit.ServerProjectSetting(kit.DefaultSettingId));
+
+            // Opened again (without the details panel), the left pane keeps its width and the right one takes the rest.
+            kit.WaitForUploads();
+            kit.LogIn().OpenTheater();
+            var splitter = UiDriver.Roots.SelectMany(root => root.Query<TwoPaneSplitView>().ToList()).Single();
+            Assert.Equal((TwoPaneSplitViewOrientation.Horizontal, 325f), (splitter.orientation, splitter.fixedPane.layout.width));
+            Assert.Equal(splitter.layout.width - 325f, kit.ViewModel.VisibleSplitscreenViewModels.Single(pane => pane.EditedSplitscreen.PanelId == "3").EditedSplitscreen.Dimension.x);
+            Assert.Empty(TheaterKit.Errors());
+        }
+
+        [Fact]
         public void ADoubleClickOnTheMeshSetsTheRotationCentre()
         {
             var kit = new TheaterKit(app).Project("centre@heart.example", "Centre", "surface").LogIn().OpenTheater();
@@ -77,19 +105,8 @@ namespace Cardioscape.Tests
             var secondId = kit.AnotherProject("Lesson two", "image");
             var listId = (string)kit.App.Api("POST", $"workspace/{kit.WorkspaceId}/projects/list",
                 new { name = "Anatomy", description = "Two lessons", list_type = "curriculum", project_ids = new[] { kit.ProjectId, secondId } }, kit.Token)["data"]["id"];
-            kit.LogIn();
-            Assert.True(app.Player.WaitUntil(() => AppSession.CurrentWorkspace.CollectionList.GetItemById(listId)?.ProjectList.Count == 2), "the curriculum did not load");
-
-            // As a curriculum card launches its lesson: its projects downloaded and marked, the first made active.
-            var collection = AppSession.CurrentWorkspace.CollectionList.GetItemById(listId);
-            foreach (var project in collection.ProjectList)
-            {
-                project.DownloadAssetsTask().Queue(project, TaskType.FileDownload, "Download project " + project.Name);
-                Assert.True(app.Player.WaitUntil(() => project.IsDownloaded), "a lesson did not download");
-                project.InCollection = true;
-            }
-            AppSession.CurrentWorkspace.SetActiveCollectionById(listId);
-            kit.OpenTheater(viaGallery: false);
+            kit.LogIn().OpenTheater(fromCurriculum: true);
+            Assert.Equal(listId, AppSession.CurrentCollection.Id);
 
             app.Do("select project-selection Lesson two");
             Assert.True(app.Player.WaitUntil(() => AppSession.CurrentProject.Id == secondId && Object.FindObjectsOfType<SplitscreenComponentController>().Length == 1
