@@ -479,7 +479,8 @@ namespace Dravinor.ViewModels
                 xyCamera = camera;
                 xyRenderTexture = renderTexture;
                 camera.transform.localRotation = Quaternion.Euler(90, 0, 0);
-                camera.transform.localPosition = new Vector3(0, -distance, 0);
+                // The camera sits on the side of the plane it looks from.
+                camera.transform.localPosition = new Vector3(0, distance, 0);
             }
 
             if (plane == "xz")
@@ -489,7 +490,8 @@ namespace Dravinor.ViewModels
                 xzCamera = camera;
                 xzRenderTexture = renderTexture;
                 camera.transform.localRotation = Quaternion.Euler(-90, 0, 0);
-                camera.transform.localPosition = new Vector3(0, distance, 0);
+                // The camera sits on the side of the plane it looks from.
+                camera.transform.localPosition = new Vector3(0, -distance, 0);
             }
 
             if (plane == "yz")
@@ -499,7 +501,8 @@ namespace Dravinor.ViewModels
                 yzCamera = camera;
                 yzRenderTexture = renderTexture;
                 camera.transform.localRotation = Quaternion.Euler(90, 0, -90);
-                camera.transform.localPosition = new Vector3(0, -distance, 0);
+                // The camera sits on the side of the plane it looks from.
+                camera.transform.localPosition = new Vector3(0, distance, 0);
             }
         }
 

@@ -49,7 +49,6 @@ namespace Dravinor.StandIn.Player
 
         public static void Build()
         {
-            RegisterEngineAssets();
 
             new GameObject("UiManager").AddComponent<UiManager>();
             new GameObject("AudioSourceSingleton").AddComponent<AudioSourceSingleton>();
@@ -135,9 +134,10 @@ namespace Dravinor.StandIn.Player
         }
 
         /// <summary>
-        /// Materials and prefabs that a Unity project keeps in its Resources folders as engine assets.
+        /// Materials and prefabs that a Unity project keeps in its Resources folders as engine assets (there from the start,
+        /// as the gallery already builds the volume's view model that loads them).
         /// </summary>
-        private static void RegisterEngineAssets()
+        internal static void RegisterEngineAssets()
         {
             Resources.RegisterBuiltin("TransferFunctionGUIMat", () => new Material(Shader.Find("VolumeRendering/TransferFunctionShader")) { name = "TransferFunctionGUIMat" });
             Resources.RegisterBuiltin("TransferFunctionPaletteGUIMat", () => new Material(Shader.Find("VolumeRendering/TransferFunctionPaletteShader")) { name = "TransferFunctionPaletteGUIMat" });

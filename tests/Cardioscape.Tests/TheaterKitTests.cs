@@ -50,11 +50,15 @@ namespace Cardioscape.Tests
             "o Valves", "v 0.6 0.6 0.6", "v 0.9 0.6 0.6", "v 0.6 0.9 0.6", "f 9 10 11", "");
 
         /// <summary>The app's own volume file (VolumetricAssetModel.SerializeTexture3D): an 8x8x8 R8 gradient.</summary>
-        public static byte[] VolumeFile()
+        public static byte[] VolumeFile() => VolumeFile(8, i => (byte)(i * 255 / 511));
+
+        /// <summary>A 32x32x32 volume, dark but for a bright 16-voxel cube at its centre (voxels 8 to 23 on each axis).</summary>
+        public static byte[] BlockVolumeFile() => VolumeFile(32, i => (byte)(new[] { i % 32, i / 32 % 32, i / 1024 }.All(v => v >= 8 && v < 24) ? 255 : 0));
+
+        private static byte[] VolumeFile(int n, Func<int, byte> voxel)
         {
-            const int n = 8;
             var data = new byte[n * n * n];
-            for (int i = 0; i < data.Length; i++) data[i] = (byte)(i * 255 / (data.Length - 1));
+            for (int i = 0; i < data.Length; i++) data[i] = voxel(i);
             using var stream = new MemoryStream();
             using (var writer = new BinaryWriter(stream))
             {
@@ -78,7 +82,7 @@ namespace Cardioscape.Tests
         public static byte[] Mp4File() => Encoding.ASCII.GetBytes("\0\0\0\u0018ftypmp42\0\0\0\0mp42isom");
 
         /// <summary>
-        /// Signs up, creates a project holding one asset of each named kind ("surface", "volumetric", "image", "video")
+        /// Signs up, creates a project holding one asset of each named kind ("surface", "volumetric", "block", "image", "video")
         /// and uploads their files, all on the server.
         /// </summary>
         public TheaterKit Project(string email, string projectName, params string[] kinds)
@@ -120,6 +124,8 @@ namespace Cardioscape.Tests
                     "parts" => Asset("surface", "Segmented", "Heart parts", "parts.obj", Encoding.ASCII.GetBytes(PartsObj), null),
                     "volumetric" => Asset("image", "CT", "Heart CT", "bintex.dat", VolumeFile(),
                         new { voxel_size_x = 1f, voxel_size_y = 1f, voxel_size_z = 1f, image_width = 8, image_height = 8, num_slices = 8 }),
+                    "block" => Asset("image", "CT", "Heart block", "bintex.dat", BlockVolumeFile(),
+                        new { voxel_size_x = 2f, voxel_size_y = 2f, voxel_size_z = 2f, image_width = 32, image_height = 32, num_slices = 32 }),
                     "image" => Asset("multimedia", "Image", "Heart image", "heart.png", PngFile(), null),
                     "video" => Asset("multimedia", "Video", "Heart video", "heart.mp4", Mp4File(), null),
                     _ => throw new ArgumentException(kind),
@@ -260,6 +266,16 @@ namespace Cardioscape.Tests
             }
             InputState.ReleaseMouse(button);
             using (var up = MouseUpEvent.GetPooled(position, button, 1)) { up.target = panel; panel.SendEvent(up); }
+            App.Player.Frame();
+        }
+
+        /// <summary>A double click in the pane's picture, the given distance from its centre (in panel units, y down).</summary>
+        public void DoubleClickPane(AssetModel asset, float dx, float dy)
+        {
+            var panel = Pane(asset).View.RootVisualElement.Q<Dravinor.UIComponent.AspectRatioPanel>();
+            var position = panel.worldBound.center + new Vector2(dx, dy);
+            for (int click = 1; click <= 2; click++)
+                using (var down = MouseDownEvent.GetPooled(position, 0, click)) { down.target = panel; panel.SendEvent(down); }
             App.Player.Frame();
         }
 

@@ -30,6 +30,24 @@ namespace Cardioscape.Tests
         private static VolumetricAssetSettingModel Setting(AssetModel volume) =>
             (VolumetricAssetSettingModel)volume.GetViewModel().ActiveAssetSettingViewModel.EditedAssetSetting;
 
+        /// <summary>Where a world point of the slice shows in the full-pane overlay (the slice image fitted into it), in panel coordinates.</summary>
+        private static Vector2 OnSlice(VisualElement overlay, Camera camera, Vector3 world)
+        {
+            var viewport = camera.WorldToViewportPoint(world);
+            var texture = camera.targetTexture;
+            float width = overlay.layout.width, height = overlay.layout.height, fit = Mathf.Min(width / texture.width, height / texture.height);
+            float imageWidth = texture.width * fit, imageHeight = texture.height * fit;
+            return overlay.LocalToWorld(new Vector2((width - imageWidth) / 2 + viewport.x * imageWidth, (height - imageHeight) / 2 + (1 - viewport.y) * imageHeight));
+        }
+
+        /// <summary>A right-button press, move and release on the element.</summary>
+        private static void RightDrag(VisualElement target, Vector2 from, Vector2 to)
+        {
+            using (var down = MouseDownEvent.GetPooled(from, 1, 1)) { down.target = target; target.SendEvent(down); }
+            using (var move = MouseMoveEvent.GetPooled(to, 1, 0)) { move.target = target; target.SendEvent(move); }
+            using (var up = MouseUpEvent.GetPooled(to, 1, 1)) { up.target = target; target.SendEvent(up); }
+        }
+
         [Fact]
         public void RenderingValuesAreAppliedSavedAsFilterAndReadBack()
         {
@@ -121,6 +139,67 @@ namespace Cardioscape.Tests
 
             app.Do("click volumetric-asset-setting__hide-btn");
             Assert.False(viewModel.xyPlane.gameObject.activeSelf);
+            Assert.Empty(TheaterKit.Errors());
+        }
+
+        [Fact]
+        public void ALineDrawnOnTheFullPaneSliceBecomesA3DLineLabelledWithItsLengthInMillimetres()
+        {
+            var kit = new TheaterKit(app).Project("lines@heart.example", "Lines", "block").LogIn().OpenTheater();
+            var volume = kit.Asset("block");
+            var viewModel = (VolumetricAssetViewModel)volume.GetViewModel();
+            kit.ClickAssetTab(volume);
+            app.Do("click xy-full-btn", "click drawing-mode-toggle-button");
+            Assert.Equal("Mode: Line", app.Find<Button>("drawing-mode-toggle-button").text);
+
+            // A right drag across the middle half of the slice: 16 of its 32 voxels of 2 mm.
+            var overlay = app.Find<VisualElement>("fullscreen-drawing-overlay");
+            var plane = viewModel.xyPlane.transform;
+            RightDrag(overlay, OnSlice(overlay, viewModel.xyCamera, plane.TransformPoint(new Vector3(-2.5f, 0f, 0f))),
+                OnSlice(overlay, viewModel.xyCamera, plane.TransformPoint(new Vector3(2.5f, 0f, 0f))));
+            Assert.Equal("L: 32.00 mm", app.Find<Label>("line-length-label").text);
+
+            app.Do("click add-lines-button");
+            var line = viewModel.GameObject.transform.Find("DrawnLines").Find("Line_0").GetComponent<LineRenderer>();
+            Assert.Equal(0.32f, Vector3.Distance(line.GetPosition(0), line.GetPosition(1)), 3);
+            Assert.NotNull(line.GetComponent<MeshCollider>());
+            Assert.Equal("L: 32.00 mm", Setting(volume).LabelList.Single().Name);
+            Assert.Empty(TheaterKit.Errors());
+        }
+
+        [Fact]
+        public void ThreeDotsAtTheRotationCentreMakeACustomSlicingPlaneWithItsOwnView()
+        {
+            var kit = new TheaterKit(app).Project("plane@heart.example", "Plane", "block").LogIn().OpenTheater();
+            var volume = kit.Asset("block");
+            var viewModel = (VolumetricAssetViewModel)volume.GetViewModel();
+            var pane = TheaterKit.Pane(volume);
+            kit.ClickAssetTab(volume);
+
+            // Each double click on the volume's front face sets the rotation centre, where the dot button puts a dot.
+            foreach (var (dx, dy) in new[] { (-40f, -40f), (-70f, -40f), (-40f, -70f) })
+            {
+                kit.DoubleClickPane(volume, dx, dy);
+                app.Do("click volumetric-asset-setting__dot-btn");
+                Assert.Equal(pane.SplitscreenViewModel.RotationPoint.transform.position, pane.GetGreenDots().Last().transform.position);
+            }
+            var dots = pane.GetGreenDots().Select(dot => dot.transform.position).ToArray();
+            Assert.Equal(3, dots.Distinct().Count());
+            Assert.All(dots, dot => Assert.Equal(dots[0].z, dot.z, 4));
+
+            // The plane goes through the dots' centroid, across the face they lie on; its camera looks at it along its normal.
+            app.Do("click volumetric-asset-setting__plane-btn");
+            var custom = viewModel.customPlane.transform;
+            Assert.Equal((dots[0] + dots[1] + dots[2]) / 3f, custom.position);
+            Assert.Equal(1f, Mathf.Abs(custom.up.z), 3);
+            Assert.Equal(LayerMask.NameToLayer("CustomSlicingPlane"), custom.gameObject.layer);
+            Assert.Equal(1f, Vector3.Dot(viewModel.customOrthoCamera.transform.forward, custom.up), 3);
+
+            app.Do("slide volumetric-asset-setting__plane-slider 0.5");
+            Assert.Equal(0.5f, Vector3.Dot(custom.position - (dots[0] + dots[1] + dots[2]) / 3f, custom.up), 4);
+            app.Do("click custom-full-btn");
+            Assert.Same(viewModel.customOrthoRenderTexture, pane.SplitscreenViewModel.TargetRenderTexture);
+            Assert.Equal("custom", pane.View.currentFullScreenPlane);
             Assert.Empty(TheaterKit.Errors());
         }
     }
