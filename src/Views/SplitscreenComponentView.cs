@@ -1990,6 +1990,8 @@ namespace Dravinor.Views
             var origCol = tex.GetPixel(px, py);
             tex.SetPixel(px, py, Color.magenta);
             tex.Apply();
+            // The seed's own colour is put back before the fill, so the mark does not become the seed value.
+            tex.SetPixel(px, py, origCol);
 
             // 4) Grayscale + blur
             var mat = new OpenCVForUnity.CoreModule.Mat(rt.height, rt.width, OpenCVForUnity.CoreModule.CvType.CV_8UC4);

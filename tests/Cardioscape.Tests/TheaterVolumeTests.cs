@@ -13,7 +13,8 @@ using Xunit;
 namespace Cardioscape.Tests
 {
     /// <summary>
-    /// Volumetric rendering values, the transfer-function editor, the window drag, the cutout box and the slices.
+    /// Volumetric rendering values, the transfer-function editor, the window drag, the cutout box and the slices: lines, region
+    /// growing and the custom plane in the full-pane slice view.
     /// </summary>
     [Collection("app")]
     public class TheaterVolumeTests
@@ -200,6 +201,38 @@ namespace Cardioscape.Tests
             app.Do("click custom-full-btn");
             Assert.Same(viewModel.customOrthoRenderTexture, pane.SplitscreenViewModel.TargetRenderTexture);
             Assert.Equal("custom", pane.View.currentFullScreenPlane);
+            Assert.Empty(TheaterKit.Errors());
+        }
+
+        [Fact]
+        public void ARightClickInTheBrightBlockGrowsItsRegionWithCircumferenceAndArea()
+        {
+            var kit = new TheaterKit(app).Project("region@heart.example", "Region", "block").LogIn().OpenTheater();
+            var volume = kit.Asset("block");
+            var viewModel = (VolumetricAssetViewModel)volume.GetViewModel();
+            kit.ClickAssetTab(volume);
+            var xySlider = app.Find<Slider>("volumetric-asset-setting__xy-slider");
+            app.Do($"slide volumetric-asset-setting__xy-slider {(xySlider.lowValue + xySlider.highValue) / 2}", "click xy-full-btn");
+            Assert.Equal("Mode: Region", app.Find<Button>("drawing-mode-toggle-button").text);
+
+            // The seed at the slice's centre: the region is the block's 16 voxels of 2 mm, less the edge the data's filtering blurs.
+            var overlay = app.Find<VisualElement>("fullscreen-drawing-overlay");
+            var seed = OnSlice(overlay, viewModel.xyCamera, viewModel.xyPlane.transform.position);
+            using (var down = MouseDownEvent.GetPooled(seed, 1, 1)) { down.target = overlay; overlay.SendEvent(down); }
+            string circumference = app.Find<Label>("region-circumference-label").text, area = app.Find<Label>("region-area-label").text;
+            float side = Mathf.Sqrt(float.Parse(area.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture));
+            Assert.InRange(side, 30f, 32f);
+            // A square's circumference, its corners a little rounded by the contour's smoothing.
+            Assert.InRange(float.Parse(circumference.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture) / (4 * side), 0.97f, 1.01f);
+
+            app.Do("click region-grow-button");
+            Assert.Equal("T: 6.0", app.Find<Label>("tolerance-label").text);
+            circumference = app.Find<Label>("region-circumference-label").text;
+            area = app.Find<Label>("region-area-label").text;
+            app.Do("click add-lines-button");
+            var ring = viewModel.GameObject.transform.Find("DrawnLines").Find("Path_0").GetComponent<LineRenderer>();
+            Assert.True(ring.loop && ring.positionCount > 4);
+            Assert.Equal(circumference + "\n" + area, Setting(volume).LabelList.Single().Name);
             Assert.Empty(TheaterKit.Errors());
         }
     }

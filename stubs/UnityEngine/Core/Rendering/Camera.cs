@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Camera (Unity engine): projection and screen/viewport/world conversions computed from the transform; renders nothing.
+// Stand-in for UnityEngine.Camera (Unity engine): projection and screen/viewport/world conversions computed from the transform; into a
+// target texture it draws only the meshes whose shader has a stand-in program (ShaderPrograms), when that texture is read back.
 using System.Linq;
 using UnityEngine.StandIn;
 
@@ -48,7 +49,56 @@ namespace UnityEngine
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
         public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
 
-        public void Render() { }
+        /// <summary>Marks the target texture as this camera's picture; it is drawn when read back (as a camera targeting it does each frame).</summary>
+        public void Render() { if (targetTexture != null) targetTexture.m_PendingCamera = this; }
+
+        /// <summary>
+        /// Draws into the target texture the visible meshes (active, on a layer of the culling mask) whose shader has a program, each
+        /// triangle rasterised with a depth test; with none in view the texture is left as it is.
+        /// </summary>
+        internal void Draw()
+        {
+            var target = targetTexture;
+            if (target == null || target.width <= 0 || target.height <= 0) return;
+            var drawn = Engine.FindObjects(typeof(MeshRenderer), false).Cast<MeshRenderer>()
+                .Where(r => r.enabled && (cullingMask & (1 << r.gameObject.layer)) != 0 && ShaderPrograms.Find(r.sharedMaterial) != null)
+                .Select(r => (renderer: r, mesh: r.GetComponent<MeshFilter>()?.sharedMesh)).Where(d => d.mesh != null).ToList();
+            if (drawn.Count == 0) return;
+            int w = target.width, h = target.height;
+            var depth = new float[w * h];
+            for (int i = 0; i < depth.Length; i++) { depth[i] = float.MaxValue; target.WriteTexel(i % w, i / w, backgroundColor); }
+            foreach (var (renderer, mesh) in drawn)
+            {
+                var program = ShaderPrograms.Find(renderer.sharedMaterial);
+                var toWorld = renderer.transform.localToWorldMatrix;
+                var world = mesh.vertices.Select(v => toWorld.MultiplyPoint3x4(v)).ToArray();
+                var view = world.Select(v => { var p = WorldToViewportPoint(v); return new Vector3(p.x * w, p.y * h, p.z); }).ToArray();
+                var tris = mesh.triangles;
+                for (int t = 0; t + 2 < tris.Length; t += 3)
+                {
+                    Vector3 a = view[tris[t]], b = view[tris[t + 1]], c = view[tris[t + 2]];
+                    float area = (b.x - a.x) * (c.y - a.y) - (c.x - a.x) * (b.y - a.y);
+                    if (Mathf.Abs(area) < 1e-12f) continue;
+                    int x0 = Mathf.Max(0, Mathf.FloorToInt(Mathf.Min(a.x, Mathf.Min(b.x, c.x)))), x1 = Mathf.Min(w - 1, Mathf.CeilToInt(Mathf.Max(a.x, Mathf.Max(b.x, c.x))));
+                    int y0 = Mathf.Max(0, Mathf.FloorToInt(Mathf.Min(a.y, Mathf.Min(b.y, c.y)))), y1 = Mathf.Min(h - 1, Mathf.CeilToInt(Mathf.Max(a.y, Mathf.Max(b.y, c.y))));
+                    for (int y = y0; y <= y1; y++)
+                        for (int x = x0; x <= x1; x++)
+                        {
+                            float px = x + 0.5f, py = y + 0.5f;
+                            float u = ((b.x - px) * (c.y - py) - (c.x - px) * (b.y - py)) / area;
+                            float v = ((c.x - px) * (a.y - py) - (a.x - px) * (c.y - py)) / area;
+                            float s = 1f - u - v;
+                            if (u < 0 || v < 0 || s < 0) continue;
+                            float z = u * a.z + v * b.z + s * c.z;
+                            if (z < nearClipPlane || z > farClipPlane || z >= depth[y * w + x]) continue;
+                            var colour = program(renderer.sharedMaterial, world[tris[t]] * u + world[tris[t + 1]] * v + world[tris[t + 2]] * s);
+                            if (colour == null) continue;
+                            depth[y * w + x] = z;
+                            target.WriteTexel(x, y, colour.Value);
+                        }
+                }
+            }
+        }
 
         // ---- conversions ----
         public Vector3 ScreenToViewportPoint(Vector3 p) { var r = pixelRect; return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z); }

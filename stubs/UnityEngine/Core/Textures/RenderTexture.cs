@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.RenderTexture (Unity engine): a render target that draws nothing but keeps a pixel buffer, so
-// Graphics.Blit can copy pixels into it and Texture2D.ReadPixels can read them back (blank otherwise).
+// Stand-in for UnityEngine.RenderTexture (Unity engine): a render target that keeps a pixel buffer, so Graphics.Blit can copy pixels
+// into it and Texture2D.ReadPixels can read them back (blank otherwise); a read back first lets the cameras drawing into it draw.
 using System;
+using System.Linq;
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -25,6 +26,17 @@ namespace UnityEngine
         public bool enableRandomWrite { get; set; }
         public bool useDynamicScale { get; set; }
         public Rendering.TextureDimension dimension { get; set; } = Rendering.TextureDimension.Tex2D;
+
+        internal Camera m_PendingCamera;
+
+        /// <summary>Before a read back: the cameras that draw into this texture (enabled ones and one asked to Render) draw their picture.</summary>
+        internal void DrawCameras()
+        {
+            var cameras = Engine.FindObjects(typeof(Camera), false).Cast<Camera>().Where(c => c.enabled && c.targetTexture == this).ToList();
+            if (m_PendingCamera != null && IsAlive(m_PendingCamera) && m_PendingCamera.targetTexture == this && !cameras.Contains(m_PendingCamera)) cameras.Add(m_PendingCamera);
+            m_PendingCamera = null;
+            foreach (var camera in cameras.OrderBy(c => c.depth)) camera.Draw();
+        }
 
         public bool Create() { m_Created = true; return true; }
         public void Release() { m_Created = false; m_Pixels = null; }

@@ -109,6 +109,7 @@ namespace UnityEngine
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
         {
             var src = RenderTexture.active;
+            src?.DrawCameras();
             int sx = (int)source.x, sy = (int)source.y, w = (int)source.width, h = (int)source.height;
             for (int j = 0; j < h; j++)
                 for (int i = 0; i < w; i++)
