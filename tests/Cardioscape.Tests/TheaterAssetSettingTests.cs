@@ -29,6 +29,22 @@ namespace Cardioscape.Tests
             ((SurfaceAssetViewModel)surface.GetViewModel()).MeshRenderers[part].material;
 
         [Fact]
+        public void ASurfaceSetInTheGalleryToUseTheLineRendererOpensAsAPolylineOfItsVerticesInTheChosenColour()
+        {
+            var kit = new TheaterKit(app).Project("polyline@heart.example", "Polyline", "surface").LogIn();
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("project-name") != null));
+            app.Do("click project-name", "click project-asset-collapse", "toggle asset-setting__use-line-renderer");
+            kit.OpenTheater();
+
+            var line = ((SurfaceAssetViewModel)kit.Asset("surface").GetViewModel()).GameObject.GetComponentInChildren<Shapes.Polyline>();
+            Assert.Equal(new Vector3(0.5f, 0.5f, 0.5f), line.points[6].point);
+            Assert.Equal(8, line.points.Count);
+            kit.ClickAssetTab(kit.Asset("surface"));
+            app.Find<ColorField>("surface-asset-setting__color-field").value = new Color(1f, 0f, 0f, 0.5f);
+            Assert.Equal(new Color(1f, 0f, 0f, 0.5f), line.Color);
+        }
+
+        [Fact]
         public void SurfaceAppearanceIsAppliedSavedAndLoadedAgain()
         {
             var kit = new TheaterKit(app).Project("appearance@heart.example", "Appearance", "surface", "parts").LogIn().OpenTheater();
