@@ -19,6 +19,7 @@ namespace Dravinor.StandIn.Player
         private const double FRAME_SECONDS = 1.0 / 60.0;
         private int printedLogLines;
         private int printedUrls;
+        private int heldButton = -1;
 
         /// <summary>
         /// True paces frames at about 60 a second of real time; false runs them as fast as the
@@ -86,6 +87,22 @@ namespace Dravinor.StandIn.Player
                     case "select": UiDriver.Select(Element(Arg(1)), Rest(2)); break;
                     case "toggle": UiDriver.Toggle(Element(Arg(1))); break;
                     case "slide": UiDriver.Slide(Element(Arg(1)), float.Parse(Arg(2), CultureInfo.InvariantCulture)); break;
+                    case "press":
+                        // The mouse goes to the point a frame before the button goes down, so the move is not taken for a drag.
+                        var pressed = Pointer(Element(Arg(1)), Arg(2), Arg(3));
+                        Frame();
+                        heldButton = words.Count > 4 ? int.Parse(words[4]) : 0;
+                        InputState.PressMouse(heldButton);
+                        UiDriver.Press(Element(Arg(1)), pressed, heldButton, words.Count > 5 ? int.Parse(words[5]) : 1);
+                        break;
+                    case "move": UiDriver.Move(Element(Arg(1)), Pointer(Element(Arg(1)), Arg(2), Arg(3)), heldButton); break;
+                    case "release": InputState.ReleaseMouse(heldButton);
+                        UiDriver.Release(Element(Arg(1)), Pointer(Element(Arg(1)), Arg(2), Arg(3)), heldButton); heldButton = -1; break;
+                    case "scroll":
+                        float delta = float.Parse(Arg(2), CultureInfo.InvariantCulture);
+                        UiDriver.Scroll(Element(Arg(1)), Pointer(Element(Arg(1)), "0.5", "0.5"), delta);
+                        InputState.ScrollDelta = new Vector2(0, delta);
+                        break;
                     case "pick": return SimpleFileBrowser.StandIn.FileBrowserDriver.Pick(words.Skip(1).ToArray()) ?? PickDone();
                     case "cancel": SimpleFileBrowser.StandIn.FileBrowserDriver.Cancel(); break;
                     case "wait": Wait(double.Parse(Arg(1), CultureInfo.InvariantCulture)); return string.Empty;
@@ -112,7 +129,23 @@ namespace Dravinor.StandIn.Player
 
         private static VisualElement Element(string name)
         {
-            return UiDriver.Find(name) ?? throw new InvalidOperationException($"no visible, enabled element named '{name}'");
+            // NAME#N: the Nth shown element of that name (e.g. the second pane).
+            int mark = name.LastIndexOf('#');
+            var found = mark > 0 && int.TryParse(name.Substring(mark + 1), out int n) && n > 0
+                ? UiDriver.FindAll(name.Substring(0, mark)).ElementAtOrDefault(n - 1) : UiDriver.Find(name);
+            return found ?? throw new InvalidOperationException($"no visible, enabled element named '{name}'");
+        }
+
+        /// <summary>
+        /// The point X Y inside the element (fractions of its box from its top left corner), where the mouse is put: the
+        /// screen's y runs up, so the mouse axes follow its moves.
+        /// </summary>
+        private static Vector2 Pointer(VisualElement element, string x, string y)
+        {
+            var box = element.worldBound;
+            var at = new Vector2(box.x + float.Parse(x, CultureInfo.InvariantCulture) * box.width, box.y + float.Parse(y, CultureInfo.InvariantCulture) * box.height);
+            InputState.MousePosition = new Vector3(at.x, Screen.height - at.y, 0f);
+            return at;
         }
 
         private string NewLog()

@@ -230,71 +230,64 @@ namespace Cardioscape.Tests
         public static SplitscreenComponentController Pane(AssetModel asset) =>
             UnityEngine.Object.FindObjectsOfType<SplitscreenComponentController>().Single(pane => pane.SplitscreenViewModel.FindFirstAssetViewModel()?.Id == asset.Id);
 
-        /// <summary>A left click in the pane's picture, as on the screen.</summary>
-        public void ClickPane(AssetModel asset)
-        {
-            UiDriver.Click(Pane(asset).View.RootVisualElement.Q<Dravinor.UIComponent.AspectRatioPanel>());
-            App.Player.Frame();
-        }
+        /// <summary>A left click at the centre of the pane's picture, with the player's mouse.</summary>
+        public void ClickPane(AssetModel asset) => ClickPaneAt(asset, Picture(asset).worldBound.center);
 
         /// <summary>
-        /// Presses a mouse button in the pane's picture, moves the mouse by the given axis amounts for a few frames
-        /// (what the pane camera's CameraMovement reads), and releases it over the theater.
+        /// With the player's mouse: presses a button at the centre of the pane's picture, moves by the given mouse axis
+        /// amounts (10 pixels an axis unit) for a few frames, and releases it there.
         /// </summary>
         public void DragInPane(AssetModel asset, int button, float axisX, float axisY, int frames = 5)
         {
-            var panel = Pane(asset).View.RootVisualElement.Q<Dravinor.UIComponent.AspectRatioPanel>();
-            var centre = panel.worldBound.center;
-            using (var down = MouseDownEvent.GetPooled(centre, button, 1)) { down.target = panel; panel.SendEvent(down); }
-            InputState.PressMouse(button);
-            var position = centre;
+            var position = Picture(asset).worldBound.center;
+            App.Do($"press {InPane(asset, position)} {button}");
             for (int i = 0; i < frames; i++)
             {
-                InputState.SetAxis("Mouse X", axisX);
-                InputState.SetAxis("Mouse Y", axisY);
                 position += new Vector2(axisX * 10f, -axisY * 10f);
-                using (var move = MouseMoveEvent.GetPooled(position, button, 0)) { move.target = panel; panel.SendEvent(move); }
-                App.Player.Frame();
+                App.Do($"move {InPane(asset, position)}");
             }
-            InputState.ReleaseMouse(button);
-            using (var up = MouseUpEvent.GetPooled(position, button, 1)) { up.target = panel; panel.SendEvent(up); }
-            App.Player.Frame();
+            App.Do($"release {InPane(asset, position)}");
+        }
+
+        private static VisualElement Picture(AssetModel asset) => Pane(asset).View.RootVisualElement.Q<Dravinor.UIComponent.AspectRatioPanel>();
+
+        /// <summary>The player's name of the asset's pane picture (.aspect-ratio-panel#N) and where a point of the panel lies in it, as fractions of its box.</summary>
+        private static string InPane(AssetModel asset, Vector2 point)
+        {
+            var picture = Picture(asset);
+            var box = picture.worldBound;
+            int index = UiDriver.FindAll(".aspect-ratio-panel").ToList().IndexOf(picture) + 1;
+            return FormattableString.Invariant($".aspect-ratio-panel#{index} {(point.x - box.x) / box.width} {(point.y - box.y) / box.height}");
         }
 
         /// <summary>Where a point of the scene shows in the asset's pane picture (panel coordinates), through the pane's camera.</summary>
         public static Vector2 PanePoint(AssetModel asset, Vector3 world)
         {
-            var pane = Pane(asset);
-            var picture = pane.View.RootVisualElement.Q<Dravinor.UIComponent.AspectRatioPanel>().contentContainer;
-            var viewport = pane.SplitscreenViewModel.ViewCameraComponent.WorldToViewportPoint(world);
+            var picture = Picture(asset).contentContainer;
+            var viewport = Pane(asset).SplitscreenViewModel.ViewCameraComponent.WorldToViewportPoint(world);
             var rect = picture.contentRect;
             return picture.LocalToWorld(new Vector2(rect.x + viewport.x * rect.width, rect.y + (1f - viewport.y) * rect.height));
         }
 
         /// <summary>A left click at a point of the pane's picture.</summary>
-        public static void ClickPaneAt(AssetModel asset, Vector2 point) =>
-            UiDriver.Click(Pane(asset).View.RootVisualElement.Q<Dravinor.UIComponent.AspectRatioPanel>(), point);
+        public void ClickPaneAt(AssetModel asset, Vector2 point) => App.Do($"press {InPane(asset, point)}", $"release {InPane(asset, point)}");
 
         /// <summary>The mouse, no button pressed, moved to a point of the pane's picture.</summary>
-        public void MoveInPane(AssetModel asset, Vector2 point)
-        {
-            var panel = Pane(asset).View.RootVisualElement.Q<Dravinor.UIComponent.AspectRatioPanel>();
-            using (var move = MouseMoveEvent.GetPooled(point, -1, 0)) { move.target = panel; panel.SendEvent(move); }
-            App.Player.Frame();
-        }
+        public void MoveInPane(AssetModel asset, Vector2 point) => App.Do($"move {InPane(asset, point)}");
 
         /// <summary>A double click in the pane's picture, the given distance from its centre (in panel units, y down).</summary>
         public void DoubleClickPane(AssetModel asset, float dx, float dy)
         {
-            var panel = Pane(asset).View.RootVisualElement.Q<Dravinor.UIComponent.AspectRatioPanel>();
-            var position = panel.worldBound.center + new Vector2(dx, dy);
-            for (int click = 1; click <= 2; click++)
-                using (var down = MouseDownEvent.GetPooled(position, 0, click)) { down.target = panel; panel.SendEvent(down); }
-            App.Player.Frame();
+            var at = InPane(asset, Picture(asset).worldBound.center + new Vector2(dx, dy));
+            App.Do($"press {at} 0 1", $"release {at}", $"press {at} 0 2", $"release {at}");
         }
 
         /// <summary>A right click at the pane's centre (a press and a release that does not move).</summary>
-        public void RightClickPane(AssetModel asset) => DragInPane(asset, 1, 0f, 0f, 1);
+        public void RightClickPane(AssetModel asset)
+        {
+            var at = InPane(asset, Picture(asset).worldBound.center);
+            App.Do($"press {at} 1", $"release {at}");
+        }
 
         /// <summary>Chooses the asset's tab in the sidebar (its header, as a click on it).</summary>
         public void ClickAssetTab(AssetModel asset)

@@ -95,15 +95,15 @@ namespace Cardioscape.Tests
             kit.MoveInPane(surface, TheaterKit.PanePoint(surface, new Vector3(3f, 3f, 0f)));
             Assert.Equal("LabelPinBackground", pin.GetComponent<MeshRenderer>().sharedMaterial.name);
 
-            TheaterKit.ClickPaneAt(surface, point);
+            kit.ClickPaneAt(surface, point);
             Assert.False(text.activeSelf);
             app.Player.Wait(0.5);
 
             // Two quick clicks: the first shows the text again, the second puts the cursor in the label's name field.
             var nameField = UiDriver.Find("label__name-textfield");
             Assert.False(nameField.Contains(nameField.panel.focusController.focusedElement as VisualElement), "the name field has the focus already");
-            TheaterKit.ClickPaneAt(surface, point);
-            TheaterKit.ClickPaneAt(surface, point);
+            kit.ClickPaneAt(surface, point);
+            kit.ClickPaneAt(surface, point);
             app.Player.Frame();
             Assert.True(text.activeSelf);
             Assert.True(nameField.Contains(nameField.panel.focusController.focusedElement as VisualElement), "the name field has no focus");

@@ -37,6 +37,14 @@ namespace Cardioscape.Tests
             Assert.Equal(new TransformData(pane.CameraGameObject.transform), pane.EditedSplitscreen.CameraEye);
             Assert.True(pane.IsEdited);
             Assert.True(kit.ViewModel.ActiveProjectSettingViewModel.IsEdited);
+
+            // A middle-button drag pans and the wheel zooms; the view keeps each pose.
+            kit.DragInPane(kit.Asset("surface"), 2, 5f, 0f);
+            Assert.NotEqual(after, pane.CameraGameObject.transform.position);
+            var panned = pane.CameraGameObject.transform.position;
+            app.Do("scroll .aspect-ratio-panel#1 1");
+            Assert.NotEqual(panned, pane.CameraGameObject.transform.position);
+            Assert.Equal(new TransformData(pane.CameraGameObject.transform), pane.EditedSplitscreen.CameraEye);
         }
 
         [Fact]

@@ -17,26 +17,21 @@ namespace UnityEngine.UIElements.StandIn
         static IEnumerable<VisualElement> Tops => Panel.all.SelectMany(p => p.visualTree.childrenInternal.ToArray()).ToList();
 
         /// <summary>The first element with this name that is shown (see IsShown) and enabled in the hierarchy; null if none.</summary>
-        public static VisualElement Find(string name)
+        public static VisualElement Find(string name) => FindAll(name).FirstOrDefault();
+
+        /// <summary>Every element with this name (or, for ".CLASS", with that USS class) that is shown and enabled, in tree order.</summary>
+        public static IEnumerable<VisualElement> FindAll(string name)
         {
-            foreach (var top in Tops)
-            {
-                var hit = FindIn(top, name);
-                if (hit != null) return hit;
-            }
-            return null;
+            var found = new List<VisualElement>();
+            foreach (var top in Tops) FindIn(top, name, found);
+            return found;
         }
 
-        static VisualElement FindIn(VisualElement ve, string name)
+        static void FindIn(VisualElement ve, string name, List<VisualElement> found)
         {
-            if (!LayoutCalculator.IsDisplayed(ve) || ve.resolvedStyle.visibility == Visibility.Hidden) return null;
-            if (ve.name == name && ve.enabledInHierarchy) return ve;
-            foreach (var c in ve.childrenInternal.ToArray())
-            {
-                var hit = FindIn(c, name);
-                if (hit != null) return hit;
-            }
-            return null;
+            if (!LayoutCalculator.IsDisplayed(ve) || ve.resolvedStyle.visibility == Visibility.Hidden) return;
+            if ((name.StartsWith('.') ? ve.ClassListContains(name.Substring(1)) : ve.name == name) && ve.enabledInHierarchy) found.Add(ve);
+            foreach (var c in ve.childrenInternal.ToArray()) FindIn(c, name, found);
         }
 
         /// <summary>True when the element is attached to a panel and neither it nor an ancestor has display None or visibility Hidden.</summary>
@@ -70,6 +65,21 @@ namespace UnityEngine.UIElements.StandIn
             else if (!target.HasClickable && target is not Focusable { focusable: true } && PickWithin(target, pos) is VisualElement inner
                      && HasClickableBelow(inner, target)) target = inner;
 
+            PressFocus(target);
+            Send(target, PointerDownEvent.GetPooled(pos, 0, 1));
+            Send(target, MouseDownEvent.GetPooled(pos, 0, 1));
+            var upTarget = MouseCaptureController.capturedElement as VisualElement ?? target;
+            Send(upTarget, PointerUpEvent.GetPooled(pos, 0, 1));
+            upTarget = MouseCaptureController.capturedElement as VisualElement ?? target;
+            Send(upTarget, MouseUpEvent.GetPooled(pos, 0, 1));
+            if (target.panel != null) Send(target, ClickEvent.GetPooled(pos, 0, 1));
+        }
+
+        static VisualElement s_Pressed;
+
+        // A press closes an open dropdown menu it is not on, and moves the focus to the nearest focusable element (or away).
+        static void PressFocus(VisualElement target)
+        {
             var menu = DropdownField.openMenu;
             if (menu != null && target != menu && !menu.Contains(target)) DropdownField.CloseOpenMenu();
 
@@ -79,14 +89,67 @@ namespace UnityEngine.UIElements.StandIn
                 if (f.canGrabFocus) { focusTarget = f; break; }
             if (focusTarget != null) focusTarget.Focus();
             else (fc.focusedElement as Focusable)?.Blur();
+        }
 
-            Send(target, PointerDownEvent.GetPooled(pos, 0, 1));
-            Send(target, MouseDownEvent.GetPooled(pos, 0, 1));
-            var upTarget = MouseCaptureController.capturedElement as VisualElement ?? target;
-            Send(upTarget, PointerUpEvent.GetPooled(pos, 0, 1));
-            upTarget = MouseCaptureController.capturedElement as VisualElement ?? target;
-            Send(upTarget, MouseUpEvent.GetPooled(pos, 0, 1));
-            if (target.panel != null) Send(target, ClickEvent.GetPooled(pos, 0, 1));
+        // The element under the mouse and its ancestors.
+        static readonly List<VisualElement> s_Hovered = new List<VisualElement>();
+
+        // The mouse is over this element now: MouseLeave and PointerLeave to the elements it left, PointerEnter and MouseEnter to those it entered.
+        static void Hover(VisualElement over, Vector2 at)
+        {
+            var now = new List<VisualElement>();
+            for (var v = over; v != null; v = v.hierarchy.parent) now.Add(v);
+            foreach (var left in s_Hovered.Where(v => !now.Contains(v) && v.panel != null).ToList())
+            {
+                Send(left, MouseLeaveEvent.GetPooled(at, -1, 0));
+                Send(left, PointerLeaveEvent.GetPooled(at, -1, 0));
+            }
+            foreach (var entered in Enumerable.Reverse(now).Where(v => !s_Hovered.Contains(v)).ToList())
+            {
+                Send(entered, PointerEnterEvent.GetPooled(at, -1, 0));
+                Send(entered, MouseEnterEvent.GetPooled(at, -1, 0));
+            }
+            s_Hovered.Clear();
+            s_Hovered.AddRange(now);
+        }
+
+        /// <summary>The wheel turned with the mouse at a point inside e: the mouse goes there, then a WheelEvent at the topmost element there.</summary>
+        public static void Scroll(VisualElement e, Vector2 at, float delta)
+        {
+            var over = PickWithin(e, at) ?? e;
+            Hover(over, at);
+            Send(over, WheelEvent.GetPooled(new Vector3(0, delta, 0), at));
+        }
+
+        /// <summary>A mouse button pressed at a point inside e: the focus moves as on a click, then PointerDown and MouseDown (with the click count) at the topmost element there.</summary>
+        public static void Press(VisualElement e, Vector2 at, int button, int clicks)
+        {
+            s_Pressed = PickWithin(e, at) ?? e;
+            Hover(s_Pressed, at);
+            PressFocus(s_Pressed);
+            Send(s_Pressed, PointerDownEvent.GetPooled(at, button, clicks));
+            Send(s_Pressed, MouseDownEvent.GetPooled(at, button, clicks));
+        }
+
+        /// <summary>The mouse moved to a point inside e (with the held button, or -1): leave and enter events, then PointerMove and MouseMove at the mouse-capturing element or the topmost one there.</summary>
+        public static void Move(VisualElement e, Vector2 at, int button)
+        {
+            Hover(PickWithin(e, at) ?? e, at);
+            var over = MouseCaptureController.capturedElement as VisualElement ?? PickWithin(e, at) ?? e;
+            Send(over, PointerMoveEvent.GetPooled(at, button, 0));
+            Send(over, MouseMoveEvent.GetPooled(at, button, 0));
+        }
+
+        /// <summary>The button released at a point inside e: PointerUp and MouseUp, then ClickEvent when it is over the element it was pressed on.</summary>
+        public static void Release(VisualElement e, Vector2 at, int button)
+        {
+            var over = PickWithin(e, at) ?? e;
+            var up = MouseCaptureController.capturedElement as VisualElement ?? over;
+            Send(up, PointerUpEvent.GetPooled(at, button, 1));
+            up = MouseCaptureController.capturedElement as VisualElement ?? over;
+            Send(up, MouseUpEvent.GetPooled(at, button, 1));
+            if (over == s_Pressed && over.panel != null) Send(over, ClickEvent.GetPooled(at, button, 1));
+            s_Pressed = null;
         }
 
         /// <summary>
