@@ -89,18 +89,20 @@ namespace Dravinor.StandIn.Player
                     case "slide": UiDriver.Slide(Element(Arg(1)), float.Parse(Arg(2), CultureInfo.InvariantCulture)); break;
                     case "press":
                         // The mouse goes to the point a frame before the button goes down, so the move is not taken for a drag.
-                        var pressed = Pointer(Element(Arg(1)), Arg(2), Arg(3));
+                        var pressedOn = Element(Arg(1));
+                        var pressed = Pointer(pressedOn, Arg(2), Arg(3));
                         Frame();
                         heldButton = words.Count > 4 ? int.Parse(words[4]) : 0;
                         InputState.PressMouse(heldButton);
-                        UiDriver.Press(Element(Arg(1)), pressed, heldButton, words.Count > 5 ? int.Parse(words[5]) : 1);
+                        UiDriver.Press(pressedOn, pressed, heldButton, words.Count > 5 ? int.Parse(words[5]) : 1);
                         break;
-                    case "move": UiDriver.Move(Element(Arg(1)), Pointer(Element(Arg(1)), Arg(2), Arg(3)), heldButton); break;
-                    case "release": InputState.ReleaseMouse(heldButton);
-                        UiDriver.Release(Element(Arg(1)), Pointer(Element(Arg(1)), Arg(2), Arg(3)), heldButton); heldButton = -1; break;
+                    case "move": var movedOn = Element(Arg(1)); UiDriver.Move(movedOn, Pointer(movedOn, Arg(2), Arg(3)), heldButton); break;
+                    case "release": var releasedOn = Element(Arg(1)); InputState.ReleaseMouse(heldButton);
+                        UiDriver.Release(releasedOn, Pointer(releasedOn, Arg(2), Arg(3)), heldButton); heldButton = -1; break;
                     case "scroll":
+                        var scrolledOn = Element(Arg(1));
                         float delta = float.Parse(Arg(2), CultureInfo.InvariantCulture);
-                        UiDriver.Scroll(Element(Arg(1)), Pointer(Element(Arg(1)), "0.5", "0.5"), delta);
+                        UiDriver.Scroll(scrolledOn, Pointer(scrolledOn, "0.5", "0.5"), delta);
                         InputState.ScrollDelta = new Vector2(0, delta);
                         break;
                     case "pick": return SimpleFileBrowser.StandIn.FileBrowserDriver.Pick(words.Skip(1).ToArray()) ?? PickDone();

@@ -49,7 +49,6 @@ namespace Dravinor.StandIn.Player
 
         public static void Build()
         {
-
             new GameObject("UiManager").AddComponent<UiManager>();
             new GameObject("AudioSourceSingleton").AddComponent<AudioSourceSingleton>();
 

@@ -269,8 +269,12 @@ namespace Cardioscape.Tests
             return picture.LocalToWorld(new Vector2(rect.x + viewport.x * rect.width, rect.y + (1f - viewport.y) * rect.height));
         }
 
-        /// <summary>A left click at a point of the pane's picture.</summary>
-        public void ClickPaneAt(AssetModel asset, Vector2 point) => App.Do($"press {InPane(asset, point)}", $"release {InPane(asset, point)}");
+        /// <summary>A click (left, or the given button) at a point of the pane's picture.</summary>
+        public void ClickPaneAt(AssetModel asset, Vector2 point, int button = 0)
+        {
+            var at = InPane(asset, point);
+            App.Do($"press {at} {button}", $"release {at}");
+        }
 
         /// <summary>The mouse, no button pressed, moved to a point of the pane's picture.</summary>
         public void MoveInPane(AssetModel asset, Vector2 point) => App.Do($"move {InPane(asset, point)}");
@@ -283,11 +287,7 @@ namespace Cardioscape.Tests
         }
 
         /// <summary>A right click at the pane's centre (a press and a release that does not move).</summary>
-        public void RightClickPane(AssetModel asset)
-        {
-            var at = InPane(asset, Picture(asset).worldBound.center);
-            App.Do($"press {at} 1", $"release {at}");
-        }
+        public void RightClickPane(AssetModel asset) => ClickPaneAt(asset, Picture(asset).worldBound.center, 1);
 
         /// <summary>Chooses the asset's tab in the sidebar (its header, as a click on it).</summary>
         public void ClickAssetTab(AssetModel asset)

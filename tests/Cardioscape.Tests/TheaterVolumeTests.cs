@@ -41,12 +41,11 @@ namespace Cardioscape.Tests
             return overlay.LocalToWorld(new Vector2((width - imageWidth) / 2 + viewport.x * imageWidth, (height - imageHeight) / 2 + (1 - viewport.y) * imageHeight));
         }
 
-        /// <summary>A right-button press, move and release on the element.</summary>
-        private static void RightDrag(VisualElement target, Vector2 from, Vector2 to)
+        /// <summary>The player's name of the full-pane overlay and where a panel point lies in it, as fractions of its box.</summary>
+        private static string OnOverlay(VisualElement overlay, Vector2 point)
         {
-            using (var down = MouseDownEvent.GetPooled(from, 1, 1)) { down.target = target; target.SendEvent(down); }
-            using (var move = MouseMoveEvent.GetPooled(to, 1, 0)) { move.target = target; target.SendEvent(move); }
-            using (var up = MouseUpEvent.GetPooled(to, 1, 1)) { up.target = target; target.SendEvent(up); }
+            var box = overlay.worldBound;
+            return System.FormattableString.Invariant($"{overlay.name} {(point.x - box.x) / box.width} {(point.y - box.y) / box.height}");
         }
 
         [Fact]
@@ -156,8 +155,8 @@ namespace Cardioscape.Tests
             // A right drag across the middle half of the slice: 16 of its 32 voxels of 2 mm.
             var overlay = app.Find<VisualElement>("fullscreen-drawing-overlay");
             var plane = viewModel.xyPlane.transform;
-            RightDrag(overlay, OnSlice(overlay, viewModel.xyCamera, plane.TransformPoint(new Vector3(-2.5f, 0f, 0f))),
-                OnSlice(overlay, viewModel.xyCamera, plane.TransformPoint(new Vector3(2.5f, 0f, 0f))));
+            var end = OnOverlay(overlay, OnSlice(overlay, viewModel.xyCamera, plane.TransformPoint(new Vector3(2.5f, 0f, 0f))));
+            app.Do($"press {OnOverlay(overlay, OnSlice(overlay, viewModel.xyCamera, plane.TransformPoint(new Vector3(-2.5f, 0f, 0f))))} 1", $"move {end}", $"release {end}");
             Assert.Equal("L: 32.00 mm", app.Find<Label>("line-length-label").text);
 
             app.Do("click add-lines-button");
@@ -226,8 +225,8 @@ namespace Cardioscape.Tests
             Graphics.Blit(picture, texture);
 
             var overlay = app.Find<VisualElement>("fullscreen-drawing-overlay");
-            var seed = OnSlice(overlay, viewModel.xyCamera, viewModel.xyPlane.transform.position);
-            using (var down = MouseDownEvent.GetPooled(seed, 1, 1)) { down.target = overlay; overlay.SendEvent(down); }
+            var seed = OnOverlay(overlay, OnSlice(overlay, viewModel.xyCamera, viewModel.xyPlane.transform.position));
+            app.Do($"press {seed} 1", $"release {seed}");
             string circumference = app.Find<Label>("region-circumference-label").text, area = app.Find<Label>("region-area-label").text;
             float side = Mathf.Sqrt(float.Parse(area.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture));
             Assert.InRange(side, 31f, 33f);

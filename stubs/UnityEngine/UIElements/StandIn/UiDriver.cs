@@ -44,11 +44,11 @@ namespace UnityEngine.UIElements.StandIn
         }
 
         /// <summary>
-        /// A left click at the element's centre (or at the given panel point): focus moves to the nearest focusable element (or away), then PointerDown, MouseDown,
+        /// A left click at the element's centre: focus moves to the nearest focusable element (or away), then PointerDown, MouseDown,
         /// PointerUp, MouseUp (to the mouse-capturing element if any) and ClickEvent. Buttons fire through their Clickable,
         /// toggles flip, ToggleButtonGroup buttons toggle their bit, a Tab's header selects it.
         /// </summary>
-        public static void Click(VisualElement e, Vector2? at = null)
+        public static void Click(VisualElement e)
         {
             if (e == null) throw new ArgumentNullException(nameof(e));
             if (e is Tab tab && tab.tabHeader.panel != null) e = tab.tabHeader;
@@ -57,7 +57,7 @@ namespace UnityEngine.UIElements.StandIn
             if (target == null || target.panel == null) target = e;
             if (target.panel == null) throw new InvalidOperationException($"{Describe(e)} is not attached to a panel");
             var r = target.worldBound;
-            var pos = at ?? new Vector2(r.x + r.width / 2, r.y + r.height / 2);
+            var pos = new Vector2(r.x + r.width / 2, r.y + r.height / 2);
             // An element that does not react to clicks itself (e.g. a wrapper around a Button) is clicked where it is drawn:
             // the event goes to the topmost pickable element at its centre, and bubbles back up through it.
             if (!ReactsToClicks(target)) target = PickWithin(target, pos) ?? target;
@@ -134,8 +134,9 @@ namespace UnityEngine.UIElements.StandIn
         /// <summary>The mouse moved to a point inside e (with the held button, or -1): leave and enter events, then PointerMove and MouseMove at the mouse-capturing element or the topmost one there.</summary>
         public static void Move(VisualElement e, Vector2 at, int button)
         {
-            Hover(PickWithin(e, at) ?? e, at);
-            var over = MouseCaptureController.capturedElement as VisualElement ?? PickWithin(e, at) ?? e;
+            var under = PickWithin(e, at) ?? e;
+            Hover(under, at);
+            var over = MouseCaptureController.capturedElement as VisualElement ?? under;
             Send(over, PointerMoveEvent.GetPooled(at, button, 0));
             Send(over, MouseMoveEvent.GetPooled(at, button, 0));
         }
