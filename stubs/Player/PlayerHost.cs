@@ -91,14 +91,16 @@ namespace Dravinor.StandIn.Player
                         // The mouse goes to the point a frame before the button goes down, so the move is not taken for a drag.
                         var pressedOn = Element(Arg(1));
                         var pressed = Pointer(pressedOn, Arg(2), Arg(3));
+                        UiDriver.Reach(pressedOn, pressed);
                         Frame();
                         heldButton = words.Count > 4 ? int.Parse(words[4]) : 0;
                         InputState.PressMouse(heldButton);
                         UiDriver.Press(pressedOn, pressed, heldButton, words.Count > 5 ? int.Parse(words[5]) : 1);
                         break;
                     case "move": var movedOn = Element(Arg(1)); UiDriver.Move(movedOn, Pointer(movedOn, Arg(2), Arg(3)), heldButton); break;
-                    case "release": var releasedOn = Element(Arg(1)); InputState.ReleaseMouse(heldButton);
-                        UiDriver.Release(releasedOn, Pointer(releasedOn, Arg(2), Arg(3)), heldButton); heldButton = -1; break;
+                    case "release": var releasedOn = Element(Arg(1)); var released = Pointer(releasedOn, Arg(2), Arg(3));
+                        UiDriver.Reach(releasedOn, released); InputState.ReleaseMouse(heldButton);
+                        UiDriver.Release(releasedOn, released, heldButton); heldButton = -1; break;
                     case "scroll":
                         var scrolledOn = Element(Arg(1));
                         float delta = float.Parse(Arg(2), CultureInfo.InvariantCulture);

@@ -70,6 +70,15 @@ namespace Cardioscape.Tests
         }
 
         /// <summary>
+        /// Waits for the licence panel in the gallery and agrees to it there, as a user does.
+        /// </summary>
+        public void AgreeToLicence()
+        {
+            Assert.True(Player.WaitUntil(() => UiDriver.Find("license-agreement-toggle") != null), "the licence did not show");
+            Do("toggle license-agreement-toggle", "click YesButton");
+        }
+
+        /// <summary>
         /// Calls the server stand-in directly (setup and checks), as the given account when a token
         /// is given; returns the reply's JSON object.
         /// </summary>

@@ -597,8 +597,7 @@ namespace Cardioscape.Tests
             app.Start();
             app.Do($"type login-email-input {Email}", "type login-password-input secret-pass-1", "click login-button");
             Assert.True(app.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorGallery"), "the gallery did not open");
-            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("license-agreement-toggle") != null), "the licence did not show");
-            app.Do("toggle license-agreement-toggle", "click YesButton");
+            app.AgreeToLicence();
             Assert.True(app.Player.WaitUntil(() => Dravinor.AppSession.CurrentWorkspace?.IsLoaded == true && VisibleCards().Count() == cards), "the cards did not show");
         }
 

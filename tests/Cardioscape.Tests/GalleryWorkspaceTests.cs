@@ -351,9 +351,13 @@ namespace Cardioscape.Tests
             SignUp("ws.licence.user@heart.example");
             LogIn("ws.licence.user@heart.example");
             Assert.Null(UiDriver.Find("YesButton"));
+            // The dialog's background covers the gallery: a click there reaches nothing.
+            Assert.StartsWith("error", app.Player.Execute("click workspace-info-item"));
+            Assert.Null(UiDriver.Find("workspace-info-panel-close"));
 
             app.Do("toggle license-agreement-toggle", "click YesButton");
             Assert.Null(UiDriver.Find("LicensePanel"));
+            OpenWorkspaceInfo();
 
             LogIn("ws.licence.user@heart.example", clearPrefs: false);
             Assert.True(WorkspaceLoaded());

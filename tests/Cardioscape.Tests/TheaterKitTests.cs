@@ -181,12 +181,13 @@ namespace Cardioscape.Tests
 
         public void Upload(string fileId, byte[] bytes) => App.UploadFile(fileId, bytes, Token);
 
-        /// <summary>Logs in through the login screen and waits for the gallery and its project list.</summary>
+        /// <summary>Logs in through the login screen, agrees to the licence and waits for the gallery and its project list.</summary>
         public TheaterKit LogIn()
         {
             App.Start();
             App.Do($"type login-email-input {Email}", "type login-password-input secret-pass-1", "click login-button");
             Assert.True(App.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorGallery"), "the gallery did not open");
+            App.AgreeToLicence();
             Assert.True(App.Player.WaitUntil(() => AppSession.CurrentWorkspace?.ProjectList.GetItemById(ProjectId) != null), "the project did not load");
             return this;
         }
@@ -302,6 +303,8 @@ namespace Cardioscape.Tests
 
         public static string Log() => string.Join("\n", EngineLoop.Log.Where(l => !l.StartsWith("[Info]")).TakeLast(60));
 
-        public static IEnumerable<string> Errors() => EngineLoop.Log.Where(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]"));
+        /// <summary>The log's errors and exceptions, less the failed send of the licence agreement's mail (the tests' mail host has no server).</summary>
+        public static IEnumerable<string> Errors() =>
+            EngineLoop.Log.Where(l => (l.StartsWith("[Exception]") || l.StartsWith("[Error]")) && !l.StartsWith("[Error] Failed to send email"));
     }
 }

@@ -107,6 +107,8 @@ namespace Cardioscape.Tests
             var image = (MultimediaAssetViewModel)kit.Asset("image").GetViewModel();
             var videoPane = TheaterKit.Pane(kit.Asset("video")).View.RootVisualElement;
 
+            // The controls show while the mouse is over the pane.
+            kit.MoveInPane(kit.Asset("video"), videoPane.worldBound.center);
             UiDriver.Click(videoPane.Q<Button>("Button_Play"));
             app.Player.Wait(0.5);
             Assert.True(video.VideoPlayer.isPlaying);

@@ -34,6 +34,9 @@ namespace UnityEngine.UIElements
             visualInput.hierarchy.Add(m_TextElement);
             var arrow = new VisualElement { pickingMode = PickingMode.Ignore };
             arrow.AddToClassList(arrowUssClassName);
+            // The size Unity's default theme gives the arrow, so an empty field takes a line and can be clicked.
+            arrow.style.width = 14;
+            arrow.style.height = 14;
             visualInput.hierarchy.Add(arrow);
 
             RegisterCallback<PointerDownEvent>(e =>

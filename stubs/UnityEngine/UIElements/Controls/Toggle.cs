@@ -20,6 +20,9 @@ namespace UnityEngine.UIElements
             visualInput.AddToClassList(inputUssClassName);
             var checkmark = new VisualElement { name = "unity-checkmark", pickingMode = PickingMode.Ignore };
             checkmark.AddToClassList(checkmarkUssClassName);
+            // The size Unity's default theme gives the checkmark, so an empty toggle takes room and can be clicked.
+            checkmark.style.width = 16;
+            checkmark.style.height = 16;
             visualInput.hierarchy.Add(checkmark);
             textLabel.AddToClassList(textUssClassName);
         }

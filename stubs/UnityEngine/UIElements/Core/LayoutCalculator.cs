@@ -173,8 +173,9 @@ namespace UnityEngine.UIElements
             var parent = ve.hierarchy.parent;
             float? ph = parent == null ? ScreenHeight : DefiniteContentHeight(parent);
             float pw = parent == null ? ScreenWidth : ContentWidth(parent);
-            // An absolute element is placed after its parent is sized (as Yoga does), so top and bottom span the parent's own height.
-            if (!ph.HasValue && parent != null && IsAbsolute(ve) && IsSet(s.top) && IsSet(s.bottom)) ph = Math.Max(0, Height(parent) - PadV(parent, Width(parent)));
+            // An absolute element is placed after its parent is sized (as Yoga does), so top and bottom, or a percent height, span the parent's own height.
+            if (!ph.HasValue && parent != null && IsAbsolute(ve) && (IsSet(s.top) && IsSet(s.bottom) || IsSet(s.height) && s.height.value.unit == LengthUnit.Percent))
+                ph = Math.Max(0, Height(parent) - PadV(parent, Width(parent)));
             if (!IsDisplayed(ve)) h = 0;
             else if (IsSet(s.height))
             {

@@ -44,7 +44,25 @@ namespace UnityEngine.UIElements.StandIn
         }
 
         /// <summary>
-        /// A left click at the element's centre: focus moves to the nearest focusable element (or away), then PointerDown, MouseDown,
+        /// Unity's panel picking: a pointer event at a point goes to the topmost pickable element there (later siblings and later
+        /// documents on top; pickingMode Ignore, display None and visibility Hidden are passed over), or to the element that
+        /// captured the mouse. Throws, and nothing is sent, when that element is neither e, one inside it nor one of its ancestors:
+        /// another element (e.g. the shown background of a modal dialog) covers e at that point.
+        /// </summary>
+        public static void Reach(VisualElement e, Vector2 at)
+        {
+            if (MouseCaptureController.IsMouseCaptured()) return;
+            if (!IsShown(e)) throw new InvalidOperationException($"{Describe(e)} is not shown");
+            var top = e.panel?.Pick(at);
+            if (top != null && top != e && !e.Contains(top) && !top.Contains(e))
+                throw new InvalidOperationException($"{Describe(e)} is covered by {Describe(top)}");
+        }
+
+        // A command that a person does with a click on the element (type, select, toggle, slide): its centre must be reachable.
+        static void Reach(VisualElement e) => Reach(e, e.worldBound.center);
+
+        /// <summary>
+        /// A left click at the element's centre (see Reach): focus moves to the nearest focusable element (or away), then PointerDown, MouseDown,
         /// PointerUp, MouseUp (to the mouse-capturing element if any) and ClickEvent. Buttons fire through their Clickable,
         /// toggles flip, ToggleButtonGroup buttons toggle their bit, a Tab's header selects it.
         /// </summary>
@@ -58,6 +76,7 @@ namespace UnityEngine.UIElements.StandIn
             if (target.panel == null) throw new InvalidOperationException($"{Describe(e)} is not attached to a panel");
             var r = target.worldBound;
             var pos = new Vector2(r.x + r.width / 2, r.y + r.height / 2);
+            Reach(target, pos);
             // An element that does not react to clicks itself (e.g. a wrapper around a Button) is clicked where it is drawn:
             // the event goes to the topmost pickable element at its centre, and bubbles back up through it.
             if (!ReactsToClicks(target)) target = PickWithin(target, pos) ?? target;
@@ -116,6 +135,7 @@ namespace UnityEngine.UIElements.StandIn
         /// <summary>The wheel turned with the mouse at a point inside e: the mouse goes there, then a WheelEvent at the topmost element there.</summary>
         public static void Scroll(VisualElement e, Vector2 at, float delta)
         {
+            Reach(e, at);
             var over = PickWithin(e, at) ?? e;
             Hover(over, at);
             Send(over, WheelEvent.GetPooled(new Vector3(0, delta, 0), at));
@@ -124,6 +144,7 @@ namespace UnityEngine.UIElements.StandIn
         /// <summary>A mouse button pressed at a point inside e: the focus moves as on a click, then PointerDown and MouseDown (with the click count) at the topmost element there.</summary>
         public static void Press(VisualElement e, Vector2 at, int button, int clicks)
         {
+            Reach(e, at);
             s_Pressed = PickWithin(e, at) ?? e;
             Hover(s_Pressed, at);
             PressFocus(s_Pressed);
@@ -134,6 +155,7 @@ namespace UnityEngine.UIElements.StandIn
         /// <summary>The mouse moved to a point inside e (with the held button, or -1): leave and enter events, then PointerMove and MouseMove at the mouse-capturing element or the topmost one there.</summary>
         public static void Move(VisualElement e, Vector2 at, int button)
         {
+            Reach(e, at);
             var under = PickWithin(e, at) ?? e;
             Hover(under, at);
             var over = MouseCaptureController.capturedElement as VisualElement ?? under;
@@ -144,6 +166,7 @@ namespace UnityEngine.UIElements.StandIn
         /// <summary>The button released at a point inside e: PointerUp and MouseUp, then ClickEvent when it is over the element it was pressed on.</summary>
         public static void Release(VisualElement e, Vector2 at, int button)
         {
+            Reach(e, at);
             var over = PickWithin(e, at) ?? e;
             var up = MouseCaptureController.capturedElement as VisualElement ?? over;
             Send(up, PointerUpEvent.GetPooled(at, button, 1));
@@ -164,6 +187,8 @@ namespace UnityEngine.UIElements.StandIn
             if (from.panel == null || to.panel == null) throw new InvalidOperationException($"{Describe(from.panel == null ? from : to)} is not attached to a panel");
             Vector2 Centre(VisualElement ve) => new Vector2(ve.worldBound.x + ve.worldBound.width / 2, ve.worldBound.y + ve.worldBound.height / 2);
             Vector2 start = Centre(from), end = Centre(to);
+            Reach(from, start);
+            Reach(to, end);
             var down = PickWithin(from, start) ?? from;
             Send(down, PointerDownEvent.GetPooled(start, 0, 1));
             Send(down, MouseDownEvent.GetPooled(start, 0, 1));
@@ -218,6 +243,7 @@ namespace UnityEngine.UIElements.StandIn
         {
             if (e == null) throw new ArgumentNullException(nameof(e));
             text ??= string.Empty;
+            Reach(e);
             var tf = e as TextField ?? e.Q<TextField>();
             if (tf != null)
             {
@@ -303,6 +329,7 @@ namespace UnityEngine.UIElements.StandIn
         {
             if (e == null) throw new ArgumentNullException(nameof(e));
             DropdownField.CloseOpenMenu();
+            Reach(e);
             var dd = e as DropdownField ?? e.Q<DropdownField>();
             if (dd != null)
             {
@@ -377,6 +404,7 @@ namespace UnityEngine.UIElements.StandIn
         public static void Slide(VisualElement e, float value)
         {
             if (e == null) throw new ArgumentNullException(nameof(e));
+            Reach(e);
             var s = IsSlider(e) ? e : e.Query<VisualElement>().ToList().FirstOrDefault(IsSlider);
             switch (s)
             {
@@ -391,6 +419,7 @@ namespace UnityEngine.UIElements.StandIn
         public static void Toggle(VisualElement e)
         {
             if (e == null) throw new ArgumentNullException(nameof(e));
+            Reach(e);
             var b = FindBool(e) ?? throw new InvalidOperationException($"{Describe(e)} holds no toggle");
             b.value = !b.value;
         }
