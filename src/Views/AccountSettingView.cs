@@ -104,9 +104,8 @@ namespace Dravinor.Views
 
         private System.Collections.IEnumerator ShowLoadDialogCoroutine()
         {
-            // The filter is set each time: the asset dialogs leave their own filter behind.
-            SimpleFileBrowser.FileBrowser.SetFilters(false, new SimpleFileBrowser.FileBrowser.Filter("Images", ".jpg", ".jpeg", ".png"));
-            // Waits until the dialog closes, with single-file pick mode and no initial path.
+            // Waits until the dialog closes, with single-file pick mode and no initial path or
+            // filter.
             yield return SimpleFileBrowser.FileBrowser.WaitForLoadDialog(
                 SimpleFileBrowser.FileBrowser.PickMode.Files,
                 false, null, null, "Select JPG File", "Select");

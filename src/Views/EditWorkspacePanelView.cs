@@ -165,8 +165,6 @@ namespace Dravinor.Views
         
         private IEnumerator ShowLoadDialogCoroutine()
         {
-            // The filter is set each time: the asset dialogs leave their own filter behind.
-            FileBrowser.SetFilters(false, new FileBrowser.Filter("Images", ".jpg", ".jpeg", ".png"));
             // Show a load file dialog and wait for a response from user
             // Load file/folder: file, Initial path: default, Title: "Select JPG File", submit button text: "Select"
             yield return FileBrowser.WaitForLoadDialog(FileBrowser.PickMode.Files, false, null, null, "Select JPG File", "Select");

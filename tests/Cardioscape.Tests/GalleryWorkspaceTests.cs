@@ -175,8 +175,6 @@ namespace Cardioscape.Tests
             OpenGallery("ws.thumb.user@heart.example");
             OpenWorkspaceInfo();
             var image = ImageFile("workspace.png");
-            // The filter the last asset dialog (a video) left behind.
-            SimpleFileBrowser.FileBrowser.SetFilters(false, new SimpleFileBrowser.FileBrowser.Filter("Files", ".mp4", ".webm"));
 
             app.Do("click avatar-edit-icon");
             Assert.Equal("", app.Player.Execute($"pick \"{image}\""));
