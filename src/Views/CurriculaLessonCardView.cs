@@ -189,9 +189,6 @@ namespace Dravinor.Views
                 }
             }
 
-            // As in the curriculum's details, only the admin and owner roles may delete it.
-            deleteBtn.SetVisible(AppSession.CurrentWorkspace?.Role is "admin" or "owner");
-
             DisplayAssetTypeIcons(collection);
             DisplayAssetNames(collection);
         }

@@ -105,7 +105,6 @@ namespace Dravinor.Views
             addMemberButton         = RootVisualElement.Q<CustomButton>(WORKSPACE_ADD_USER);
             deletionSection         = RootVisualElement.Q<VisualElement>(WORKSPACE_DELETION_SECTION);
             deletionButton          = RootVisualElement.Q<CustomButton>(WORKSPACE_DELETE);
-            deletionButton.Enable   = false;
 
             leaveButton             = RootVisualElement.Q<CustomButton>(WORKSPACE_LEAVE);
             leaveButton.Enable      = false;
@@ -258,8 +257,6 @@ namespace Dravinor.Views
             if(workspace.ThumbnailFile != null)
                 workspaceThumbnail.style.backgroundImage = workspace.ThumbnailFile.Load<Texture2D>(AppResource.DefaultWorkspaceThumbnail);
             ShowEditIconThumbnail();
-            // Only the owner may delete a workspace.
-            deletionButton.Enable = workspace.Role == "owner";
         }
 
         string UppercaseFirstWord(string value)
@@ -395,8 +392,6 @@ namespace Dravinor.Views
         /// <returns>IEnumerator</returns>
         IEnumerator ShowLoadDialogCoroutine()
         {
-            // The filter is set each time: the asset dialogs leave their own filter behind.
-            FileBrowser.SetFilters(false, new FileBrowser.Filter("Images", ".jpg", ".jpeg", ".png"));
             // Show a load file dialog and wait for a response from user
             yield return FileBrowser.WaitForLoadDialog(FileBrowser.PickMode.Files, false, null, null, "Select JPG File", "Select" );
             
