@@ -15,7 +15,6 @@ namespace Dravinor.Controllers
     {
         SurfaceAssetViewModel surfaceAssetViewModel;
         AssetSettingViewModel activeAssetSettingViewModel;
-        bool hasOnAssetLoadedEventFired;
 
         protected override void Init()
         {
@@ -33,10 +32,10 @@ namespace Dravinor.Controllers
 
         protected override void UpdateOnChange()
         {
-            if (surfaceAssetViewModel.IsLoaded && !hasOnAssetLoadedEventFired)
+            if (surfaceAssetViewModel.IsLoaded)
             {
-                // Fires once, on the first update that finds the asset loaded.
-                hasOnAssetLoadedEventFired = true;
+                // Fires on every update while the asset is loaded, not only once, so handlers must
+                // tolerate repeats.
                 EvtOnAssetLoaded(surfaceAssetViewModel);
             }
             if (surfaceAssetViewModel.IsLoading)

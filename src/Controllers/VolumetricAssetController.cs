@@ -14,7 +14,6 @@ namespace Dravinor.Controllers
     {
         private VolumetricAssetViewModel volumetricAssetViewModel;
         private AssetSettingViewModel activeAssetSettingViewModel;
-        private bool hasOnAssetLoadedEventFired;
 
         public event Action<AssetViewModel> EvtOnAssetLoaded = delegate { };
 
@@ -42,10 +41,9 @@ namespace Dravinor.Controllers
 
         protected override void UpdateOnChange()
         {
-            // Fires once, on the first change that finds the asset loaded.
-            if (volumetricAssetViewModel.IsLoaded && !hasOnAssetLoadedEventFired)
+            // Fires on every change while loaded, so listeners may get it more than once.
+            if (volumetricAssetViewModel.IsLoaded)
             {
-                hasOnAssetLoadedEventFired = true;
                 EvtOnAssetLoaded.Invoke(volumetricAssetViewModel);
             }
 
