@@ -181,13 +181,12 @@ namespace Dravinor.Views
         }
 
         /// <summary>
-        /// Forgets the stored login and returns to the login scene. The flag keeps the login scene
-        /// from signing the same user in again at once.
+        /// Returns to the login scene. The stored login stays; the flag keeps the login scene from
+        /// signing the same user in again at once.
         /// </summary>
         private static void LogOut()
         {
             AppSession.IsLoggedOutFromGallery = true;
-            AppPreferences.User.Login.Clear();
             // The gallery reads the session until the scene change destroys it, so the session is
             // cleared once the login scene is active.
             SceneManager.activeSceneChanged += ClearSession;

@@ -332,7 +332,7 @@ namespace Cardioscape.Tests
 
                 Assert.True(app.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorLogin"), string.Join("\n", EngineLoop.Log));
                 Assert.Null(AppSession.CurrentUser);
-                Assert.Equal("", AppPreferences.User.Login.AuthAccessToken.Get());
+                Assert.NotEqual("", AppPreferences.User.Login.AuthAccessToken.Get());
                 app.Player.Wait(1);
                 Assert.Equal("DravinorLogin", SceneManager.GetActiveScene().name);
             }
