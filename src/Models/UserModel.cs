@@ -289,31 +289,6 @@ namespace Dravinor.Models
                 Logger.LogError("Failed to update user professional title to: " + title);
             }
         }
-        /// <summary>
-        /// The e-mail is also the login name. Unlike the other setters, the value changes only
-        /// when the server accepts it (it refuses an address another account has).
-        /// </summary>
-        public IEnumerator SetEmail(string email)
-        {
-            var request = new WebRequest(CoreApi.User.Update, new Dictionary<string, object>
-            {
-                {"email", email}
-            });
-            yield return request.Send();
-            if (request.Status == TaskStatus.Successful)
-            {
-                Email = email;
-                Name = email;
-                Logger.LogDebug("User email updated to: " + email);
-            }
-            else
-            {
-                Logger.LogError("Failed to update user email to: " + email);
-            }
-            // Also on failure, so the field shows the e-mail that is in force.
-            RegisterChange();
-        }
-
         public IEnumerator SetInstitution(string institution)
         {
             Institution = institution;

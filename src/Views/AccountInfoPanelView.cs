@@ -88,12 +88,6 @@ namespace Dravinor.Views
         /// </summary>
         protected override void RegisterCallbacks()
         {
-            // The keys are those of AccountSettingView's edits.
-            avatarThumbnail.RegisterCallback<ClickEvent>(_ => EvtUploadAvatar());
-            displayNameInput.EvtOnTextSubmitted += value => EvtUpdateUserInfo("display_name", value);
-            emailInput.EvtOnTextSubmitted += value => EvtUpdateUserInfo("email", value);
-            professionInput.EvtOnTextSubmitted += value => EvtUpdateUserInfo("professional", value);
-            institutionInput.EvtOnTextSubmitted += value => EvtUpdateUserInfo("institution", value);
         }
 
         /// <summary>
