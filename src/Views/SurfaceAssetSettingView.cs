@@ -147,23 +147,18 @@ namespace Dravinor.Views
         }
 
         /// <summary>
-        /// Hides the controls that do not apply to the subtype. Sculpted models carry their own
-        /// vertex colours, so the colour field goes; photogrammetry textures hold their own
-        /// brightness and shine, so the three sliders go; segmented models keep every control.
+        /// Hides the controls that do not apply to the subtype. Color hides the colour field; PBR
+        /// and PBR_SG hide the three sliders. Any other subtype throws.
+        /// SurfaceAssetModel.AssetSubType has no Color, PBR or PBR_SG, so each of its subtypes keeps
+        /// every control.
         /// </summary>
         private void DisplaySlidersOnSurfaceSubType(SurfaceAssetModel.AssetSubType subType)
         {
             switch (subType)
             {
-                case SurfaceAssetModel.AssetSubType.Sculpted:
-                    colorField.Hide();
-                    break;
-                case SurfaceAssetModel.AssetSubType.Segmented:
-                    break;
                 case SurfaceAssetModel.AssetSubType.Photogrammetry:
-                    brightnessSlider.Hide();
-                    metallicSlider.Hide();
-                    smoothnessSlider.Hide();
+                case SurfaceAssetModel.AssetSubType.Sculpted:
+                case SurfaceAssetModel.AssetSubType.Segmented:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(subType), subType, null);
