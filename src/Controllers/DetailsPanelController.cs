@@ -158,6 +158,7 @@ namespace Dravinor.Controllers
 
         private void DestroyAllSubControllers()
         {
+            DestroySubcontrollers<TheaterSettingsPanelController>();
             DestroySubcontrollers<ProjectSettingsManagerController>();
             DestroySubcontrollers<TheaterProjectInfoController>();
             DestroySubcontrollers<TheaterSettingsPanelController>();

@@ -124,8 +124,7 @@ namespace Dravinor.Controllers
                 }
                 else
                 {
-                    // Save the downloaded file to the specified path, making the folder if needed
-                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(savePath));
+                    // Save the downloaded file to the specified path
                     System.IO.File.WriteAllBytes(savePath, webRequest.downloadHandler.data);
                     Debug.Log("PDF downloaded and saved to: " + savePath);
                 }

@@ -189,7 +189,7 @@ namespace Dravinor.Controllers
                     subSidebarController.HideContainer();
                     detailsPanelController.HideContainer();
                 }
-                else if (projectViewModel.ActiveSplitscreenViewModel == null && isVisible)
+                else if (projectViewModel.ActiveSplitscreenViewModel == null & isVisible)
                 {
                     // Showing an asset while nothing is active makes the first splitscreen setting
                     // that defaults to this asset the active one; with no match the handler ends

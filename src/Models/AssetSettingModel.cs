@@ -263,8 +263,7 @@ namespace Dravinor.Models
 
         /// <summary>
         /// Reads a field that GetData sends as JSON text (labels, colour, filter, submeshes), whether
-        /// the server gives it back as text or as JSON. A missing or unreadable field gives
-        /// default(T).
+        /// the server gives it back as text or as JSON. A missing field gives default(T).
         /// </summary>
         protected static T ReadJsonField<T>(JObject jsonObject, string fieldName)
         {
@@ -277,18 +276,9 @@ namespace Dravinor.Models
             // A nullable value is read as its underlying type, so that type's converter (e.g. Color's)
             // is used.
             var valueType = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-            try
-            {
-                return (T)(field.Type == JTokenType.String
-                    ? JsonConvert.DeserializeObject((string)field, valueType)
-                    : field.ToObject(valueType));
-            }
-            catch (Exception e)
-            {
-                Logger.LogWarning($"Unable to read the field '{fieldName}' of an asset setting: {e.Message}",
-                    typeof(AssetSettingModel));
-                return default;
-            }
+            return (T)(field.Type == JTokenType.String
+                ? JsonConvert.DeserializeObject((string)field, valueType)
+                : field.ToObject(valueType));
         }
     }
 }

@@ -26,6 +26,7 @@ namespace Cardioscape.Tests
         public AppFixture()
         {
             Environment.SetEnvironmentVariable("HOME", WorkDir);
+            Directory.CreateDirectory(Path.Combine(WorkDir, "Downloads"));
             Directory.SetCurrentDirectory(WorkDir);
             Server = ServerHost.Start(QuizTests.QuizzesFile);
             Environment.SetEnvironmentVariable("OBVANEX_CORE_API_URL", Server.CoreApiUrl);

@@ -69,8 +69,6 @@ namespace Cardioscape.Tests
             Assert.True(app.Player.WaitUntil(() => lab.Shown("list-row-name").Select(row => ((Label)row).text).SequenceEqual(new[] { "Heart two", "Heart one" })));
 
             var csv = Path.Combine(AppFixture.WorkDir, "Downloads", "gallery-list.csv");
-            // A home folder has its Downloads folder, where the export goes.
-            Directory.CreateDirectory(Path.GetDirectoryName(csv));
             if (File.Exists(csv)) File.Delete(csv);
             app.Do("click workspace-export-csv-button");
             Assert.True(app.Player.WaitUntil(() => File.Exists(csv)));
