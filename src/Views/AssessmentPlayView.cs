@@ -316,10 +316,9 @@ namespace Dravinor.Views
             assessmentPlayResultModal.Show();
             assessmentPlayResultModal.AddToClassList("assessment-play-result-open");
 
-            // A score of 80 or more counts as a pass (QuizTakeModel.IsPassingScore, the rule the
-            // history uses too). For example, 80 gives the win picture and 79 gives the loss
-            // picture.
-            if (QuizTakeModel.IsPassingScore(userTake.Score))
+            // A score of 80 or more counts as a pass. For example, 80 gives the win picture and 79
+            // gives the loss picture.
+            if (userTake.Score >= 80)
             {
 
                 titleResultModal.text = "Congrats!";
