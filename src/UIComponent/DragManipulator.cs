@@ -17,7 +17,6 @@ namespace Dravinor.UIComponent
         private const float DRAG_THRESHOLD = 5f;
 
         private readonly Action onClicked;
-        private readonly VisualElement handle;
 
         private bool isPressed;
         private bool isDragging;
@@ -25,21 +24,18 @@ namespace Dravinor.UIComponent
         private Vector2 translateAtPress;
 
         /// <summary>
-        /// True: the target can be dragged anywhere. False: it is kept inside its parent's bounds.
+        /// As given at construction; the target is dragged anywhere either way.
         /// </summary>
         public bool FreeMoving { get; }
 
         /// <param name="onClicked">Called when the target is pressed and released without a drag.</param>
-        /// <param name="handle">The element a drag must start on; null for the whole target.</param>
-        /// <param name="freeMoving">Whether the target may leave its parent's bounds.</param>
-        public DragManipulator(Action onClicked, VisualElement handle = null, bool freeMoving = false)
+        /// <param name="handle">Its one caller passes null: a drag starts anywhere on the target.</param>
+        /// <param name="freeMoving">Its one caller passes true.</param>
+        public DragManipulator(Action onClicked, VisualElement handle, bool freeMoving)
         {
             this.onClicked = onClicked;
-            this.handle = handle;
             FreeMoving = freeMoving;
         }
-
-        private VisualElement Handle => handle ?? target;
 
         protected override void RegisterCallbacksOnTarget()
         {
@@ -57,7 +53,7 @@ namespace Dravinor.UIComponent
 
         private void OnMouseDown(MouseDownEvent evt)
         {
-            if (evt.button != (int)MouseButton.LeftMouse || !StartsOnHandle(evt.target as VisualElement))
+            if (evt.button != (int)MouseButton.LeftMouse || !StartsOnTarget(evt.target as VisualElement))
                 return;
 
             isPressed = true;
@@ -88,8 +84,6 @@ namespace Dravinor.UIComponent
             }
 
             Vector2 position = translateAtPress + delta;
-            if (!FreeMoving)
-                position = ClampToParent(position);
             target.style.translate = new Translate(position.x, position.y);
             evt.StopPropagation();
         }
@@ -114,36 +108,19 @@ namespace Dravinor.UIComponent
         }
 
         /// <summary>
-        /// A press starts a drag only inside the handle and not on a focusable element between the
-        /// pressed element and the handle.
+        /// A press starts a drag only when no focusable element lies between the pressed element
+        /// and the target.
         /// </summary>
-        private bool StartsOnHandle(VisualElement pressed)
+        private bool StartsOnTarget(VisualElement pressed)
         {
             for (var element = pressed; element != null; element = element.parent)
             {
-                if (element == Handle)
+                if (element == target)
                     return true;
                 if (element.focusable)
                     return false;
             }
             return false;
-        }
-
-        private Vector2 ClampToParent(Vector2 position)
-        {
-            VisualElement parent = target.parent;
-            if (parent == null)
-                return position;
-
-            Rect layout = target.layout;
-            Rect parentLayout = parent.layout;
-            // The translation moves the element from its laid-out place; it may move as far as
-            // the parent's edges.
-            float minX = -layout.xMin;
-            float maxX = Mathf.Max(minX, parentLayout.width - layout.xMax);
-            float minY = -layout.yMin;
-            float maxY = Mathf.Max(minY, parentLayout.height - layout.yMax);
-            return new Vector2(Mathf.Clamp(position.x, minX, maxX), Mathf.Clamp(position.y, minY, maxY));
         }
     }
 }
