@@ -39,7 +39,7 @@ namespace Dravinor
             {
                 using (var algo = SHA256.Create())
                 {
-                    return System.Convert.ToHexString(algo.ComputeHash(bufferedStream));
+                    return System.BitConverter.ToString(algo.ComputeHash(bufferedStream)).Replace("-", "");
                 }
             }
         }
@@ -57,7 +57,7 @@ namespace Dravinor
             
             using (var algo = SHA256.Create())
             {
-                return System.Convert.ToHexString(algo.ComputeHash(byteArray));
+                return System.BitConverter.ToString(algo.ComputeHash(byteArray)).Replace("-", "");
             }
         }
         

@@ -72,20 +72,11 @@ namespace Dravinor
         }
 
         /// <summary>
-        /// SearchField over names given one by one or as a target-typed list (new() { ... }),
-        /// ignoring case, with default(T) when none matches.
+        /// SearchField over names given one by one, ignoring case, with default(T) when none matches.
         /// </summary>
-        public static T SearchField<T>(this JObject jObject, params List<string> searchList)
+        public static T SearchField<T>(this JObject jObject, params string[] searchList)
         {
             return jObject.SearchField(searchList as IEnumerable<string>, true, default(T));
-        }
-
-        /// <summary>
-        /// SearchField over two names, so a default value can be named after them.
-        /// </summary>
-        public static T SearchField<T>(this JObject jObject, string fieldName, string alternativeFieldName, bool ignoreCase = true, T defaultValue = default)
-        {
-            return jObject.SearchField(new[] { fieldName, alternativeFieldName } as IEnumerable<string>, ignoreCase, defaultValue);
         }
 
         /// <summary>

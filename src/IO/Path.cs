@@ -17,7 +17,7 @@ namespace Dravinor.IO
         public static string ToLongPath(this string path)
         {
             // The prefix is a Windows namespace; other systems take the path as it is.
-            if (!OperatingSystem.IsWindows())
+            if (System.IO.Path.DirectorySeparatorChar != '\\')
                 return path;
             // ReSharper disable once StringLiteralTypo
             path = path.Replace('/', '\\');

@@ -119,7 +119,7 @@ namespace Dravinor.Models
         private static AssetType GetAssetType(in JObject jsonObject)
         {
             var assetTypeNameValue = 
-                jsonObject.SearchField<string>(new() {"AssetTypeName"});
+                jsonObject.SearchField<string>(new[] {"AssetTypeName"});
             
             if (assetTypeNameValue != null)
             {
@@ -130,7 +130,7 @@ namespace Dravinor.Models
             else
             {
                 var assetTypeId =
-                    jsonObject.SearchField<int>(new() {"AssetTypeId", "asset_type_id"});
+                    jsonObject.SearchField<int>(new[] {"AssetTypeId", "asset_type_id"});
 
                 return ConvertAssetTypeId(assetTypeId);
             }
@@ -266,10 +266,10 @@ namespace Dravinor.Models
             if (webRequest.Status == TaskStatus.Successful)
             {
                 var result = webRequest.GetResultField<JObject>("data");
-                var fileObj = result.SearchField<JObject>(new() {"file"});
+                var fileObj = result.SearchField<JObject>(new[] {"file"});
                 // Requires the response data to contain a file object with a file_id, else the
                 // lookup fails on null.
-                ThumbnailFile.UpdateId(fileObj.SearchField<string>(new() { "file_id" }));
+                ThumbnailFile.UpdateId(fileObj.SearchField<string>(new[] { "file_id" }));
                 GetViewModel().RegisterChange();
             }
         }

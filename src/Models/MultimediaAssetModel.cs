@@ -114,7 +114,7 @@ namespace Dravinor.Models
             : this(project, 
                 jsonObject.SearchField<string>("Id", "AssetId", "asset_id"),
                 jsonObject.SearchField<string>("Name", "AssetName", "asset_name"),
-                ipccc:jsonObject.SearchField("Ipccc", "ipccc", defaultValue: new List<string>()),
+                ipccc:jsonObject.SearchField(new[] { "Ipccc", "ipccc" }, defaultValue: new List<string>()),
                 metadata: jsonObject.SearchField<Dictionary<string, string>>("metadata"),
                 creationTimeStamp: jsonObject.SearchField<string>("timeStamp", "CreationTimeStamp", "createdAt", "creation_timestamp")
             )
