@@ -63,7 +63,7 @@ namespace Dravinor.Views
         /// The backing field for Mode. Write through the property so that the tabs are rebound.
         /// </summary>
         private SubSidebarMode subSidebarMode;
-        private bool isInitiallyHidden;
+        private bool initialHideDone;
 
         // --- Common Elements ---
         VisualElement subSidebarContainer;
@@ -354,8 +354,8 @@ namespace Dravinor.Views
         {
             // The sub-sidebar stays hidden until something shows it explicitly; only the first
             // display hides it, so a later refresh leaves a shown sub-sidebar open.
-            if (isInitiallyHidden) return;
-            isInitiallyHidden = true;
+            if (initialHideDone) return;
+            initialHideDone = true;
             subSidebarContainer.Hide(); // Initially hide the subSidebar
         }
 
