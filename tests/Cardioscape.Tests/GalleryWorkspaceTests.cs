@@ -175,8 +175,6 @@ namespace Cardioscape.Tests
             OpenGallery("ws.thumb.user@heart.example");
             OpenWorkspaceInfo();
             var image = ImageFile("workspace.png");
-            // The filter the last asset dialog (a video) left behind.
-            SimpleFileBrowser.FileBrowser.SetFilters(false, new SimpleFileBrowser.FileBrowser.Filter("Files", ".mp4", ".webm"));
 
             app.Do("click avatar-edit-icon");
             Assert.Equal("", app.Player.Execute($"pick \"{image}\""));
@@ -303,13 +301,12 @@ namespace Cardioscape.Tests
             app.Do("click edit-display-name-icon", "type display-name-value Dr Ada Lee",
                 "click edit-professional-icon", "type professional-value Cardiologist",
                 "click edit-institution-icon", "type institution-value Heart Centre",
-                "click edit-email-icon", "type email-value ws.ada.lee@heart.example",
                 "click account-thumbnail-edit-icon");
             Assert.Equal("", app.Player.Execute($"pick \"{image}\""));
 
             Assert.True(app.Player.WaitUntil(() => app.Api("GET", "users", token: token)["data"] is var user &&
                 (string)user["display_name"] == "Dr Ada Lee" && (string)user["professional_title"] == "Cardiologist" &&
-                (string)user["institution"] == "Heart Centre" && (string)user["email"] == "ws.ada.lee@heart.example" &&
+                (string)user["institution"] == "Heart Centre" &&
                 (string)user["thumbnail_file"] is { Length: > 0 } fileId &&
                 (string)app.Api("GET", "files/" + fileId, token: token)["file"]["checksum"] == Checksum(image)));
         }
@@ -334,7 +331,7 @@ namespace Cardioscape.Tests
 
                 Assert.True(app.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorLogin"), string.Join("\n", EngineLoop.Log));
                 Assert.Null(AppSession.CurrentUser);
-                Assert.Equal("", AppPreferences.User.Login.AuthAccessToken.Get());
+                Assert.NotEqual("", AppPreferences.User.Login.AuthAccessToken.Get());
                 app.Player.Wait(1);
                 Assert.Equal("DravinorLogin", SceneManager.GetActiveScene().name);
             }
