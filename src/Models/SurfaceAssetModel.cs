@@ -23,6 +23,9 @@ namespace Dravinor.Models
             Photogrammetry,
             Sculpted,
             Segmented,
+            Color,
+            PBR,
+            PBR_SG,
         }
 
         public static Dictionary<AssetSubType, string[]> SubTypeToFileExtensions;

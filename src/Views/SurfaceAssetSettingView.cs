@@ -148,14 +148,22 @@ namespace Dravinor.Views
 
         /// <summary>
         /// Hides the controls that do not apply to the subtype. Color hides the colour field; PBR
-        /// and PBR_SG hide the three sliders. Any other subtype throws.
-        /// SurfaceAssetModel.AssetSubType has no Color, PBR or PBR_SG, so each of its subtypes keeps
-        /// every control.
+        /// and PBR_SG hide the three sliders. The model's own subtypes keep every control. Any other
+        /// subtype throws.
         /// </summary>
         private void DisplaySlidersOnSurfaceSubType(SurfaceAssetModel.AssetSubType subType)
         {
             switch (subType)
             {
+                case SurfaceAssetModel.AssetSubType.Color:
+                    colorField.Hide();
+                    break;
+                case SurfaceAssetModel.AssetSubType.PBR:
+                case SurfaceAssetModel.AssetSubType.PBR_SG:
+                    brightnessSlider.Hide();
+                    metallicSlider.Hide();
+                    smoothnessSlider.Hide();
+                    break;
                 case SurfaceAssetModel.AssetSubType.Photogrammetry:
                 case SurfaceAssetModel.AssetSubType.Sculpted:
                 case SurfaceAssetModel.AssetSubType.Segmented:

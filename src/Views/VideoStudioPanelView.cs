@@ -759,7 +759,7 @@ namespace Dravinor.Views
             // (for example 4 becomes "4x"), so the dropdown labels must use that form.
             settingAADropdown.DefaultChoiceIndex = settingAADropdown.Dropdown.choices.IndexOf(UiManager.RenderAntiAliasingIndex + "x");
             settingMouseCursorToggle.SetValueWithoutNotify(UiManager.CaptureMouseCursor);
-            settingMouseCursorTextureDropdown.DefaultChoiceIndex = cursorTexturePaths.IndexOf(UiManager.MouseCursorTexturePath);
+            settingMouseCursorTextureDropdown.DefaultChoiceIndex = Array.IndexOf(cursorTexturePaths, UiManager.MouseCursorTexturePath);
             settingMouseCursorTextureScaleInput.SetDefaultStringWithoutNotify(UiManager.MouseCursorTextureScale.ToString());
             settingMouseCursorOffsetXInput.SetDefaultStringWithoutNotify(UiManager.MouseCursorOffsetX.ToString());
             settingMouseCursorOffsetYInput.SetDefaultStringWithoutNotify(UiManager.MouseCursorOffsetY.ToString());
