@@ -43,15 +43,15 @@ public class LoginController : MonoBehaviour
     private Button                    signupButton;
     private Button                    loginNavigateButton1;
     private VisualElement             resetPasswordFormContainer;
-    private TextField                 resetPasswordEmailField;
-    private TextField                 resetPasswordCodeField;
-    private TextField                 resetPasswordPasswordField;
+    private InputField                resetPasswordEmailField;
+    private InputField                resetPasswordCodeField;
+    private InputField                resetPasswordPasswordField;
     private Label                     resetPasswordResult;
     private Label                     sendCodeResult;
     private Button                    sendCodeButton;
     private Button                    resetPasswordButton;
     private Button                    loginNavigateButton2;
-    private TextField                 deleteAccountEmailField;
+    private InputField                deleteAccountEmailField;
     private Button                    deleteAccountButton;
     private Button                    loginNavigateButton3;
     private Label                     deleteAccountErrorMessage;
@@ -126,9 +126,9 @@ public class LoginController : MonoBehaviour
 
         resetPasswordFormContainer    = root.Q<VisualElement>("reset-password-form-container");
         resetPasswordFormContainer.Hide();
-        resetPasswordEmailField       = root.Q<InputField>("reset-password-email-input").TextField;
-        resetPasswordCodeField        = root.Q<InputField>("reset-password-code-input").TextField;
-        resetPasswordPasswordField    = root.Q<InputField>("reset-password-password-input").TextField;
+        resetPasswordEmailField       = root.Q<InputField>("reset-password-email-input");
+        resetPasswordCodeField        = root.Q<InputField>("reset-password-code-input");
+        resetPasswordPasswordField    = root.Q<InputField>("reset-password-password-input");
         resetPasswordResult           = root.Q<Label>("reset-password-error-message");
         resetPasswordResult.Hide();
         sendCodeResult                = root.Q<Label>("send-code-error-message");
@@ -137,7 +137,7 @@ public class LoginController : MonoBehaviour
         resetPasswordButton           = root.Q<CustomButton>("reset-password-button").Button;
         loginNavigateButton2          = root.Q<CustomButton>("login-navigate-button2").Button;
 
-        deleteAccountEmailField       = root.Q<InputField>("delete-account-email-input").TextField;
+        deleteAccountEmailField       = root.Q<InputField>("delete-account-email-input");
         deleteAccountButton           = root.Q<CustomButton>("delete-account-button").Button;
         loginNavigateButton3          = root.Q<CustomButton>("login-navigate-button3").Button;
         deleteAccountErrorMessage     = root.Q<Label>("delete-account-error-message");

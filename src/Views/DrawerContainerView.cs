@@ -130,20 +130,22 @@ namespace Dravinor.Views
 
             if (openStatus && HasDrawerOpen(activeDrawer))
             {
-                // Opening a drawer beside another open one on the same side is instant, with 0 s
-                // transitions. A first open and every close animate over 0.7 s; the fade-out's
-                // end is what hides a closed drawer. (The drawer being closed is already being
-                // dismissed, so it is not dismissed again here.)
-                activeDrawer.style.transitionDuration = new List<TimeValue>
+                if (openStatus)
                 {
-                    new (0, TimeUnit.Second)
-                };
-                if (activeDrawer.Relative)
-                {
-                    activeDrawer.parent.style.transitionDuration = new List<TimeValue>
+                    // Swapping between drawers on the same side is instant, with 0 s transitions.
+                    // The first open and every close animate over 0.7 s: the fade-out's end hides
+                    // a closed drawer.
+                    activeDrawer.style.transitionDuration = new List<TimeValue>
                     {
                         new (0, TimeUnit.Second)
                     };
+                    if (activeDrawer.Relative)
+                    {
+                        activeDrawer.parent.style.transitionDuration = new List<TimeValue>
+                        {
+                            new (0, TimeUnit.Second)
+                        };
+                    }
                 }
             }
             else
@@ -166,9 +168,9 @@ namespace Dravinor.Views
                 }
             }
 
-            // With KeepOthers, any other same-side drawer still fully visible (opacity 1) is
+            // With CloseOthers, any other same-side drawer still fully visible (opacity 1) is
             // closed.
-            if (openStatus && mode == DrawerApp.StateOpenVariants.KeepOthers)
+            if (openStatus && mode == DrawerApp.StateOpenVariants.CloseOthers)
             {
                 drawerAppList.ForEach(drawer =>
                 {

@@ -31,12 +31,15 @@ namespace Dravinor.StandIn.Server
         public readonly List<ProjectList> ProjectLists = new List<ProjectList>();
         public readonly List<Quiz> Quizzes = new List<Quiz>();
         public readonly List<QuizTake> Takes = new List<QuizTake>();
+        /// <summary>The workspace the service shares with every user: each sign-up joins it as a member.</summary>
+        public readonly Workspace Repository = new Workspace { Name = "Digital Cardiac Specimen Repository" };
 
         public Store(string blobDir, ServerConsole console)
         {
             BlobDir = blobDir;
             Console = console;
             Directory.CreateDirectory(blobDir);
+            Workspaces.Add(Repository);
         }
 
         // ---- ids, times, codes, JSON

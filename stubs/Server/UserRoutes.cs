@@ -39,7 +39,9 @@ namespace Dravinor.StandIn.Server
             ws.SetRole(account.Id, "owner");
             account.PersonalWorkspaceId = ws.Id;
             c.Store.Accounts.Add(account);
-            c.Store.Workspaces.Add(ws);
+            // Listed before the shared workspace, so a user's own workspace comes first.
+            c.Store.Workspaces.Insert(c.Store.Workspaces.IndexOf(c.Store.Repository), ws);
+            c.Store.Repository.SetRole(account.Id, "member");
             c.Store.Console.Print($"Sign-up confirmation code for {email}: {account.ConfirmCode}");
             return Call.Ok("data", new JObject { ["user_id"] = account.Id, ["email"] = email },
                 $"User registered. A confirmation code has been sent to {email}.");

@@ -342,7 +342,7 @@ namespace Cardioscape.Tests
             lab.OpenGallery(1);
 
             app.Do("click create-project-item", "type project-name-input-field Reuse", "type project-notes-input-field From the library", "click create-project-next",
-                "click create-project-browse-asset", "type search-asset Library mesh", "click asset-item-list-view", "click create-project-done");
+                "click create-project-browse-asset", "wait 1", "type search-asset Library mesh", "click asset-item-list-view", "click create-project-done");
 
             Assert.True(app.Player.WaitUntil(() => lab.ProjectNamed("Reuse")?["assets"].Select(a => (string)a).SequenceEqual(new[] { asset }) == true));
             Assert.Single(lab.Details()["assets"]);

@@ -71,8 +71,12 @@ namespace Cardioscape.Tests
         {
             app.SignUpAccount("reset.user@heart.example");
             app.Start();
-            app.Do("click reset-password-navigate-button", "type reset-password-email-input reset.user@heart.example", "click send-code-button");
+            app.Do("click reset-password-navigate-button", "click send-code-button");
+            Assert.Equal("Please enter your email.", app.Text("send-code-error-message"));
+            app.Do("type reset-password-email-input reset.user@heart.example", "click send-code-button");
             Assert.True(app.WaitForText("send-code-error-message", "Code sent!"));
+            app.Do("click reset-password-button");
+            Assert.Equal("Please enter a new password.", app.Text("reset-password-error-message"));
             var code = app.Server.Console.Last(line => line.Contains("reset.user@heart.example")).Split(' ').Last();
 
             app.Do($"type reset-password-code-input {code}", "type reset-password-password-input brand-new-pass", "click reset-password-button");
@@ -95,6 +99,9 @@ namespace Cardioscape.Tests
             app.Start(clearPrefs: false);
             Assert.Equal("remember.user@heart.example", app.Value("login-email-input"));
             Assert.True(GalleryOpened());
+            // The saved login has no active workspace: the gallery opens the one every user shares.
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("gallery-workspace-dropdown") != null &&
+                app.Value("gallery-workspace-dropdown") == "Digital Cardiac Specimen Repository" && Dravinor.AppSession.CurrentWorkspace?.IsLoaded == true));
         }
 
         [Fact]
@@ -159,7 +166,9 @@ namespace Cardioscape.Tests
         {
             app.Start();
             int requests = app.Server.RequestCount;
-            app.Do("click delete-account-navigate-button", "type delete-account-email-input someone@heart.example", "click delete-account-button");
+            app.Do("click delete-account-navigate-button", "click delete-account-button");
+            Assert.Equal("Please enter your email.", app.Text("delete-account-error-message"));
+            app.Do("type delete-account-email-input someone@heart.example", "click delete-account-button");
             app.Player.Wait(0.5);
             Assert.Equal("Account deletion is temporarily disabled.", app.Text("delete-account-error-message"));
             Assert.Equal(requests, app.Server.RequestCount);
