@@ -14,9 +14,6 @@ namespace Dravinor.Controllers
         protected override void Init()
         {
             projectModel = GetSubscribed<ProjectViewModel>()?.ProjectModel;
-            // Placed in a scene with no project view model subscribed, the popup stays empty.
-            if (projectModel == null)
-                return;
             View.SetProjectName(projectModel.Name);
             View.SetOwnerName(projectModel.Owner.Name);
             View.SetProjectNotes(projectModel.Notes);

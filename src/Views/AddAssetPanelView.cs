@@ -513,12 +513,12 @@ namespace Dravinor.Views
             seriesDropdown.RegisterValueChangedCallback((evt) =>
             {
                 // Picking a series repoints the processor and copies that series' data into the
-                // active entry. GetSeriesInfo is read by position: 0 width, 1 height, 2 slice
-                // count, 3–5 voxel size X/Y/Z.
+                // active entry. GetSeriesInfo is read by position: 0 rows (height), 1 columns
+                // (width), 2 slice count, 3–5 voxel size X/Y/Z.
                 dICOMStudyProcessor.currentSeriesKey = seriesDropdown.value;
                 selectedAssets[activeAssetIndex].seriesMetadata = dICOMStudyProcessor.GetMetadataForCurrentKey();
-                selectedAssets[activeAssetIndex].imageWidth = dICOMStudyProcessor.GetSeriesInfo()[0];
-                selectedAssets[activeAssetIndex].imageHeight = dICOMStudyProcessor.GetSeriesInfo()[1];
+                selectedAssets[activeAssetIndex].imageWidth = dICOMStudyProcessor.GetSeriesInfo()[1];
+                selectedAssets[activeAssetIndex].imageHeight = dICOMStudyProcessor.GetSeriesInfo()[0];
                 selectedAssets[activeAssetIndex].numSlices = dICOMStudyProcessor.GetSeriesInfo()[2];
                 selectedAssets[activeAssetIndex].voxelSizeX = dICOMStudyProcessor.GetSeriesInfo()[3];
                 selectedAssets[activeAssetIndex].voxelSizeY = dICOMStudyProcessor.GetSeriesInfo()[4];
@@ -754,8 +754,9 @@ namespace Dravinor.Views
         }
         /// <summary>
         /// Existing mode needs a chosen library asset. New mode needs a name plus a file in the
-        /// slot for the type: MODEL for Surface, MULTIMEDIA for Multimedia, VOLUMETRIC for
-        /// Volumetric. The subtype dropdown is enabled only once a type is set.
+        /// slot for the type: MODEL for Surface, MULTIMEDIA for Multimedia; for Volumetric the
+        /// last file (the VOLUMETRIC slot, or a file of the DICOM series). The subtype dropdown
+        /// is enabled only once a type is set.
         /// </summary>
         private void SubmitButtonValidation()
         {
@@ -780,7 +781,7 @@ namespace Dravinor.Views
                 }
                 else if (assetType == "Volumetric" && submitAddAssetToProject != null)
                 {
-                    submitAddAssetToProject.SetEnabled(!string.IsNullOrEmpty(asst.assetName) && !string.IsNullOrEmpty(asst?.selectedFiles?[(int)FILE_TYPE.VOLUMETRIC]));
+                    submitAddAssetToProject.SetEnabled(!string.IsNullOrEmpty(asst.assetName) && !string.IsNullOrEmpty(asst?.selectedFiles?.LastOrDefault()));
                 }
             }
         }
@@ -801,7 +802,8 @@ namespace Dravinor.Views
             ShowUploadFileSection(item.assetType);
             UpdateSubTypeDropdown();
             UpdateLabelFile();
-            if (item.selectedFiles != null && item.selectedFiles.Length > 0)
+            // A DICOM series of fewer files than the slots shows no file names.
+            if (item.selectedFiles != null && item.selectedFiles.Length > (int)FILE_TYPE.VOLUMETRIC)
             {
                 // The "?? """ guards against null slots; unpicked slots are normally empty
                 // strings.

@@ -378,10 +378,10 @@ namespace Dravinor.Views
                 // and name are refreshed from that series.
                 dICOMStudyProcessor.currentSeriesKey = seriesDropdown.value;
                 selectedAssets[activeIndex].seriesMetadata = dICOMStudyProcessor.GetMetadataForCurrentKey();
-                // The series info is read as an indexed array: 0 is width, 1 is height, 2 is the
-                // slice count, and 3 to 5 are the voxel sizes along X, Y and Z.
-                selectedAssets[activeIndex].imageWidth = dICOMStudyProcessor.GetSeriesInfo()[0];
-                selectedAssets[activeIndex].imageHeight = dICOMStudyProcessor.GetSeriesInfo()[1];
+                // The series info is read as an indexed array: 0 is the rows (height), 1 the
+                // columns (width), 2 the slice count, and 3 to 5 the voxel sizes along X, Y and Z.
+                selectedAssets[activeIndex].imageWidth = dICOMStudyProcessor.GetSeriesInfo()[1];
+                selectedAssets[activeIndex].imageHeight = dICOMStudyProcessor.GetSeriesInfo()[0];
                 selectedAssets[activeIndex].numSlices = dICOMStudyProcessor.GetSeriesInfo()[2];
                 selectedAssets[activeIndex].voxelSizeX = dICOMStudyProcessor.GetSeriesInfo()[3];
                 selectedAssets[activeIndex].voxelSizeY = dICOMStudyProcessor.GetSeriesInfo()[4];
@@ -567,8 +567,8 @@ namespace Dravinor.Views
             // Indexing the first entry requires the folder to contain at least one series.
             dICOMStudyProcessor.currentSeriesKey = seriesList[0];
             selectedAssets[activeIndex].seriesMetadata = dICOMStudyProcessor.GetMetadataForCurrentKey();
-            selectedAssets[activeIndex].imageWidth = dICOMStudyProcessor.GetSeriesInfo()[0];
-            selectedAssets[activeIndex].imageHeight = dICOMStudyProcessor.GetSeriesInfo()[1];
+            selectedAssets[activeIndex].imageWidth = dICOMStudyProcessor.GetSeriesInfo()[1];
+            selectedAssets[activeIndex].imageHeight = dICOMStudyProcessor.GetSeriesInfo()[0];
             selectedAssets[activeIndex].numSlices = dICOMStudyProcessor.GetSeriesInfo()[2];
             selectedAssets[activeIndex].voxelSizeX = dICOMStudyProcessor.GetSeriesInfo()[3];
             selectedAssets[activeIndex].voxelSizeY = dICOMStudyProcessor.GetSeriesInfo()[4];

@@ -909,7 +909,7 @@ namespace Dravinor.Views
                     int countX = x.AssetTypeBitmask.CountTypes();
                     int countY = y.AssetTypeBitmask.CountTypes();
 
-                    int cmpCount = countX.CompareTo(countY);
+                    int cmpCount = countY.CompareTo(countX);
                     if (cmpCount != 0) return cmpCount;
 
                     // Passing false reverses both the prefix and the number comparison. After the
@@ -927,7 +927,7 @@ namespace Dravinor.Views
                     int countX = x.AssetTypeBitmask.CountTypes();
                     int countY = y.AssetTypeBitmask.CountTypes();
 
-                    int cmpCount = countY.CompareTo(countX);
+                    int cmpCount = countX.CompareTo(countY);
                     if (cmpCount != 0) return cmpCount;
 
                     return CompareProjectCardNames(x, y, false);
@@ -1222,8 +1222,6 @@ namespace Dravinor.Views
             else if (obj is WorkspaceModel model1)
             {
                 displayedWorkspace = model1;
-                // Members do not manage the workspace, as in the workspace info panel.
-                editWorkspaceButton.SetVisible(model1.Role != "member");
                 
                 // An empty workspace has no cards to report loading, so it is shown at once. This
                 // check must come before the counter and flag are reset below.
@@ -2678,7 +2676,7 @@ namespace Dravinor.Views
                     return match.Groups[1].Value;
 
                 // Also try to match a typical capture ID format anywhere in notes
-                var simplerMatch = Regex.Match(project.Notes, @"\b(ACH|BCH|I-)\d+\b", RegexOptions.IgnoreCase);
+                var simplerMatch = Regex.Match(project.Notes, ProjectCardView.ID_TAG_REGEX_PATTERN, RegexOptions.IgnoreCase);
                 if (simplerMatch.Success)
                     return simplerMatch.Value;
             }

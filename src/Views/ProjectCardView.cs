@@ -38,7 +38,7 @@ namespace Dravinor.Views
 
         private const long TOOLTIP_DELAY_MS = 500L;
 
-        private const string ID_TAG_REGEX_PATTERN = @"\b(ACH|BCH|I\-|CHLA|LCH)\d+\b";
+        public const string ID_TAG_REGEX_PATTERN = @"\b(ACH|BCH|I\-|CHLA|LCH)\d+\b";
 
         private const string FACEBOOK_BUTTON = "facebook-button";
         private const string INSTAGRAM_BUTTON = "instagram-button";

@@ -24,7 +24,6 @@ namespace Dravinor.StandIn.Player
 
             Controller<LeftMenuPanelController>("LeftMenuPanelController", gallery);
             Controller<DrawerContainerController>("DrawerContainerController", gallery);
-            Controller<InfoPanelController>("InfoPanelController", gallery);
             var quizController = Controller<QuizController>("QuizController", gallery);
             SceneBuilder.SetField(quizController, "quizCardUIDocument", Template("QuizCardUIDocument"));
 

@@ -57,7 +57,7 @@ namespace Cardioscape.Tests
         public void ListViewShowsTheProjectsAndExportsThemAsCsv()
         {
             var lab = GalleryLab.SignUp(app, "list.user@gallery-projects.example");
-            lab.Project("Heart one", "Specimen BCH7", lab.Asset("surface", "Sculpted", "Heart", GalleryFiles.Ply));
+            lab.Project("Heart one", "Specimen CHLA123", lab.Asset("surface", "Sculpted", "Heart", GalleryFiles.Ply));
             lab.Project("Heart two", "");
             lab.OpenGallery(2);
 
@@ -75,7 +75,7 @@ namespace Cardioscape.Tests
             app.Do("click workspace-export-csv-button");
             Assert.True(app.Player.WaitUntil(() => File.Exists(csv)));
             var lines = File.ReadAllLines(csv);
-            Assert.Contains(lines, line => line.Contains("Heart one") && line.Contains("BCH7") && line.Contains("Surface"));
+            Assert.Contains(lines, line => line.Contains("Heart one") && line.Contains("CHLA123") && line.Contains("Surface"));
             Assert.Contains(lines, line => line.Contains("Heart two"));
 
             app.Do("click workspace-card-view-button");
@@ -98,20 +98,24 @@ namespace Cardioscape.Tests
         }
 
         [Fact]
-        public void SortOrdersTheCardsByName()
+        public void SortOrdersTheCardsByNameOrAssetTypeCount()
         {
             var lab = GalleryLab.SignUp(app, "sort.user@gallery-projects.example");
-            lab.Project("Beta heart", "");
+            lab.Project("Beta heart", "", lab.Asset("surface", "Segmented", "Mesh", GalleryFiles.Obj), lab.Asset("multimedia", "Image", "Photo", GalleryFiles.Png));
             lab.Project("Alpha heart", "");
-            lab.Project("Gamma heart", "");
+            lab.Project("Gamma heart", "", lab.Asset("surface", "Segmented", "Mesh", GalleryFiles.Obj));
             lab.OpenGallery(3);
 
             app.Do("click workspace-sort-button", "select name-sort__toggle true", "click name-sort__button--descending");
             Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().SequenceEqual(new[] { "Gamma heart", "Beta heart", "Alpha heart" })));
             app.Do("click name-sort__button--ascending");
             Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().SequenceEqual(new[] { "Alpha heart", "Beta heart", "Gamma heart" })));
+            app.Do("select type-sort__toggle true", "click type-sort__button--ascending");
+            Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().SequenceEqual(new[] { "Alpha heart", "Gamma heart", "Beta heart" })));
+            app.Do("click type-sort__button--descending");
+            Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().SequenceEqual(new[] { "Beta heart", "Gamma heart", "Alpha heart" })));
             // With no sort on, the cards stand in the order the projects were made.
-            app.Do("select name-sort__toggle false");
+            app.Do("select type-sort__toggle false");
             Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().SequenceEqual(new[] { "Beta heart", "Alpha heart", "Gamma heart" })));
         }
 
@@ -329,7 +333,8 @@ namespace Cardioscape.Tests
                 (asset = lab.AssetOnServer((string)lab.ProjectNamed("Scanned heart")["assets"][0]))["asset_files"].All(f => (bool)f["upload_complete"]), 60));
             Assert.Equal(1, (int)asset["asset_type_id"]);
             Assert.Equal("Axial heart", (string)asset["name"]);
-            Assert.Equal(3, (int)asset["num_slices"]);
+            // Each slice is 4 columns (width) by 5 rows (height).
+            Assert.Equal(new[] { 4, 5, 3 }, new[] { (int)asset["image_width"], (int)asset["image_height"], (int)asset["num_slices"] });
             Assert.True((long)asset["asset_files"][0]["size"] > 4 * 5 * 3);
         }
 
@@ -367,6 +372,14 @@ namespace Cardioscape.Tests
             }
             var volumes = lab.ProjectOnServer(project)["assets"].Select(id => lab.AssetOnServer((string)id)).ToList();
             Assert.All(volumes, v => Assert.Equal(new[] { 2, 3, 4 }, new[] { (int)v["image_width"], (int)v["image_height"], (int)v["num_slices"] }.OrderBy(n => n)));
+
+            // A DICOM folder whose series have fewer files (1 and 3) than a single file's four slots.
+            lab.Click(lab.Card("Volume heart").Q("project-name"));
+            app.Do("click add-asset-to-project", "select project-asset-type Volumetric", "click upload-volumetric-folder",
+                $"pick {GalleryFiles.DicomStudy(("Scout", 1), ("Axial heart", 3))}", "select series-dropdown Axial heart",
+                "type project-default-file-name DICOM volume", "click submit-add-asset-to-project");
+            Assert.True(app.Player.WaitUntil(() => lab.ProjectOnServer(project)["assets"].Select(id => lab.AssetOnServer((string)id))
+                .Any(a => (string)a["name"] == "DICOM volume" && (int)a["num_slices"] == 3 && a["asset_files"].All(f => (bool)f["upload_complete"])), 60));
         }
 
         [Fact]

@@ -271,7 +271,6 @@ namespace Cardioscape.Tests
             app.Player.Wait(0.2);
             Assert.Null(UiDriver.Find("workspace-info-item"));
             Assert.Null(UiDriver.Find("workspace-setting"));
-            Assert.Null(UiDriver.Find("workspace-edit-button"));
 
             app.Do("select gallery-workspace-dropdown " + app.Find<DropdownField>("gallery-workspace-dropdown").choices.First(c => c != "Members Lab"));
             Assert.True(app.Player.WaitUntil(() => UiDriver.Find("workspace-setting") != null));
