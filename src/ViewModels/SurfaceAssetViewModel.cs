@@ -351,11 +351,11 @@ namespace Dravinor.ViewModels
 
 		private void OnMaterialLoaded(TriLibCore.AssetLoaderContext context)
 		{
-			// Outside the theater scene the loaded root is destroyed and base.Load is never
-			// reached, so the asset stays in the Loading state.
-			if (SceneManager.GetActiveScene() != SceneManager.GetSceneByName("DravinorTheater"))
+			// Outside the theater and the quiz scenes the loaded root is destroyed and base.Load is
+			// never reached, so the asset stays in the Loading state.
+			if (SceneManager.GetActiveScene() != SceneManager.GetSceneByName("DravinorTheater") && SceneManager.GetActiveScene() != SceneManager.GetSceneByName("AssessmentGame"))
 			{
-				Logger.LogWarning("Cannot load surface asset outside of DravinorTheater", context);
+				Logger.LogWarning("Cannot load surface asset outside of DravinorTheater or AssessmentGame", context);
 				Destroy(context.RootGameObject);
 				return;
 			}

@@ -23,7 +23,8 @@ namespace Dravinor.StandIn.Player
 
         /// <summary>
         /// Taking a quiz: AssessmentPlayController on its document, with the splitscreen, video player and surface
-        /// asset documents it registers by root name, and the parent the question's asset is loaded under.
+        /// asset documents it registers by root name, the main camera its pane copies, and the parent the question's asset is
+        /// loaded under.
         /// </summary>
         public static void BuildGame()
         {
@@ -31,6 +32,7 @@ namespace Dravinor.StandIn.Player
             var splitscreen = Template("SplitscreenUIDocument");
             var videoPlayer = Template("VideoPlayerUIDocument");
             var surfaceAsset = Template("SurfaceAssetUIDocument");
+            SceneBuilder.MainCamera();
             new GameObject("AssetParent") { tag = ASSET_PARENT_TAG };
 
             var controller = SceneController<AssessmentPlayController>();

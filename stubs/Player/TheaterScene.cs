@@ -52,13 +52,7 @@ namespace Dravinor.StandIn.Player
             new GameObject("UiManager").AddComponent<UiManager>();
             new GameObject("AudioSourceSingleton").AddComponent<AudioSourceSingleton>();
 
-            var mainCamera = new GameObject("MainCam") { tag = "MainCamera" };
-            var camera = mainCamera.AddComponent<Camera>();
-            camera.clearFlags = CameraClearFlags.SolidColor;
-            camera.backgroundColor = Color.black;
-            mainCamera.transform.position = new Vector3(0f, 0f, -1f);
-            mainCamera.AddComponent<CameraMovement>();
-            new GameObject("CameraControlMode").AddComponent<RTG.CameraControlMode>();
+            SceneBuilder.MainCamera();
             new GameObject("VolrenderParent0");
             new GameObject("AssetParent") { tag = "AssetParent" };
 
