@@ -400,6 +400,10 @@ namespace Dravinor.Views
             {
                 EvtDownloadProject?.Invoke();
             });
+            projectName.RegisterCallback<ClickEvent>((e) =>
+            {
+                EvtViewProject?.Invoke();
+            });
 
             overviewTab.RegisterCallback<ClickEvent>((e) =>
             {
