@@ -58,11 +58,11 @@ namespace Cardioscape.Tests
             Assert.Equal(new Color(0.5f, 0.5f, 0.5f), heart.color);
             Assert.Equal(0.8f, heart.GetFloat("_Metallic"), 3);
             Assert.Equal(0.3f, heart.GetFloat("_Glossiness"), 3);
-            app.Find<ColorField>("surface-asset-setting__color-field").value = new Color(1f, 0f, 0f, 1f);
-            Assert.Equal(new Color(1f, 0f, 0f, 1f), heart.color);
+            app.Do("type surface-asset-setting__color-field #3366CC");
+            Assert.Equal(new Color(0.2f, 0.4f, 0.8f, 1f), heart.color);
             var setting = (SurfaceAssetSettingModel)surface.GetViewModel().ActiveAssetSettingViewModel.EditedAssetSetting;
             Assert.Equal(0.8f, setting.Metallic, 3);
-            Assert.Equal(new Color(1f, 0f, 0f, 1f), setting.Color);
+            Assert.Equal(new Color(0.2f, 0.4f, 0.8f, 1f), setting.Color);
             Assert.True(surface.GetViewModel().ActiveAssetSettingViewModel.IsEdited);
             UiDriver.Click(Object.FindObjectsOfType<AssetSettingComponentController>().Single().View.RootVisualElement.Q("asset-setting-tab__save-button").Q<Button>());
             Assert.True(app.Player.WaitUntil(() => ((JArray)kit.ServerProject()["asset_settings"]).Count == 1), "the preset was not saved:\n" + TheaterKit.Log());
@@ -70,10 +70,9 @@ namespace Cardioscape.Tests
             // A model of several parts has one colour field per part instead.
             kit.ClickAssetTab(parts);
             Assert.Null(UiDriver.Find("surface-asset-setting__metallic-slider"));
-            var valvesColour = app.Find<ScrollView>("settings-panel").Query<Foldout>().ToList()
-                .Single(foldout => foldout.text == "Valves").Q<ColorField>();
-            valvesColour.value = new Color(0f, 0f, 1f, 0.5f);
-            Assert.Equal(new Color(0f, 0f, 1f, 0.5f), PartMaterial(parts, "Valves").color);
+            Assert.Equal("Valves", app.Find<ScrollView>("settings-panel").Query<Foldout>().ToList()[1].text);
+            app.Do("type surface-subasset-settings__color-field#2 #0000FF80");
+            Assert.Equal(new Color(0f, 0f, 1f, 128 / 255f), PartMaterial(parts, "Valves").color);
             Assert.Equal("Custom/VertexColorLitTransparent", PartMaterial(parts, "Valves").shader.name);
             app.Player.Wait(0.1);
             UiDriver.Click(Object.FindObjectsOfType<AssetSettingComponentController>().Single().View.RootVisualElement.Q("asset-setting-tab__save-button").Q<Button>());
@@ -83,8 +82,9 @@ namespace Cardioscape.Tests
             var savedSurface = saved.Single(s => (string)s["asset_id"] == surface.Id);
             Assert.Equal(0.8f, (float)savedSurface["metallic"], 3);
             Assert.Equal(0.5f, (float)savedSurface["brightness"], 3);
+            Assert.Equal("[0.2,0.4,0.8,1.0]", (string)savedSurface["color"]);
             var savedParts = saved.Single(s => (string)s["asset_id"] == parts.Id);
-            Assert.Equal(0.5f, (float)JArray.Parse((string)JObject.Parse((string)savedParts["submesh"]["Valves"])["color"])[3], 3);
+            Assert.Equal(128 / 255f, (float)JArray.Parse((string)JObject.Parse((string)savedParts["submesh"]["Valves"])["color"])[3], 3);
             Assert.True(app.Player.WaitUntil(() => kit.ServerAssetSetting((string)savedSurface["id"])["thumbnail_file"].Type == JTokenType.String));
 
             // The saved presets are linked to the view when the view is saved; a fresh start reads them back.
@@ -93,7 +93,7 @@ namespace Cardioscape.Tests
                 "the presets were not linked to the view:\n" + TheaterKit.Log());
             kit.LogIn().OpenTheater();
             Assert.Equal(0.8f, PartMaterial(kit.Asset("surface"), "heart").GetFloat("_Metallic"), 3);
-            Assert.Equal(new Color(0f, 0f, 1f, 0.5f), PartMaterial(kit.Asset("parts"), "Valves").color);
+            Assert.Equal(new Color(0f, 0f, 1f, 128 / 255f), PartMaterial(kit.Asset("parts"), "Valves").color);
             Assert.Empty(TheaterKit.Errors());
         }
 

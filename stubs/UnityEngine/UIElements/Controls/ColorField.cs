@@ -1,4 +1,8 @@
-// Stand-in for a runtime ColorField (in Unity, UnityEditor.UIElements.ColorField, editor-only): a Color field that sends ChangeEvent<Color>.
+// Stand-in for a runtime ColorField (in Unity, UnityEditor.UIElements.ColorField, editor-only): a Color field that sends ChangeEvent<Color>;
+// its colour picker is the hex entry that the driver types into.
+using System;
+using System.Globalization;
+
 namespace UnityEngine.UIElements
 {
     public class ColorField : BaseField<Color>
@@ -21,5 +25,17 @@ namespace UnityEngine.UIElements
         public bool showEyeDropper { get; set; } = true;
         public bool showAlpha { get; set; } = true;
         public bool hdr { get; set; }
+
+        /// <summary>
+        /// The picker's hex entry: "#RRGGBB" or "#RRGGBBAA" (the # may be left out) sets the colour, with its ChangeEvent&lt;Color&gt;.
+        /// </summary>
+        internal void PickHex(string hex)
+        {
+            var digits = hex.Trim().TrimStart('#');
+            if ((digits.Length != 6 && digits.Length != 8) || !uint.TryParse(digits, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var rgba))
+                throw new FormatException($"'{hex}' is not a colour #RRGGBB or #RRGGBBAA");
+            if (digits.Length == 6) rgba = rgba << 8 | 0xFF;
+            value = new Color32((byte)(rgba >> 24), (byte)(rgba >> 16), (byte)(rgba >> 8), (byte)rgba);
+        }
     }
 }

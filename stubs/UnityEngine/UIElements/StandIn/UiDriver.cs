@@ -212,7 +212,8 @@ namespace UnityEngine.UIElements.StandIn
 
         /// <summary>
         /// Focuses the text input at or inside e, sets the value of the first TextField (or other INotifyValueChanged&lt;string&gt;)
-        /// at or inside e through its value setter (so ChangeEvent&lt;string&gt; fires), then blurs it (FocusOutEvent).
+        /// at or inside e through its value setter (so ChangeEvent&lt;string&gt; fires), then blurs it (FocusOutEvent). A ColorField
+        /// takes the text as its picker's hex entry.
         /// </summary>
         public static void Type(VisualElement e, string text)
         {
@@ -230,6 +231,11 @@ namespace UnityEngine.UIElements.StandIn
                 tf.value = text;
                 tf.SelectRange(tf.text.Length, tf.text.Length);
                 tf.panel?.focusController.focusedElement?.Blur();
+                return;
+            }
+            if (e is ColorField colorField)
+            {
+                colorField.PickHex(text);
                 return;
             }
             var field = e as INotifyValueChanged<string> ?? e.Query<VisualElement>().ToList().OfType<INotifyValueChanged<string>>().FirstOrDefault(x => x is not TextElement);
