@@ -79,7 +79,8 @@ namespace Cardioscape.Tests
             return texture.EncodeToPNG();
         }
 
-        public static byte[] Mp4File() => Encoding.ASCII.GetBytes("\0\0\0\u0018ftypmp42\0\0\0\0mp42isom");
+        /// <summary>An MP4 of its file type box and a movie header (mvhd) of 10 s: timescale 1, duration 10.</summary>
+        public static byte[] Mp4File() => Encoding.ASCII.GetBytes("\0\0\0\u0018ftypmp42\0\0\0\0mp42isom\0\0\0\u0024moov\0\0\0\u001cmvhd" + new string('\0', 15) + "\u0001\0\0\0\n");
 
         /// <summary>
         /// Signs up, creates a project holding one asset of each named kind ("surface", "volumetric", "block", "image", "video")

@@ -39,7 +39,7 @@ namespace Cardioscape.Tests
             app.Do("click video-studio-panel__record-button");
             Assert.True(app.Player.WaitUntil(() => UiManager.IsCapturing()), "the capture did not start:\n" + TheaterKit.Log());
             Assert.Null(UiDriver.Find("details-panel-container"));
-            app.Player.Wait(0.5);
+            app.Player.Wait(2.5);
 
             // Choosing the studio again pauses the capture and shows its buttons.
             app.Do("click side-bar__video-studio-tab");
@@ -57,6 +57,8 @@ namespace Cardioscape.Tests
             Assert.True(app.Player.WaitUntil(() => ((JArray)app.Api("GET", $"workspaces/{kit.WorkspaceId}?include=details", token: kit.Token)["data"]["assets"])
                 .Single(a => (string)a["id"] == recordingId)["asset_files"].Any(f => (bool)f["upload_complete"])), "the recording file was not uploaded:\n" + TheaterKit.Log());
             var row = Assert.Single(Object.FindObjectsOfType<RecordingComponentController>());
+            // The list shows the take's length, read from its file.
+            Assert.Equal("00:02", row.View.RootVisualElement.Q<Dravinor.UIComponent.CustomLabel>("project-recording__recording-duration").Text);
             Assert.Contains(preview.MultimediaAssetModel, kit.ProjectModel.RecordingList);
 
             UiDriver.Click(row.View.RootVisualElement.Q("project-recording__delete-button").Q<Button>());

@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine.Video.VideoPlayer (Unity engine): decodes nothing; holds its settings, prepares on the next frame,
-// advances time by Time.deltaTime while playing and reaches the loop point at length (10 s when the length is unknown).
+// advances time by Time.deltaTime while playing and reaches the loop point at length (a file's length is read from its MP4
+// mvhd box; a file without one, or a stream, has none).
 using System;
 using System.IO;
+using System.Text;
 using UnityEngine.StandIn;
 
 namespace UnityEngine.Video
@@ -11,9 +13,8 @@ namespace UnityEngine.Video
         public delegate void EventHandler(VideoPlayer source);
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
 
-        const double UnknownLength = 10.0;
         bool m_PreparePending, m_PlayRequested, m_StartedFired, m_Commanded, m_Ticked;
-        double m_Time;
+        double m_Time, m_Length;
         RenderTexture m_Internal;
         readonly bool[] m_Mute = new bool[8];
         readonly AudioSource[] m_Targets = new AudioSource[8];
@@ -36,7 +37,7 @@ namespace UnityEngine.Video
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
         public bool isPaused { get; private set; }
-        public double length => clip != null ? clip.length : isPrepared ? UnknownLength : 0.0;
+        public double length => clip != null ? clip.length : isPrepared ? m_Length : 0.0;
         public float frameRate => clip != null ? (float)clip.frameRate : 30f;
         public ulong frameCount => (ulong)Math.Round(length * frameRate);
         public uint width => clip != null ? clip.width : isPrepared ? 1920u : 0u;
@@ -78,6 +79,7 @@ namespace UnityEngine.Video
                 string err = SourceError();
                 if (err != null) { m_PlayRequested = false; errorReceived?.Invoke(this, err); return; }
                 isPrepared = true;
+                m_Length = MovieLength(url);
                 prepareCompleted?.Invoke(this);
             }
             if (!isPrepared || !m_PlayRequested) return;
@@ -98,8 +100,47 @@ namespace UnityEngine.Video
             string u = source == VideoSource.VideoClip && clip != null ? null : url;
             if (u == null) return null;
             if (u.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || u.StartsWith("https://", StringComparison.OrdinalIgnoreCase)) return null;
-            string path = u.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? new Uri(u).LocalPath : u;
-            return File.Exists(path) ? null : $"Can't play movie [{u}]";
+            return File.Exists(LocalPath(u)) ? null : $"Can't play movie [{u}]";
+        }
+
+        static string LocalPath(string u) => u.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? new Uri(u).LocalPath : u;
+
+        /// <summary>The movie's length from its file's mvhd box (in moov): duration / timescale, version 0 or 1; 0 without one.</summary>
+        static double MovieLength(string u)
+        {
+            if (!File.Exists(LocalPath(u))) return 0.0;
+            using var file = File.OpenRead(LocalPath(u));
+            return MovieLength(new BinaryReader(file), file.Length);
+        }
+
+        static double MovieLength(BinaryReader reader, long end)
+        {
+            var stream = reader.BaseStream;
+            while (stream.Position + 8 <= end)
+            {
+                long start = stream.Position, size = BigEndian(reader, 4);
+                string type = Encoding.ASCII.GetString(reader.ReadBytes(4));
+                if (size == 1) size = BigEndian(reader, 8);
+                else if (size == 0) size = end - start;
+                if (size < 8) return 0.0;
+                if (type == "moov") return MovieLength(reader, Math.Min(end, start + size));
+                if (type == "mvhd")
+                {
+                    int version = reader.ReadByte();
+                    reader.ReadBytes(3 + (version == 1 ? 16 : 8));
+                    long timescale = BigEndian(reader, 4), duration = BigEndian(reader, version == 1 ? 8 : 4);
+                    return timescale > 0 ? duration / (double)timescale : 0.0;
+                }
+                stream.Position = start + size;
+            }
+            return 0.0;
+        }
+
+        static long BigEndian(BinaryReader reader, int bytes)
+        {
+            long value = 0;
+            foreach (var b in reader.ReadBytes(bytes)) value = value << 8 | b;
+            return value;
         }
     }
 
