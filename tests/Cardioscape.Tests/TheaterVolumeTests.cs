@@ -145,25 +145,26 @@ namespace Cardioscape.Tests
         [Fact]
         public void ALineDrawnOnTheFullPaneSliceBecomesA3DLineLabelledWithItsLengthInMillimetres()
         {
-            var kit = new TheaterKit(app).Project("lines@heart.example", "Lines", "block").LogIn().OpenTheater();
-            var volume = kit.Asset("block");
+            var kit = new TheaterKit(app).Project("lines@heart.example", "Lines", "volumetric").LogIn().OpenTheater();
+            var volume = kit.Asset("volumetric");
             var viewModel = (VolumetricAssetViewModel)volume.GetViewModel();
             kit.ClickAssetTab(volume);
             app.Do("click xy-full-btn", "click drawing-mode-toggle-button");
             Assert.Equal("Mode: Line", app.Find<Button>("drawing-mode-toggle-button").text);
 
-            // A right drag across the middle half of the slice: 16 of its 32 voxels of 2 mm.
+            // A right drag across the middle half of the slice: 4 of its 8 voxels of 1 mm (a volume thin enough that its slice
+            // camera once sat within its near clip plane of the slice, and every line read 0.00 mm).
             var overlay = app.Find<VisualElement>("fullscreen-drawing-overlay");
             var plane = viewModel.xyPlane.transform;
             var end = OnOverlay(overlay, OnSlice(overlay, viewModel.xyCamera, plane.TransformPoint(new Vector3(2.5f, 0f, 0f))));
             app.Do($"press {OnOverlay(overlay, OnSlice(overlay, viewModel.xyCamera, plane.TransformPoint(new Vector3(-2.5f, 0f, 0f))))} 1", $"move {end}", $"release {end}");
-            Assert.Equal("L: 32.00 mm", app.Find<Label>("line-length-label").text);
+            Assert.Equal("L: 4.00 mm", app.Find<Label>("line-length-label").text);
 
             app.Do("click add-lines-button");
             var line = viewModel.GameObject.transform.Find("DrawnLines").Find("Line_0").GetComponent<LineRenderer>();
-            Assert.Equal(0.32f, Vector3.Distance(line.GetPosition(0), line.GetPosition(1)), 3);
+            Assert.Equal(0.04f, Vector3.Distance(line.GetPosition(0), line.GetPosition(1)), 3);
             Assert.NotNull(line.GetComponent<MeshCollider>());
-            Assert.Equal("L: 32.00 mm", Setting(volume).LabelList.Single().Name);
+            Assert.Equal("L: 4.00 mm", Setting(volume).LabelList.Single().Name);
             Assert.Empty(TheaterKit.Errors());
         }
 
