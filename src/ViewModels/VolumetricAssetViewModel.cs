@@ -505,7 +505,7 @@ namespace Dravinor.ViewModels
                 camera.transform.localPosition = new Vector3(0, distance, 0);
             }
             // distance is in world units, but the placements above are in the plane's space, which the volume's scale
-            // shrinks (a thin volume put the camera nearer the plane than its near clip plane): it is kept in world units.
+            // shrinks (for a thin volume, to within the camera's near clip plane): the camera is set that far in world units.
             camera.transform.position = slicingPlane.transform.position + (camera.transform.position - slicingPlane.transform.position).normalized * distance;
         }
 
