@@ -35,14 +35,6 @@ namespace Dravinor.Models
         [JsonProperty("status")] public int Status { get; private set; } = -1;
 
         /// <summary>
-        /// The lowest score that passes. The result of a submitted attempt and the pass/fail of
-        /// the history and the answers panel all use this one rule: 80 passes, 79 fails.
-        /// </summary>
-        public const int PASS_SCORE = 80;
-
-        public static bool IsPassingScore(int score) => score >= PASS_SCORE;
-
-        /// <summary>
         /// Filled only by GetTakeDetail and not read from the take payload itself.
         /// </summary>
         public List<QuizQuestionModel> userAnswers = new List<QuizQuestionModel>();

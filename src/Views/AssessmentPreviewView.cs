@@ -174,10 +174,9 @@ namespace Dravinor.Views
 
         void ShowUserAnswerStatus(int score, Label element)
         {
-            // The pass rule is the one of the attempt's result (QuizTakeModel.IsPassingScore), so
-            // a score of exactly 80 shows "Pass" here too. The history table and the answers panel
-            // both use this method, so they always agree.
-            if (QuizTakeModel.IsPassingScore(score))
+            // A score of 80 or more counts as a pass, as in the attempt's result. The
+            // history table and the answers panel both use this method, so they always agree.
+            if (score >= 80)
             {
                 element.text = "Pass";
                 element.style.color = Color.green;

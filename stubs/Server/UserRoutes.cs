@@ -97,7 +97,6 @@ namespace Dravinor.StandIn.Server
         private static JToken Update(Call c)
         {
             var a = c.User;
-            if (c.Has("email") && !string.Equals(c.Str("email")?.Trim(), a.Email, StringComparison.OrdinalIgnoreCase)) a.Email = FreeEmail(c);
             if (c.Has("display_name")) a.DisplayName = c.Str("display_name") ?? "";
             if (c.Has("first_name")) a.FirstName = c.Str("first_name") ?? "";
             if (c.Has("last_name")) a.LastName = c.Str("last_name") ?? "";
