@@ -72,7 +72,7 @@ namespace Cardioscape.Tests
         private void OpenGallery(string email, bool rememberMe = false)
         {
             LogIn(email, rememberMe);
-            app.Do("toggle license-agreement-toggle", "click YesButton");
+            app.AgreeToLicence();
             Assert.True(WorkspaceLoaded());
         }
 
