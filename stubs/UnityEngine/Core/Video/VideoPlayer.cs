@@ -108,8 +108,9 @@ namespace UnityEngine.Video
         /// <summary>The movie's length from its file's mvhd box (in moov): duration / timescale, version 0 or 1; 0 without one.</summary>
         static double MovieLength(string u)
         {
-            if (!File.Exists(LocalPath(u))) return 0.0;
-            using var file = File.OpenRead(LocalPath(u));
+            string path = LocalPath(u);
+            if (!File.Exists(path)) return 0.0;
+            using var file = File.OpenRead(path);
             return MovieLength(new BinaryReader(file), file.Length);
         }
 

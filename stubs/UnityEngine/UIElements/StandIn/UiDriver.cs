@@ -141,10 +141,9 @@ namespace UnityEngine.UIElements.StandIn
             Send(over, WheelEvent.GetPooled(new Vector3(0, delta, 0), at));
         }
 
-        /// <summary>A mouse button pressed at a point inside e: the focus moves as on a click, then PointerDown and MouseDown (with the click count) at the topmost element there.</summary>
+        /// <summary>A mouse button pressed at a point inside e (the player checks Reach first, before the engine's mouse changes): the focus moves as on a click, then PointerDown and MouseDown (with the click count) at the topmost element there.</summary>
         public static void Press(VisualElement e, Vector2 at, int button, int clicks)
         {
-            Reach(e, at);
             s_Pressed = PickWithin(e, at) ?? e;
             Hover(s_Pressed, at);
             PressFocus(s_Pressed);
@@ -163,10 +162,9 @@ namespace UnityEngine.UIElements.StandIn
             Send(over, MouseMoveEvent.GetPooled(at, button, 0));
         }
 
-        /// <summary>The button released at a point inside e: PointerUp and MouseUp, then ClickEvent when it is over the element it was pressed on.</summary>
+        /// <summary>The button released at a point inside e (Reach checked first by the player, as for Press): PointerUp and MouseUp, then ClickEvent when it is over the element it was pressed on.</summary>
         public static void Release(VisualElement e, Vector2 at, int button)
         {
-            Reach(e, at);
             var over = PickWithin(e, at) ?? e;
             var up = MouseCaptureController.capturedElement as VisualElement ?? over;
             Send(up, PointerUpEvent.GetPooled(at, button, 1));
