@@ -48,7 +48,6 @@ namespace Dravinor.Controllers
 
 		private void CreateWorkspace(string name)
 		{
-			// The workspace only goes to the server; it is not added to any local list here.
 			WorkspaceModel newWorkspace = new WorkspaceModel(name);
 			newWorkspace.UploadTask(makeWorkspaceActive: true).StartAsCoroutine();
 		}
