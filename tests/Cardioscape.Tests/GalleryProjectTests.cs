@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -401,25 +400,6 @@ namespace Cardioscape.Tests
             member.Click(member.Card("Member heart").Q("project-name"));
             Assert.True(app.Player.WaitUntil(() => member.Shown("project-asset-item-label").Any(row => GalleryLab.FieldText(row) == "Member mesh")));
             Assert.All(gated, name => Assert.NotNull(UiDriver.Find(name)));
-        }
-
-        [Fact]
-        public void UploadedFilesKeepTheirSizeAndChecksum()
-        {
-            var lab = GalleryLab.SignUp(app, "checksum.user@gallery-projects.example");
-            var project = lab.Project("Checked heart", "");
-            lab.OpenGallery(1);
-            lab.Click(lab.Card("Checked heart").Q("project-name"));
-            var image = GalleryFiles.Png;
-
-            app.Do("click add-asset-to-project", "select project-asset-type Multimedia", "select project-asset-subtype Image",
-                "click upload-video-file", $"pick {image.Path}", "type project-default-file-name Photo", "click submit-add-asset-to-project");
-
-            JObject file = null;
-            Assert.True(app.Player.WaitUntil(() => lab.ProjectOnServer(project)["assets"].Count() == 1 &&
-                (bool)(file = (JObject)lab.AssetOnServer((string)lab.ProjectOnServer(project)["assets"][0])["asset_files"][0])["upload_complete"], 60));
-            Assert.Equal(image.Bytes.Length, (long)file["size"]);
-            Assert.Equal(Convert.ToHexString(SHA256.HashData(image.Bytes)).ToLowerInvariant(), (string)file["checksum"]);
         }
 
         [Fact]

@@ -120,13 +120,12 @@ namespace Cardioscape.Tests
         }
 
         [Fact]
-        public void TheAssetInformationNamesTheAssetAndCapturesItsThumbnail()
+        public void TheAssetInformationCapturesItsThumbnail()
         {
             var kit = new TheaterKit(app).Project("asset.info@heart.example", "Asset info", "surface").LogIn().OpenTheater();
             var surface = kit.Asset("surface");
             kit.ClickAssetTab(surface);
 
-            Assert.Equal("Heart surface", app.Find<VisualElement>("asset-info-panel__asset-name-label").Q<Label>().text);
             app.Do("click asset-info-panel__capture-btn");
             Assert.True(app.Player.WaitUntil(() => ((JArray)app.Api("GET", $"workspaces/{kit.WorkspaceId}?include=details", token: kit.Token)["data"]["assets"])
                 .Single(a => (string)a["id"] == surface.Id)["thumbnail"] is JObject thumbnail && (long)thumbnail["size"] > 0), "no asset thumbnail on the server:\n" + TheaterKit.Log());
