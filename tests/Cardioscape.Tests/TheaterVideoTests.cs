@@ -25,9 +25,8 @@ namespace Cardioscape.Tests
             this.app = app;
         }
 
-        /// <summary>The recording shown in the preview (the studio keeps it in a static field, across scenes).</summary>
-        private static MultimediaAssetViewModel Preview() => (MultimediaAssetViewModel)typeof(VideoStudioPanelController)
-            .GetField("previewingRecording", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        /// <summary>The preview's save button's text: "Save" while the previewed recording is not yet saved.</summary>
+        private static string SaveButtonText() => UiDriver.Find("preview-recording-buttons__save-button")?.Q<Dravinor.UIComponent.CustomLabel>()?.Text;
 
         [Fact]
         public void ARecordingIsMadePreviewedSavedToTheProjectPromotedAndDeleted()
@@ -45,25 +44,23 @@ namespace Cardioscape.Tests
             app.Do("click side-bar__video-studio-tab");
             Assert.True(UiManager.IsPaused());
             app.Do("click video-studio-panel__stop-button");
-            Assert.True(app.Player.WaitUntil(() => Preview() is { IsTemporary: true } && UiDriver.Find("preview-recording-buttons__save-button") != null),
-                "no preview:\n" + TheaterKit.Log());
-            var preview = Preview();
-            Assert.True(File.Exists(preview.MultimediaAssetModel.MultimediaFile.LocalPath));
+            Assert.True(app.Player.WaitUntil(() => SaveButtonText() == "Save"), "no preview:\n" + TheaterKit.Log());
 
             app.Do("click preview-recording-buttons__save-button");
             Assert.True(app.Player.WaitUntil(() => ((JArray)kit.ServerProject()["assets"]).Count == 2), "the recording is not on the server:\n" + TheaterKit.Log());
             var recordingId = ((JArray)kit.ServerProject()["assets"]).Select(id => (string)id).Single(id => id != kit.AssetIds["surface"]);
-            Assert.Equal(recordingId, preview.Id);
+            var recording = kit.ProjectModel.RecordingList.Single();
+            Assert.Equal(recordingId, recording.Id);
+            Assert.True(File.Exists(recording.MultimediaFile.LocalPath));
             Assert.True(app.Player.WaitUntil(() => ((JArray)app.Api("GET", $"workspaces/{kit.WorkspaceId}?include=details", token: kit.Token)["data"]["assets"])
                 .Single(a => (string)a["id"] == recordingId)["asset_files"].Any(f => (bool)f["upload_complete"])), "the recording file was not uploaded:\n" + TheaterKit.Log());
             var row = Assert.Single(Object.FindObjectsOfType<RecordingComponentController>());
             // The list shows the take's length, read from its file.
             Assert.Equal("00:02", row.View.RootVisualElement.Q<Dravinor.UIComponent.CustomLabel>("project-recording__recording-duration").Text);
-            Assert.Contains(preview.MultimediaAssetModel, kit.ProjectModel.RecordingList);
 
             UiDriver.Click(row.View.RootVisualElement.Q("project-recording__delete-button").Q<Button>());
             app.Player.Wait(0.5);
-            Assert.DoesNotContain(preview.MultimediaAssetModel, kit.ProjectModel.RecordingList);
+            Assert.Empty(kit.ProjectModel.RecordingList);
             Assert.Empty(Object.FindObjectsOfType<RecordingComponentController>());
             kit.WaitForUploads();
             Assert.Empty(TheaterKit.Errors());
@@ -83,8 +80,7 @@ namespace Cardioscape.Tests
             Assert.True(TheaterKit.Pane(surface).SplitscreenViewModel.IsRecording);
             app.Player.Wait(0.5);
             app.Do("click side-bar__video-studio-tab", "click video-studio-panel__stop-button");
-            Assert.True(app.Player.WaitUntil(() => Preview() is { IsTemporary: true } && UiDriver.Find("preview-recording-buttons__save-button") != null),
-                "no preview:\n" + TheaterKit.Log());
+            Assert.True(app.Player.WaitUntil(() => SaveButtonText() == "Save"), "no preview:\n" + TheaterKit.Log());
             Assert.False(TheaterKit.Pane(surface).SplitscreenViewModel.IsRecording);
 
             app.Do("click preview-recording-buttons__save-button");
@@ -126,14 +122,12 @@ namespace Cardioscape.Tests
             Assert.False(video.VideoPlayer.isLooping);
 
             // Dragging the progress slider to its middle seeks to the middle of the video.
-            var sliderArea = videoPane.Q("SliderArea");
-            using (var press = PointerDownEvent.GetPooled(sliderArea.worldBound.center)) { press.target = sliderArea; sliderArea.SendEvent(press); }
-            videoPane.Q<Slider>("Slider_Progress").value = 0.5f;
+            app.Do("press Slider_Progress 0.5 0.5", "slide Slider_Progress 0.5", "release Slider_Progress 0.5 0.5");
             Assert.Equal(video.VideoPlayer.length / 2, video.VideoPlayer.time, 1);
 
             // The image pane shows the decoded picture and no video controls.
             var imagePane = TheaterKit.Pane(kit.Asset("image")).View.RootVisualElement;
-            Assert.Null(UiDriver.IsShown(imagePane.Q<Button>("Button_Play")) ? imagePane : null);
+            Assert.False(UiDriver.IsShown(imagePane.Q<Button>("Button_Play")));
             Assert.Equal((4, 4), (image.ImageTexture.width, image.ImageTexture.height));
             Assert.Empty(TheaterKit.Errors());
         }
