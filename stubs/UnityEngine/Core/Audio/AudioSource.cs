@@ -3,13 +3,12 @@ namespace UnityEngine
 {
     public sealed class AudioSource : Behaviour
     {
-        public AudioClip clip { get; set; }
         public bool mute { get; set; }
         public float volume { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = clip != null;
+        public void Play() { }
         public void Pause() => isPlaying = false;
         public void Stop() => isPlaying = false;
     }

@@ -19,7 +19,6 @@ namespace UnityEngine
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public float depth { get; set; }
         public bool allowDynamicResolution { get; set; }
 
         public static Camera main => Engine.FindObjects(typeof(Camera), false).Cast<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
@@ -35,7 +34,6 @@ namespace UnityEngine
         public int pixelWidth => Mathf.RoundToInt(pixelRect.width);
         public int pixelHeight => Mathf.RoundToInt(pixelRect.height);
         public float aspect { get => m_Aspect > 0 ? m_Aspect : pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f; set => m_Aspect = value; }
-        public void ResetAspect() => m_Aspect = -1f;
 
         public Matrix4x4 projectionMatrix
         {
@@ -44,9 +42,7 @@ namespace UnityEngine
                 : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane));
             set => m_Projection = value;
         }
-        public void ResetProjectionMatrix() => m_Projection = null;
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
 
         public void Render() { }
 

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Mesh (Unity engine): vertex and index data with computed normals and bounds.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -32,13 +31,7 @@ namespace UnityEngine
         public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector2[] uv { get => (Vector2[])m_UV.Clone(); set => m_UV = (Vector2[])(value ?? new Vector2[0]).Clone(); }
         public Color[] colors { get => (Color[])m_Colors.Clone(); set => m_Colors = (Color[])(value ?? new Color[0]).Clone(); }
-        public Color32[] colors32 { get => m_Colors.Select(c => (Color32)c).ToArray(); set => m_Colors = (value ?? new Color32[0]).Select(c => (Color)c).ToArray(); }
         public int[] triangles { get => m_SubMeshes.SelectMany(s => s).ToArray(); set { m_SubMeshes = new List<int[]> { CheckIndices(value) }; } }
-        public int subMeshCount
-        {
-            get => m_SubMeshes.Count;
-            set { while (m_SubMeshes.Count < value) m_SubMeshes.Add(new int[0]); if (value >= 1 && m_SubMeshes.Count > value) m_SubMeshes.RemoveRange(value, m_SubMeshes.Count - value); }
-        }
         public Bounds bounds { get => m_Bounds; set => m_Bounds = value; }
 
         int[] CheckIndices(int[] t)
@@ -48,24 +41,6 @@ namespace UnityEngine
             if (t.Any(i => i < 0 || i >= m_Vertices.Length)) { Debug.LogError("Failed setting triangles. Some indices are referencing out of bounds vertices."); return new int[0]; }
             return t;
         }
-
-        public int[] GetTriangles(int submesh) => (int[])m_SubMeshes[submesh].Clone();
-        public void SetTriangles(int[] triangles, int submesh) => SetTriangles(triangles, submesh, true);
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds)
-        {
-            subMeshCount = Math.Max(subMeshCount, submesh + 1);
-            m_SubMeshes[submesh] = CheckIndices(triangles);
-            if (calculateBounds) RecalculateBounds();
-        }
-        public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh);
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
-        public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
-        public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
-        public void SetColors(Color[] inColors) => colors = inColors;
-        public void SetColors(List<Color32> inColors) => colors32 = inColors.ToArray();
-        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); }
-        public void SetUVs(int channel, Vector2[] uvs) { if (channel == 0) uv = uvs; }
 
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout)

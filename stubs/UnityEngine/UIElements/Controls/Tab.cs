@@ -141,10 +141,8 @@ namespace UnityEngine.UIElements
             if (closing != null)
                 foreach (Func<bool> f in closing.GetInvocationList())
                     if (!f()) return;
-            var view = tabView;
             RemoveFromHierarchy();
             closed?.Invoke(this);
-            view?.OnTabClosed(this);
         }
     }
 }

@@ -10,15 +10,10 @@ namespace UnityEngine.UIElements
         public static readonly string ussClassName = "unity-tab-view";
         public static readonly string headerContainerClassName = ussClassName + "__header-container";
         public static readonly string contentContainerUssClassName = ussClassName + "__content-container";
-        public static readonly string reorderableUssClassName = ussClassName + "__reorderable";
-        public static readonly string verticalUssClassName = ussClassName + "__vertical";
 
         readonly VisualElement m_HeaderContainer;
         readonly VisualElement m_ContentContainer;
         Tab m_ActiveTab;
-
-        public event Action<Tab, Tab> activeTabChanged;
-        public event Action<Tab, int> tabClosed;
 
         public TabView()
         {
@@ -34,8 +29,6 @@ namespace UnityEngine.UIElements
         }
 
         public override VisualElement contentContainer => m_ContentContainer;
-
-        public bool reorderable { get; set; }
 
         internal IEnumerable<Tab> tabs => m_ContentContainer.childrenInternal.OfType<Tab>();
 
@@ -59,23 +52,13 @@ namespace UnityEngine.UIElements
             }
         }
 
-        public Tab GetTab(int index)
-        {
-            var list = tabs.ToList();
-            return index >= 0 && index < list.Count ? list[index] : null;
-        }
-
-        public VisualElement GetTabHeader(int index) => GetTab(index)?.tabHeader;
-
         internal void Activate(Tab tab)
         {
             if (tab == null || tab == m_ActiveTab) return;
-            var previous = m_ActiveTab;
             m_ActiveTab = tab;
             foreach (var t in tabs)
                 if (t != tab) t.SetActive(false);
             tab.SetActive(true);
-            activeTabChanged?.Invoke(previous, tab);
         }
 
         void OnTabAdded(VisualElement child)
@@ -101,7 +84,5 @@ namespace UnityEngine.UIElements
                 if (first != null) Activate(first);
             }
         }
-
-        internal void OnTabClosed(Tab tab) => tabClosed?.Invoke(tab, -1);
     }
 }
