@@ -29,8 +29,8 @@ namespace Dravinor.UIComponent
         public bool FreeMoving { get; }
 
         /// <param name="onClicked">Called when the target is pressed and released without a drag.</param>
-        /// <param name="handle">Its one caller passes null: a drag starts anywhere on the target.</param>
-        /// <param name="freeMoving">Its one caller passes true.</param>
+        /// <param name="handle">The element to drag by; unused: any part of the target drags it.</param>
+        /// <param name="freeMoving">Whether the target may move anywhere; kept as FreeMoving.</param>
         public DragManipulator(Action onClicked, VisualElement handle, bool freeMoving)
         {
             this.onClicked = onClicked;

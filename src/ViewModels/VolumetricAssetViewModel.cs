@@ -504,8 +504,9 @@ namespace Dravinor.ViewModels
                 // The camera sits on the side of the plane it looks from.
                 camera.transform.localPosition = new Vector3(0, distance, 0);
             }
-            // distance is in world units, but the placements above are in the plane's space, which the volume's scale
-            // shrinks (for a thin volume, to within the camera's near clip plane): the camera is set that far in world units.
+            // distance is in world units, but the placements above are in the plane's space, which
+            // the volume's scale shrinks (for a thin volume, to within the camera's near clip
+            // plane): the camera is set that far in world units.
             camera.transform.position = slicingPlane.transform.position + (camera.transform.position - slicingPlane.transform.position).normalized * distance;
         }
 
