@@ -11,6 +11,8 @@ namespace Dravinor.StandIn.Player
     {
         public static void Build()
         {
+            // Built first, so the gallery's document and its modal dialogs are drawn above it.
+            var accountSetting = SceneBuilder.Document("AccountSettingUIDocument");
             // Every gallery panel, the left menu, the drawers and the quiz list query this one
             // document; its root is "GalleryUIDocument-container".
             var gallery = SceneBuilder.Document("GalleryUIDocument");
@@ -27,7 +29,7 @@ namespace Dravinor.StandIn.Player
             var quizController = Controller<QuizController>("QuizController", gallery);
             SceneBuilder.SetField(quizController, "quizCardUIDocument", Template("QuizCardUIDocument"));
 
-            Controller<AccountSettingController>("AccountSettingController", SceneBuilder.Document("AccountSettingUIDocument"));
+            Controller<AccountSettingController>("AccountSettingController", accountSetting);
         }
 
         private static T Controller<T>(string name, UIDocument document) where T : Component

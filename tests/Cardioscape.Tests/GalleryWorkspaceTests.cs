@@ -296,6 +296,8 @@ namespace Cardioscape.Tests
             var token = SignUp("ws.account.user@heart.example");
             OpenGallery("ws.account.user@heart.example");
             var image = ImageFile("avatar.png");
+            // The gallery's document lies above the account panel: its spinner covers the panel until the cards are loaded.
+            app.Player.Wait(0.1);
 
             app.Do("click edit-display-name-icon", "type display-name-value Dr Ada Lee",
                 "click edit-professional-icon", "type professional-value Cardiologist",
@@ -347,8 +349,9 @@ namespace Cardioscape.Tests
             SignUp("ws.licence.user@heart.example");
             LogIn("ws.licence.user@heart.example");
             Assert.Null(UiDriver.Find("YesButton"));
-            // The dialog's background covers the gallery: a click there reaches nothing.
+            // The dialog's background covers the gallery and its account panel: a click there reaches nothing.
             Assert.StartsWith("error", app.Player.Execute("click workspace-info-item"));
+            Assert.Contains("covered by", app.Player.Execute("click edit-display-name-icon"));
             Assert.Null(UiDriver.Find("workspace-info-panel-close"));
 
             app.Do("toggle license-agreement-toggle", "click YesButton");
