@@ -556,6 +556,10 @@ namespace Dravinor.Views
             selectedAssets.Clear();
             SelectAssetOption(ASSET_TYPE.NEW_ASSET);
             searchAssetText = "";
+            volUploadOptionsContainer.Show();
+            volumetricMetadata.Hide();
+            seriesDropdown.choices = new List<string>();
+            seriesDropdown.SetValueWithoutNotify(null);
             uploadingProgress.Hide();
             // The progress bar is set back to the idle state: hidden, not loading, not
             // indeterminate.

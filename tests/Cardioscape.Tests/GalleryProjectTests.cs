@@ -371,13 +371,19 @@ namespace Cardioscape.Tests
             var volumes = lab.ProjectOnServer(project)["assets"].Select(id => lab.AssetOnServer((string)id)).ToList();
             Assert.All(volumes, v => Assert.Equal(new[] { 2, 3, 4 }, new[] { (int)v["image_width"], (int)v["image_height"], (int)v["num_slices"] }.OrderBy(n => n)));
 
-            // A DICOM folder whose series have fewer files (1 and 3) than a single file's four slots.
-            lab.Click(lab.Card("Volume heart").Q("project-name"));
-            app.Do("click add-asset-to-project", "select project-asset-type Volumetric", "click upload-volumetric-folder",
-                $"pick {GalleryFiles.DicomStudy(("Scout", 1), ("Axial heart", 3))}", "select series-dropdown Axial heart",
-                "type project-default-file-name DICOM volume", "click submit-add-asset-to-project");
-            Assert.True(app.Player.WaitUntil(() => lab.ProjectOnServer(project)["assets"].Select(id => lab.AssetOnServer((string)id))
-                .Any(a => (string)a["name"] == "DICOM volume" && (int)a["num_slices"] == 3 && a["asset_files"].All(f => (bool)f["upload_complete"])), 60));
+            // Two DICOM folders one after the other, whose series have fewer files (1 to 3) than a single file's four slots;
+            // the second's series are offered, and its Axial heart is taken though the first's was too.
+            foreach (var (name, series) in new[] { ("DICOM volume", new[] { ("Scout", 1), ("Axial heart", 3) }),
+                ("Second DICOM volume", new[] { ("Scout", 1), ("Sagittal heart", 2), ("Axial heart", 3) }) })
+            {
+                lab.Click(lab.Card("Volume heart").Q("project-name"));
+                app.Do("click add-asset-to-project", "select project-asset-type Volumetric", "click upload-volumetric-folder", $"pick {GalleryFiles.DicomStudy(series)}");
+                Assert.Equal(series.Select(s => s.Item1), app.Find<DropdownField>("series-dropdown").choices);
+                app.Do("select series-dropdown Axial heart", $"type project-default-file-name {name}", "click submit-add-asset-to-project");
+                Assert.True(app.Player.WaitUntil(() => lab.ProjectOnServer(project)["assets"].Select(id => lab.AssetOnServer((string)id))
+                    .Any(a => (string)a["name"] == name && (int)a["num_slices"] == 3 && a["asset_files"].All(f => (bool)f["upload_complete"])), 60));
+                Assert.True(app.Player.WaitUntil(() => UiDriver.Find("submit-add-asset-to-project") == null));
+            }
         }
 
         [Fact]
