@@ -443,6 +443,10 @@ namespace Dravinor.Controllers
             }
         }
 
+        /// <summary>The pane (splitscreen component) that shows this volume.</summary>
+        private SplitscreenComponentController FindPaneController() =>
+            Object.FindObjectsOfType<SplitscreenComponentController>().FirstOrDefault(c => c.SplitscreenViewModel == volumetricAssetViewModel.ParentSplitscreenViewModel);
+
         private void OnFullButtonClicked(string plane)
         {
 
@@ -461,7 +465,7 @@ namespace Dravinor.Controllers
             string normalizedPlane = plane.ToLower();
             if (normalizedPlane == "xy" || normalizedPlane == "xz" || normalizedPlane == "yz")
             {
-                SplitscreenComponentController splitController = Object.FindObjectOfType<SplitscreenComponentController>();
+                SplitscreenComponentController splitController = FindPaneController();
                 if (splitController != null && splitController.SplitscreenViewModel == volumetricAssetViewModel.ParentSplitscreenViewModel)
                 {
                     splitController.ShowOrthoPreviewWithRegionGrowing(normalizedPlane);
@@ -477,7 +481,7 @@ namespace Dravinor.Controllers
                 int customLayer = LayerMask.NameToLayer("CustomSlicingPlane");
                 if (customLayer != -1)
                 {
-                    SplitscreenComponentController splitController = Object.FindObjectOfType<SplitscreenComponentController>();
+                    SplitscreenComponentController splitController = FindPaneController();
                     if (splitController != null && splitController.SplitscreenViewModel == volumetricAssetViewModel.ParentSplitscreenViewModel)
                     {
                         splitController.ShowOrthoPreviewWithRegionGrowing(normalizedPlane);
@@ -505,7 +509,7 @@ namespace Dravinor.Controllers
             Debug.Log("[VolumetricOrthographicController] Dot button clicked - placing green dot at rotation center");
 
             // Find the SplitscreenComponentController to place the green dot
-            SplitscreenComponentController splitController = Object.FindObjectOfType<SplitscreenComponentController>();
+            SplitscreenComponentController splitController = FindPaneController();
             if (splitController != null)
             {
                 splitController.PlaceGreenDot();
@@ -549,7 +553,7 @@ namespace Dravinor.Controllers
             int customLayer = LayerMask.NameToLayer("CustomSlicingPlane");
 
             // Get the splitscreen controller to access green dots
-            SplitscreenComponentController splitController = UnityEngine.Object.FindObjectOfType<SplitscreenComponentController>();
+            SplitscreenComponentController splitController = FindPaneController();
             if (splitController == null)
             {
                 Debug.LogWarning("Could not find SplitscreenComponentController");

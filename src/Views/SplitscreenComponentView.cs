@@ -488,7 +488,7 @@ namespace Dravinor.Views
                         Debug.Log("[SplitscreenView] Double right-click detected on green dot - deleting");
 
                         // Find the controller and delete the green dot
-                        var controller = UnityEngine.Object.FindObjectOfType<Dravinor.Controllers.SplitscreenComponentController>();
+                        var controller = UnityEngine.Object.FindObjectsOfType<Dravinor.Controllers.SplitscreenComponentController>().FirstOrDefault(c => c.SplitscreenViewModel == SplitscreenSetting);
                         if (controller != null)
                         {
                             controller.DeleteGreenDot(hitGreenDot);

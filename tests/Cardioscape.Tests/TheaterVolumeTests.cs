@@ -145,7 +145,8 @@ namespace Cardioscape.Tests
         [Fact]
         public void ALineDrawnOnTheFullPaneSliceBecomesA3DLineLabelledWithItsLengthInMillimetres()
         {
-            var kit = new TheaterKit(app).Project("lines@heart.example", "Lines", "volumetric").LogIn().OpenTheater();
+            // The volume is the second of two, so its pane is not the first one found.
+            var kit = new TheaterKit(app).Project("lines@heart.example", "Lines", "block", "volumetric").LogIn().OpenTheater();
             var volume = kit.Asset("volumetric");
             var viewModel = (VolumetricAssetViewModel)volume.GetViewModel();
             kit.ClickAssetTab(volume);
@@ -171,7 +172,8 @@ namespace Cardioscape.Tests
         [Fact]
         public void ThreeDotsAtTheRotationCentreMakeACustomSlicingPlaneWithItsOwnView()
         {
-            var kit = new TheaterKit(app).Project("plane@heart.example", "Plane", "block").LogIn().OpenTheater();
+            // The block is the second of two volumes, so its pane is not the first one found.
+            var kit = new TheaterKit(app).Project("plane@heart.example", "Plane", "volumetric", "block").LogIn().OpenTheater();
             var volume = kit.Asset("block");
             var viewModel = (VolumetricAssetViewModel)volume.GetViewModel();
             var pane = TheaterKit.Pane(volume);
@@ -198,6 +200,10 @@ namespace Cardioscape.Tests
 
             app.Do("slide volumetric-asset-setting__plane-slider 0.5");
             Assert.Equal(0.5f, Vector3.Dot(custom.position - (dots[0] + dots[1] + dots[2]) / 3f, custom.up), 4);
+            // A double right click on a dot deletes it.
+            kit.ClickPaneAt(volume, TheaterKit.PanePoint(volume, dots[0]), 1);
+            kit.ClickPaneAt(volume, TheaterKit.PanePoint(volume, dots[0]), 1);
+            Assert.Equal(2, pane.GetGreenDots().Count);
             app.Do("click custom-full-btn");
             Assert.Same(viewModel.customOrthoRenderTexture, pane.SplitscreenViewModel.TargetRenderTexture);
             Assert.Equal("custom", pane.View.currentFullScreenPlane);
