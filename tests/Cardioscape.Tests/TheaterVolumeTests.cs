@@ -142,10 +142,13 @@ namespace Cardioscape.Tests
             Assert.Empty(TheaterKit.Errors());
         }
 
-        [Fact]
-        public void ALineDrawnOnTheFullPaneSliceBecomesA3DLineLabelledWithItsLengthInMillimetres()
+        // In a project of two panes the volume's is the splitter's fixed pane, half the viewport high.
+        [Theory]
+        [InlineData("lines@heart.example", "volumetric")]
+        [InlineData("lines2@heart.example", "volumetric", "surface")]
+        public void ALineDrawnOnTheFullPaneSliceBecomesA3DLineLabelledWithItsLengthInMillimetres(string email, params string[] kinds)
         {
-            var kit = new TheaterKit(app).Project("lines@heart.example", "Lines", "volumetric").LogIn().OpenTheater();
+            var kit = new TheaterKit(app).Project(email, "Lines", kinds).LogIn().OpenTheater();
             var volume = kit.Asset("volumetric");
             var viewModel = (VolumetricAssetViewModel)volume.GetViewModel();
             kit.ClickAssetTab(volume);
@@ -178,7 +181,7 @@ namespace Cardioscape.Tests
             kit.ClickAssetTab(volume);
 
             // Each double click on the volume's front face sets the rotation centre, where the dot button puts a dot.
-            foreach (var (dx, dy) in new[] { (-40f, -40f), (-70f, -40f), (-40f, -70f) })
+            foreach (var (dx, dy) in new[] { (-90f, -90f), (-158f, -90f), (-90f, -158f) })
             {
                 kit.DoubleClickPane(volume, dx, dy);
                 app.Do("click volumetric-asset-setting__dot-btn");

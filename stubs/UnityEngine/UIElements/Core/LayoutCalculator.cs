@@ -238,10 +238,13 @@ namespace UnityEngine.UIElements
             {
                 bool row = IsRow(ve);
                 float w = Width(ve);
+                // Each child at its own pixel or content height, as Yoga measures a flex basis: its laid-out height can hang on ve's, and
+                // asked for while ve's was being worked out it took ve's as unknown and kept that, so sizes hung on the order they were asked in.
                 foreach (var c in ve.childrenInternal)
                 {
                     if (!InFlow(c)) continue;
-                    float ch = Height(c) + MarginV(c, w);
+                    var cs = S(c);
+                    float ch = Clamp(IsSet(cs.height) && cs.height.value.unit == LengthUnit.Pixel ? cs.height.value.value : IntrinsicHeight(c), cs.minHeight, cs.maxHeight, 0) + MarginV(c, w);
                     h = row ? Math.Max(h, ch) : h + ch;
                 }
                 // An editable text (a text field's input) keeps one line's height when empty, as Unity measures it.
