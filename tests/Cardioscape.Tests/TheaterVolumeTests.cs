@@ -142,11 +142,14 @@ namespace Cardioscape.Tests
             Assert.Empty(TheaterKit.Errors());
         }
 
-        [Fact]
-        public void ALineDrawnOnTheFullPaneSliceBecomesA3DLineLabelledWithItsLengthInMillimetres()
+        // With a surface, the volume's pane is the splitter's fixed pane, half the viewport high; as the
+        // second of two volumes, its pane is not the first one found.
+        [Theory]
+        [InlineData("lines@heart.example", "volumetric", "surface")]
+        [InlineData("lines2@heart.example", "block", "volumetric")]
+        public void ALineDrawnOnTheFullPaneSliceBecomesA3DLineLabelledWithItsLengthInMillimetres(string email, params string[] kinds)
         {
-            // The volume is the second of two, so its pane is not the first one found.
-            var kit = new TheaterKit(app).Project("lines@heart.example", "Lines", "block", "volumetric").LogIn().OpenTheater();
+            var kit = new TheaterKit(app).Project(email, "Lines", kinds).LogIn().OpenTheater();
             var volume = kit.Asset("volumetric");
             var viewModel = (VolumetricAssetViewModel)volume.GetViewModel();
             kit.ClickAssetTab(volume);
