@@ -707,8 +707,8 @@ namespace Dravinor.Controllers
             // Set up custom ortho camera for rendering the slicing plane
             if (volumetricAssetViewModel != null && slicingPlaneTransforms.Count > 0)
             {
-                // Create custom ortho camera for the first slicing plane
-                var plane = slicingPlaneTransforms[0];
+                // Create custom ortho camera for this volume's own slicing plane
+                var plane = slicingPlaneTransforms.Find(p => p.GetComponent<SlicingPlane>()?.targetObject == volumetricAssetViewModel.VolObj);
                 if (plane != null)
                 {
                     var slicingPlane = plane.GetComponent<UnityVolumeRendering.SlicingPlane>();

@@ -490,8 +490,7 @@ namespace Dravinor.ViewModels
                 xzCamera = camera;
                 xzRenderTexture = renderTexture;
                 camera.transform.localRotation = Quaternion.Euler(-90, 0, 0);
-                // The camera sits on the side of the plane it looks from.
-                camera.transform.localPosition = new Vector3(0, -distance, 0);
+                camera.transform.localPosition = new Vector3(0, distance, 0);
             }
 
             if (plane == "yz")
@@ -501,8 +500,7 @@ namespace Dravinor.ViewModels
                 yzCamera = camera;
                 yzRenderTexture = renderTexture;
                 camera.transform.localRotation = Quaternion.Euler(90, 0, -90);
-                // The camera sits on the side of the plane it looks from.
-                camera.transform.localPosition = new Vector3(0, distance, 0);
+                camera.transform.localPosition = new Vector3(0, -distance, 0);
             }
             // distance is in world units, but the placements above are in the plane's space, which
             // the volume's scale shrinks (for a thin volume, to within the camera's near clip

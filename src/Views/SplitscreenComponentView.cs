@@ -519,7 +519,7 @@ namespace Dravinor.Views
                         }
 
                         // Get the controller and notify it that a green dot is being dragged
-                        var controller = UnityEngine.Object.FindObjectOfType<Dravinor.Controllers.SplitscreenComponentController>();
+                        var controller = UnityEngine.Object.FindObjectsOfType<Dravinor.Controllers.SplitscreenComponentController>().FirstOrDefault(c => c.SplitscreenViewModel == SplitscreenSetting);
                         if (controller != null)
                         {
                             // Clear any applied constraints on successive drags
@@ -591,7 +591,7 @@ namespace Dravinor.Views
                 }
 
                 // Notify the controller that a green dot drag operation has ended
-                var controller = UnityEngine.Object.FindObjectOfType<Dravinor.Controllers.SplitscreenComponentController>();
+                var controller = UnityEngine.Object.FindObjectsOfType<Dravinor.Controllers.SplitscreenComponentController>().FirstOrDefault(c => c.SplitscreenViewModel == SplitscreenSetting);
                 if (controller != null && _draggingGreenDot != null)
                 {
                     controller.OnGreenDotDragEnded();

@@ -138,7 +138,7 @@ namespace Dravinor.StandIn.Player
             Resources.RegisterBuiltin("SlicingPlane", SlicingPlanePrefab);
         }
 
-        /// <summary>The SlicingPlane prefab: a plane mesh with its collider, the slice material and a SlicingPlane.</summary>
+        /// <summary>The SlicingPlane prefab: a plane mesh with a flat box collider, the slice material and a SlicingPlane.</summary>
         private static Object SlicingPlanePrefab()
         {
             var source = GameObject.CreatePrimitive(PrimitiveType.Plane);
@@ -147,7 +147,7 @@ namespace Dravinor.StandIn.Player
             var prefab = Prefabs.Create("SlicingPlane");
             prefab.AddComponent<MeshFilter>().sharedMesh = mesh;
             prefab.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("VolumeRendering/SliceRenderingShader"));
-            prefab.AddComponent<MeshCollider>().sharedMesh = mesh;
+            prefab.AddComponent<BoxCollider>().size = mesh.bounds.size;   // flat, so a ray hits the plane from either side
             prefab.AddComponent<SlicingPlane>();
             return prefab;
         }

@@ -236,12 +236,12 @@ namespace Cardioscape.Tests
         public void ClickPane(AssetModel asset) => ClickPaneAt(asset, Picture(asset).worldBound.center);
 
         /// <summary>
-        /// With the player's mouse: presses a button at the centre of the pane's picture, moves by the given mouse axis
-        /// amounts (10 pixels an axis unit) for a few frames, and releases it there.
+        /// With the player's mouse: presses a button at the centre of the pane's picture (or at a given point), moves by
+        /// the given mouse axis amounts (10 pixels an axis unit) for a few frames, and releases it there.
         /// </summary>
-        public void DragInPane(AssetModel asset, int button, float axisX, float axisY, int frames = 5)
+        public void DragInPane(AssetModel asset, int button, float axisX, float axisY, int frames = 5, Vector2? from = null)
         {
-            var position = Picture(asset).worldBound.center;
+            var position = from ?? Picture(asset).worldBound.center;
             App.Do($"press {InPane(asset, position)} {button}");
             for (int i = 0; i < frames; i++)
             {

@@ -51,7 +51,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void GoingBackToTheGalleryUnloadsTheAssets()
         {
-            var kit = new TheaterKit(app).Project("back@heart.example", "Back", "surface", "image").LogIn().OpenTheater();
+            var kit = new TheaterKit(app).Project("back@heart.example", "Back", "surface", "volumetric").LogIn().OpenTheater();
             var surface = kit.Asset("surface");
 
             app.Do("click go-back-to-gallery-button");
@@ -59,6 +59,12 @@ namespace Cardioscape.Tests
             Assert.False(surface.GetViewModel().IsLoaded);
             Assert.Null(kit.ViewModel.ActiveAssetViewModel);
             Assert.Empty(Object.FindObjectsOfType<SplitscreenComponentController>());
+
+            // The same project opened again loads its panes, its volume's bounds there to be read.
+            kit.OpenTheater();
+            Assert.True(kit.Asset("surface").GetViewModel().IsLoaded);
+            kit.ClickAssetTab(kit.Asset("volumetric"));
+            Assert.Empty(TheaterKit.Errors());
         }
 
         [Fact]

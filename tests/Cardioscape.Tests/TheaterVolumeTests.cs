@@ -48,6 +48,15 @@ namespace Cardioscape.Tests
             return System.FormattableString.Invariant($"{overlay.name} {(point.x - box.x) / box.width} {(point.y - box.y) / box.height}");
         }
 
+        /// <summary>A right drag on the full-pane slice between two points of the plane, in its own space; returns the line's length label.</summary>
+        private string DrawLine(Camera camera, Transform plane, Vector3 from, Vector3 to)
+        {
+            var overlay = app.Find<VisualElement>("fullscreen-drawing-overlay");
+            var end = OnOverlay(overlay, OnSlice(overlay, camera, plane.TransformPoint(to)));
+            app.Do($"press {OnOverlay(overlay, OnSlice(overlay, camera, plane.TransformPoint(from)))} 1", $"move {end}", $"release {end}");
+            return app.Find<Label>("line-length-label").text;
+        }
+
         [Fact]
         public void RenderingValuesAreAppliedSavedAsFilterAndReadBack()
         {
@@ -153,22 +162,23 @@ namespace Cardioscape.Tests
             var volume = kit.Asset("volumetric");
             var viewModel = (VolumetricAssetViewModel)volume.GetViewModel();
             kit.ClickAssetTab(volume);
-            app.Do("click xy-full-btn", "click drawing-mode-toggle-button");
-            Assert.Equal("Mode: Line", app.Find<Button>("drawing-mode-toggle-button").text);
 
-            // A right drag across the middle half of the slice: 4 of its 8 voxels of 1 mm (a volume thin enough that its slice
-            // camera once sat within its near clip plane of the slice, and every line read 0.00 mm).
-            var overlay = app.Find<VisualElement>("fullscreen-drawing-overlay");
-            var plane = viewModel.xyPlane.transform;
-            var end = OnOverlay(overlay, OnSlice(overlay, viewModel.xyCamera, plane.TransformPoint(new Vector3(2.5f, 0f, 0f))));
-            app.Do($"press {OnOverlay(overlay, OnSlice(overlay, viewModel.xyCamera, plane.TransformPoint(new Vector3(-2.5f, 0f, 0f))))} 1", $"move {end}", $"release {end}");
-            Assert.Equal("L: 4.00 mm", app.Find<Label>("line-length-label").text);
+            // A right drag across the middle of each slice, of 4, 3 and 2 of its 8 voxels of 1 mm (a volume thin enough that
+            // its slice camera once sat within its near clip plane of the slice, and every line read 0.00 mm). The XZ and YZ
+            // cameras look at their planes through the volume's mirroring scale, the YZ one at its plane's back.
+            foreach (var (name, plane, camera, voxels) in new[] { ("xy", viewModel.xyPlane, viewModel.xyCamera, 4), ("xz", viewModel.xzPlane, viewModel.xzCamera, 3), ("yz", viewModel.yzPlane, viewModel.yzCamera, 2) })
+            {
+                app.Do($"click {name}-full-btn", "click drawing-mode-toggle-button");
+                Assert.Equal("Mode: Line", app.Find<Button>("drawing-mode-toggle-button").text);
+                Assert.Equal($"L: {voxels}.00 mm", DrawLine(camera, plane.transform, new Vector3(-voxels * 0.625f, 0f, 0f), new Vector3(voxels * 0.625f, 0f, 0f)));
+            }
 
+            // The last line drawn is added.
             app.Do("click add-lines-button");
             var line = viewModel.GameObject.transform.Find("DrawnLines").Find("Line_0").GetComponent<LineRenderer>();
-            Assert.Equal(0.04f, Vector3.Distance(line.GetPosition(0), line.GetPosition(1)), 3);
+            Assert.Equal(0.02f, Vector3.Distance(line.GetPosition(0), line.GetPosition(1)), 3);
             Assert.NotNull(line.GetComponent<MeshCollider>());
-            Assert.Equal("L: 4.00 mm", Setting(volume).LabelList.Single().Name);
+            Assert.Equal("L: 2.00 mm", Setting(volume).LabelList.Single().Name);
             Assert.Empty(TheaterKit.Errors());
         }
 
@@ -195,6 +205,8 @@ namespace Cardioscape.Tests
 
             // The plane goes through the dots' centroid, across the face they lie on; its camera looks at it along its normal.
             app.Do("click volumetric-asset-setting__plane-btn");
+            // The view is made for this volume's own plane, not the first volume's.
+            Assert.Same(viewModel.VolObj, viewModel.customPlane.targetObject);
             var custom = viewModel.customPlane.transform;
             Assert.Equal((dots[0] + dots[1] + dots[2]) / 3f, custom.position);
             Assert.Equal(1f, Mathf.Abs(custom.up.z), 3);
@@ -203,13 +215,23 @@ namespace Cardioscape.Tests
 
             app.Do("slide volumetric-asset-setting__plane-slider 0.5");
             Assert.Equal(0.5f, Vector3.Dot(custom.position - (dots[0] + dots[1] + dots[2]) / 3f, custom.up), 4);
-            // A double right click on a dot deletes it.
-            kit.ClickPaneAt(volume, TheaterKit.PanePoint(volume, dots[0]), 1);
-            kit.ClickPaneAt(volume, TheaterKit.PanePoint(volume, dots[0]), 1);
+            // A right drag moves a dot with the pointer, less its first step (30 px, then 1 px); a second drag, past the
+            // double click's time, starts afresh from where the first left it. A double right click on a dot deletes it.
+            var dot = pane.GetGreenDots()[0].transform;
+            kit.DragInPane(volume, 1, 3f, 0f, 2, TheaterKit.PanePoint(volume, dot.position));
+            var from = TheaterKit.PanePoint(volume, dot.position);
+            app.Player.Wait(0.3);
+            kit.DragInPane(volume, 1, 0.1f, 0f, 5, from);
+            Assert.InRange(Vector2.Distance(from + new Vector2(4f, 0f), TheaterKit.PanePoint(volume, dot.position)), 0f, 0.5f);
+            kit.ClickPaneAt(volume, TheaterKit.PanePoint(volume, dot.position), 1);
+            kit.ClickPaneAt(volume, TheaterKit.PanePoint(volume, dot.position), 1);
             Assert.Equal(2, pane.GetGreenDots().Count);
             app.Do("click custom-full-btn");
             Assert.Same(viewModel.customOrthoRenderTexture, pane.SplitscreenViewModel.TargetRenderTexture);
             Assert.Equal("custom", pane.View.currentFullScreenPlane);
+            // A line across the middle half of the plane (10 units at a scale of 0.2): 1 unit, 100 mm.
+            app.Do("click drawing-mode-toggle-button");
+            Assert.Equal("L: 100.00 mm", DrawLine(viewModel.customOrthoCamera, custom, new Vector3(-2.5f, 0f, 0f), new Vector3(2.5f, 0f, 0f)));
             Assert.Empty(TheaterKit.Errors());
         }
 

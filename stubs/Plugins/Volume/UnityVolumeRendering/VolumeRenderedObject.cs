@@ -35,8 +35,11 @@ namespace UnityVolumeRendering
         /// <summary>A unit plane (child of the volume container, spanning it) showing the slice of the data it cuts.</summary>
         public SlicingPlane CreateSlicingPlane()
         {
-            var go = GameObject.CreatePrimitive(PrimitiveType.Plane);   // 10x10 plane with its MeshCollider, so rays can pick it
+            var go = GameObject.CreatePrimitive(PrimitiveType.Plane);   // 10x10 plane
             go.name = "SlicingPlane";
+            // A flat box over the plane instead of its one-sided MeshCollider: the slice cameras look at it from either side.
+            Object.DestroyImmediate(go.GetComponent<MeshCollider>());
+            go.AddComponent<BoxCollider>().size = go.GetComponent<MeshFilter>().sharedMesh.bounds.size;
             go.transform.SetParent(volumeContainerObject.transform, false);
             go.transform.localPosition = Vector3.zero;
             go.transform.localRotation = Quaternion.identity;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity player loop: Boot (RuntimeInitializeOnLoadMethod, first scene) and Frame (Start, Update, coroutines, LateUpdate, end of frame).
+// Stand-in for the Unity player loop: Boot (RuntimeInitializeOnLoadMethod, first scene) and Frame (a scene asked for in the last frame, Start, Update, coroutines, LateUpdate, end of frame).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -70,6 +70,7 @@ namespace UnityEngine.StandIn
             FrameCount++;
             Time.Advance();
             InputState.BeginFrame();
+            SceneManager.ProcessPendingLoad();
 
             bool any = true;
             while (any)
@@ -88,7 +89,6 @@ namespace UnityEngine.StandIn
             Broadcast("LateUpdate");
             Coroutines.ResumeEndOfFramePhase();
             Engine.ProcessPendingDestroys();
-            SceneManager.ProcessPendingLoad();
             InputState.EndFrame();
         }
 

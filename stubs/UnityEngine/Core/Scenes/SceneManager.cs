@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.SceneManagement.SceneManager (Unity engine): scenes come from the player's SceneTable; loads apply at the end of the frame.
+// Stand-in for UnityEngine.SceneManagement.SceneManager (Unity engine): scenes come from the player's SceneTable; a load asked for applies at the start of the next frame, before its Updates.
 using System;
 using System.Collections.Generic;
 using System.Linq;
