@@ -488,7 +488,7 @@ namespace Dravinor.Views
                         Debug.Log("[SplitscreenView] Double right-click detected on green dot - deleting");
 
                         // Find the controller and delete the green dot
-                        var controller = UnityEngine.Object.FindObjectsOfType<Dravinor.Controllers.SplitscreenComponentController>().FirstOrDefault(c => c.SplitscreenViewModel == SplitscreenSetting);
+                        var controller = FindPaneController();
                         if (controller != null)
                         {
                             controller.DeleteGreenDot(hitGreenDot);
@@ -519,7 +519,7 @@ namespace Dravinor.Views
                         }
 
                         // Get the controller and notify it that a green dot is being dragged
-                        var controller = UnityEngine.Object.FindObjectsOfType<Dravinor.Controllers.SplitscreenComponentController>().FirstOrDefault(c => c.SplitscreenViewModel == SplitscreenSetting);
+                        var controller = FindPaneController();
                         if (controller != null)
                         {
                             // Clear any applied constraints on successive drags
@@ -569,6 +569,10 @@ namespace Dravinor.Views
             }
         }
 
+        /// <summary>The pane (splitscreen component) controller of this view.</summary>
+        private Dravinor.Controllers.SplitscreenComponentController FindPaneController() =>
+            UnityEngine.Object.FindObjectsOfType<Dravinor.Controllers.SplitscreenComponentController>().FirstOrDefault(c => c.SplitscreenViewModel == SplitscreenSetting);
+
         private void OnMouseUp(MouseUpEvent evt)
         {
             // Check if we were dragging a green dot with the right mouse button
@@ -591,7 +595,7 @@ namespace Dravinor.Views
                 }
 
                 // Notify the controller that a green dot drag operation has ended
-                var controller = UnityEngine.Object.FindObjectsOfType<Dravinor.Controllers.SplitscreenComponentController>().FirstOrDefault(c => c.SplitscreenViewModel == SplitscreenSetting);
+                var controller = FindPaneController();
                 if (controller != null && _draggingGreenDot != null)
                 {
                     controller.OnGreenDotDragEnded();
