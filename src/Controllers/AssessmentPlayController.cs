@@ -130,6 +130,9 @@ namespace Dravinor.Controllers
             // Stops the countdown before the scene changes so its callback does not reach a view
             // that is being torn down.
             if(View.timer != null) StopCoroutine(View.timer);
+            // The scene change destroys the assets' objects, so their view models are unloaded, as
+            // the theater does, to load again in the next game or the theater.
+            quiz.project.AssetList.ForEach(assetModel => assetModel.GetViewModel().Unload());
             SceneManager.LoadScene("AssessmentPreview");
         }
         private void OnPrevQuestion()
