@@ -92,7 +92,8 @@ namespace Dravinor
 
         public static bool TryGetLayerFromPool(string assetId, out int layer)
         {
-            if (AssignedAssetLayers == null || LayerPool.Count == 0)
+            if (AssignedAssetLayers == null ||
+                (LayerPool.Count == 0 && !AssignedAssetLayers.ContainsKey(assetId)))
             {
                 layer = -1;
                 return false;
