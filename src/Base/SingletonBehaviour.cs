@@ -40,7 +40,7 @@ namespace Dravinor.Base
             {
                 instance = (DerivedType)this;
             }
-            else
+            else if (instance != this)
             {
                 // Destroys the whole GameObject, including any other components attached to it.
                 Destroy(gameObject);
