@@ -33,9 +33,9 @@ namespace Dravinor
             if (stream == null)
                 return string.Empty;
 
-            // Disposing the buffered stream also disposes the caller's stream, so it cannot be
-            // used afterwards.
-            using (var bufferedStream = new BufferedStream(stream, 32768)) //1024 * 32
+            // The buffered stream is not disposed, because disposing it would also dispose the
+            // caller's stream.
+            var bufferedStream = new BufferedStream(stream, 32768); //1024 * 32
             {
                 using (var algo = SHA256.Create())
                 {
