@@ -327,8 +327,8 @@ public class CameraMovement : MonoBehaviour
     {
         if (RTGizmosEngine.Get.DraggedGizmo == null && canHandleInput)
         {
-            // Orbit runs for every device type; the branches below add only the device-specific
-            // move, pan and zoom.
+            // Mouse orbit runs for every device type; the branches below add the device-specific
+            // orbit, move, pan and zoom.
             HandleOrbit();
             if (RTInputDevice.Get.DeviceType == InputDeviceType.DesktopKeyboardAndMouse)
             {
@@ -336,6 +336,7 @@ public class CameraMovement : MonoBehaviour
             }
             else if (RTInputDevice.Get.DeviceType == InputDeviceType.Touch)
             {
+                HandleTouchOrbit();
                 HandleTouchInput();
             }
         }
@@ -679,7 +680,7 @@ public class CameraMovement : MonoBehaviour
     }
     /// <summary>
     /// Two fingers drive zoom (change in spread) and pan (movement of their midpoint). Lifting a
-    /// finger resets only the midpoint; the spread baseline carries over to the next pinch.
+    /// finger resets both the midpoint and the spread baseline.
     /// </summary>
     private void HandleTouchInput()
     {
@@ -687,6 +688,7 @@ public class CameraMovement : MonoBehaviour
         if (Input.touchCount < 2)
         {
             _prevMidPointPosition = Vector2.zero;
+            _prevZoomMagnitude = 0f;
             return;
         }
 
