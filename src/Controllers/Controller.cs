@@ -44,6 +44,7 @@ namespace Dravinor.Controllers
         protected UIDocument primaryUIDocument = null;
         
         private bool isConstructed = false;
+        private int lastPerFrameUpdateFrame = -1;
 
         public abstract View GetView();
 
@@ -191,30 +192,26 @@ namespace Dravinor.Controllers
         }
 
         protected void DestroySubcontroller<T>(T subcontroller) where T : Controller {
-            Type type = typeof(T);
-            // The lookup uses the static type T while children are stored under their runtime
-            // type. If T has no entry, nothing is removed or destroyed.
+            Type type = subcontroller.GetType();
+            // The lookup uses the child's runtime type, the key it is stored under. If that type
+            // has no entry, nothing is removed or destroyed.
             if(!subcontrollers.ContainsKey(type))
                 return;
             
-            subcontrollers[typeof(T)].Remove(subcontroller);
+            subcontrollers[type].Remove(subcontroller);
             Destroy(subcontroller);
         }
 
         protected virtual void Init() { }
 
         /// <summary>
-        /// Init runs before RegisterModels. Registering with the parent asks for this controller's
-        /// view, so with typed controllers the view may be created before the document fallbacks
-        /// below have run.
+        /// Init runs before RegisterModels. The document fallbacks below run before registering
+        /// with the parent, which asks for this controller's view.
         /// </summary>
         protected virtual void Construct() {
             if (!isConstructed) {
                 Init();
                 RegisterModels();
-                if (ParentController != null) {
-                    ParentController.AddSubController(this);
-                }
 
                 // Document precedence: the value set in the inspector or by Create, then a
                 // UIDocument on this object, then the parent's document.
@@ -226,6 +223,9 @@ namespace Dravinor.Controllers
                     if (ParentController.primaryUIDocument != null) {
                         primaryUIDocument = ParentController.primaryUIDocument;
                     }
+                }
+                if (ParentController != null) {
+                    ParentController.AddSubController(this);
                 }
                 isConstructed = true;
             }
@@ -260,7 +260,10 @@ namespace Dravinor.Controllers
         ///     4. Once change logic is handled, display values in a view and then update child controllers.
         /// </summary>
         private void Update() {
-            UpdatePerFrame();
+            if (lastPerFrameUpdateFrame != Time.frameCount) {
+                lastPerFrameUpdateFrame = Time.frameCount;
+                UpdatePerFrame();
+            }
             
             if(AnyObservableHasUpdate()) {
                 // The stamp is taken before the handlers run, so it never postdates changes made
