@@ -276,9 +276,9 @@ namespace Dravinor.Controllers
                 {
                     EvtResetAssetSetting();
                     // Runs after the reset event so the surface panel and the labels rebuild from
-                    // the values the reset has restored; both references are used without a null
-                    // check.
-                    surfaceAssetSettingController.RefreshCurrentAssetSetting();
+                    // the values the reset has restored; the surface panel exists only for surface
+                    // models.
+                    if (surfaceAssetSettingController) surfaceAssetSettingController.RefreshCurrentAssetSetting();
                     LabelSettingController.ClearLabelControllers();
                 };
             }
