@@ -55,7 +55,7 @@ namespace Dravinor.Controllers
 				role, 
 				webRequest => returnString = webRequest.GetResult<string>().Trim('"'), 
 				webRequest => returnString = webRequest.GetResult<string>().Trim('"'));
-			this.View.SetResultString(returnString, false);
+			this.View.SetResultString(returnString, progressTracker.IsSuccessful);
 			// After success the message stays visible for 1.5 seconds before the panel hides;
 			// after failure the panel stays open.
 			if (progressTracker.IsSuccessful)
