@@ -379,8 +379,10 @@ namespace Dravinor.Controllers
                 // y × 0.001, and x × 0.001 widens the window symmetrically. Example: dx 100 widens
                 // it by 0.1, taking 0.05 off the minimum and adding 0.05 to the maximum.
                 dragDelta.y *= -1;
-                float previousMinSplitscreenVal = ((VolumetricAssetSettingModel)AppSession.CurrentProject.GetViewModel().ActiveAssetViewModel.ActiveAssetSettingViewModel.EditedAssetSetting).MinVal;
-                float previousMaxSplitscreenVal = ((VolumetricAssetSettingModel)AppSession.CurrentProject.GetViewModel().ActiveAssetViewModel.ActiveAssetSettingViewModel.EditedAssetSetting).MaxVal;
+                var activeVolumetricSetting = AppSession.CurrentProject.GetViewModel().ActiveAssetViewModel?.ActiveAssetSettingViewModel?.EditedAssetSetting as VolumetricAssetSettingModel;
+                if (activeVolumetricSetting == null) return;
+                float previousMinSplitscreenVal = activeVolumetricSetting.MinVal;
+                float previousMaxSplitscreenVal = activeVolumetricSetting.MaxVal;
 
                 float dragDeltaY = dragDelta.y * 0.001f;
                 float previousWindowWidth = (dragDelta.x * 0.001f);
@@ -1051,20 +1053,20 @@ namespace Dravinor.Controllers
                     for (int i = 0; i < path.Count; i++) centroidWorld += path[i];
                     centroidWorld /= path.Count;
 
-                    // Sums the magnitudes of the fan triangles spanned from the centroid, so the
-                    // area is exact only for rings that are convex or star-shaped around the
-                    // centroid. Example: a unit square centred on the origin gives four cross
-                    // products of 0.5 each, so area2World is 2 and the area is 1.
-                    float area2World = 0f; // accumulated 2x area magnitude
+                    // Sums the signed cross products of the fan triangles spanned from the
+                    // centroid, so the parts outside a non-convex ring cancel. Example: a unit
+                    // square centred on the origin gives four cross products of 0.5 each, so
+                    // area2World is 2 and the area is 1.
+                    Vector3 area2World = Vector3.zero; // accumulated 2x signed area vector
                     for (int i = 0; i < path.Count; i++)
                     {
                         var a = path[i] - centroidWorld;
                         var b2 = path[(i + 1) % path.Count] - centroidWorld;
-                        area2World += Vector3.Cross(a, b2).magnitude;
+                        area2World += Vector3.Cross(a, b2);
                     }
                     // Area scales with the square of the length factor. Example: at 128 µm per
                     // world unit, 0.01 world² becomes 163.84 µm².
-                    float areaWorld = area2World * 0.5f; // world^2 since both components are in world units
+                    float areaWorld = area2World.magnitude * 0.5f; // world^2 since both components are in world units
                     float areaMicrons = areaWorld * micronPerWorld * micronPerWorld; // world^2 -> µm^2
 
                     // 4) Place the label at the ring point furthest along the slice plane normal
