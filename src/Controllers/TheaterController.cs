@@ -279,11 +279,13 @@ namespace Dravinor.Controllers
                         splitscreenPanelController.CaptureThumbnail(newProjectSetting).Then(newProjectSetting.SaveToServerTask())
                         .Then(() => projectModel.AddProjectSetting(newProjectSetting)) // We only want to add the project setting after the thumbnail task completes so server doesn't return null project setting
                         .Then(() => projectViewModel.TrySetActiveProjectSettingById(newProjectSetting.Id)).Start();
-                    // Captures from the first sorted visible asset; First throws when no asset is
-                    // visible.
+                    // Captures from the first sorted visible asset; nothing is captured when no
+                    // asset is visible.
                     detailsPanelController.EvtOnProjectThumbnailCaptureRequested += () =>
                     {
-                        var activeAssetId = projectViewModel.GetSortedVisibleAssetViewModels().First().Id;
+                        var firstVisibleAssetViewModel = projectViewModel.GetSortedVisibleAssetViewModels().FirstOrDefault();
+                        if (firstVisibleAssetViewModel == null) { return; }
+                        var activeAssetId = firstVisibleAssetViewModel.Id;
                         splitscreenPanelController.GetSplitscreenComponentControllerByAssetId(activeAssetId).
                             CaptureThumbnail(projectModel).Then(projectModel.SaveThumbnailToServer())
                             .Then(() => hasProjectThumbnailRecaptured = true).Start();
