@@ -438,6 +438,16 @@ namespace Dravinor.Controllers
 
         private void SetupVideo(string url)
         {
+            // Release the previous player before adding the next one
+            if (videoPlayer)
+            {
+                UnsubscribeVideoEvents(videoPlayer);
+                videoPlayer.prepareCompleted -= SetDurationMetadata;
+                videoPlayer.loopPointReached -= VideoLoopPointReached;
+                videoPlayer.Stop();
+                Destroy(videoPlayer);
+            }
+
             // Make sure the component next frame when update is called
             videoPlayer = gameObject.AddComponent<VideoPlayer>();
             videoPlayer.renderMode = VideoRenderMode.RenderTexture;
