@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -46,9 +47,14 @@ public class DICOMStudyProcessor
                 }
 
                 var seriesUID = dicomFile.Dataset.Get<string>(DicomTag.SeriesInstanceUID, string.Empty);
-                // Keyed on description, not SeriesUID, so two series sharing a description merge
-                // into one entry.
-                if (!seriesInfos.ContainsKey(seriesDescription))
+                // Keyed on description; a different series sharing a description gets its SeriesUID
+                // appended to the key so each series keeps its own entry.
+                var seriesKey = seriesDescription;
+                if (seriesInfos.ContainsKey(seriesKey) && seriesInfos[seriesKey].SeriesUID != seriesUID)
+                {
+                    seriesKey = $"{seriesDescription} ({seriesUID})";
+                }
+                if (!seriesInfos.ContainsKey(seriesKey))
                 {
                     DicomSeriesInfo serInfo = new DicomSeriesInfo
                     {
@@ -61,15 +67,15 @@ public class DICOMStudyProcessor
                         PixelSpacing = dicomFile.Dataset.Get<double[]>(DicomTag.PixelSpacing, 0),
                     };
 
-                    seriesInfos.Add(seriesDescription, serInfo);
-                    seriesInfos[seriesDescription].files = new List<string>();
-                    seriesInfos[seriesDescription].files.Add(file);
+                    seriesInfos.Add(seriesKey, serInfo);
+                    seriesInfos[seriesKey].files = new List<string>();
+                    seriesInfos[seriesKey].files.Add(file);
                 }
                 else
                 {
                     // Update slice count
-                    seriesInfos[seriesDescription].files.Add(file);
-                    seriesInfos[seriesDescription].Slices += 1;
+                    seriesInfos[seriesKey].files.Add(file);
+                    seriesInfos[seriesKey].Slices += 1;
                 }
             }
             catch (Exception ex)
@@ -112,9 +118,9 @@ public class DICOMStudyProcessor
 
                 string[] imagePositionPatient = dataset.Get<string[]>(DicomTag.ImagePositionPatient, 0);
                 if (imagePositionPatient.Length == 3 &&
-                    double.TryParse(imagePositionPatient[0], out double x) &&
-                    double.TryParse(imagePositionPatient[1], out double y) &&
-                    double.TryParse(imagePositionPatient[2], out double z))
+                    double.TryParse(imagePositionPatient[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x) &&
+                    double.TryParse(imagePositionPatient[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y) &&
+                    double.TryParse(imagePositionPatient[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double z))
                 {
                     // Only z is used, so the spacing is right only for slices stacked along the
                     // patient z axis.
