@@ -21,8 +21,8 @@ namespace Dravinor.Data
                 ext = filePathOrExtension;
             }
             // Enum.TryParse also accepts numeric strings, so "3" parses to whatever member has
-            // that value.
-            if (Enum.TryParse(ext, true, out FileType result))
+            // that value; numeric input is therefore rejected before parsing.
+            if (!long.TryParse(ext, out _) && Enum.TryParse(ext, true, out FileType result))
             {
                 return result;
             }
