@@ -569,7 +569,7 @@ public class LoginController : MonoBehaviour
         // Parse result
         if (webRequest.IsFailed)
         {
-            string errorMessage = webRequest.GetResultField<string>("detail");
+            string errorMessage = webRequest.GetResultField<string>("detail") ?? $"{webRequest.Error}";
             // The match is case-sensitive on "Password". The length hint is added only to such
             // messages.
             if (errorMessage.Contains("Password"))
