@@ -41,12 +41,12 @@ namespace Dravinor.Models
             RegisterChange();
         }
         /// <summary>
-        /// Clears the take and questions but leaves questionIndex and activeQuiz, so hasPrev can
-        /// stay true until LoadQuestion sets the index back to 0.
+        /// Clears the take and questions and sets questionIndex back to 0, but leaves activeQuiz.
         /// </summary>
         public void Reset()
         {
             userTake = null;
+            questionIndex = 0;
             this.questions = new List<QuizQuestionModel>();
             this.activeQuestion =  new QuizQuestionModel();
         }
@@ -130,9 +130,8 @@ namespace Dravinor.Models
                     questions.Add(questionModel);
                 }
                 questionIndex = 0;
-                // Indexes the first element directly, so a successful response with an empty data
-                // array throws here.
-                activeQuestion = questions[0];
+                // An empty data array leaves an empty active question.
+                activeQuestion = questions.Count > 0 ? questions[0] : new QuizQuestionModel();
                 Logger.LogDebug("Load Question Data: " + questions.Count + activeQuestion);
                 UpdateLoadStatus(LoadStatus.LoadedFromServer);
                 RegisterChange();
@@ -160,8 +159,7 @@ namespace Dravinor.Models
 
             yield return webRequest.Send();
 
-            // There is no failure branch, so after a failed submit the load status stays Loading
-            // and userTake keeps its previous value.
+            // After a failed submit the load status is Failed and userTake keeps its previous value.
             if (webRequest.Status == TaskStatus.Successful)
             {
                 Logger.LogDebug("Submit Question successfully: ", this);
@@ -171,6 +169,10 @@ namespace Dravinor.Models
                 var quiztakemodel = new QuizTakeModel(retdata);
                 userTake = quiztakemodel;
                 RegisterChange();
+            }
+            else
+            {
+                UpdateLoadStatus(LoadStatus.Failed);
             }
                      
         }
