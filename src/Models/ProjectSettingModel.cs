@@ -141,7 +141,7 @@ namespace Dravinor.Models
              thumbnailFileId: jsonObject.SearchField<string>(new[] { "thumbnail_file", "thumbnail" }))
     {
       // deserialize ActiveAssetSettingIdList
-      foreach ( var spec in jsonObject.SearchField<List<JObject>>(new[] { "asset_settings", "AssetSettings", "assetSettingList" }) )
+      foreach ( var spec in jsonObject.SearchField<List<JObject>>(new[] { "asset_settings", "AssetSettings", "assetSettingList" }) ?? new List<JObject>() )
       {
         // Entries with a missing or empty id are skipped.
         var setting_id = spec.SearchField<string>(new[] { "asset_setting_id", "id" });
