@@ -166,11 +166,11 @@ namespace Dravinor.Models
             UpdateLoadStatus(LoadStatus.Loading, alwaysNotifyObservers: false);
             var workspaceSearchRequest = new WebRequest(CoreApi.Workspace.GetWorkspaces);
             yield return workspaceSearchRequest.Send();
-            if (workspaceSearchRequest.Status == TaskStatus.Successful)
+            if (workspaceSearchRequest.Status == TaskStatus.Successful
+                && workspaceSearchRequest.GetResult<JObject>().GetValue("data") is JArray resultArray)
             {
-                // A response whose data field is not an array passes null to the list loader.
-                LoadWorkspaceList(workspaceSearchRequest.GetResult<JObject>().GetValue("data") is JArray resultArray
-                    ? resultArray.ToObject<List<JObject>>() : null);
+                // A response whose data field is not an array is treated as a failed load.
+                LoadWorkspaceList(resultArray.ToObject<List<JObject>>());
                 UpdateLoadStatus(LoadStatus.LoadedFromServer, alwaysNotifyObservers: false);
             }
             else
