@@ -570,6 +570,8 @@ namespace Dravinor.Models
 
         public CoroutineTask DownloadTask()
         {
+            if (Texture3DFile == null)
+                return new FailedEmptyTask(null, () => UpdateLoadStatus(LoadStatus.Failed, false));
             // Load status goes to Loading before the download and to Loaded or Failed after it,
             // whatever the reason for failure.
             return new SequentialTask
