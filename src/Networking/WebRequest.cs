@@ -408,8 +408,8 @@ namespace Dravinor.Networking
 
         /// <summary>
         /// This enqueues the request on the first call. A null queue means the request was already
-        /// done when it was queued, and the caller keeps waiting while the request sits in the
-        /// waiting list.
+        /// done when it was queued, so the caller stops waiting; otherwise it waits while the
+        /// request sits in the waiting list.
         /// </summary>
         private bool IsQueueing()
         {
@@ -417,7 +417,7 @@ namespace Dravinor.Networking
             {
                 requestQueue = WebRequestManager.Instance.Enqueue( this );
             }
-            return ( requestQueue == null ) || requestQueue.InWaitingList( this );
+            return ( requestQueue != null ) && requestQueue.InWaitingList( this );
         }
 
         public event Action<WebRequest> OnSuccess = webRequest => {};
