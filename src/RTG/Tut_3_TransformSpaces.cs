@@ -170,6 +170,7 @@ namespace RTG
 				_workGizmo.Gizmo.SetEnabled(e: true);
 				// The pivot is the last selected object: for a selection of A then B, it is B.
 				_workGizmo.SetTargetPivotObject(_selectedObjects[_selectedObjects.Count - 1]);
+				_workGizmo.RefreshPositionAndRotation();
 			}
 		}
 
