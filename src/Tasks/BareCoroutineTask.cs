@@ -95,8 +95,8 @@ namespace Dravinor.Tasks
                     End();
                 }
 
-                // A yielded null, meaning wait one frame, is not passed on, so the loop advances
-                // again without a frame wait.
+                // A yielded null, meaning wait one frame, is passed on so the loop waits a frame
+                // before advancing again.
                 if ( current != null )
                 {
                     if ( current is ITask task )
@@ -120,6 +120,10 @@ namespace Dravinor.Tasks
                     {
                         yield return current;
                     }
+                }
+                else if ( !coroutineCompleted )
+                {
+                    yield return null;
                 }
             }
         }
