@@ -403,7 +403,8 @@ namespace Dravinor.Tasks
             // A cascade from the parent does not recompute the parent, which would otherwise
             // re-enter while it is still updating its children.
             if (HasParentTracker && !calledByParent)
-                parentTracker.UpdateStatus();
+                for (var ancestor = parentTracker; ancestor != null; ancestor = ancestor.parentTracker)
+                    ancestor.UpdateStatus();
 
             RegisterChange();
         }
