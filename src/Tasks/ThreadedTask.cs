@@ -31,7 +31,7 @@ namespace Dravinor.Tasks
         /// Executes a function in another thread and a subsequent function in the main thread.
         /// </summary>
         /// <param name="threadedFunction">Function to be executed in another thread.</param>
-        /// <param name="defaultResult">The default result if the task is loaded successfully.</param>
+        /// <param name="defaultResult">The result reported until the threaded function returns, and when it fails.</param>
         /// <param name="description">Description shown in process left panel.</param>
         public static ThreadedTask<TResult> Run(
             Func<TResult> threadedFunction,
@@ -74,7 +74,7 @@ namespace Dravinor.Tasks
         /// another function in the main thread.
         /// </summary>
         /// <param name="threadedFunction">Function to be executed in another thread.</param>
-        /// <param name="defaultResult">The default result if the task is loaded successfully.</param>
+        /// <param name="defaultResult">The result reported until the threaded function returns, and when it fails.</param>
         /// <param name="description">Description shown in process left panel.</param>
         public ThreadedTask(
             Func<TResult> threadedFunction,
@@ -126,8 +126,15 @@ namespace Dravinor.Tasks
             // Marks the task running before any work, so progress listeners see the Running state
             // before success or failure.
             Progress.MarkRunning();
+            var work = global::System.Threading.Tasks.Task.Run(threadedFunction);
+            while (!work.IsCompleted)
+            {
+                yield return null;
+            }
             try
             {
+                var threadedResult = work.GetAwaiter().GetResult();
+
                 // Run function in Unity main thread if provided
                 if (nonthreadedFunction != null)
                 {
@@ -137,7 +144,7 @@ namespace Dravinor.Tasks
                 }
                 else
                 {
-                    Result = defaultResult!;
+                    Result = threadedResult;
                 }
 
                 // Uses the Try form because the tracker may already be in an end state, which it
