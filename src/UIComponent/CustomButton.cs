@@ -533,8 +533,8 @@ namespace Dravinor.UIComponent
                 }
                 this.LoadingButtonIcon.Hide();
                 LoadingButtonProgress.Pause();
-                // Turning loading off always enables the button, whatever Enable holds.
-                Button.SetEnabled(true);
+                // Turning loading off restores the state that Enable holds.
+                Button.SetEnabled(enable);
             }
         }
 
