@@ -71,15 +71,19 @@ namespace Dravinor.UIComponent {
         [UxmlAttribute]
         public bool IncludeToggle {
             get => includeToggle;
-            // Each change of the value creates another toggle and registers another click handler
-            // on the label.
+            // The first change creates the toggle and registers the click handler on the label;
+            // later changes only show or hide that toggle.
             set {
                 if (includeToggle != value) {
                     includeToggle = value;
+                    if (toggle == null) {
                     AddToggle();
                     // Clicking the text flips the toggle. That raises the toggle's value-changed
                     // callback, which forwards the new state to EvtToggleValueChanged.
                     Label.RegisterCallback<ClickEvent>(_ => {
+                        if (!includeToggle) {
+                            return;
+                        }
                         if (toggle.value) {
                             toggle.value = false;
                         }
@@ -87,6 +91,8 @@ namespace Dravinor.UIComponent {
                             toggle.value = true;
                         }
                     });
+                    }
+                    toggle.style.display = value ? DisplayStyle.Flex : DisplayStyle.None;
                 }
             }
         }
