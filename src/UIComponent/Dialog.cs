@@ -227,8 +227,8 @@ namespace Dravinor.UIComponent
                 if (yesIconPath != value)
                 {
                     yesIconPath = value;
-                    // This changes the current Yes button only. The button is rebuilt whenever the
-                    // variant changes, which drops the icon.
+                    // This changes the current Yes button. The button is rebuilt whenever the
+                    // variant changes, and the icon is then reapplied.
                     UpdateYesIconPath(value);
                 }
             }
@@ -247,8 +247,8 @@ namespace Dravinor.UIComponent
                 if (noIconPath != value)
                 {
                     noIconPath = value;
-                    // This changes the current No button only. The button is rebuilt whenever the
-                    // variant changes, which drops the icon.
+                    // This changes the current No button. The button is rebuilt whenever the
+                    // variant changes, and the icon is then reapplied.
                     UpdateNoIconPath(value);
                 }
             }
@@ -491,6 +491,8 @@ namespace Dravinor.UIComponent
             // NoIconPath are reapplied. An icon path set earlier went to the button that
             // SetButtonStyles has now discarded.
             SetButtonStyles(GetButtonFlagFromVariant(newVariant));
+            UpdateYesIconPath(yesIconPath ?? string.Empty);
+            UpdateNoIconPath(noIconPath ?? string.Empty);
             UpdateTitleIconFromVariant(newVariant);
         }
 
