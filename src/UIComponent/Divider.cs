@@ -69,6 +69,7 @@ namespace Dravinor.UIComponent
         public Divider()
         {
             AddToClassList(UssClassName);
+            EnableInClassList(noLabelClassName, string.IsNullOrEmpty(text));
             // The label starts with empty text, so it stays empty until Text is set to something
             // non-empty.
             Label = new()
