@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine.UIElements;
 
 namespace Dravinor.UIComponent
@@ -110,11 +111,11 @@ namespace Dravinor.UIComponent
 
         void UpdateWidth()
         {
-            // Any value ending in "%" sets a width of 100 percent whatever the number, for example
-            // "40%" gives 100%.
+            // A value ending in "%" is read as a percentage of the parent width, for example "40%"
+            // gives 40%.
             if (!string.IsNullOrEmpty(width) && width.Substring(width.Length - 1, 1) == "%")
             {
-                style.width = Length.Percent(100);
+                style.width = Length.Percent(float.Parse(width.Substring(0, width.Length - 1), CultureInfo.InvariantCulture));
             }
             else if (width != "" && width != null)
             {
@@ -146,9 +147,13 @@ namespace Dravinor.UIComponent
         {
 
             // With no explicit value, the drawer moves off by its own width, for example a width
-            // of "300" gives "-300"; a percent width gives a string int.Parse rejects.
-            string moveOut = value ?? "-" + width;
+            // of "300" gives "-300"; a percent or unset width uses the laid-out width.
+            string moveOut = value ?? "-" + (int.TryParse(width, out int widthPixels) ? widthPixels : float.IsNaN(resolvedStyle.width) ? 0 : (int)resolvedStyle.width);
             IsOpen = false;
+            if (!immediately)
+            {
+                style.transitionDuration = StyleKeyword.Null;
+            }
 
             if (fireEvent)
             {
@@ -169,8 +174,8 @@ namespace Dravinor.UIComponent
                 if (immediately)
                 {
                     // A zero duration makes the change apply at once, so no TransitionEndEvent
-                    // hides the drawer; it is hidden here directly. The zero duration stays set
-                    // for later transitions.
+                    // hides the drawer; it is hidden here directly. A later Dismiss without immediately
+                    // restores the styled duration.
                     style.transitionDuration = new() { new TimeValue(0) };
                     this.Hide();
                 }
