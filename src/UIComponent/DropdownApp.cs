@@ -66,6 +66,7 @@ namespace Dravinor.UIComponent
         /// last pause in typing do the filtering.
         /// </summary>
         private IEnumerator searchCoRoutineDebounce;
+        private EventCallback<KeyDownEvent> keyDownSearchCallback;
 
         #region UXML EXPOSED VARIABLES
 
@@ -660,17 +661,16 @@ namespace Dravinor.UIComponent
 
         private void RegisterKeyDownEventInputSearch(VisualElement dropdownRootEl, VisualElement dropdownContainerEl, List<VisualElement> dropdownOptionsEls)
         {
-            // A new lambda never equals the one registered before, so this unregister removes
-            // nothing; each opening adds another handler to the popup root.
-            dropdownRootEl.UnregisterCallback<KeyDownEvent>(evt =>
-            {
-                KeyDownSearchDropdown(evt, dropdownContainerEl, dropdownOptionsEls);
-            });
+            // The handler registered before is kept so it can be removed, leaving only one
+            // handler on the popup root.
+            if (keyDownSearchCallback is not null)
+                dropdownRootEl.UnregisterCallback(keyDownSearchCallback);
 
-            dropdownRootEl.RegisterCallback<KeyDownEvent>(evt =>
+            keyDownSearchCallback = evt =>
             {
                 KeyDownSearchDropdown(evt, dropdownContainerEl, dropdownOptionsEls);
-            });
+            };
+            dropdownRootEl.RegisterCallback(keyDownSearchCallback);
         }
 
         private void AddChoicesIcon(List<VisualElement> dropdownOptionsEls)
