@@ -59,9 +59,8 @@ namespace Dravinor.UIComponent
                     TrySetIconTexture(value);
                 }
 
-                // Only an empty string hides here; a null path falls through to Show even though
-                // the texture load hid it.
-                if (path == string.Empty)
+                // A null or empty path hides the icon, matching the texture load.
+                if (string.IsNullOrEmpty(path))
                 {
                     this.Hide();
                     return;
@@ -82,8 +81,7 @@ namespace Dravinor.UIComponent
                     TrySetIconTexture(value);
                 }
 
-                // The texture setter leaves the field unchanged when given null, so the old
-                // texture keeps the icon visible.
+                // The texture setter clears the field when given null, so the icon is hidden.
                 if (iconTexture == null)
                 {
                     this.Hide();
@@ -202,6 +200,7 @@ namespace Dravinor.UIComponent
             if (!texture)
             {
                 this.Hide();
+                iconTexture = null;
                 return false;
             }
 
