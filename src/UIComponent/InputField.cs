@@ -102,14 +102,13 @@ namespace Dravinor.UIComponent {
                         // handle register value changed to non-int field 
                         TextField.RegisterValueChangedCallback(evt =>
                         {
-                            // filteredValue is computed but never assigned. The match below runs
-                            // on TextField.value, which inside this callback already holds the new
-                            // text.
+                            // Non-numeric characters are stripped first, and the match below runs
+                            // on the stripped text.
                             var filteredValue = Regex.Replace(evt.newValue, "[^0-9.-]", "");
-                            var m = Regex.Match(TextField.value, @"^-?(\d+(\.\d*)?|\.\d+)?$");
+                            var m = Regex.Match(filteredValue, @"^-?(\d+(\.\d*)?|\.\d+)?$");
                             // When the text is not a number prefix, only the last character is
                             // dropped. For example, "1.2." becomes "1.2".
-                            TextField.value = m.Success ? m.Value : TextField.value.Remove(TextField.value.Length - 1);
+                            TextField.value = m.Success ? m.Value : filteredValue.Remove(filteredValue.Length - 1);
                         });
 
 
@@ -513,6 +512,7 @@ namespace Dravinor.UIComponent {
                     submittedValue = value;
                 }
 
+                TextField.RemoveFromClassList(TEXT_HINT_CLASS_NAME);
                 if (TextField.value != value)
                 {
                     TextField.value = value;
