@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UIElements;
 
@@ -109,12 +110,12 @@ namespace Dravinor.UIComponent
                 if (width != value)
                 {
                     width = value;
-                    // Only the last character is checked. Any value ending in "%" gives full
-                    // width, whatever number comes before it.
+                    // Only the last character is checked. A value ending in "%" is read as a
+                    // percentage of the parent width.
                     var lengthWidth = string.IsNullOrEmpty(width) ? "" : width.Substring(width.Length - 1, 1);
                     if (lengthWidth == "%")
                     {
-                        this.style.width = Length.Percent(100);
+                        this.style.width = Length.Percent(float.Parse(width.Substring(0, width.Length - 1), CultureInfo.InvariantCulture));
                     }
                     else if (width != "" && width != null)
                     {
