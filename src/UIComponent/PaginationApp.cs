@@ -59,6 +59,7 @@ namespace Dravinor.UIComponent
         {
             // Children are added in display order: previous button, page info, next button.
             AddToClassList(UssClassName);
+            container = this;
 
             previousButton = new CustomButton()
             {
