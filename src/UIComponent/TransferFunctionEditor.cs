@@ -264,9 +264,13 @@ namespace Dravinor.UIComponent
                     int idx = PickColourControlPoint(zoomedPos.x);
                     if (idx != -1)
                     {
-                        // selectedColPointIndex is not adjusted here, so after a removal it may
-                        // refer to a different point or to one past the end.
+                        // selectedColPointIndex is shifted so it keeps referring to the same point,
+                        // or cleared when that point is the one removed.
                         volRendObject.transferFunction.colourControlPoints.RemoveAt(idx);
+                        if (idx == selectedColPointIndex)
+                            selectedColPointIndex = -1;
+                        else if (idx < selectedColPointIndex)
+                            selectedColPointIndex--;
                         UpdateControlPoints();
                     }
                 }
