@@ -566,6 +566,7 @@ namespace Dravinor
 
                     if (CaptureFromScreen.MouseCursor)
                     {
+                        CaptureFromScreen.MouseCursor.enabled = true;
 
                         // The scale is saved back as the value SetSizeScale returns.
                         MouseCursorTextureScale = CaptureFromScreen.MouseCursor.SetSizeScale(MouseCursorTextureScale);
@@ -716,9 +717,10 @@ namespace Dravinor
         /// </summary>
         public static string GetResolvedRecordingPath()
         {
-            // Always uses the relative folder, even when the index selects Absolute.
+            // Uses the absolute folder when the index selects Absolute, otherwise the relative one.
+            CaptureBase.OutputPath outputPath = ParseOutputPath(OutputFolderIndex);
             return CaptureBase.GenerateFolderPath(
-                    ParseOutputPath(OutputFolderIndex), OutputFolderRelative);
+                    outputPath, outputPath == CaptureBase.OutputPath.Absolute ? OutputFolderAbsolute : OutputFolderRelative);
         }
 
 
