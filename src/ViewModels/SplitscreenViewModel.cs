@@ -281,7 +281,20 @@ namespace Dravinor.ViewModels
                 
                 GameObject.Destroy(GameObject);
                 
-                TargetRenderTexture.Release();
+                if (IsShowingOrthoPreview)
+                {
+                    if (originalRenderTexture != null)
+                    {
+                        originalRenderTexture.Release();
+                    }
+                    originalRenderTexture = null;
+                    IsShowingOrthoPreview = false;
+                    currentOrthoPlane = null;
+                }
+                else
+                {
+                    TargetRenderTexture.Release();
+                }
                 TargetRenderTexture = null;
             }
 
@@ -655,7 +668,7 @@ namespace Dravinor.ViewModels
             CaptureCameraComponent.Render();
             
             CaptureCameraComponent.targetTexture = null;
-            CaptureCameraComponent.enabled = false;
+            CaptureCameraComponent.enabled = IsRecording;
             
             return thumbnailRenderTexture;
         }
@@ -747,7 +760,13 @@ namespace Dravinor.ViewModels
                 {
                     if (volumetricAsset.xyRenderTexture != null)
                     {
+                        if (!IsShowingOrthoPreview)
+                        {
+                            originalRenderTexture = TargetRenderTexture;
+                        }
                         TargetRenderTexture = volumetricAsset.xyRenderTexture;
+                        currentOrthoPlane = "xy";
+                        IsShowingOrthoPreview = true;
                         Logger.LogDebug("[SplitscreenViewModel] Set TargetRenderTexture to xyRenderTexture for full XY view.");
                     }
                     else
