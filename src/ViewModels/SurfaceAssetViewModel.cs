@@ -1,6 +1,7 @@
 #nullable enable
 
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Dravinor.Data;
 using Dravinor.Models;
@@ -463,13 +464,13 @@ namespace Dravinor.ViewModels
 			foreach (var line in File.ReadLines(path))
             {
 				// Only vertex lines are read. Each line is expected to be "v x y z" with single
-				// spaces, and the numbers are parsed with the current culture.
+				// spaces, and the numbers are parsed with the invariant culture.
 				if (line.StartsWith("v "))
                 {
 					string[] words = line.Split(' ');
-					float x = float.Parse(words[1]);
-					float y = float.Parse(words[2]);
-					float z = float.Parse(words[3]);
+					float x = float.Parse(words[1], CultureInfo.InvariantCulture);
+					float y = float.Parse(words[2], CultureInfo.InvariantCulture);
+					float z = float.Parse(words[3], CultureInfo.InvariantCulture);
 					vertices.Add(new Vector3(x, y, z));
                 }
             }
