@@ -147,9 +147,15 @@ namespace Dravinor.ViewModels
             // Early return if asset is already loaded or loading
             if (IsLoaded || IsLoading) return;
 
+            var previousLoadStatus = AssetLoadStatus;
             AssetLoadStatus = LoadStatus.Loading;
 
             GameObject = LoadVRO(LoadInRASCoordinateSystem);
+            if (GameObject == null)
+            {
+                AssetLoadStatus = previousLoadStatus;
+                return;
+            }
             GameObject.name = Id;
             // This needs an active object tagged "AssetParent" in the scene. If none exists,
             // assetParent is null and the SetParent call throws.
