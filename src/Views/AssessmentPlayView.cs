@@ -174,6 +174,10 @@ namespace Dravinor.Views
             // userData holds the answer ID written by DisplayQuestionAndAnswer, so a click only
             // records an ID after that question has been displayed.
             var answerID = (string)element.userData;
+            if (answerID == null)
+            {
+                return;
+            }
 
             if (item == null)
             {
@@ -205,6 +209,21 @@ namespace Dravinor.Views
             var currentQuestionID = question.ID;
 
             var bodyElement = this.answerRequestBody.Find(m => m.questionID == currentQuestionID);
+
+            // Slots are reset first so that any slot beyond this question's answers is blank.
+            foreach (var text in answerTexts)
+            {
+                text.text = "";
+            }
+            foreach (var item in answerItems)
+            {
+                item.userData = null;
+                item.RemoveFromClassList("answer-selected");
+            }
+            foreach (var toggle in toggleItems)
+            {
+                toggle.value = false;
+            }
 
             if (question.Answers != null && question.Answers.Count > 0)
             {
