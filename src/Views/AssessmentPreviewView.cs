@@ -648,12 +648,17 @@ namespace Dravinor.Views
                     loadingQuiz.Loading = false;
                 }
 
-                // A task that has not succeeded, including one still running, shows the download
-                // percent, rounded to a whole number by N0. An ended task that failed also lands
-                // here and sets Loading back to true after the block above cleared it.
+                // A task still running shows the download percent, rounded to a whole number by
+                // N0. An ended task that failed brings the download button back.
                 if (progress.IsSuccessful)
                 {
                     startQuiz.Show();
+                    loadingQuiz.Hide();
+                }
+                else if (progress.IsEnded)
+                {
+                    downloadProject.Show();
+                    loadingQuiz.Hide();
                 }
                 else
                 {
