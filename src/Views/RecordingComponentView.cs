@@ -154,6 +154,7 @@ namespace Dravinor.Views
         {
             hoverIcon.IconTexture = Resources.Load<Texture2D>(isRecordingDownloaded ? PLAY_ICON_PATH : DOWNLOAD_ICON_PATH);
             downloadButton.SetVisible(!isRecordingDownloaded);
+            downloadButton.SetEnabled(!IsDownloading);
             browseButton.SetVisible(isRecordingDownloaded);
         }
 
@@ -231,8 +232,8 @@ namespace Dravinor.Views
             radialProgress.UpdateProgress((float)progressTracker.GetCompletionPercent(), 1000);
 
             // On completion the browse button is shown, but the download button is left disabled
-            // and its visibility untouched; the next Display call with a downloaded model hides it
-            // through SwitchBrowseAndDownloadContextButtons.
+            // and its visibility untouched; the next Display call hides it through
+            // SwitchBrowseAndDownloadContextButtons, or enables it when the model is not downloaded.
             if (progressTracker.IsEnded)
             {
                 browseButton.SetVisible(true);
