@@ -2294,19 +2294,20 @@ namespace Dravinor.Views
                 }
                 centroid /= worldCloud.Count;
 
-                // Step B: Sum the areas of each triangle
+                // Step B: Sum the signed areas of each triangle
                 //         formed by (centroid, pointA, pointB).
                 float totalAreaWorld = 0f;
+                Vector3 crossSum = Vector3.zero;
                 for (int i = 0; i < worldCloud.Count; i++)
                 {
                     Vector3 p1 = worldCloud[i] - centroid;
                     Vector3 p2 = worldCloud[(i + 1) % worldCloud.Count] - centroid;
 
-                    // 1/2 * |p1 x p2| gives the area of the triangle
+                    // p1 x p2 is twice the triangle's signed area, along the plane's normal
                     Vector3 cross = Vector3.Cross(p1, p2);
-                    float triArea = cross.magnitude * 0.5f;
-                    totalAreaWorld += triArea;
+                    crossSum += cross;
                 }
+                totalAreaWorld = crossSum.magnitude * 0.5f;
 
                 // Step C: Convert area in world-space => real-world area
                 float areaMmSq = totalAreaWorld * (microns * microns);
