@@ -140,8 +140,7 @@ namespace Dravinor.Views
         {
             // To evade dimension propagation issue.
             if (splitscreenSettingModels.Count == 0) return;
-            // This query is lazy, so it is run again when the dictionary is filled and again when
-            // the start index is taken.
+            // This query is lazy, so it is run when the dictionary is filled.
             IOrderedEnumerable<SplitscreenSettingModel> orderedDescending =
                 splitscreenSettingModels.Cast<SplitscreenSettingModel>()
                     .OrderByDescending(model => model.PanelId); //assume panelId is integer
@@ -154,10 +153,9 @@ namespace Dravinor.Views
                 splitscreenDict.TryAdd(int.Parse(model.PanelId), model);
             }
 
-            // Starts from the first element of the ordering, which compares PanelId as strings, so
-            // it is the lexicographically largest id, not the numerically largest. Example: for
-            // ids "9" and "12", the walk starts at 9.
-            CalculateMissingDimensions(int.Parse(orderedDescending.ToList()[0].PanelId),
+            // Starts from the numerically largest id, so every stored id is covered by the walk.
+            // Example: for ids "9" and "12", the walk starts at 12.
+            CalculateMissingDimensions(splitscreenDict.Keys.Max(),
                 splitscreenDict);
             // The loop runs after CalculateMissingDimensions, so the synthesized parent entries
             // are applied as well.
