@@ -48,6 +48,7 @@ namespace Dravinor.Views
         private DropdownField renderModeDropdown;
         private Toggle cameraClippingToggle;
         private Slider cameraClippingDistanceSlider;
+        private EventCallback<ClickEvent> histogramClickCallback;
 
         private bool isHovered;
 
@@ -198,18 +199,23 @@ namespace Dravinor.Views
         }
 
         /// <summary>
-        /// Each call adds another click handler to the histogram, so repeated displays open the
-        /// editor once per registration.
+        /// Each call replaces the previous click handler on the histogram, so a click opens the
+        /// editor once, for the latest view model.
         /// </summary>
         private void SetupHistogramField(VolumetricAssetViewModel volumetricAssetViewModel)
         {
             histogramContainer.style.backgroundImage = new StyleBackground(Background.FromRenderTexture(volumetricAssetViewModel.HistogramTexture));
             paletteContainer.style.backgroundImage = new StyleBackground(Background.FromRenderTexture(volumetricAssetViewModel.PaletteTexture));
 
-            histogramContainer.RegisterCallback<ClickEvent>(_ =>
+            if (histogramClickCallback != null)
+            {
+                histogramContainer.UnregisterCallback(histogramClickCallback);
+            }
+            histogramClickCallback = _ =>
             {
                 UiManager.TransferFunctionEditor.Show(volumetricAssetViewModel);
-            });
+            };
+            histogramContainer.RegisterCallback(histogramClickCallback);
 
             // Called after binding the render textures so the refreshed content appears in the
             // containers.
