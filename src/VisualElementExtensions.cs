@@ -236,19 +236,27 @@ namespace Dravinor
         /// <typeparam name="T">Type of the child element to focus.</typeparam>
         public static void ShowAndFocus<T>(this VisualElement visualElement) where T : VisualElement
         {
+            ShowAndFocusFirst<T>(visualElement);
+        }
+
+        private static bool ShowAndFocusFirst<T>(VisualElement visualElement) where T : VisualElement
+        {
             visualElement.Show();
             foreach (VisualElement child in visualElement.Children()) {
                 if (child is T targetElement) {
                     if (targetElement.focusable) {
                         targetElement.Focus();
-                        break;
+                        return true;
                     }
                     continue;
                 }
                 // The descent calls Show on every non-T child it enters, so those children become
                 // visible too.
-                ShowAndFocus<T>(child);
+                if (ShowAndFocusFirst<T>(child)) {
+                    return true;
+                }
             }
+            return false;
         }
 
         public static void EnableTooltip(this VisualElement visualElement)
