@@ -120,10 +120,10 @@ namespace Dravinor.Models
             )
         {
             var assetFiles = jsonObject.SearchField<List<JObject>>("asset_files", "files");
-            if (assetFiles != null) 
+            if (assetFiles != null && assetFiles.Count > 0) 
             {
-                // Only the first entry of the file list is used; an empty list would throw here,
-                // and a list with several files keeps just the first.
+                // Only the first entry of the file list is used; a list with several files keeps
+                // just the first.
                 MultimediaFile = new SyncableFile(assetFiles[0]);
                 MultimediaFile.OnPropertyChanged += RegisterChange;
 
@@ -175,6 +175,8 @@ namespace Dravinor.Models
         public override Tasks.CoroutineTask LoadFromServer()
         {
             Logger.LogDebug($"Loading {Name} from server");
+            if (MultimediaFile == null)
+                return new Tasks.FailedEmptyTask(null, () => UpdateLoadStatus(LoadStatus.Failed, false));
             var downloadTask = MultimediaFile.DownloadTask();
             downloadTask.AddPreExecutionAction(() =>
             {
