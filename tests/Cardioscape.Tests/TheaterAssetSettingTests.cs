@@ -140,6 +140,23 @@ namespace Cardioscape.Tests
         }
 
         [Fact]
+        public void ResettingAVolumePresetPutsItsValuesBackAsSaved()
+        {
+            var kit = new TheaterKit(app).Project("volume.reset@heart.example", "Volume reset", "volumetric").LogIn().OpenTheater();
+            var volume = kit.Asset("volumetric");
+            kit.ClickAssetTab(volume);
+            var alpha = ((VolumetricAssetSettingModel)volume.GetViewModel().ActiveAssetSettingViewModel.EditedAssetSetting).Alpha;
+
+            app.Do("slide volumetric-asset-setting__alpha-slider 0.4");
+            Assert.True(volume.GetViewModel().ActiveAssetSettingViewModel.IsEdited);
+            UiDriver.Click(Object.FindObjectsOfType<AssetSettingComponentController>().Single().View.RootVisualElement.Q("asset-setting-tab__reset-button").Q<Button>());
+            app.Player.Wait(0.2);
+            Assert.Equal(alpha, ((VolumetricAssetSettingModel)volume.GetViewModel().ActiveAssetSettingViewModel.EditedAssetSetting).Alpha, 3);
+            Assert.False(volume.GetViewModel().ActiveAssetSettingViewModel.IsEdited);
+            Assert.Empty(TheaterKit.Errors());
+        }
+
+        [Fact]
         public void AnEditedPresetIsSavedByItselfWhenAnotherAssetIsChosen()
         {
             var kit = new TheaterKit(app).Project("autosave@heart.example", "Auto-save", "surface", "volumetric").LogIn().OpenTheater();
