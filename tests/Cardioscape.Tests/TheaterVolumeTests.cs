@@ -100,7 +100,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void TheHistogramOpensTheTransferFunctionEditorAndARightDragMovesTheWindow()
         {
-            var kit = new TheaterKit(app).Project("tf@heart.example", "Transfer", "volumetric").LogIn().OpenTheater();
+            var kit = new TheaterKit(app).Project("tf@heart.example", "Transfer", "volumetric", "surface").LogIn().OpenTheater();
             var volume = kit.Asset("volumetric");
             kit.ClickAssetTab(volume);
 
@@ -115,6 +115,15 @@ namespace Cardioscape.Tests
             Assert.True(setting.MinVal > 0.05f, "the window did not move: " + setting.MinVal);
             Assert.Equal(setting.MinVal, VolumeMaterial(volume).GetFloat("_MinVal"), 3);
             Assert.True(volume.GetViewModel().ActiveAssetSettingViewModel.IsEdited);
+
+            // With the volume shown in the surface's pane too, a right drag there, where the surface is the active asset,
+            // leaves the window where it is.
+            var surface = kit.Asset("surface");
+            var minVal = setting.MinVal;
+            UiDriver.Click(TheaterKit.Pane(surface).View.RootVisualElement.Q("add-asset-button").Q<Button>());
+            UiDriver.Toggle(TheaterKit.Pane(surface).View.RootVisualElement.Q(volume.Id));
+            kit.DragInPane(surface, 1, 0f, 1f);
+            Assert.Equal(minVal, Setting(volume).MinVal);
             Assert.Empty(TheaterKit.Errors());
         }
 
@@ -245,16 +254,21 @@ namespace Cardioscape.Tests
             app.Do("click xy-full-btn");
             Assert.Equal("Mode: Region", app.Find<Button>("drawing-mode-toggle-button").text);
 
-            // The engine draws nothing, so the slice's picture is painted here: a bright square 32 mm wide, centred.
+            // The engine draws nothing, so the slice's picture is painted here, bright where a shape holds of a pixel's distances
+            // across and down from the centre, in units of 16 mm: first a square 32 mm wide.
             var texture = viewModel.xyRenderTexture;
             var corner = viewModel.xyCamera.WorldToViewportPoint(viewModel.xyPlane.transform.TransformPoint(new Vector3(2.5f, 0f, 2.5f)));
             float half = Mathf.Abs(corner.x - 0.5f) * texture.width;
-            var picture = new Texture2D(texture.width, texture.height);
-            for (int y = 0; y < texture.height; y++)
-                for (int x = 0; x < texture.width; x++)
-                    picture.SetPixel(x, y, Mathf.Abs(x + 0.5f - texture.width / 2f) < half && Mathf.Abs(y + 0.5f - texture.height / 2f) < half ? Color.white : Color.black);
-            picture.Apply();
-            Graphics.Blit(picture, texture);
+            void Paint(System.Func<float, float, bool> bright)
+            {
+                var picture = new Texture2D(texture.width, texture.height);
+                for (int y = 0; y < texture.height; y++)
+                    for (int x = 0; x < texture.width; x++)
+                        picture.SetPixel(x, y, bright(Mathf.Abs(x + 0.5f - texture.width / 2f) / half, Mathf.Abs(y + 0.5f - texture.height / 2f) / half) ? Color.white : Color.black);
+                picture.Apply();
+                Graphics.Blit(picture, texture);
+            }
+            Paint((x, y) => x < 1f && y < 1f);
 
             var overlay = app.Find<VisualElement>("fullscreen-drawing-overlay");
             var seed = OnOverlay(overlay, OnSlice(overlay, viewModel.xyCamera, viewModel.xyPlane.transform.position));
@@ -264,6 +278,12 @@ namespace Cardioscape.Tests
             Assert.InRange(side, 31f, 33f);
             // A square's circumference, its corners a little rounded by the contour's smoothing.
             Assert.InRange(float.Parse(circumference.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture) / (4 * side), 0.97f, 1.01f);
+
+            // Then an H, the square less two notches 16 mm wide and 12 mm deep: 640 mm², not the whole square that the fan of
+            // its outline from its centre covers.
+            Paint((x, y) => x < 1f && y < 1f && (x >= 0.5f || y < 0.25f));
+            app.Do($"press {seed} 1", $"release {seed}");
+            Assert.InRange(float.Parse(app.Find<Label>("region-area-label").text.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture), 590f, 690f);
 
             app.Do("click region-grow-button");
             Assert.Equal("T: 6.0", app.Find<Label>("tolerance-label").text);
