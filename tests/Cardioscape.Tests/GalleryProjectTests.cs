@@ -336,6 +336,24 @@ namespace Cardioscape.Tests
         }
 
         [Fact]
+        public void CreateProjectOffersEachSeriesOfASharedDescription()
+        {
+            var lab = GalleryLab.SignUp(app, "dicom.twins@gallery-projects.example");
+            lab.OpenGallery(0);
+            var study = GalleryFiles.DicomStudy(("Axial heart", 3), ("Axial heart", 2));
+
+            app.Do("click create-project-item", "type project-name-input-field Twin series", "type project-notes-input-field CT study", "click create-project-next",
+                "select create-project-asset-type Volumetric", "click create-project-upload-asset", $"pick {study}");
+            Assert.True(app.Player.WaitUntil(() => app.Find<DropdownField>("series-dropdown").choices.Count == 2));
+            var dimensions = app.Find<DropdownField>("series-dropdown").choices.ToList().Select(choice =>
+            {
+                app.Do($"select series-dropdown {choice}");
+                return app.Text("series-metadata").Split('\n')[1];
+            });
+            Assert.Equal(new[] { "Dimensions:\t5 x 4 x 2", "Dimensions:\t5 x 4 x 3" }, dimensions.OrderBy(d => d));
+        }
+
+        [Fact]
         public void CreateProjectWithAnExistingAssetLinksIt()
         {
             var lab = GalleryLab.SignUp(app, "existing.user@gallery-projects.example");
