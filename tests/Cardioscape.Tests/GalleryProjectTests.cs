@@ -354,6 +354,29 @@ namespace Cardioscape.Tests
         }
 
         [Fact]
+        public void QuittingDuringAnUploadAsksFirstAndKeepsRunning()
+        {
+            var lab = GalleryLab.SignUp(app, "quit.user@gallery-projects.example");
+            lab.OpenGallery(0);
+
+            app.Do("click create-project-item", "type project-name-input-field Unsynced heart", "type project-notes-input-field Still uploading", "click create-project-next");
+            lab.AssetSection(0, "Multimedia", "Video", GalleryFiles.Mp4);
+            // Run aside, so a player that hangs on quitting fails the test instead of stalling the run.
+            var quit = System.Threading.Tasks.Task.Run(() =>
+            {
+                app.Do("click create-project-done", "quit");
+                return app.Player.WaitUntil(() => app.Player.Execute("screen").Contains("Your data may be lost"));
+            });
+            Assert.True(quit.Wait(TimeSpan.FromSeconds(30)), "the player hung on quitting");
+            Assert.True(quit.Result);
+
+            app.Do("click NoButton");
+            Assert.False(app.Player.QuitRequested);
+            Assert.True(app.Player.WaitUntil(() => lab.ProjectNamed("Unsynced heart")?["assets"].Count() == 1 &&
+                lab.AssetOnServer((string)lab.ProjectNamed("Unsynced heart")["assets"][0])["asset_files"].All(f => (bool)f["upload_complete"]), 60));
+        }
+
+        [Fact]
         public void CreateProjectWithAnExistingAssetLinksIt()
         {
             var lab = GalleryLab.SignUp(app, "existing.user@gallery-projects.example");
