@@ -789,7 +789,7 @@ namespace Dravinor.Controllers
             float physH = volumetricAssetModel.imageHeight * volumetricAssetModel.voxelSizeY;
             float physD = volumetricAssetModel.numSlices * volumetricAssetModel.voxelSizeZ;
             // The offset scales with the physical depth along the viewing axis and is negative, so
-            // it pushes lines along the reversed plane normal. Example: 100 slices at 2 µm give
+            // it pushes lines along the reversed plane normal. Example: 100 slices at 2 mm give
             // physD 200 and an offset of -0.1 world units on the xy plane.
             float scaleX = -0.0005f;
             float fudgeFactor_X = physD * scaleX;
@@ -937,13 +937,13 @@ namespace Dravinor.Controllers
                             // Length is measured on the raw endpoints. The plane-normal offset
                             // moves both points equally and leaves the distance unchanged.
                             float lengthWorld = Vector3.Distance(line[0], line[1]);
-                            float lineMicronPerWorld = EstimateMicronPerWorldUnit(volumetricAssetViewModel);
-                            float lengthMicrons = lengthWorld * lineMicronPerWorld;
+                            float lineMillimetresPerWorld = EstimateMillimetresPerWorldUnit(volumetricAssetViewModel);
+                            float lengthMm = lengthWorld * lineMillimetresPerWorld;
 
                             Vector3 midpoint = (adjustedLine[0] + adjustedLine[1]) * 0.5f;
                             float labelOffset = 0.05f;
                             Vector3 lineLabelTip = midpoint + planeNormal.normalized * labelOffset;
-                            var lineLabelModel = new LabelModel($"L: {lengthMicrons:F2} mm", midpoint, lineLabelTip, true)
+                            var lineLabelModel = new LabelModel($"L: {lengthMm:F2} mm", midpoint, lineLabelTip, true)
                             {
                                 AssetId = volumetricAssetViewModel.Id
                             };
@@ -1043,9 +1043,9 @@ namespace Dravinor.Controllers
                         perimeterWorld += Vector3.Distance(a, b2);
                     }
 
-                    // 2) Convert using the metadata-derived conversion (world -> µm)
-                    float micronPerWorld = EstimateMicronPerWorldUnit(volumetricAssetViewModel);
-                    float perimeterMicrons = perimeterWorld * micronPerWorld;
+                    // 2) Convert using the metadata-derived conversion (world -> mm)
+                    float millimetresPerWorld = EstimateMillimetresPerWorldUnit(volumetricAssetViewModel);
+                    float perimeterMm = perimeterWorld * millimetresPerWorld;
 
                     // 3) Compute a light-weight area proxy in world-plane space, then convert
                     // Centroid in WORLD space
@@ -1064,10 +1064,10 @@ namespace Dravinor.Controllers
                         var b2 = path[(i + 1) % path.Count] - centroidWorld;
                         area2World += Vector3.Cross(a, b2);
                     }
-                    // Area scales with the square of the length factor. Example: at 128 µm per
-                    // world unit, 0.01 world² becomes 163.84 µm².
+                    // Area scales with the square of the length factor. Example: at 128 mm per
+                    // world unit, 0.01 world² becomes 163.84 mm².
                     float areaWorld = area2World.magnitude * 0.5f; // world^2 since both components are in world units
-                    float areaMicrons = areaWorld * micronPerWorld * micronPerWorld; // world^2 -> µm^2
+                    float areaMmSq = areaWorld * millimetresPerWorld * millimetresPerWorld; // world^2 -> mm^2
 
                     // 4) Place the label at the ring point furthest along the slice plane normal
                     Vector3 labelLocus = adjustedPoints.OrderByDescending(point => Vector3.Dot(planeNormal, point)).First();
@@ -1079,7 +1079,7 @@ namespace Dravinor.Controllers
                         labelDirection = -labelDirection;
                     }
                     var labelTip = labelLocus + labelDirection * 0.05f;
-                    var labelModel = new LabelModel($"C: {perimeterMicrons:F2} mm\nA: {areaMicrons:F2} mm²", labelLocus, labelTip, true)
+                    var labelModel = new LabelModel($"C: {perimeterMm:F2} mm\nA: {areaMmSq:F2} mm²", labelLocus, labelTip, true)
                     {
                         AssetId = volumetricAssetViewModel.Id
                     };
@@ -1119,7 +1119,7 @@ namespace Dravinor.Controllers
                         Vector3 segmentEnd = segmentPath[(segmentIndex + 1) % segmentPath.Count];
                         // An edge matches in either orientation, since a path may be traced
                         // clockwise or counter-clockwise.
-                        if ((Diff(p, segmentStart) && Diff(q, segmentEnd)) || (Diff(p, segmentEnd) && Diff(q, segmentStart)))
+                        if ((Coincide(p, segmentStart) && Coincide(q, segmentEnd)) || (Coincide(p, segmentEnd) && Coincide(q, segmentStart)))
                         {
                             return true;
                         }
@@ -1926,13 +1926,13 @@ namespace Dravinor.Controllers
         /// <summary>
         /// Checks whether two points coincide within the given tolerance.
         /// </summary>
-        internal static bool Diff(Vector3 p, Vector3 q, float eps = 1e-4f) => Vector3.SqrMagnitude(p - q) < eps * eps;
+        internal static bool Coincide(Vector3 p, Vector3 q, float eps = 1e-4f) => Vector3.SqrMagnitude(p - q) < eps * eps;
 
         /// <summary>
-        /// Estimates micron->world conversion by measuring bounds ratio consistency across X, Y, Z
-        /// using volumetric metadata (imageWidth/Height/numSlices * voxelSizes in µm).
+        /// Estimates mm->world conversion by measuring bounds ratio consistency across X, Y, Z
+        /// using volumetric metadata (imageWidth/Height/numSlices * voxelSizes in mm).
         /// </summary>
-        private float EstimateMicronPerWorldUnit(VolumetricAssetViewModel volVM)
+        private float EstimateMillimetresPerWorldUnit(VolumetricAssetViewModel volVM)
         {
             if (volVM == null) return 1f;
 
@@ -1942,15 +1942,15 @@ namespace Dravinor.Controllers
             Vector3 objSize = volVM.GetVolObjBounds().size;
             if (objSize == Vector3.zero) return 1f;
 
-            // Physical dimensions in microns (µm)
+            // Physical dimensions in millimetres
             float physW = model.imageWidth * model.voxelSizeX;
             float physH = model.imageHeight * model.voxelSizeY;
             float physD = model.numSlices * model.voxelSizeZ;
 
             // d_world per axis: convert bounds size -> dimensions per axis
-            float dimX_world = (objSize.x > 1e-6f) ? (physW / objSize.x) : 0f; // µm_X per world
-            float dimY_world = (objSize.y > 1e-6f) ? (physH / objSize.y) : 0f; // µm_Y per world
-            float dimZ_world = (objSize.z > 1e-6f) ? (physD / objSize.z) : 0f; // µm_Z per world
+            float dimX_world = (objSize.x > 1e-6f) ? (physW / objSize.x) : 0f; // mm_X per world
+            float dimY_world = (objSize.y > 1e-6f) ? (physH / objSize.y) : 0f; // mm_Y per world
+            float dimZ_world = (objSize.z > 1e-6f) ? (physD / objSize.z) : 0f; // mm_Z per world
 
             // Mean of the available axes
             float accum = 0f;
@@ -1963,8 +1963,7 @@ namespace Dravinor.Controllers
             // was not positive, so no axis can be averaged.
             if (count <= 0) return 1f;
 
-            float mu_per_world = accum / count;
-            return mu_per_world;
+            return accum / count;
         }
 
         /// <summary>

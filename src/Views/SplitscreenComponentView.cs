@@ -1403,9 +1403,9 @@ namespace Dravinor.Views
                                     // Line length is shown only in fullscreen, as world distance
                                     // times the conversion factor. With a factor of 128 per world
                                     // unit, 0.5 world units shows 64.
-                                    float microns = EstimateMicronPerWorldUnit(volVM);
+                                    float millimetresPerWorld = EstimateMillimetresPerWorldUnit(volVM);
                                     float worldDist = Vector3.Distance(drawStartWorld, drawCurrentWorld);
-                                    float lengthMm = worldDist * microns;
+                                    float lengthMm = worldDist * millimetresPerWorld;
                                     ShowLineLength(lengthMm);
                                 }
                             }
@@ -2279,8 +2279,8 @@ namespace Dravinor.Views
                 }
 
                 // Convert to real-world units using the estimated scaling factor
-                float microns = EstimateMicronPerWorldUnit(volVM);
-                float lengthMm = totalWorldLength * microns;
+                float millimetresPerWorld = EstimateMillimetresPerWorldUnit(volVM);
+                float lengthMm = totalWorldLength * millimetresPerWorld;
                 ShowRegionCircumference(lengthMm);
 
                 // 2) Compute approximate area via polygon triangulation
@@ -2310,7 +2310,7 @@ namespace Dravinor.Views
                 totalAreaWorld = crossSum.magnitude * 0.5f;
 
                 // Step C: Convert area in world-space => real-world area
-                float areaMmSq = totalAreaWorld * (microns * microns);
+                float areaMmSq = totalAreaWorld * (millimetresPerWorld * millimetresPerWorld);
 
                 // Step D: Display it on-screen
                 ShowRegionArea(areaMmSq);
@@ -2547,10 +2547,10 @@ namespace Dravinor.Views
         }
 
         /// <summary>
-        /// Convert from "one world unit" to real microns, using the average over
+        /// Convert from "one world unit" to real millimetres, using the average over
         /// the axes of the volume's real size divided by its world-space size.
         /// </summary>
-        private float EstimateMicronPerWorldUnit(VolumetricAssetViewModel volVM)
+        private float EstimateMillimetresPerWorldUnit(VolumetricAssetViewModel volVM)
         {
             // Each fallback returns 1, so measurements read as raw world units when the model or
             // bounds are missing, rather than as zero.
@@ -2574,14 +2574,14 @@ namespace Dravinor.Views
             }
 
             // Raw dimension values from the volume model
-            float rawWidthMicrons = volumeModel.imageWidth * volumeModel.voxelSizeX;
-            float rawHeightMicrons = volumeModel.imageHeight * volumeModel.voxelSizeY;
-            float rawDepthMicrons = volumeModel.numSlices * volumeModel.voxelSizeZ;
+            float rawWidthMm = volumeModel.imageWidth * volumeModel.voxelSizeX;
+            float rawHeightMm = volumeModel.imageHeight * volumeModel.voxelSizeY;
+            float rawDepthMm = volumeModel.numSlices * volumeModel.voxelSizeZ;
 
-            // Calculate microns per world unit for each dimension
-            float scaleX = worldSize.x > 0.000001f ? rawWidthMicrons / worldSize.x : 0;
-            float scaleY = worldSize.y > 0.000001f ? rawHeightMicrons / worldSize.y : 0;
-            float scaleZ = worldSize.z > 0.000001f ? rawDepthMicrons / worldSize.z : 0;
+            // Calculate millimetres per world unit for each dimension
+            float scaleX = worldSize.x > 0.000001f ? rawWidthMm / worldSize.x : 0;
+            float scaleY = worldSize.y > 0.000001f ? rawHeightMm / worldSize.y : 0;
+            float scaleZ = worldSize.z > 0.000001f ? rawDepthMm / worldSize.z : 0;
 
             // Use an average of valid scale factors as a representative conversion
             float sum = 0;
