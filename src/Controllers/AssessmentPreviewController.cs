@@ -41,18 +41,18 @@ namespace Dravinor.Controllers
 		private void RegisterProgressTrackers()
 		{
 			// Download Project Task
-			var task = this.project.GetRunningTask(TaskType.FileDownload);
+			var projectDownloadTask = this.project.GetRunningTask(TaskType.FileDownload);
 			// A project with no running download gives a null tracker here, and that null is
 			// passed on as is.
-			this.SubscribeTo(task?.Progress, false);
+			this.SubscribeTo(projectDownloadTask?.Progress, false);
 
 			// Get User Takes (and their any history download)
 			foreach (var take in this.quiz.userTakes)
 			{
 				// Downloads of earlier attempts still running when the screen opens are tracked
 				// again, so their progress shows.
-				var task1 = take.GetRunningTask(TaskType.FileDownload);
-				this.SubscribeTo(task1?.Progress, false);
+				var takeDownloadTask = take.GetRunningTask(TaskType.FileDownload);
+				this.SubscribeTo(takeDownloadTask?.Progress, false);
 			}
 		}
 

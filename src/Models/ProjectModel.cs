@@ -286,7 +286,7 @@ namespace Dravinor.Models
 
                 // Only the three known asset types get a setting model; any other type yields null
                 // and falls through to the warning below.
-                AssetSettingModel tmp = asset.Type switch
+                AssetSettingModel assetSetting = asset.Type switch
                 {
                     AssetType.Surface => new SurfaceAssetSettingModel(asset, assetSettingJObj),
                     AssetType.Volumetric => new VolumetricAssetSettingModel(asset, assetSettingJObj, assetSettingJObj.SearchField<JObject>(new []{"filter_"})),
@@ -296,10 +296,10 @@ namespace Dravinor.Models
 
                 // A setting without an id is not added, since AssetSettings is keyed by id; a
                 // duplicate id makes Dictionary.Add throw and stops the loop.
-                if (tmp != null && !string.IsNullOrEmpty(tmp.Id))
+                if (assetSetting != null && !string.IsNullOrEmpty(assetSetting.Id))
                 {
-                    AssetSettings.Add(tmp.Id, tmp);
-                    asset.AddAssetSetting(tmp);
+                    AssetSettings.Add(assetSetting.Id, assetSetting);
+                    asset.AddAssetSetting(assetSetting);
                 }
                 else
                 {

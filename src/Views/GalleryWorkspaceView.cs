@@ -1214,14 +1214,14 @@ namespace Dravinor.Views
         /// <param name="obj">UserModel or WorkspaceModel</param>
         public override void Display(in object obj)
         {
-            if (obj is UserModel model)
+            if (obj is UserModel userModel)
             {
-                displayedUser = model;
+                displayedUser = userModel;
                 SetupWorkspaceList(in displayedUser);
             }
-            else if (obj is WorkspaceModel model1)
+            else if (obj is WorkspaceModel workspaceModel)
             {
-                displayedWorkspace = model1;
+                displayedWorkspace = workspaceModel;
                 
                 // An empty workspace has no cards to report loading, so it is shown at once. This
                 // check must come before the counter and flag are reset below.
@@ -1246,13 +1246,13 @@ namespace Dravinor.Views
                 // It will not be displayed when the page is first loaded, Until you click the edit workspacebutton for 
                 // the first time, then the image stay forever until you reload.
                 
-                var workspaceImage = model1.ThumbnailFile?.Load<Texture2D>();
+                var workspaceImage = workspaceModel.ThumbnailFile?.Load<Texture2D>();
                 
                 if (workspaceImage != null)
                 {
                     // TryAdd does not replace an icon already stored under this name.
-                    workspaceDropdownApp.ChoicesIcons.TryAdd(model1.Name, workspaceImage);
-                    workspaceDropdownApp.FindAndSetDropdownIcon(model1.Name);
+                    workspaceDropdownApp.ChoicesIcons.TryAdd(workspaceModel.Name, workspaceImage);
+                    workspaceDropdownApp.FindAndSetDropdownIcon(workspaceModel.Name);
                 }
             }
             
@@ -1826,7 +1826,7 @@ namespace Dravinor.Views
                 {
                     var listRow = projectListView.Q<VisualElement>("list-row-" + projectView.Id);
 
-                    if (listRow != null && listRow.userData is bool filterVal1) matchesFilter = filterVal1;
+                    if (listRow != null && listRow.userData is bool filterVal) matchesFilter = filterVal;
                 }
                 else
                 {

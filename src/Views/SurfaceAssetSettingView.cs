@@ -99,14 +99,14 @@ namespace Dravinor.Views
                 {
                     // Only surface settings are applied. Another settings type leaves the controls
                     // unchanged.
-                    var temp = settingViewModel.EditedAssetSetting as SurfaceAssetSettingModel;
-                    if (temp is null) return;
+                    var editedSetting = settingViewModel.EditedAssetSetting as SurfaceAssetSettingModel;
+                    if (editedSetting is null) return;
                     // SetValueWithoutNotify keeps model-driven updates from echoing back out as
                     // user edits through the Evt*Updated events.
-                    metallicSlider.SetValueWithoutNotify(temp.Metallic);
-                    brightnessSlider.SetValueWithoutNotify(temp.Brightness);
-                    smoothnessSlider.SetValueWithoutNotify(temp.Smoothness);
-                    colorField.SetValueWithoutNotify(temp.Color);
+                    metallicSlider.SetValueWithoutNotify(editedSetting.Metallic);
+                    brightnessSlider.SetValueWithoutNotify(editedSetting.Brightness);
+                    smoothnessSlider.SetValueWithoutNotify(editedSetting.Smoothness);
+                    colorField.SetValueWithoutNotify(editedSetting.Color);
                     break;
                 }
                 case SurfaceAssetViewModel surfaceAssetViewModel:
