@@ -687,13 +687,13 @@ namespace Dravinor.Controllers
         /// <param name="splitscreenViewModel">The splitscreen view model to capture from.</param>
         public static IEnumerator CaptureThumbnail(IHasThumbnail hasThumbnailModel, SplitscreenViewModel splitscreenViewModel)
         {
-            // A multiplier of 2 is passed alongside the 1280×720 request. The texture's actual
+            // A downscale factor of 2 is passed alongside the 1280×720 request. The texture's actual
             // size is read back below, not assumed.
-            int thumbnailWidth = 1280;
-            int thumbnailHeight = 720;   // 16:9 aspect ratio
+            int thumbnailWidth = SplitscreenViewModel.DEFAULT_THUMBNAIL_WIDTH;
+            int thumbnailHeight = SplitscreenViewModel.DEFAULT_THUMBNAIL_HEIGHT;   // 16:9 aspect ratio
 
-            // Capture with a screenshot multiplier of 2 for better quality
-            RenderTexture renderTexture = splitscreenViewModel.CaptureThumbnail(thumbnailWidth, thumbnailHeight, 2);
+            // Capture with the thumbnail downscale factor of 2
+            RenderTexture renderTexture = splitscreenViewModel.CaptureThumbnail(thumbnailWidth, thumbnailHeight, THUMBNAIL_DOWNSCALE_FACTOR);
 
             if (renderTexture != null)
             {
@@ -711,7 +711,7 @@ namespace Dravinor.Controllers
                 RenderTexture.active = previousActive;
 
                 // Encoded as a JPEG at quality 20 to keep thumbnail files small.
-                hasThumbnailModel.ThumbnailFile.WriteData(destTex.EncodeToJPG(20));
+                hasThumbnailModel.ThumbnailFile.WriteData(destTex.EncodeToJPG(SplitscreenPanelController.THUMBNAIL_ENCODING_QUALITY));
 
                 Logger.LogDebug($"SplitscreenComponent screenshot saved to {hasThumbnailModel.ThumbnailFile.LocalPath}");
 

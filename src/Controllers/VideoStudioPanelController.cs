@@ -428,7 +428,7 @@ namespace Dravinor.Controllers
                 yield break;
 
             // The JPEG quality of 20 keeps thumbnails small.
-            hasThumbnailModel.ThumbnailFile.WriteData(texture.EncodeToJPG(20));
+            hasThumbnailModel.ThumbnailFile.WriteData(texture.EncodeToJPG(SplitscreenPanelController.THUMBNAIL_ENCODING_QUALITY));
             Logger.LogDebug("SplitscreenPanel screenshot saved to " + hasThumbnailModel.ThumbnailFile.LocalPath);
 
             // The captured texture is not garbage collected by Unity, so it is destroyed after

@@ -249,7 +249,7 @@ namespace Dravinor.Models
                 }, queryParameters: new Dictionary<string, object>
                 {
                     { "workspace_id", Project.Workspace.Id }
-                }, timeoutSeconds: 180, maxTrials: 3);
+                }, timeoutSeconds: AppConfig.DEFAULT_API_REQUEST_TIMEOUT_SECONDS, maxTrials: AppConfig.DEFAULT_MAX_WEB_REQUEST_TRIALS);
             
             yield return webRequest.Send();
             
@@ -287,7 +287,7 @@ namespace Dravinor.Models
                 {
                     { "asset_id", Id },
                     { "workspace_id", Project.Workspace.Id }
-                }, timeoutSeconds: 180, maxTrials: 3);
+                }, timeoutSeconds: AppConfig.DEFAULT_API_REQUEST_TIMEOUT_SECONDS, maxTrials: AppConfig.DEFAULT_MAX_WEB_REQUEST_TRIALS);
             
             yield return webRequest.Send();
             
