@@ -201,14 +201,13 @@ public class CameraMovement : MonoBehaviour
         foreach (CrossSectionPlane crossItem in FindObjectsOfType<CrossSectionPlane>())
         {
 
-            Component crossPlaneTransformItem = crossItem;
-            crossPlaneTransformItem.transform.parent = GameObject.Find("MainCam").transform;
-            crossPlaneTransformItem.transform.localPosition = new Vector3(0, 0, 0);
+            crossItem.transform.parent = GameObject.Find("MainCam").transform;
+            crossItem.transform.localPosition = new Vector3(0, 0, 0);
             // Flips the plane 180 degrees about X so it faces back along the camera's view.
             Quaternion rotation = Quaternion.Euler(-180, 0, 0);
 
-            crossPlaneTransformItem.transform.localRotation = rotation;
-            crossPlaneTransformItem.transform.localScale = new Vector3(1, 1, 1);
+            crossItem.transform.localRotation = rotation;
+            crossItem.transform.localScale = new Vector3(1, 1, 1);
 
         }
         CropPlaneGOarray = new GameObject[numCounter];

@@ -283,8 +283,8 @@ namespace Dravinor.Controllers
             // Maps panel coordinates to view-camera pixels, re-centres them, then rescales by the
             // capture-to-view height ratio. Using the height for both axes keeps the aspect ratio,
             // with the capture frame centred.
-            float scaleX = (float)SplitscreenViewModel.ViewCameraComponent.pixelWidth / (float)contentContainer.contentRect.width;
-            float scaleY = (float)SplitscreenViewModel.ViewCameraComponent.pixelHeight / (float)contentContainer.contentRect.height;
+            float scaleX = (float)SplitscreenViewModel.ViewCameraComponent.pixelWidth / contentContainer.contentRect.width;
+            float scaleY = (float)SplitscreenViewModel.ViewCameraComponent.pixelHeight / contentContainer.contentRect.height;
 
             Vector2 resizedLocalMousePosition = new Vector2(localMousePosition.x * scaleX, localMousePosition.y * scaleY);
 
@@ -1085,10 +1085,9 @@ namespace Dravinor.Controllers
                     };
 
                     // 5) Register in global label system for the active asset via inspector flow
-                    var assetVM = volumetricAssetViewModel;
-                    if (assetVM != null)
+                    if (volumetricAssetViewModel != null)
                     {
-                        assetVM.IsActiveLabeling = true;
+                        volumetricAssetViewModel.IsActiveLabeling = true;
                     }
                     splitscreenPanelController?.OnEvtAddLabel(labelModel);
 

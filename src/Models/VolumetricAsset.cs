@@ -222,7 +222,7 @@ namespace Dravinor.Models
             // volume; for example a 4x4x4 texture gives a 64-entry data array.
             for (int i = 0; i < pixelArray.Length; i++)
             {
-                floatArray[i] = (float) pixelArray[i].r;
+                floatArray[i] = pixelArray[i].r;
             }
             dataset.data = floatArray;
             return dataset;

@@ -252,7 +252,7 @@ namespace Dravinor.Views
             uploadingProgress.Show();
             // ResetForm always leaves one entry in selectedAssets, so index 0 exists once the
             // drawer has been opened through addAssetToProject.
-            FormAsset selectedAsset = (FormAsset)selectedAssets[0];
+            FormAsset selectedAsset = selectedAssets[0];
 
             if (selectedAssetType == ASSET_TYPE.EXISTING_ASSET)
             {
@@ -286,7 +286,7 @@ namespace Dravinor.Views
         {
             if (selectedAssets.Count > 0)
             {
-                FormAsset selectedAsset = (FormAsset)selectedAssets[0];
+                FormAsset selectedAsset = selectedAssets[0];
                 string assetSubType = selectedAsset.assetSubType;
                 string assetType = selectedAsset.assetType;
                 CustomLabel label;
@@ -346,7 +346,7 @@ namespace Dravinor.Views
             assetSubTypeEl.choices.Clear();
             if (selectedAssets.Count > 0)
             {
-                FormAsset selectedAsset = (FormAsset)selectedAssets[0];
+                FormAsset selectedAsset = selectedAssets[0];
                 string assetType = selectedAsset.assetType;
                 if (assetType == "Surface")
                 {
@@ -934,9 +934,8 @@ namespace Dravinor.Views
                 List<AssetModel> assetsFromDirectory = new List<AssetModel>();
                 foreach (var project in AppSession.CurrentWorkspace.ProjectList)
                 {
-                    foreach (var item in project.AssetList)
+                    foreach (var asset in project.AssetList)
                     {
-                        AssetModel asset = item;
                         if (assetsFromDirectory.Find(currentAsset => currentAsset.Id == asset.Id) == null)
                         {
                             assetsFromDirectory.Add(asset);
@@ -976,9 +975,8 @@ namespace Dravinor.Views
                 List<AssetModel> assetsFromDirectory = new List<AssetModel>();
                 foreach (var project in AppSession.CurrentWorkspace.ProjectList)
                 {
-                    foreach (var item in project.AssetList)
+                    foreach (var asset in project.AssetList)
                     {
-                        AssetModel asset = item;
                         if (assetsFromDirectory.Find(currentAsset => currentAsset.Id == asset.Id) == null && asset.Type == AssetType.Volumetric)
                         {
                             assetsFromDirectory.Add(asset);

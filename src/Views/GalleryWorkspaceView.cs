@@ -1200,7 +1200,7 @@ namespace Dravinor.Views
                 searchFieldController.AddThesaurusKeyWithAncestors(projectModel.Ipccc_temp?[0]);
             }
 
-            List<string> treeItems = ((SearchDropdownController)searchFieldController).BuildHierarchyTree();
+            List<string> treeItems = searchFieldController.BuildHierarchyTree();
             foreach (string dropDownItem in treeItems)
             {
                 searchFieldDropdownApp.Dropdown.choices.Add(dropDownItem);
@@ -2754,10 +2754,9 @@ namespace Dravinor.Views
                 {
                     if (child != null)
                     {
-                        var ve = child;
-                        if (ve.childCount > 0)
+                        if (child.childCount > 0)
                         {
-                            foreach (var grandChild in ve.Children())
+                            foreach (var grandChild in child.Children())
                             {
                                 // The icon cell is found by its icons' class names. A row with no
                                 // icons leaves the Assets column empty.
@@ -2766,7 +2765,7 @@ namespace Dravinor.Views
                                     grandChild.ClassListContains("multimedia-asset-icon") ||
                                     grandChild.ClassListContains("label-asset-icon"))
                                 {
-                                    assetsContainerElem = ve;
+                                    assetsContainerElem = child;
                                     break;
                                 }
                             }

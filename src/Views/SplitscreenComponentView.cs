@@ -640,7 +640,7 @@ namespace Dravinor.Views
             if (isRightDragging)
             {
                 Logger.LogDebug("in isRightDragging");
-                var delta = (Vector2)evt.mousePosition - startDragPosition;
+                var delta = evt.mousePosition - startDragPosition;
                 EvtRightMouseButtonDrag.Invoke(delta, aspectRatioPanel.contentContainer);
                 startDragPosition = evt.mousePosition;
 
