@@ -36,11 +36,9 @@ namespace Dravinor
             // The buffered stream is not disposed, because disposing it would also dispose the
             // caller's stream.
             var bufferedStream = new BufferedStream(stream, 32768); //1024 * 32
+            using (var algo = SHA256.Create())
             {
-                using (var algo = SHA256.Create())
-                {
-                    return System.BitConverter.ToString(algo.ComputeHash(bufferedStream)).Replace("-", "");
-                }
+                return System.BitConverter.ToString(algo.ComputeHash(bufferedStream)).Replace("-", "");
             }
         }
         

@@ -77,20 +77,20 @@ namespace Dravinor.UIComponent {
                 if (includeToggle != value) {
                     includeToggle = value;
                     if (toggle == null) {
-                    AddToggle();
-                    // Clicking the text flips the toggle. That raises the toggle's value-changed
-                    // callback, which forwards the new state to EvtToggleValueChanged.
-                    Label.RegisterCallback<ClickEvent>(_ => {
-                        if (!includeToggle) {
-                            return;
-                        }
-                        if (toggle.value) {
-                            toggle.value = false;
-                        }
-                        else {
-                            toggle.value = true;
-                        }
-                    });
+                        AddToggle();
+                        // Clicking the text flips the toggle. That raises the toggle's value-changed
+                        // callback, which forwards the new state to EvtToggleValueChanged.
+                        Label.RegisterCallback<ClickEvent>(_ => {
+                            if (!includeToggle) {
+                                return;
+                            }
+                            if (toggle.value) {
+                                toggle.value = false;
+                            }
+                            else {
+                                toggle.value = true;
+                            }
+                        });
                     }
                     toggle.style.display = value ? DisplayStyle.Flex : DisplayStyle.None;
                 }
