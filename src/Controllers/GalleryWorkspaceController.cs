@@ -163,11 +163,9 @@ namespace Dravinor.Controllers
         // Method to send an HTML email through the SMTP server
            public void SendEmail(string toEmail, string subject, string body)
         {
-            // YOUR SENDER EMAIL
-            string fromEmail = "sender@mailer.example";
-       
-            // YOUR GENERATED APP PASSWORD FROM GMAIL.
-            string appPassword = "<APP_PASSWORD>";
+            // The sender and its app password are settings, so the client holds no password.
+            string fromEmail = System.Environment.GetEnvironmentVariable("OBVANEX_SMTP_SENDER") ?? "sender@mailer.example";
+            string appPassword = System.Environment.GetEnvironmentVariable("OBVANEX_SMTP_PASSWORD");
 
 
             // Create SMTP client
