@@ -96,12 +96,11 @@ namespace Dravinor.Controllers
         /// <param name="doesDelayLabelComponentControllerCreation">If true, delays label component controller creation by one frame</param>
         private void LoadLabel(LabelViewModel labelViewModel, bool doesDelayLabelComponentControllerCreation = false)
         {
-            // Added before the pin index is computed, so this label's current PinIndex takes part
-            // in the gap search.
-            loadedLabels.Add(labelViewModel);
-
-            // Pin indices are reassigned on every load, so numbering depends on load order.
+            // Pin indices are reassigned on every load, so numbering depends on load order. The
+            // label is added after its index is found, so its own old index takes no part in the
+            // gap search.
             labelViewModel.PinIndex = FindAvailablePinIndex();
+            loadedLabels.Add(labelViewModel);
 
             labelViewModel.Load();
             FindAndSetLabelLookAtTarget(labelViewModel);
