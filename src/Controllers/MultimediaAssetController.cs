@@ -87,13 +87,6 @@ namespace Dravinor.Controllers
                 {
                     hasOnAssetLoadedEventFired = true;
                     EvtOnAssetLoaded?.Invoke(multimediaViewModel);
-                    
-                    // Load progress is reported only if still loading at the moment loaded is
-                    // first seen.
-                    if (multimediaViewModel.IsLoading)
-                    {
-                        EvtOnAssetLoadingProgress(multimediaViewModel.LoadProgress);
-                    }
 
                     // Re-applies asset setting properties when the active setting changed since
                     // Init.
@@ -103,6 +96,11 @@ namespace Dravinor.Controllers
                         multimediaViewModel.SetPropertiesWithAssetSetting(activeAssetSettingViewModel.EditedAssetSetting);
                     }
                 }
+            }
+            // Load progress is reported on each change while the asset is loading.
+            if (multimediaViewModel.IsLoading)
+            {
+                EvtOnAssetLoadingProgress(multimediaViewModel.LoadProgress);
             }
         }
 
