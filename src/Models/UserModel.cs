@@ -271,6 +271,25 @@ namespace Dravinor.Models
             }
         }
 
+        public IEnumerator SetEmail(string email)
+        {
+            Email = email;
+            RegisterChange();
+            var request = new WebRequest(CoreApi.User.Update, new Dictionary<string, object>
+            {
+                {"email", email}
+            });
+            yield return request.Send();
+            if (request.Status == TaskStatus.Successful)
+            {
+                Logger.LogDebug("User email updated to: " + email);
+            }
+            else
+            {
+                Logger.LogError("Failed to update user email to: " + email);
+            }
+        }
+
         public IEnumerator SetProfessionalTitle(string title)
         {
             ProfessionalTitle = title;

@@ -129,6 +129,9 @@ namespace Dravinor.Views
                 case "display_name":
                     AppSession.CurrentUser.SetName(value).StartAsCoroutine();
                     break;
+                case "email":
+                    AppSession.CurrentUser.SetEmail(value).StartAsCoroutine();
+                    break;
                 case "professional":
                     AppSession.CurrentUser.SetProfessionalTitle(value).StartAsCoroutine();
                     break;

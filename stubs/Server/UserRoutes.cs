@@ -98,6 +98,7 @@ namespace Dravinor.StandIn.Server
         {
             var a = c.User;
             if (c.Has("display_name")) a.DisplayName = c.Str("display_name") ?? "";
+            if (c.Has("email")) a.Email = FreeEmail(c);
             if (c.Has("first_name")) a.FirstName = c.Str("first_name") ?? "";
             if (c.Has("last_name")) a.LastName = c.Str("last_name") ?? "";
             if (c.Has("institution")) a.Institution = c.Str("institution") ?? "";
