@@ -355,9 +355,9 @@ namespace Dravinor.Views
             
             settingAADropdown.Dropdown.RegisterValueChangedCallback((_) =>
             {
-                // This stores the dropdown position, while the setup code looks the stored value
-                // up as a label "<value>x"; both sides must agree for a choice to be shown again.
-                UiManager.RenderAntiAliasingIndex = settingAADropdown.Dropdown.index;
+                // This stores the choice's number ("4x" gives 4), which the setup code looks up
+                // again as the label "<value>x" and camera capture takes as its sample count.
+                UiManager.RenderAntiAliasingIndex = int.Parse(settingAADropdown.Dropdown.value.TrimEnd('x'));
             });
             
             settingMouseCursorToggle.RegisterValueChangedCallback((evt) =>
@@ -501,11 +501,12 @@ namespace Dravinor.Views
                 settingAssetPanelDropdown.Show();
                 settingCameraOverridesContainer.Show();
                 
-                // This indexer throws if the current asset panel value is not a key, for example
-                // when no splitscreen has a 3D asset.
-                var selectedSplitscreen = splitScreens[settingAssetPanelDropdown.Dropdown.value];
+                // With no splitscreen holding a 3D asset the panel value is no key: no splitscreen
+                // is captured and no camera is set, so recording refuses to start.
+                splitScreens.TryGetValue(settingAssetPanelDropdown.Dropdown.value, out var selectedSplitscreen);
                 CurrentCapturingSplitscreen = selectedSplitscreen;
-                ((CaptureFromCamera)UiManager.CaptureBase).SetCamera(selectedSplitscreen.CaptureCameraComponent);
+                if (selectedSplitscreen != null)
+                    ((CaptureFromCamera)UiManager.CaptureBase).SetCamera(selectedSplitscreen.CaptureCameraComponent);
             }
             else
             {
@@ -672,6 +673,13 @@ namespace Dravinor.Views
                 (int)videoBackground.resolvedStyle.height,
                 0,
                 RenderTextureFormat.ARGB32);
+            // The previous preview's texture is released, and the field tracks the new one.
+            if (backgroundRenderTexture != null)
+            {
+                backgroundRenderTexture.Release();
+                UnityEngine.Object.Destroy(backgroundRenderTexture);
+            }
+            backgroundRenderTexture = renderTexture;
             videoPlayer.targetTexture = renderTexture;
             videoBackground.style.backgroundImage = new StyleBackground(Background.FromRenderTexture(renderTexture));
             MultimediaAssetView.DisplayPlayButton(false);
