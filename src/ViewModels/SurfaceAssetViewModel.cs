@@ -346,6 +346,10 @@ namespace Dravinor.ViewModels
 			}, onError: (TriLibCore.IContextualizedError obj) =>
 			{
 				Logger.LogError($"An error occurred while loading your Model: {obj.GetInnerException()}", this, false);
+				// The load has failed: its wrapper is destroyed, as Unload would, and a later Load
+				// can try again.
+				Destroy(GameObject);
+				AssetLoadStatus = LoadStatus.Failed;
 			}, wrapperGameObject: GameObject, assetLoaderOptions: assetLoaderOptions, null, false,
 			null, false);
 		}
