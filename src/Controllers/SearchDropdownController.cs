@@ -293,10 +293,11 @@ private string GetColumnValue(string[] columns, string[] header, string columnNa
 
     public bool CheckKeywordMatch(string ipcccString, string keyword)
     {
-        // Takes the text before the first " - " and removes tabs. The tree lookup ignores case,
-        // but the keyMap lookup that follows is case-sensitive.
+        // Takes the text before the first " - " and removes tabs and the spaces that indent a
+        // child node. The tree lookup ignores case, but the keyMap lookup that follows is
+        // case-sensitive.
         var ipcccKeyWithTag = ipcccString.Split(" - ");
-        var ipcccKey = ipcccKeyWithTag[0].Replace("\t","");
+        var ipcccKey = ipcccKeyWithTag[0].Replace("\t","").Trim();
 
         if (FindNodeById(ipcccKey) == null)
         {
