@@ -110,8 +110,8 @@ namespace Dravinor.Models
         }
 
         /// <summary>
-        /// The list type is sent as ListType, "curriculum" when none was given. The status is set
-        /// to Saving but is not changed afterwards, and on failure the local id stays as it was.
+        /// The list type is sent as ListType, "curriculum" when none was given. The status goes
+        /// from Saving to saved or failed, and on failure the local id stays as it was.
         /// </summary>
         public IEnumerator CreateCollection()
         {
@@ -140,6 +140,11 @@ namespace Dravinor.Models
                 // The new id is read from data.id in the response.
                 var id = request.GetResult<JObject>().Value<JObject>("data").Value<string>("id");
                 UpdateId(id);
+                UpdateSaveStatus(SaveStatus.SavedToServer);
+            }
+            else
+            {
+                UpdateSaveStatus(SaveStatus.Failed);
             }
         }
 
