@@ -654,10 +654,13 @@ namespace Dravinor.Views
                     {
                         // A picked folder is handed to CreateProjectView, which builds the DICOM
                         // processor for this entry. The metadata/series area replaces the
-                        // single-file upload options.
+                        // single-file upload options, unless the folder held no series.
                         dICOMStudyProcessor = CreateProjectView.PrepareDicomStudyFolder(activeIndex, selectedAssets);
-                        volumetricMetadata.Show();
-                        volUploadOptionsContainer.Hide();
+                        if (dICOMStudyProcessor != null)
+                        {
+                            volumetricMetadata.Show();
+                            volUploadOptionsContainer.Hide();
+                        }
                     }
                     else
                     {

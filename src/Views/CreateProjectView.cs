@@ -534,8 +534,8 @@ namespace Dravinor.Views
                 if(assetType == "Volumetric"){
                     // The processor is kept in a field so the series dropdown callback can switch
                     // series later. Only one processor is held at a time, so it belongs to the
-                    // most recently opened folder.
-                    dICOMStudyProcessor = PrepareDicomStudyFolder(activeIndex, selectedAssets);
+                    // most recently opened folder that held a series.
+                    dICOMStudyProcessor = PrepareDicomStudyFolder(activeIndex, selectedAssets) ?? dICOMStudyProcessor;
                 } else {
                     selectedAssets[activeIndex].asset = null;
                     selectedAssets[activeIndex].selectedFiles = FileBrowser.Result;
@@ -561,6 +561,11 @@ namespace Dravinor.Views
             
             DICOMStudyProcessor dICOMStudyProcessor = new DICOMStudyProcessor();
             List<string> seriesList = dICOMStudyProcessor.findDICOMSeriesNames(FileBrowser.Result[0]);
+            // A folder with no DICOM series leaves the entry as it was.
+            if (seriesList.Count == 0)
+            {
+                return null;
+            }
 
             selectedAssets[activeIndex].seriesChoices = seriesList;
             selectedAssets[activeIndex].asset = null;
