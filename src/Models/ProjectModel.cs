@@ -546,10 +546,10 @@ namespace Dravinor.Models
                 // After project is saved to server, add one default project setting
                 var firstProjectSetting = new ProjectSettingModel(this);
 
-                // The default is set only after the setting is saved, so its id is no longer
+                // The setting's id is read only after the setting is saved, so it is no longer
                 // local; SetDefaultProjectSetting skips ids starting with "_local".
                 firstProjectSetting.SaveToServerTask()
-                    .Then(SetDefaultProjectSetting(firstProjectSetting.Id))
+                    .Then(() => SetDefaultProjectSetting(firstProjectSetting.Id).StartAsCoroutine())
                     .Then(() => GetViewModel().UpdateId(newProjectID))
                     .Start();
 
@@ -897,7 +897,9 @@ namespace Dravinor.Models
             var progressTracker = new ProgressTracker();
             // Yields the tracker once before the request is made.
             yield return progressTracker;
-            var dataRequest = new WebRequest(CoreApi.Project.Share, data: null, queryParameters: new Dictionary<string, object> {
+            var dataRequest = new WebRequest(CoreApi.Project.Share, data: new Dictionary<string, object> {
+                {"access", access}
+            }, queryParameters: new Dictionary<string, object> {
                 {"workspace_id", Workspace.Id},
                 {"project_id", Id},
                 {"target_workspace_id", receivingWorkspaceId}

@@ -94,6 +94,7 @@ namespace Dravinor.StandIn.Server
             if (target.RoleOf(c.User.Id) == null) throw new ApiError(403, "You are not a member of the target workspace.");
             if (Store.Sees(target, p)) throw new ApiError(409, $"The project is already in the workspace {target.Name}.");
             target.SharedProjectIds.Add(p.Id);
+            target.SharedProjectAccess[p.Id] = c.Str("access") ?? "write";
             return Call.Ok("data", new JObject { ["project_id"] = p.Id, ["workspace_id"] = target.Id }, $"Project shared with {target.Name}.");
         }
 

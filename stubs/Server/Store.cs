@@ -136,7 +136,9 @@ namespace Dravinor.StandIn.Server
         public IEnumerable<Project> ProjectsIn(Workspace ws) => Projects.Where(p => Sees(ws, p));
         public bool Sees(Workspace ws, Asset a) => a.WorkspaceId == ws.Id || ProjectsIn(ws).Any(p => p.AssetIds.Contains(a.Id));
         public IEnumerable<Asset> AssetsIn(Workspace ws) => Assets.Where(a => Sees(ws, a));
-        public static bool CanEdit(Workspace ws, Project p, string userId) => IsAdmin(ws, userId) || p.OwnerId == userId || p.CreatorId == userId;
+        /// <summary>A project shared into the workspace at "read" access is changed only by its owner or creator.</summary>
+        public static bool CanEdit(Workspace ws, Project p, string userId) =>
+            IsAdmin(ws, userId) && ws.SharedProjectAccess.GetValueOrDefault(p.Id) != "read" || p.OwnerId == userId || p.CreatorId == userId;
         public bool CanEdit(Workspace ws, Asset a, string userId) =>
             IsAdmin(ws, userId) || a.CreatorId == userId || ProjectsIn(ws).Any(p => p.AssetIds.Contains(a.Id) && CanEdit(ws, p, userId));
 

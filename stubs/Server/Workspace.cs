@@ -9,6 +9,8 @@ namespace Dravinor.StandIn.Server
         /// <summary>user id → "owner" | "admin" | "member", in the order they joined.</summary>
         public readonly List<KeyValuePair<string, string>> Members = new List<KeyValuePair<string, string>>();
         public readonly List<string> SharedProjectIds = new List<string>();
+        /// <summary>shared project id → the access it was shared at, "read" or "write".</summary>
+        public readonly Dictionary<string, string> SharedProjectAccess = new Dictionary<string, string>();
 
         public string RoleOf(string userId)
         {
