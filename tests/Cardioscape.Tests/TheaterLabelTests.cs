@@ -73,6 +73,14 @@ namespace Cardioscape.Tests
             app.Player.Frame();
             Assert.True(labelObject == null, "the deleted label is still in the scene");
             Assert.Null(UiDriver.Find("label__name-textfield"));
+
+            // Two new labels: their pins are numbered 0 and 1.
+            app.Do("toggle label-setting-panel__active-labeling-toggle");
+            kit.RightClickPane(surface);
+            kit.RightClickPane(surface);
+            labels = surface.GetViewModel().ActiveAssetSettingViewModel.EditedAssetSetting.LabelList;
+            Assert.Equal(new[] { "0", "1" }, labels.Select(added => added.GetViewModel().GameObject.GetComponentsInChildren<TMPro.TextMeshPro>()
+                .Single(text => text.name == "pinMesh").text).ToArray());
             Assert.Empty(TheaterKit.Errors());
         }
 

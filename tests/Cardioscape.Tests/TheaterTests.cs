@@ -47,6 +47,51 @@ namespace Cardioscape.Tests
             Assert.Equal(((MultimediaAssetModel)video.AssetModel).MultimediaFile.LocalPath, video.VideoPlayer.url);
             Assert.Empty(TheaterKit.Errors());
         }
+
+        [Fact]
+        public void ASurfaceWhoseModelCannotBeReadEndsFailed()
+        {
+            var kit = new TheaterKit(app).Project("broken.surface@heart.example", "Broken surface", "surface", "image");
+            // The surface's model file holds no geometry.
+            var files = ((JArray)app.Api("GET", $"workspaces/{kit.WorkspaceId}?include=details", token: kit.Token)["data"]["assets"])
+                .Single(a => (string)a["id"] == kit.AssetIds["surface"])["asset_files"];
+            kit.Upload((string)files[0]["file_id"], System.Text.Encoding.ASCII.GetBytes("o heart\n"));
+            // Opened from its card; the panes never all report loaded, so the wait is on the surface itself.
+            kit.LogIn();
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("download-button") != null), "no card");
+            app.Do("click download-button");
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("launch-button") != null), "the project did not download");
+            app.Do("click launch-button");
+            Assert.True(app.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorTheater"), "the theater did not open");
+
+            var surface = (SurfaceAssetViewModel)kit.Asset("surface").GetViewModel();
+            Assert.True(app.Player.WaitUntil(() => !surface.IsLoading), "the surface is still loading");
+            Assert.Equal(LoadStatus.Failed, surface.AssetLoadStatus);
+            Assert.True(surface.GameObject == null, "the failed surface's object is still in the scene");
+            Assert.True(app.Player.WaitUntil(() => kit.Asset("image").GetViewModel().IsLoaded), "the image did not load");
+            Assert.Empty(TheaterKit.Errors());
+        }
+
+        [Fact]
+        public void AVideoPaneShowsItsProgressWhileTheVideoLoads()
+        {
+            var kit = new TheaterKit(app).Project("video.progress@heart.example", "Video progress", "video").LogIn();
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("download-button") != null), "no card");
+            app.Do("click download-button");
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("launch-button") != null), "the project did not download");
+            app.Do("click launch-button");
+
+            // Watched frame by frame: the pane's progress shows while the video prepares, then hides once it is loaded.
+            bool shown = false;
+            Assert.True(app.Player.WaitUntil(() =>
+            {
+                var progress = Object.FindObjectsOfType<SplitscreenComponentController>().SingleOrDefault()?.View.RootVisualElement.Q("splitscreen-component__progress-bar-container");
+                shown |= progress?.style.display == DisplayStyle.Flex;
+                return kit.Asset("video").GetViewModel().IsLoaded && progress?.style.display == DisplayStyle.None;
+            }), "the video did not load, or its progress stayed shown");
+            Assert.True(shown, "the video pane showed no progress while loading");
+            Assert.Empty(TheaterKit.Errors());
+        }
     
         [Fact]
         public void GoingBackToTheGalleryUnloadsTheAssets()
