@@ -5,9 +5,11 @@ using Dravinor.Controllers;
 using Dravinor.Models;
 using Dravinor.ViewModels;
 using Newtonsoft.Json.Linq;
+using RenderHeads.Media.AVProMovieCapture;
 using UnityEngine;
 using UnityEngine.UIElements;
 using UnityEngine.UIElements.StandIn;
+using UnityEngine.Video;
 using Xunit;
 
 namespace Cardioscape.Tests
@@ -45,6 +47,8 @@ namespace Cardioscape.Tests
             Assert.True(UiManager.IsPaused());
             app.Do("click video-studio-panel__stop-button");
             Assert.True(app.Player.WaitUntil(() => SaveButtonText() == "Save"), "no preview:\n" + TheaterKit.Log());
+            RenderTexture firstPicture = null;
+            Assert.True(app.Player.WaitUntil(() => (firstPicture = TheaterKit.Controller<VideoStudioPanelController>().GetComponent<VideoPlayer>()?.targetTexture) != null), "the preview shows no picture");
 
             app.Do("click preview-recording-buttons__save-button");
             Assert.True(app.Player.WaitUntil(() => ((JArray)kit.ServerProject()["assets"]).Count == 2), "the recording is not on the server:\n" + TheaterKit.Log());
@@ -57,6 +61,15 @@ namespace Cardioscape.Tests
             var row = Assert.Single(Object.FindObjectsOfType<RecordingComponentController>());
             // The list shows the take's length, read from its file.
             Assert.Equal("00:02", row.View.RootVisualElement.Q<Dravinor.UIComponent.CustomLabel>("project-recording__recording-duration").Text);
+
+            // A second take's preview frees the first preview's picture; the take is then discarded.
+            app.Do("click video-studio-panel__record-button");
+            Assert.True(app.Player.WaitUntil(() => UiManager.IsCapturing()), "the second capture did not start:\n" + TheaterKit.Log());
+            app.Player.Wait(0.5);
+            app.Do("click side-bar__video-studio-tab", "click video-studio-panel__stop-button");
+            Assert.True(app.Player.WaitUntil(() => SaveButtonText() == "Save"), "no second preview:\n" + TheaterKit.Log());
+            Assert.True(app.Player.WaitUntil(() => !firstPicture), "the first preview's picture is still alive:\n" + TheaterKit.Log());
+            app.Do("click preview-recording-buttons__discard-button");
 
             UiDriver.Click(row.View.RootVisualElement.Q("project-recording__delete-button").Q<Button>());
             app.Player.Wait(0.5);
@@ -73,10 +86,14 @@ namespace Cardioscape.Tests
             var surface = kit.Asset("surface");
 
             app.Do("click side-bar__video-studio-tab", "click video-studio-panel__setting-button",
-                "select video-studio-settings__capture-source-dropdown Pane", "click video-studio-panel__go-back-button");
+                "select video-studio-settings__capture-source-dropdown Pane", "select video-studio-settings__aa-dropdown 4x", "click video-studio-panel__go-back-button");
             Assert.Equal(1, AppPreferences.UI.Capture.Settings.CaptureMode.Get());
-            app.Do("click video-studio-panel__record-button");
+            // The studio opened anew shows the anti-aliasing chosen, and the camera capture uses it as 4 samples.
+            app.Do("click side-bar__project-information-tab", "click side-bar__video-studio-tab", "click video-studio-panel__setting-button");
+            Assert.Equal("4x", UiDriver.Find("video-studio-settings__aa-dropdown").Q<DropdownField>().value);
+            app.Do("click video-studio-panel__go-back-button", "click video-studio-panel__record-button");
             Assert.True(app.Player.WaitUntil(() => UiManager.IsCapturing()), "the capture did not start:\n" + TheaterKit.Log());
+            Assert.Equal(4, ((CaptureFromCamera)UiManager.CaptureBase).CameraRenderAntiAliasing);
             Assert.True(TheaterKit.Pane(surface).SplitscreenViewModel.IsRecording);
             app.Player.Wait(0.5);
             app.Do("click side-bar__video-studio-tab", "click video-studio-panel__stop-button");
