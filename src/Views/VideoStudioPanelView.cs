@@ -501,9 +501,10 @@ namespace Dravinor.Views
                 settingAssetPanelDropdown.Show();
                 settingCameraOverridesContainer.Show();
                 
-                // With no splitscreen holding a 3D asset the panel value is no key: no splitscreen
-                // is captured and no camera is set, so recording refuses to start.
-                splitScreens.TryGetValue(settingAssetPanelDropdown.Dropdown.value, out var selectedSplitscreen);
+                // With no splitscreen holding a 3D asset the panel has no value, or one that is no
+                // key: no splitscreen is captured and no camera is set, so recording refuses to
+                // start.
+                splitScreens.TryGetValue(settingAssetPanelDropdown.Dropdown.value ?? string.Empty, out var selectedSplitscreen);
                 CurrentCapturingSplitscreen = selectedSplitscreen;
                 if (selectedSplitscreen != null)
                     ((CaptureFromCamera)UiManager.CaptureBase).SetCamera(selectedSplitscreen.CaptureCameraComponent);
