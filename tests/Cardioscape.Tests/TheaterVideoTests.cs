@@ -4,6 +4,7 @@ using Dravinor;
 using Dravinor.Controllers;
 using Dravinor.Models;
 using Dravinor.ViewModels;
+using Dravinor.Views;
 using Newtonsoft.Json.Linq;
 using RenderHeads.Media.AVProMovieCapture;
 using UnityEngine;
@@ -114,6 +115,27 @@ namespace Cardioscape.Tests
             Assert.Empty(TheaterKit.Errors());
         }
     
+        [Fact]
+        public void PaneCaptureWithNo3dPaneIsChosenWholeAndRecordsNothing()
+        {
+            new TheaterKit(app).Project("nopane@heart.example", "No Pane", "image").LogIn().OpenTheater();
+
+            app.Do("click side-bar__video-studio-tab", "click video-studio-panel__setting-button",
+                "select video-studio-settings__capture-source-dropdown Pane");
+            // Camera capture is chosen without error, with its settings shown and no pane to capture.
+            Assert.Empty(TheaterKit.Errors());
+            Assert.Equal(1, AppPreferences.UI.Capture.Settings.CaptureMode.Get());
+            Assert.True(UiDriver.IsShown(UiDriver.Find("video-studio-settings__camera-overrides-container")));
+            Assert.Null(VideoStudioPanelView.CurrentCapturingSplitscreen);
+            Assert.Equal("Final Output: 0 x 0 @ 30.00", app.Find<Dravinor.UIComponent.CustomLabel>("video-studio-settings__current-output-resolution").value);
+
+            // Recording is refused.
+            app.Do("click video-studio-panel__go-back-button", "click video-studio-panel__record-button");
+            app.Player.Wait(0.5);
+            Assert.False(UiManager.IsCapturing());
+            Assert.Empty(TheaterKit.Errors());
+        }
+
         [Fact]
         public void AVideoPanePlaysPausesMutesLoopsAndScrubsAndAnImagePaneShowsItsPicture()
         {
