@@ -89,6 +89,10 @@ namespace Cardioscape.Tests
             Assert.Equal("curricula", (string)created["list_type"]);
             Assert.Equal(new[] { projects[2], projects[0] }, created["project_ids"].Select(id => (string)id));
             Assert.True(app.Player.WaitUntil(() => lab.Shown("curricula-title").Any(t => ((Label)t).text == "Valves")));
+            // The app's copy of the new lesson ends saved, under the server's id.
+            var valves = Dravinor.AppSession.CurrentWorkspace.CollectionList.Single(c => c.Name == "Valves");
+            Assert.True(app.Player.WaitUntil(() => valves.SaveStatus == Dravinor.Models.SaveStatus.SavedToServer));
+            Assert.Equal((string)created["id"], valves.Id);
         }
 
         [Fact]

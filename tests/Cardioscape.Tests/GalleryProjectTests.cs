@@ -173,6 +173,10 @@ namespace Cardioscape.Tests
         {
             var lab = GalleryLab.SignUp(app, "share.user@gallery-projects.example");
             var teaching = (string)app.Api("POST", "workspaces", new { name = "Teaching" }, lab.Token)["data"]["workspace_id"];
+            var ward = (string)app.Api("POST", "workspaces", new { name = "Ward" }, lab.Token)["data"]["workspace_id"];
+            app.SignUpAccount("share.admin@gallery-projects.example");
+            foreach (var workspace in new[] { teaching, ward })
+                app.Api("POST", $"workspaces/{workspace}/members", new { email = "share.admin@gallery-projects.example", role = "admin" }, lab.Token);
             var project = lab.Project("Shared heart", "");
             lab.OpenGallery(1);
             lab.Click(lab.Card("Shared heart").Q("project-name"));
@@ -180,6 +184,22 @@ namespace Cardioscape.Tests
             app.Do("click project-info-share", "select share-workspace-dropdown Teaching", "click share-workspace-btn");
             Assert.True(app.Player.WaitUntil(() => GalleryLab.Text("share-status") == "Project shared successfully"));
             Assert.Contains(app.Api("GET", $"workspaces/{teaching}", token: lab.Token)["data"]["projects"], p => (string)p["id"] == project);
+
+            // The share dialog shares at "read" by default: Ward's admin may not change the project there;
+            // in Teaching, shared to write, the admin may.
+            app.Do("select workspace-dropdown Ward", "click share-panel__share-project-button");
+            Assert.True(app.Player.WaitUntil(() => GalleryLab.Text("share-panel__share-status-label") == "Project copied successfully"));
+            var adminToken = app.ApiToken("share.admin@gallery-projects.example");
+            System.Net.HttpStatusCode RenameAsAdmin(string workspace)
+            {
+                using var client = new HttpClient();
+                var request = new HttpRequestMessage(HttpMethod.Patch, $"{app.Server.CoreApiUrl}/workspace/{workspace}/projects/{project}")
+                    { Content = new StringContent("{\"name\":\"Renamed heart\"}", Encoding.UTF8, "application/json") };
+                request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", adminToken);
+                return client.Send(request).StatusCode;
+            }
+            Assert.Equal(System.Net.HttpStatusCode.Forbidden, RenameAsAdmin(ward));
+            Assert.Equal(System.Net.HttpStatusCode.OK, RenameAsAdmin(teaching));
         }
 
         [Fact]
@@ -318,8 +338,11 @@ namespace Cardioscape.Tests
             lab.OpenGallery(0);
             var study = GalleryFiles.DicomStudy(("Axial heart", 3), ("Scout", 1));
 
+            // A folder without DICOM files is picked first: nothing fails and the folder can be picked again.
             app.Do("click create-project-item", "type project-name-input-field Scanned heart", "type project-notes-input-field CT study", "click create-project-next",
-                "select create-project-asset-type Volumetric", "click create-project-upload-asset", $"pick {study}");
+                "select create-project-asset-type Volumetric", "click create-project-upload-asset", $"pick {GalleryFiles.DicomStudy()}", "wait 0.2");
+            Assert.DoesNotContain(EngineLoop.Log, line => line.StartsWith("[Exception]"));
+            app.Do("click create-project-upload-asset", $"pick {study}");
             Assert.True(app.Player.WaitUntil(() => app.Find<DropdownField>("series-dropdown").choices.Count == 2));
             app.Do("select series-dropdown Axial heart");
             Assert.Contains("5 x 4 x 3", app.Text("series-metadata"));
@@ -417,7 +440,12 @@ namespace Cardioscape.Tests
                 ("Second DICOM volume", new[] { ("Scout", 1), ("Sagittal heart", 2), ("Axial heart", 3) }) })
             {
                 lab.Click(lab.Card("Volume heart").Q("project-name"));
-                app.Do("click add-asset-to-project", "select project-asset-type Volumetric", "click upload-volumetric-folder", $"pick {GalleryFiles.DicomStudy(series)}");
+                // A folder without DICOM files first leaves the upload options as they were.
+                app.Do("click add-asset-to-project", "select project-asset-type Volumetric", "click upload-volumetric-folder", $"pick {GalleryFiles.DicomStudy()}", "wait 0.2");
+                Assert.DoesNotContain(EngineLoop.Log, line => line.StartsWith("[Exception]"));
+                Assert.NotNull(UiDriver.Find("vol-file-upload-options-container"));
+                Assert.Null(UiDriver.Find("create-project-volumetric-metadata"));
+                app.Do("click upload-volumetric-folder", $"pick {GalleryFiles.DicomStudy(series)}");
                 Assert.Equal(series.Select(s => s.Item1), app.Find<DropdownField>("series-dropdown").choices);
                 app.Do("select series-dropdown Axial heart", $"type project-default-file-name {name}", "click submit-add-asset-to-project");
                 Assert.True(app.Player.WaitUntil(() => lab.ProjectOnServer(project)["assets"].Select(id => lab.AssetOnServer((string)id))
@@ -457,6 +485,13 @@ namespace Cardioscape.Tests
             var clip = GalleryFiles.Mp4;
 
             app.Do("click create-project-item", "type project-name-input-field Coarctation", "type project-notes-input-field Arch specimen");
+            // A keyword typed into the open list offers the sub-code with a search term starting with it.
+            app.Do("click create-project-ipccc-code", "wait 0.1");
+            foreach (var key in "PERIM")
+                app.Do($"key unity-base-dropdown {key}", "wait 0.05");
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("unity-base-dropdown").Query<Label>(className: "unity-base-dropdown__label").ToList()
+                .Where(UiDriver.IsShown).Select(l => l.text.Trim()).SequenceEqual(new[] { "07.10.01 - Perimembranous central ventricular septal defect" })));
+            app.Do("key unity-base-dropdown Escape");
             var choice = app.Find<DropdownField>("create-project-ipccc-code").choices.First(c => c.Contains("09.29.11"));
             app.Do($"select create-project-ipccc-code {choice}", "click create-project-next");
             lab.AssetSection(0, "Multimedia", "Video", clip);

@@ -300,16 +300,20 @@ namespace Cardioscape.Tests
             app.Player.Wait(0.1);
 
             app.Do("click edit-display-name-icon", "type display-name-value Dr Ada Lee",
+                "click edit-email-icon", "type email-value ws.account.renamed@heart.example",
                 "click edit-professional-icon", "type professional-value Cardiologist",
                 "click edit-institution-icon", "type institution-value Heart Centre",
                 "click account-thumbnail-edit-icon");
             Assert.Equal("", app.Player.Execute($"pick \"{image}\""));
 
             Assert.True(app.Player.WaitUntil(() => app.Api("GET", "users", token: token)["data"] is var user &&
-                (string)user["display_name"] == "Dr Ada Lee" && (string)user["professional_title"] == "Cardiologist" &&
+                (string)user["display_name"] == "Dr Ada Lee" && (string)user["email"] == "ws.account.renamed@heart.example" &&
+                (string)user["professional_title"] == "Cardiologist" &&
                 (string)user["institution"] == "Heart Centre" &&
                 (string)user["thumbnail_file"] is { Length: > 0 } fileId &&
                 (string)app.Api("GET", "files/" + fileId, token: token)["file"]["checksum"] == Checksum(image)));
+            // The account now logs in with its new email.
+            Assert.NotNull(app.ApiToken("ws.account.renamed@heart.example"));
         }
 
         [Fact]
