@@ -202,6 +202,17 @@ namespace Cardioscape.Tests
         /// </summary>
         public TheaterKit OpenTheater(bool fromCurriculum = false)
         {
+            Launch(fromCurriculum);
+            Assert.True(App.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorTheater"), "the theater did not open");
+            Assert.Equal(ProjectId, AppSession.CurrentProject.Id);
+            Assert.True(App.Player.WaitUntil(() => Controller<SidebarController>() != null && UiDriver.Find("go-back-to-gallery-button") != null), "the panes did not load:\n" + Log());
+            App.Player.Wait(0.2);
+            return this;
+        }
+
+        /// <summary>Downloads the project from its card if needed and clicks launch, without waiting for the theater.</summary>
+        public TheaterKit Launch(bool fromCurriculum = false)
+        {
             string download = fromCurriculum ? "lesson-download-btn" : "download-button", launch = fromCurriculum ? "lesson-launch-btn" : "launch-button";
             if (fromCurriculum)
                 App.Do("click curricula-item");
@@ -210,10 +221,6 @@ namespace Cardioscape.Tests
                 App.Do("click " + download);
             Assert.True(App.Player.WaitUntil(() => UiDriver.Find(launch) != null), "the project did not download");
             App.Do("click " + launch);
-            Assert.True(App.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorTheater"), "the theater did not open");
-            Assert.Equal(ProjectId, AppSession.CurrentProject.Id);
-            Assert.True(App.Player.WaitUntil(() => Controller<SidebarController>() != null && UiDriver.Find("go-back-to-gallery-button") != null), "the panes did not load:\n" + Log());
-            App.Player.Wait(0.2);
             return this;
         }
 

@@ -57,11 +57,7 @@ namespace Cardioscape.Tests
                 .Single(a => (string)a["id"] == kit.AssetIds["surface"])["asset_files"];
             kit.Upload((string)files[0]["file_id"], System.Text.Encoding.ASCII.GetBytes("o heart\n"));
             // Opened from its card; the panes never all report loaded, so the wait is on the surface itself.
-            kit.LogIn();
-            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("download-button") != null), "no card");
-            app.Do("click download-button");
-            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("launch-button") != null), "the project did not download");
-            app.Do("click launch-button");
+            kit.LogIn().Launch();
             Assert.True(app.Player.WaitUntil(() => SceneManager.GetActiveScene().name == "DravinorTheater"), "the theater did not open");
 
             var surface = (SurfaceAssetViewModel)kit.Asset("surface").GetViewModel();
@@ -75,11 +71,7 @@ namespace Cardioscape.Tests
         [Fact]
         public void AVideoPaneShowsItsProgressWhileTheVideoLoads()
         {
-            var kit = new TheaterKit(app).Project("video.progress@heart.example", "Video progress", "video").LogIn();
-            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("download-button") != null), "no card");
-            app.Do("click download-button");
-            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("launch-button") != null), "the project did not download");
-            app.Do("click launch-button");
+            var kit = new TheaterKit(app).Project("video.progress@heart.example", "Video progress", "video").LogIn().Launch();
 
             // Watched frame by frame: the pane's progress shows while the video prepares, then hides once it is loaded.
             bool shown = false;
