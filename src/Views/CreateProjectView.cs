@@ -801,8 +801,7 @@ namespace Dravinor.Views
         {
             var multimediaFile = string.Empty;
             // The first selected file whose extension matches the subtype is used. Extensions are
-            // compared exactly, including the leading dot and case, so ".MP4" does not match
-            // ".mp4".
+            // compared with the leading dot and without regard to case, so ".MP4" matches ".mp4".
             if (Enum.TryParse(selectedAsset.assetSubType, out MultimediaAssetModel.AssetSubType subtypeAsEnum))
             {
                 var files = selectedAsset.selectedFiles;
@@ -810,7 +809,7 @@ namespace Dravinor.Views
                 
                 foreach (var file in files)
                 {
-                    if (extensions.Any(extension => Path.GetExtension(file) == extension))
+                    if (extensions.Any(extension => string.Equals(Path.GetExtension(file), extension, StringComparison.OrdinalIgnoreCase)))
                     {
                         multimediaFile = file;
                         break;
@@ -848,12 +847,12 @@ namespace Dravinor.Views
                 // win; a texture is optional but a mesh is required.
                 foreach (var file in files)
                 {
-                    if (extensions.Any(extension => Path.GetExtension(file) == extension))
+                    if (extensions.Any(extension => string.Equals(Path.GetExtension(file), extension, StringComparison.OrdinalIgnoreCase)))
                     {
                         objFile = file;
                     }
 
-                    if (textureExtensions.Any(textureExt => Path.GetExtension(file) == textureExt))
+                    if (textureExtensions.Any(textureExt => string.Equals(Path.GetExtension(file), textureExt, StringComparison.OrdinalIgnoreCase)))
                     {
                         textureFile = file;
                     }
@@ -880,7 +879,7 @@ namespace Dravinor.Views
             {
                 foreach (var file in asset.selectedFiles)
                 {
-                    if (VolumetricAssetModel.GetFileExtensions(subtypeAsEnum).Any(extension => Path.GetExtension(file) == extension))
+                    if (VolumetricAssetModel.GetFileExtensions(subtypeAsEnum).Any(extension => string.Equals(Path.GetExtension(file), extension, StringComparison.OrdinalIgnoreCase)))
                     {
                         volFile = file;
                     }
@@ -894,7 +893,7 @@ namespace Dravinor.Views
             var model = new VolumetricAssetModel(newProject, null, asset.assetName, volFile, asset.voxelSizeX, asset.voxelSizeY, asset.voxelSizeZ, (int)asset.imageWidth, (int)asset.imageHeight, (int)asset.numSlices);
             // A NIfTI or NRRD file is loaded directly; otherwise the selected files (.dcm, or
             // without extension) are treated as a DICOM series.
-            if (!string.IsNullOrEmpty(volFile) && Path.GetExtension(volFile) != ".dcm")
+            if (!string.IsNullOrEmpty(volFile) && !string.Equals(Path.GetExtension(volFile), ".dcm", StringComparison.OrdinalIgnoreCase))
             {
                 // Is nii or nhdr file
                 UnityVolumeRendering.ImageFileFormat format = Dravinor.Data.FileTypeExtensions.GetFileType(volFile) switch

@@ -1752,7 +1752,7 @@ namespace Dravinor.Views
                                 matchesSearch = true;
                             }
                             // Match by ipccc thesaurus term
-                            else if (projectModel.Ipccc_temp != null && projectModel.Ipccc_temp.Length > 0 && 
+                            else if (projectModel.Ipccc_temp != null && projectModel.Ipccc_temp.Length > 0 && projectModel.Ipccc_temp[0] != null &&
                                      projectModel.Ipccc_temp[0].ToLower().Equals(searchValue))
                             {
                                 matchesSearch = true;
@@ -2495,19 +2495,21 @@ namespace Dravinor.Views
             projectListView.Add(sideContainerElement);
 
             var filterText = AppSession.GallerySceneData.SearchString;
-            // A term picked in the dropdown switches the IPCCC test to hierarchical matching.
-            // Otherwise the typed text is matched as a substring.
+            // A term picked in the dropdown switches the IPCCC test to hierarchical matching on
+            // its code, as ApplySearchDropdown takes it. Otherwise the typed text is matched as a
+            // substring.
             bool searchActive = searchFieldDropdownApp.Dropdown.value != "Show All" && !string.IsNullOrEmpty(searchFieldDropdownApp.Dropdown.value);
             bool typeFilterActive = filterOptions != AssetType.None;
+            bool subTypeFilterActive = subTypeFilterOptions != AssetSubType.None;
             // Recompute and store userData for all list rows; recalc filter here, keep search stored
             foreach (var projectView in projectCardViews)
             {
                 var listRow = projectListView.Q<VisualElement>("list-row-" + projectView.Id);
                 if (listRow == null) continue;
 
-                // The rebuilt rows recompute the filter from asset-type flags alone, so subtype
-                // selections do not affect list-view rows after a rebuild.
-                bool matchesFilter = !typeFilterActive || (projectView.AssetTypeBitmask & filterOptions) == filterOptions;
+                // The rebuilt rows recompute the filter as ApplyFilter does, subtypes included.
+                bool hasSelectedAssetType = (projectView.AssetTypeBitmask & filterOptions) == filterOptions;
+                bool matchesFilter = !typeFilterActive || !subTypeFilterActive && hasSelectedAssetType || hasSelectedAssetType && DoesProjectContainsAnyAssetType(projectView);
                 listRow.userData = matchesFilter;
 
                 bool matchesSearch = true;
@@ -2521,7 +2523,7 @@ namespace Dravinor.Views
                         (project?.Notes != null && project.Notes.ToLower().Contains(searchValue)) ||
                         (project?.Ipccc_temp != null && project.Ipccc_temp.Length > 0 && !string.IsNullOrEmpty(project.Ipccc_temp[0])
                             ? (searchActive
-                                ? searchFieldController.CheckIPCCCMatch(project.Ipccc_temp[0].ToLower(), searchValue)
+                                ? searchFieldController.CheckIPCCCMatch(project.Ipccc_temp[0].ToLower(), searchFieldDropdownApp.Dropdown.value.Split(" - ")[0].Replace(" ", "").ToLower())
                                 : project.Ipccc_temp[0].ToLower().Contains(searchValue))
                             : false);
                 }

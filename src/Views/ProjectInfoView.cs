@@ -593,9 +593,9 @@ namespace Dravinor.Views
             if (selectedProject == null) return;
 
             generateEmbedLinkButton.Loading = true;
-            // The callback stores the token and shows it in the link label. Then decides the
-            // button state: on success it switches to copy mode, and on failure it resets to
-            // generate mode with an empty token.
+            // The callback stores the token and shows it in the link label. Then ends the loading
+            // state and decides the button state: on success it switches to copy mode, and on
+            // failure it resets to generate mode with an empty token.
             new SequentialTask(selectedProject.GetSharedToken(webRequest =>
                     {
                         var data = webRequest.GetResultField<JObject>("data");
@@ -612,6 +612,7 @@ namespace Dravinor.Views
                     }
                     else
                     {
+                        generateEmbedLinkButton.Loading = false;
                         DisplayCopyEmbedLink(false);
                         tokenGenerateEmbedLink = "";
                         Logger.LogDebug("web link creation failed");

@@ -85,13 +85,22 @@ namespace Cardioscape.Tests
             var lab = GalleryLab.SignUp(app, "filter.user@gallery-projects.example");
             lab.Project("Mesh project", "", lab.Asset("surface", "Segmented", "Mesh", GalleryFiles.Stl));
             lab.Project("Video project", "", lab.Asset("multimedia", "Video", "Clip", GalleryFiles.Mp4));
-            lab.OpenGallery(2);
+            lab.Project("Carved project", "", lab.Asset("surface", "Sculpted", "Carving", GalleryFiles.Ply));
+            lab.OpenGallery(3);
 
             app.Do("click workspace-filter-button", "select filter__asset-type-group Multimedia");
             Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().SequenceEqual(new[] { "Video project" })));
 
             app.Do("click filter__clear-all-button");
-            Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().Count() == 2));
+            Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().Count() == 3));
+
+            // In the list, a subtype choice still holds when a sort rebuilds the rows.
+            app.Do("click workspace-filter-button", "click workspace-list-view-button", "click workspace-filter-button",
+                "select filter__asset-type-group Surface", "select filter__surface-subtype-group Sculpted", "click workspace-filter-button");
+            Assert.True(app.Player.WaitUntil(() => lab.Shown("list-row-name").Select(row => ((Label)row).text).SequenceEqual(new[] { "Carved project" })));
+            app.Do("click Name");
+            app.Player.Wait(0.2);
+            Assert.Equal(new[] { "Carved project" }, lab.Shown("list-row-name").Select(row => ((Label)row).text));
         }
 
         [Fact]
@@ -120,19 +129,27 @@ namespace Cardioscape.Tests
         public void SearchFindsProjectsByTextAndIpcccCode()
         {
             var lab = GalleryLab.SignUp(app, "search.user@gallery-projects.example");
+            // An asset whose stored code list holds a null.
+            var uncoded = (string)app.Api("POST", $"workspace/{lab.Workspace}/assets",
+                new { asset_type = "surface", asset_subtype = "Segmented", name = "Unknown", files = new string[0], ipccc = new string[] { null } }, lab.Token)["data"]["id"];
+            lab.Project("Uncoded heart", "", uncoded);
             lab.Project("Fallot specimen", "", lab.Asset("surface", "Segmented", "Fallot", GalleryFiles.Obj, "01.01.01"));
             lab.Project("Septal defect", "", lab.Asset("surface", "Segmented", "VSD", GalleryFiles.Obj, "07.10.01"));
-            lab.OpenGallery(2);
+            lab.OpenGallery(3);
 
             // A code finds the projects filed under it or under its sub-codes.
             app.Do("select search-field 07.10.00 - Ventricular septal defect");
             Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().SequenceEqual(new[] { "Septal defect" })));
             app.Do("select search-field Show All");
-            Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().Count() == 2));
+            Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().Count() == 3));
 
             // Keys typed into the open list search the names, notes and codes.
             app.Do("click search-field", "wait 0.1", "key unity-base-dropdown F", "wait 0.05", "key unity-base-dropdown A");
             Assert.True(app.Player.WaitUntil(() => lab.VisibleCards().SequenceEqual(new[] { "Fallot specimen" })));
+
+            // A picked code still holds when the list view rebuilds its rows.
+            app.Do("key unity-base-dropdown Escape", "select search-field 07.10.00 - Ventricular septal defect", "click workspace-list-view-button");
+            Assert.True(app.Player.WaitUntil(() => lab.Shown("list-row-name").Select(row => ((Label)row).text).SequenceEqual(new[] { "Septal defect" })));
         }
 
         [Fact]
@@ -207,9 +224,17 @@ namespace Cardioscape.Tests
         {
             var lab = GalleryLab.SignUp(app, "links.user@gallery-projects.example");
             var project = lab.Project("Linked heart", "");
-            lab.OpenGallery(1);
-            lab.Click(lab.Card("Linked heart").Q("project-name"));
+            var gone = lab.Project("Gone heart", "");
+            lab.OpenGallery(2);
 
+            // A token request that fails (the project is gone from the server) leaves the button usable.
+            app.Api("DELETE", $"workspace/{lab.Workspace}/projects/{gone}", token: lab.Token);
+            lab.Click(lab.Card("Gone heart").Q("project-name"));
+            app.Do("click project-info-share", "click generate-embed-btn");
+            Assert.True(app.Player.WaitUntil(() => UiDriver.Find("generate-embed-btn").Q<Button>().enabledSelf));
+            app.Do("click project-info-close-panel");
+
+            lab.Click(lab.Card("Linked heart").Q("project-name"));
             app.Do("click project-info-share", "click generate-embed-btn");
             var token = (string)app.Api("GET", $"workspace/{lab.Workspace}/projects/{project}/shared-token", token: lab.Token)["data"]["token"];
             Assert.True(app.Player.WaitUntil(() => GalleryLab.Text("embed-link") == token));
@@ -300,11 +325,12 @@ namespace Cardioscape.Tests
         {
             var lab = GalleryLab.SignUp(app, "create.user@gallery-projects.example");
             lab.OpenGallery(0);
-            var image = GalleryFiles.Png;
+            // Files named in upper case are taken as their lower-case kinds.
+            var image = GalleryFiles.Upper(GalleryFiles.Png);
             var video = GalleryFiles.Mp4;
             var obj = GalleryFiles.Obj;
             var texture = GalleryFiles.Png;
-            var stl = GalleryFiles.Stl;
+            var stl = GalleryFiles.Upper(GalleryFiles.Stl);
             var ply = GalleryFiles.Ply;
 
             app.Do("click create-project-item", "type project-name-input-field Teaching heart", "type project-notes-input-field Five assets", "click create-project-next");
@@ -421,7 +447,7 @@ namespace Cardioscape.Tests
             var project = lab.Project("Volume heart", "");
             lab.OpenGallery(1);
 
-            foreach (var (name, file) in new[] { ("NIfTI volume", GalleryFiles.Nifti), ("NRRD volume", GalleryFiles.Nrrd) })
+            foreach (var (name, file) in new[] { ("NIfTI volume", GalleryFiles.Upper(GalleryFiles.Nifti)), ("NRRD volume", GalleryFiles.Nrrd) })
             {
                 // The add-asset drawer takes the place of the details, so they are opened each time.
                 lab.Click(lab.Card("Volume heart").Q("project-name"));
@@ -528,6 +554,14 @@ namespace Cardioscape.Tests
             var path = Path.Combine(NewDir(), name);
             File.WriteAllBytes(path, bytes);
             return new GalleryFile { Path = path, Bytes = bytes };
+        }
+
+        /// <summary>The same file renamed in upper case ("PHOTO.PNG").</summary>
+        public static GalleryFile Upper(GalleryFile file)
+        {
+            var path = Path.Combine(Path.GetDirectoryName(file.Path), file.Name.ToUpperInvariant());
+            File.Move(file.Path, path);
+            return new GalleryFile { Path = path, Bytes = file.Bytes };
         }
 
         public static GalleryFile Obj => Write("heart.obj", Encoding.ASCII.GetBytes("o heart\nv 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n"));
@@ -732,7 +766,7 @@ namespace Cardioscape.Tests
             using var client = new HttpClient();
             foreach (var file in files)
             {
-                var match = stored.Single(s => (string)s["file_type"] == System.IO.Path.GetExtension(file.Name).TrimStart('.'));
+                var match = stored.Single(s => (string)s["file_type"] == System.IO.Path.GetExtension(file.Name).TrimStart('.').ToLowerInvariant());
                 Assert.True((bool)match["upload_complete"]);
                 Assert.Equal(file.Bytes, client.GetByteArrayAsync((string)match["presigned_url"]).Result);
             }
