@@ -809,7 +809,7 @@ namespace Dravinor.Views
                 
                 foreach (var file in files)
                 {
-                    if (extensions.Any(extension => string.Equals(Path.GetExtension(file), extension, StringComparison.OrdinalIgnoreCase)))
+                    if (extensions.Contains(Path.GetExtension(file), StringComparer.OrdinalIgnoreCase))
                     {
                         multimediaFile = file;
                         break;
@@ -847,12 +847,12 @@ namespace Dravinor.Views
                 // win; a texture is optional but a mesh is required.
                 foreach (var file in files)
                 {
-                    if (extensions.Any(extension => string.Equals(Path.GetExtension(file), extension, StringComparison.OrdinalIgnoreCase)))
+                    if (extensions.Contains(Path.GetExtension(file), StringComparer.OrdinalIgnoreCase))
                     {
                         objFile = file;
                     }
 
-                    if (textureExtensions.Any(textureExt => string.Equals(Path.GetExtension(file), textureExt, StringComparison.OrdinalIgnoreCase)))
+                    if (textureExtensions.Contains(Path.GetExtension(file), StringComparer.OrdinalIgnoreCase))
                     {
                         textureFile = file;
                     }
@@ -879,7 +879,7 @@ namespace Dravinor.Views
             {
                 foreach (var file in asset.selectedFiles)
                 {
-                    if (VolumetricAssetModel.GetFileExtensions(subtypeAsEnum).Any(extension => string.Equals(Path.GetExtension(file), extension, StringComparison.OrdinalIgnoreCase)))
+                    if (VolumetricAssetModel.GetFileExtensions(subtypeAsEnum).Contains(Path.GetExtension(file), StringComparer.OrdinalIgnoreCase))
                     {
                         volFile = file;
                     }

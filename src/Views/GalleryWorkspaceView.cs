@@ -2499,6 +2499,7 @@ namespace Dravinor.Views
             // its code, as ApplySearchDropdown takes it. Otherwise the typed text is matched as a
             // substring.
             bool searchActive = searchFieldDropdownApp.Dropdown.value != "Show All" && !string.IsNullOrEmpty(searchFieldDropdownApp.Dropdown.value);
+            string pickedCode = searchActive ? searchFieldDropdownApp.Dropdown.value.Split(" - ")[0].Replace(" ", "").ToLower() : null;
             bool typeFilterActive = filterOptions != AssetType.None;
             bool subTypeFilterActive = subTypeFilterOptions != AssetSubType.None;
             // Recompute and store userData for all list rows; recalc filter here, keep search stored
@@ -2523,7 +2524,7 @@ namespace Dravinor.Views
                         (project?.Notes != null && project.Notes.ToLower().Contains(searchValue)) ||
                         (project?.Ipccc_temp != null && project.Ipccc_temp.Length > 0 && !string.IsNullOrEmpty(project.Ipccc_temp[0])
                             ? (searchActive
-                                ? searchFieldController.CheckIPCCCMatch(project.Ipccc_temp[0].ToLower(), searchFieldDropdownApp.Dropdown.value.Split(" - ")[0].Replace(" ", "").ToLower())
+                                ? searchFieldController.CheckIPCCCMatch(project.Ipccc_temp[0].ToLower(), pickedCode)
                                 : project.Ipccc_temp[0].ToLower().Contains(searchValue))
                             : false);
                 }
